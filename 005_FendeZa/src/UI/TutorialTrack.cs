@@ -1,0 +1,6 @@
+namespace FendeZa.UI;
+
+/// <summary>
+/// Basic is zero and is the default track.
+/// </summary>
+public enum TutorialTrack { Basic, MtfAdvanced, EthicsAdvanced }

@@ -1,0 +1,3 @@
+using FendeZa.Core.Progression;
+
+namespace FendeZa.Core.RandomCrises;

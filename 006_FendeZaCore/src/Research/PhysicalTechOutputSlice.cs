@@ -1,0 +1,3 @@
+using FendeZa.Core.DataModels;
+
+namespace FendeZa.Core.Research;

@@ -1,0 +1,4 @@
+using YamlDotNet.Serialization;
+using YamlDotNet.Serialization.NamingConventions;
+
+namespace FendeZa.Core.SerpentsHand;

@@ -1,0 +1,22 @@
+using FendeZa.Core.Campaign;
+using FendeZa.Core.Director;
+using FendeZa.Core.DataModels;
+using FendeZa.Core.DataModels.Access;
+using FendeZa.Core.Narrative;
+using FendeZa.Core.Staff;
+using FendeZa.Core.Staff.Psych;
+
+namespace FendeZa.Core.Simulation;
+
+/// <summary>Codex redaction mode — Standard / Classified / Memetic2521 / Memetic055 / Redacted.</summary>
+public enum CodexDisplayMode
+{
+    /// <summary>
+    /// Standard is zero and so is the default display mode.
+    /// </summary>
+    Standard = 0,
+    Classified,
+    Memetic2521,
+    Memetic055,
+    Redacted
+}

@@ -1,0 +1,22 @@
+namespace FendeZa.Core.Simulation;
+
+/// <summary>条目阅读展示模式。</summary>
+public enum CodexDisplayMode
+{
+    /// <summary>正常排版。</summary>
+    Standard,
+    /// <summary>损毁效果。</summary>
+    Corrupted,
+    /// <summary>glitch 效果。</summary>
+    Glitch
+}
+
+/// <summary>档案条目定义。</summary>
+public sealed record CodexEntryDef(
+    string Id,
+    string Title,
+    string Classification,
+    string Body,
+    string UnlockHint,
+    CodexDisplayMode DisplayMode = CodexDisplayMode.Standard,
+    bool RequiresMemeticAck = false);

@@ -1,0 +1,19 @@
+using FendeZa.Core.DataModels;
+using FendeZa.Core.DataModels.Combat;
+using FendeZa.Core.Locale;
+using FendeZa.Core.Progression;
+using FendeZa.Core.Research;
+
+namespace FendeZa.Core.Simulation;
+
+/// <summary>Acquisition classification declared 24 hours after test files are filed.</summary>
+public enum DClassSourceKind
+{
+    /// <summary>
+    /// Unspecified at zero means no declaration has been made.
+    /// </summary>
+    Unspecified = 0,
+    Procurement,
+    Transfer,
+    Synthetic
+}

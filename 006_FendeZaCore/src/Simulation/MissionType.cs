@@ -1,0 +1,20 @@
+using FendeZa.Core.Campaign;
+using FendeZa.Core.DataModels;
+using FendeZa.Core.Staff;
+
+namespace FendeZa.Core.Simulation;
+
+public enum MissionType
+{
+    /// <summary>
+    /// The number is the position; add new types at the end.
+    /// </summary>
+    ContainScp,
+    NoBreachDays,
+    ResearchTech,
+    MaintainBalance,
+    ObservationCompliance,
+    SecurityStaff,
+    /// <summary>sd-v1 §6.2 — recruit by NIJ weapon family + threat tag (+ optional Keter).</summary>
+    HeadcountGrant
+}

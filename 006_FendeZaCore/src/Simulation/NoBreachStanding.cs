@@ -1,0 +1,6 @@
+using FendeZa.Core.Campaign;
+using FendeZa.Core.DataModels;
+using FendeZa.Core.Research;
+using FendeZa.Core.Simulation;
+
+namespace FendeZa.Core.Simulation;

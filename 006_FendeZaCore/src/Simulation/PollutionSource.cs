@@ -1,0 +1,22 @@
+using System;
+using FendeZa.Core.DataModels;
+using FendeZa.Core.Environment;
+using FendeZa.Core.Staff;
+using FendeZa.Core.Staff.DataModels;
+
+namespace FendeZa.Core.Simulation;
+
+public enum PollutionSource
+{
+    /// <summary>
+    /// No explicit values; add new sources at the end.
+    /// </summary>
+    Demolition,
+    BreachContamination,
+    HazardousWaste,
+    DClassTest,
+    /// <summary>Single-epicentre nuclear detonation fallout (NRW rw-v1 §8.2).</summary>
+    NuclearFallout,
+    /// <summary>SCP/epidemic chemical release — PT/FB seal (doctrine Part IX).</summary>
+    ChemicalContamination
+}

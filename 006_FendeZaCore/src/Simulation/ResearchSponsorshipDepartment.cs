@@ -1,0 +1,17 @@
+using FendeZa.Core.Campaign;
+using FendeZa.Core.GameLoop;
+using FendeZa.Core.Progression;
+using FendeZa.Core.Research;
+using FendeZa.Core.SerpentsHand;
+
+namespace FendeZa.Core.Simulation;
+
+public enum ResearchSponsorshipDepartment
+{
+    /// <summary>
+    /// BioResearch is zero and so is the default department.
+    /// </summary>
+    BioResearch = 0,
+    AppliedPhysics,
+    AnomalousMaterials
+}

@@ -1,0 +1,30 @@
+using FendeZa.Core.Campaign;
+using FendeZa.Core.DataModels;
+using FendeZa.Core.Environment;
+using FendeZa.Core.Research;
+using FendeZa.Core.Staff;
+using FendeZa.Core.DataModels.Combat;
+
+namespace FendeZa.Core.Simulation;
+
+public enum Scp914Dial
+{
+    /// <summary>
+    /// Dial settings run from Rough to VeryFine; OneToOne is the middle value, 2.
+    /// </summary>
+    Rough,
+    Coarse,
+    OneToOne,
+    Fine,
+    VeryFine
+}
+
+public enum Scp914OutputTarget
+{
+    /// <summary>
+    /// Research is zero and so is the default target.
+    /// </summary>
+    Research,
+    Medical,
+    Mtf
+}

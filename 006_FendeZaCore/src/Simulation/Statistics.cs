@@ -1,0 +1,4 @@
+using System.Text.Json.Serialization;
+using FendeZa.Core.Locale;
+
+namespace FendeZa.Core.Simulation;

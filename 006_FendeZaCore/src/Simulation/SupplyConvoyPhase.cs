@@ -1,0 +1,20 @@
+using FendeZa.Core.Campaign;
+using FendeZa.Core.Environment;
+using FendeZa.Core.GameLoop;
+using FendeZa.Core.Narrative;
+using FendeZa.Core.Progression;
+using FendeZa.Core.SerpentsHand;
+
+namespace FendeZa.Core.Simulation;
+
+public enum SupplyConvoyPhase
+{
+    /// <summary>
+    /// Idle is zero and so is the default phase.
+    /// </summary>
+    Idle = 0,
+    Scheduled,
+    Delayed,
+    Arrived,
+    Ambushed
+}
