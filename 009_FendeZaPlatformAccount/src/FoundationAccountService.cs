@@ -244,7 +244,7 @@ public sealed class FoundationAccountService
             return (false, "未登录");
         try
         {
-            await _api.PostJsonAsync<object>("/api/user/verify-email/resend");
+            await _api.PostJsonAsync<object>("/api/user/verify-email/resend", null);
             return (true, null);
         }
         catch (SiteApiException ex)
@@ -463,7 +463,7 @@ public sealed class FoundationAccountService
     {
         try
         {
-            await _api.PostJsonAsync<object>("/api/user/logout");
+            await _api.PostJsonAsync<object>("/api/user/logout", null);
         }
         catch
         {

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using FendeZa.Core.Facilities;
 using FendeZa.Core.Simulation;
 using FendeZa.Rendering;
 using FendeZa.UI;

@@ -9,10 +9,10 @@ namespace FendeZa.Input;
 public sealed class ZonePaintController
 {
     public bool IsActive { get; private set; }
-    public SiteZone SelectedZone { get; private set; } = SiteZone.Light;
+    public SiteZone SelectedZone { get; private set; } = SiteZone.LightContainment;
     public int BrushSize { get; private set; } = 1;
 
-    public void Enter(SiteZone zone = SiteZone.Light)
+    public void Enter(SiteZone zone = SiteZone.LightContainment)
     {
         IsActive = true;
         SelectedZone = zone;

@@ -1,4 +1,3 @@
-using FendeZa.Core.Content;
 using System.Diagnostics;
 
 namespace FendeZa.Platform;

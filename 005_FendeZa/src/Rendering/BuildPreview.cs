@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using FendeZa.Core.Assets;
 using FendeZa.Core.Build;
 using FendeZa.Core.Simulation;
 using FendeZa.UI;

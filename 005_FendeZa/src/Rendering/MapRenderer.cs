@@ -59,7 +59,7 @@ public sealed class MapRenderer
         Guid? selectedRoomId = null,
         IReadOnlyCollection<Guid>? selectedStaffIds = null,
         bool zonePaintActive = false,
-        SiteZone paintZone = SiteZone.None,
+        SiteZone paintZone = SiteZone.Unassigned,
         int brushSize = 1,
         int brushGridX = 0,
         int brushGridY = 0)

@@ -4,18 +4,13 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using FontStashSharp;
 using FendeZa.Core.Modding;
-using FendeZa.Core.Services;
 using FendeZa.Core.Personnel;
 using FendeZa.Core.Simulation;
 using FendeZa.Core.ChaosInsurgency;
 using Microsoft.Xna.Framework.Input;
-using FendeZa.Game.Input;
 using System;
 using System.Linq;
 using FendeZa.Core.MarshallCarter;
-using FendeZa.Core.Recruitment;
-using FendeZa.Platform.Abstractions;
-using FendeZa.Game.Content;
 
 namespace FendeZa.UI;
 

@@ -5,7 +5,6 @@ using FontStashSharp;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using FendeZa.Core.Facilities;
 using FendeZa.Core.Simulation;
 using FendeZa.Platform.Account;
 using FendeZa.Platform.Multiplayer;

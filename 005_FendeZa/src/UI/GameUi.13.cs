@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using FendeZa.Core;
 using FendeZa.Core.Build;
-using FendeZa.Core.IT;
 using FendeZa.Core.Simulation;
 using FendeZa.Input;
 using FendeZa.Rendering;

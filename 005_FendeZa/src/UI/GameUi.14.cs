@@ -1,20 +1,12 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using FendeZa.Core.Audit;
-using FendeZa.Core.Definitions;
-using FendeZa.Core.Map;
 using FendeZa.Core.Personnel;
 using FendeZa.Core.Simulation;
-using FendeZa.Core.Rooms;
 using FendeZa.Core.Save;
-using FendeZa.Core.Simulation.BagPath;
 using System;
-using FendeZa.Core.V2.CrossPlatform;
-using FendeZa.Core.V2.Bridge;
 using FendeZa.Core.Platform;
 using FendeZa.Core.Localization;
 using FendeZa.Core.Modding;
-using FendeZa.Game.Input;
 
 namespace FendeZa.UI;
 

@@ -227,6 +227,7 @@ public sealed partial class GameUi
         public Rectangle Scp102RescueRect { get; set; }
     }
 
+#if DUPLICATE_COPY // a second declaration of this type; the built one is named in the README
     /// <summary>设置页关键控件矩形。</summary>
     private readonly partial record struct SettingsLayout(
         Rectangle SaveRect, Rectangle LoadRect,
@@ -235,4 +236,5 @@ public sealed partial class GameUi
         Rectangle RestartTutorialRect, Rectangle RestartMtfTutorialRect, Rectangle RestartEthicsTutorialRect, Rectangle UiScaleRect,
         Rectangle MasterVolumeRect, Rectangle AmbientVolumeRect, Rectangle Scp096SilenceRect,
         Rectangle MemeticAudioSafeRect, Rectangle ZoneAmbientRect, Rectangle GateDoorSfxRect, Rectangle AlertPriorityMixRect, int HintsPanelY, int ContentBottom);
+#endif
 }

@@ -8,14 +8,9 @@ using FendeZa.Core.Save;
 using FendeZa.Core.Containment;
 using FendeZa.Core.Events;
 using FendeZa.Core.Mtf;
-using FendeZa.Core.Schedule;
-using FendeZa.Core.Security;
 using FendeZa.Core.Simulation;
-using FendeZa.Core.Network;
 using FendeZa.Core.Personnel;
 using FendeZa.Core.Research;
-using FendeZa.Core.Site;
-using FendeZa.Core.Visual;
 
 namespace FendeZa.UI;
 

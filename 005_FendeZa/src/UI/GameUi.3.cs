@@ -1,21 +1,13 @@
 using System;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using FendeZa.Core.Audio;
-using FendeZa.Core.Data;
-using FendeZa.Core.Monitoring;
 using FendeZa.Core.RandomCrises;
 using FendeZa.Core.Simulation;
-using FendeZa.Core.Simulation.Missions;
-using FendeZa.Core.Thermal;
 using FendeZa.Input;
 using FendeZa.Modding;
 using FendeZa.Platform;
 using FendeZa.Platform.Steam;
-using FendeZa.UI.Review;
-using FendeZa.UI.Assistant;
 using FendeZa.UI.Desktop;
-using FendeZa.Game;
 using Microsoft.Xna.Framework;
 
 namespace FendeZa.UI;

@@ -4,33 +4,8 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using FendeZa.Core;
-using FendeZa.Core.Bureau;
-using FendeZa.Core.Content;
-using FendeZa.Core.Diagnostics;
-using FendeZa.Core.Emotion;
-using FendeZa.Core.EventData;
-using FendeZa.Core.ResearchDirections.Kaleidoscope;
 using FendeZa.Core.Save;
-using FendeZa.Core.Scenes;
 using FendeZa.Core.Simulation;
-using FendeZa.Game.Fonts;
-using FendeZa.Game.Input;
-using FendeZa.Game.Navigation;
-using FendeZa.Game.Navigation.Ascii;
-using FendeZa.Game.Navigation.Mail;
-using FendeZa.Game.Navigation.ResearchHub;
-using FendeZa.Game.Navigation.Lan;
-using FendeZa.Game.Navigation.Profiler;
-using FendeZa.Game.Navigation.Staff;
-using FendeZa.Game.Content.EnrichedScp;
-using FendeZa.Core.Army;
-using FendeZa.Core.Sport;
-using FendeZa.Core.Survey;
-using FendeZa.Game.Rendering;
-using FendeZa.Game.Rendering.Base;
-using FendeZa.Game.Rendering.Compat;
-using FendeZa.Game.Rendering.Hall;
-using GameProfiler = FendeZa.Core.Profiling.GameProfiler;
 
 namespace FendeZa.UI;
 
@@ -42,7 +17,7 @@ public sealed partial class GameUi
     /// selection. The reader only closes through NotifyMailReaderClosed when the mail was not
     /// deleted.
     /// </summary>
-    private void HandleMailReaderUpdate(FendeZa.Game.Navigation.Mail.MailReaderUpdateResult result, FendeZa.Core.Simulation.GameWorld world)
+    private void HandleMailReaderUpdate(MailReaderUpdateResult result, FendeZa.Core.Simulation.GameWorld world)
     {
         // An unhandled result means the reader consumed no input this frame, so nothing is applied
         // and the current selection and open reader are left as they are.

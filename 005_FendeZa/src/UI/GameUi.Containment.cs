@@ -3,10 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 using FendeZa.Core.Build;
 using FendeZa.Core.Containment;
 using FendeZa.Core.Simulation;
-using FendeZa.Core.Staff;
-using FendeZa.Core.Systems.Power;
-using FendeZa.Core.Systems.Site;
-using FendeZa.Game;
 
 namespace FendeZa.UI;
 

@@ -2,11 +2,9 @@ using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using FendeZa.Core.IncidentSystem;
 using FendeZa.Core.MarshallCarter;
 using FendeZa.Core.RandomCrises;
 using FendeZa.Core.RegionalNetwork;
-using FendeZa.Core.SCP000;
 using FendeZa.Core.Simulation;
 namespace FendeZa.UI;
 /// <summary>经济面板。</summary>

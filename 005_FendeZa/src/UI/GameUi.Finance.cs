@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using FendeZa.Core.MarshallCarter;
 using FendeZa.Core.Simulation;
-using FendeZa.UI.Theme;
 using Color = Microsoft.Xna.Framework.Color;
 
 namespace FendeZa.UI;

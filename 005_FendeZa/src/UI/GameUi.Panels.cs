@@ -5,11 +5,9 @@ using System.Collections.Generic;
 using System.Linq;
 using FendeZa.Core.Cassie;
 using FendeZa.Core.Containment;
-using FendeZa.Core.Economy;
 using FendeZa.Core.Goc;
 using FendeZa.Core.Mtf;
 using FendeZa.Core.Personnel;
-using FendeZa.Core.Scp;
 using FendeZa.Core.Simulation;
 using FendeZa.Platform;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using FendeZa.Core.Build;
-using FendeZa.Core.Data;
-using FendeZa.Core.Incidents;
 using FendeZa.Core.Modding;
 using FendeZa.Core.Simulation;
 using FendeZa.Input;

@@ -5,10 +5,6 @@ using FendeZa.Audio;
 using FendeZa.Core.Build;
 using FendeZa.Core.Cassie;
 using FendeZa.Core.Events;
-using FendeZa.Core.Finance;
-using FendeZa.Core.Interfaces;
-using FendeZa.Core.Narrative;
-using FendeZa.Core.Registration;
 using FendeZa.Core.Simulation;
 using FendeZa.Platform;
 using FendeZa.Rendering;
@@ -21,7 +17,6 @@ using FendeZa.Input;
 using FendeZa.Modding;
 using System.Diagnostics.CodeAnalysis;
 using FendeZa.Core.Containment;
-using FendeZa.Core.Content;
 
 namespace FendeZa.UI;
 

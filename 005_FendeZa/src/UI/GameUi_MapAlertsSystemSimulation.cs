@@ -5,16 +5,11 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using FendeZa.Core;
 using FendeZa.Core.Build;
-using FendeZa.Core.Combat;
-using FendeZa.Core.Engineering;
 using FendeZa.Core.Events;
-using FendeZa.Core.People;
 using FendeZa.Core.RandomCrises;
 using FendeZa.Core.Research;
 using FendeZa.Core.Warhead;
 using FendeZa.Core.Simulation;
-using FendeZa.Game.Input;
-using FendeZa.Game.Save;
 
 namespace FendeZa.UI;
 

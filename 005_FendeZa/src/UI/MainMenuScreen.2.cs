@@ -3,7 +3,6 @@ using FontStashSharp;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using FendeZa.Core.Daily;
 using FendeZa.Core.Save;
 using FendeZa.Platform;
 using FendeZa.Platform.Account;

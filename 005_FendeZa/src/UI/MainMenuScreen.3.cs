@@ -9,6 +9,7 @@ using FendeZa.Core.Simulation;
 using FendeZa.Platform;
 using FendeZa.Rendering;
 using FendeZa.Settings;
+using DisplayMode = FendeZa.Settings.DisplayMode;
 using FontStashSharp;
 
 namespace FendeZa.UI;

@@ -2,12 +2,9 @@ using FontStashSharp;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using FendeZa.Content;
 using FendeZa.Core;
 using FendeZa.Input;
 using FendeZa.Platform.Multiplayer;
-using FendeZa.Save;
-using FendeZa.UI.Controls;
 
 namespace FendeZa.UI;
 

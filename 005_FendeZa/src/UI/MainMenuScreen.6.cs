@@ -12,7 +12,6 @@ using FendeZa.Core.Save;
 using FendeZa.Multiplayer;
 using FendeZa.Platform.Account;
 using FendeZa.Platform.Multiplayer;
-using FendeZa.UI.Map;
 
 namespace FendeZa.UI
 {

@@ -30,7 +30,7 @@ public sealed partial class MainMenuScreen {
     /// Hit rectangles for the new-game options panel; each difficulty row has a left arrow, value
     /// and right arrow.
     /// </summary>
-    private sealed record NewGameOptionsLayout(
+    private sealed partial record NewGameOptionsLayout(
             Rectangle Panel,
             Rectangle PresetLeft,
             Rectangle PresetValue,

@@ -1,5 +1,3 @@
-using FendeZa.Core.Rooms;
-using FendeZa.Core.Site;
 
 namespace FendeZa.Core.Build;
 

@@ -1,5 +1,4 @@
 using FendeZa.Core.Events;
-using FendeZa.Core.Scp;
 using FendeZa.Core.Simulation;
 
 namespace FendeZa.Core.Cassie;

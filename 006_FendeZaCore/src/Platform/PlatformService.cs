@@ -15,6 +15,9 @@ public enum CloudSaveConflictKind
 
     /// <summary>Same timestamp but simulation signatures disagree (divergent branches).</summary>
     Diverged,
+
+    /// <summary>Only the remote slot holds a save; there is no local file to compare.</summary>
+    RemoteOnly,
 }
 
 public enum CloudSyncState

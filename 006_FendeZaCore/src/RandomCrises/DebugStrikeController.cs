@@ -1,3 +1,2 @@
-using FendeZa.Core.Progression;
 
 namespace FendeZa.Core.RandomCrises;

@@ -1,6 +1,5 @@
 using FendeZa.Core.Cassie;
 using FendeZa.Core.Events;
-using FendeZa.Core.Narrative;
 using FendeZa.Core.Simulation;
 
 namespace FendeZa.Core.RegionalNetwork;

@@ -1,7 +1,4 @@
-using FendeZa.Core.DataModels;
-using FendeZa.Core.Progression;
 using FendeZa.Core.Simulation;
-using FendeZa.Core.Staff;
 
 namespace FendeZa.Core.Research;
 

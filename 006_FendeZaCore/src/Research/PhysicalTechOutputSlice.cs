@@ -1,3 +1,2 @@
-using FendeZa.Core.DataModels;
 
 namespace FendeZa.Core.Research;

@@ -1,4 +1,3 @@
-using FendeZa.Core.DataModels;
 using FendeZa.Core.Simulation;
 
 namespace FendeZa.Core.Research;

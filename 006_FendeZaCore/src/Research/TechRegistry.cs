@@ -1,8 +1,5 @@
 using FendeZa.Core.Containment;
-using FendeZa.Core.History;
 using FendeZa.Core.Localization;
-using FendeZa.Core.ModScripting.Ai;
-using FendeZa.Core.ModScripting.Decorations;
 
 namespace FendeZa.Core.Research;
 

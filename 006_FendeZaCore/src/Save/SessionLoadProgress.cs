@@ -1,7 +1,5 @@
 using System.IO.Compression;
 using System.Text.Json;
-using FendeZa.Core.Campaign;
-using FendeZa.Core.DataModels;
 
 namespace FendeZa.Core.Save;
 

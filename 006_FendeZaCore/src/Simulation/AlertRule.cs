@@ -1,4 +1,3 @@
-using FendeZa.Core.DataModels;
 
 namespace FendeZa.Core.Simulation;
 

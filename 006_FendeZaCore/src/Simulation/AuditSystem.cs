@@ -1,5 +1,4 @@
 using FendeZa.Core.Events;
-using FendeZa.Core.Incidents;
 
 namespace FendeZa.Core.Simulation;
 

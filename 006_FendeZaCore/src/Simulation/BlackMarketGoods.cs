@@ -1,5 +1,3 @@
-using FendeZa.Core.Campaign;
-using FendeZa.Core.Progression;
 using FendeZa.Core.Research;
 using FendeZa.Core.SerpentsHand;
 

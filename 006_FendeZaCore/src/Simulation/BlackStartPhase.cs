@@ -1,5 +1,3 @@
-using FendeZa.Core.DataModels;
-using FendeZa.Core.Staff;
 
 namespace FendeZa.Core.Simulation;
 

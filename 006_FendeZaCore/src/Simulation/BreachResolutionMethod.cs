@@ -1,5 +1,3 @@
-using FendeZa.Core.DataModels;
-using FendeZa.Core.Environment;
 using FendeZa.Core.RandomCrises;
 
 namespace FendeZa.Core.Simulation;

@@ -1,10 +1,3 @@
-using FendeZa.Core.Campaign;
-using FendeZa.Core.DataModels;
-using FendeZa.Core.DataModels.Containment;
-using FendeZa.Core.Environment;
-using FendeZa.Core.Persistence.Offline;
-using FendeZa.Core.Staff;
-using FendeZa.Core.Staff.Psych;
 
 namespace FendeZa.Core.Simulation;
 

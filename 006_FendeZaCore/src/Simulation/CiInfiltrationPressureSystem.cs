@@ -2,7 +2,6 @@ using FendeZa.Core.Cassie;
 using FendeZa.Core.ChaosInsurgency;
 using FendeZa.Core.Containment;
 using FendeZa.Core.Personnel;
-using FendeZa.Core.Probe;
 
 namespace FendeZa.Core.Simulation;
 

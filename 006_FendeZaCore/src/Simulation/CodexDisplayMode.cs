@@ -1,10 +1,3 @@
-using FendeZa.Core.Campaign;
-using FendeZa.Core.Director;
-using FendeZa.Core.DataModels;
-using FendeZa.Core.DataModels.Access;
-using FendeZa.Core.Narrative;
-using FendeZa.Core.Staff;
-using FendeZa.Core.Staff.Psych;
 
 namespace FendeZa.Core.Simulation;
 

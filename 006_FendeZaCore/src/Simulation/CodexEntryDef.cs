@@ -1,6 +1,7 @@
 namespace FendeZa.Core.Simulation;
 
 /// <summary>条目阅读展示模式。</summary>
+#if DUPLICATE_COPY // a second declaration of this type; the built one is named in the README
 public enum CodexDisplayMode
 {
     /// <summary>正常排版。</summary>
@@ -10,6 +11,7 @@ public enum CodexDisplayMode
     /// <summary>glitch 效果。</summary>
     Glitch
 }
+#endif
 
 /// <summary>档案条目定义。</summary>
 public sealed record CodexEntryDef(

@@ -1,13 +1,4 @@
 using System;
-using FendeZa.Core.Culture;
-using FendeZa.Core.Campaign;
-using FendeZa.Core.DataModels;
-using FendeZa.Core.Director;
-using FendeZa.Core.DataModels.Access;
-using FendeZa.Core.GameLoop;
-using FendeZa.Core.Progression;
-using FendeZa.Core.Staff;
-using FendeZa.Core.Staff.DataModels;
 
 namespace FendeZa.Core.Simulation;
 

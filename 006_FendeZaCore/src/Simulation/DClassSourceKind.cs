@@ -1,7 +1,3 @@
-using FendeZa.Core.DataModels;
-using FendeZa.Core.DataModels.Combat;
-using FendeZa.Core.Locale;
-using FendeZa.Core.Progression;
 using FendeZa.Core.Research;
 
 namespace FendeZa.Core.Simulation;

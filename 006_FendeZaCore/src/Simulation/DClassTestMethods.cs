@@ -1,5 +1,3 @@
-using FendeZa.Core.DataModels;
-using FendeZa.Core.Progression;
 
 namespace FendeZa.Core.Simulation;
 

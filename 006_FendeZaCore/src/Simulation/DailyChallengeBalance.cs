@@ -1,6 +1,4 @@
 using System.Text.Json;
-using FendeZa.Core.Campaign;
-using FendeZa.Core.Progression;
 using FendeZa.Core.Research;
 using FendeZa.Core.SerpentsHand;
 

@@ -1,11 +1,8 @@
 using FendeZa.Core.Build;
-using FendeZa.Core.Audit;
 using FendeZa.Core.ChaosInsurgency;
 using FendeZa.Core.Containment;
-using FendeZa.Core.Logistics;
 using FendeZa.Core.Mtf;
 using FendeZa.Core.Events;
-using FendeZa.Core.Foundation;
 using FendeZa.Core.Personnel;
 using FendeZa.Core.Research;
 

@@ -1,4 +1,3 @@
-using FendeZa.Core.Progression;
 
 namespace FendeZa.Core.Simulation;
 

@@ -1,9 +1,5 @@
 using System.Text.Json;
-using FendeZa.Core.Campaign;
-using FendeZa.Core.DataModels;
 using FendeZa.Core.Research;
-using FendeZa.Core.RoomAssignment;
-using FendeZa.Core.Routing;
 using FendeZa.Core.SerpentsHand;
 
 namespace FendeZa.Core.Simulation;

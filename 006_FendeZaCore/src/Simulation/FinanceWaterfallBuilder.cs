@@ -1,4 +1,3 @@
-using FendeZa.Core.Economy;
 
 namespace FendeZa.Core.Simulation;
 

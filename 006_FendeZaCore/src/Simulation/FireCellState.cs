@@ -1,5 +1,4 @@
 using FendeZa.Core.Build;
-using FendeZa.Core.Combat;
 using FendeZa.Core.Containment;
 using FendeZa.Core.Events;
 

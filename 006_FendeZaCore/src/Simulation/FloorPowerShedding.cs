@@ -1,6 +1,3 @@
-using FendeZa.Core.DataModels;
-using FendeZa.Core.Environment;
-using FendeZa.Core.GameLoop;
 
 namespace FendeZa.Core.Simulation;
 

@@ -1,4 +1,3 @@
-using FendeZa.Core.Communications;
 using FendeZa.Core.Events;
 
 namespace FendeZa.Core.Simulation;

@@ -1,5 +1,3 @@
-using FendeZa.Core.DataModels;
-using FendeZa.Core.Persistence;
 using FendeZa.Core.Simulation;
 
 namespace FendeZa.Core.Simulation;

@@ -1,7 +1,6 @@
 using FendeZa.Core.Cassie;
 using FendeZa.Core.Events;
 using FendeZa.Core.Personnel;
-using FendeZa.Core.Progression;
 
 namespace FendeZa.Core.Simulation;
 

@@ -1,7 +1,6 @@
 using FendeZa.Core.Cassie;
 using FendeZa.Core.Containment;
 using FendeZa.Core.Events;
-using FendeZa.Core.Narrative;
 
 namespace FendeZa.Core.Simulation;
 

@@ -1,12 +1,7 @@
-using FendeZa.Core.Campaign;
-using FendeZa.Core.DataModels;
-using FendeZa.Core.Narrative;
 using FendeZa.Core.RegionalNetwork;
 using FendeZa.Core.Research;
 using FendeZa.Core.SerpentsHand;
 using FendeZa.Core.Simulation;
-using FendeZa.Core.Staff;
-using FendeZa.Core.Staff.DataModels;
 
 namespace FendeZa.Core.Simulation;
 

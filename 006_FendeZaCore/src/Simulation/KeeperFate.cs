@@ -1,4 +1,3 @@
 using System.Text.Json.Serialization;
-using FendeZa.Core.DataModels;
 
 namespace FendeZa.Core.Simulation;

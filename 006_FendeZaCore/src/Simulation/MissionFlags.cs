@@ -1,5 +1,4 @@
 using System;
-using FendeZa.Core.Progression;
 
 namespace FendeZa.Core.Simulation;
 

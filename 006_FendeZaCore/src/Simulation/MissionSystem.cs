@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FendeZa.Core.Breach;
 using FendeZa.Core.Build;
 using FendeZa.Core.Containment;
 using FendeZa.Core.Events;

@@ -1,6 +1,3 @@
-using FendeZa.Core.Campaign;
-using FendeZa.Core.DataModels;
-using FendeZa.Core.Staff;
 
 namespace FendeZa.Core.Simulation;
 

@@ -1,4 +1,3 @@
-using FendeZa.Core.Budget;
 
 namespace FendeZa.Core.Simulation;
 

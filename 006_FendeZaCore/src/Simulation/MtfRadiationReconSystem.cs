@@ -1,6 +1,5 @@
 using FendeZa.Core.Build;
 using FendeZa.Core.Events;
-using FendeZa.Core.Audit;
 using FendeZa.Core.Mtf;
 
 namespace FendeZa.Core.Simulation;

@@ -1,5 +1,3 @@
-using FendeZa.Core.Campaign;
-using FendeZa.Core.DataModels;
 using FendeZa.Core.Research;
 using FendeZa.Core.Simulation;
 

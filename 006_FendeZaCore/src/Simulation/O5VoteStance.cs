@@ -1,9 +1,3 @@
-using FendeZa.Core.Campaign;
-using FendeZa.Core.Environment;
-using FendeZa.Core.GameLoop;
-using FendeZa.Core.Narrative;
-using FendeZa.Core.Progression;
-using FendeZa.Core.Staff;
 
 namespace FendeZa.Core.Simulation;
 

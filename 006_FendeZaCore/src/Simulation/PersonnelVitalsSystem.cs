@@ -1,7 +1,6 @@
 using FendeZa.Core.Build;
 using FendeZa.Core.Containment;
 using FendeZa.Core.Events;
-using FendeZa.Core.Facilities;
 using FendeZa.Core.Personnel;
 using FendeZa.Core.World;
 

@@ -1,5 +1,4 @@
 using FendeZa.Core.Build;
-using FendeZa.Core.Facilities;
 using FendeZa.Core.Personnel;
 using FendeZa.Core.World;
 

@@ -1,8 +1,4 @@
 using System;
-using FendeZa.Core.DataModels;
-using FendeZa.Core.Environment;
-using FendeZa.Core.Staff;
-using FendeZa.Core.Staff.DataModels;
 
 namespace FendeZa.Core.Simulation;
 

@@ -1,7 +1,5 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using FendeZa.Core.Campaign;
-using FendeZa.Core.DataModels;
 using FendeZa.Core.Research;
 
 namespace FendeZa.Core.Simulation;

@@ -1,5 +1,3 @@
-using FendeZa.Core.DataModels.Combat;
-using FendeZa.Core.Narrative;
 
 namespace FendeZa.Core.Simulation;
 

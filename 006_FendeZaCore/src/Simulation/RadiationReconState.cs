@@ -1,10 +1,6 @@
 using FendeZa.Core.Build;
 using FendeZa.Core.Containment;
 using FendeZa.Core.Events;
-using FendeZa.Core.Logistics;
-using FendeZa.Core.Power;
-using FendeZa.Core.Rooms;
-using FendeZa.Core.ScpRecovery;
 
 namespace FendeZa.Core.Simulation;
 

@@ -1,9 +1,4 @@
-using FendeZa.Core.DataModels.Dreams;
-using FendeZa.Core.GameLoop;
-using FendeZa.Core.Intelligence;
-using FendeZa.Core.Persistence;
 using FendeZa.Core.RandomCrises;
-using FendeZa.Core.Staff.DataModels;
 
 namespace FendeZa.Core.Simulation;
 

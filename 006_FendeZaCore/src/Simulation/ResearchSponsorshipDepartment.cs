@@ -1,6 +1,3 @@
-using FendeZa.Core.Campaign;
-using FendeZa.Core.GameLoop;
-using FendeZa.Core.Progression;
 using FendeZa.Core.Research;
 using FendeZa.Core.SerpentsHand;
 

@@ -1,9 +1,3 @@
-using FendeZa.Core.DataModels;
-using FendeZa.Core.DataModels.Access;
-using FendeZa.Core.Environment;
-using FendeZa.Core.Progression;
-using FendeZa.Core.Staff;
-using FendeZa.Core.Staff.DataModels;
 
 namespace FendeZa.Core.Simulation;
 

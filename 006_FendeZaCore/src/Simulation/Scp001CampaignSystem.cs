@@ -1,6 +1,5 @@
 using FendeZa.Core.Containment;
 using FendeZa.Core.Events;
-using FendeZa.Core.Objectives;
 
 namespace FendeZa.Core.Simulation;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using FendeZa.Core;
 using FendeZa.Core.Build;
 using FendeZa.Core.Cassie;
-using FendeZa.Core.Content;
 using FendeZa.Core.Events;
 using FendeZa.Core.Personnel;
 

@@ -1,6 +1,4 @@
 using FendeZa.Core.Events;
-using FendeZa.Core.People;
-using FendeZa.Core.Security;
 
 namespace FendeZa.Core.Simulation;
 

@@ -1,4 +1,3 @@
-using FendeZa.Core.Audits;
 using FendeZa.Core.Build;
 using FendeZa.Core.Cassie;
 using FendeZa.Core.Containment;

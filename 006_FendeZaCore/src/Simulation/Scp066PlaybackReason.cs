@@ -1,10 +1,3 @@
-using FendeZa.Core.Campaign;
-using FendeZa.Core.DataModels;
-using FendeZa.Core.Environment;
-using FendeZa.Core.Integrations;
-using FendeZa.Core.Staff;
-using FendeZa.Core.Staff.DataModels;
-using FendeZa.Core.Security;
 
 namespace FendeZa.Core.Simulation;
 

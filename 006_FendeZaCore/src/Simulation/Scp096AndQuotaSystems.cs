@@ -4,7 +4,6 @@ using FendeZa.Core.Events;
 using FendeZa.Core.Personnel;
 using FendeZa.Core.World;
 using FendeZa.Core.Build;
-using FendeZa.Core.Security;
 
 namespace FendeZa.Core.Simulation;
 

@@ -1,11 +1,3 @@
-using FendeZa.Core.Campaign;
-using FendeZa.Core.DataModels;
-using FendeZa.Core.DataModels.Access;
-using FendeZa.Core.Environment;
-using FendeZa.Core.Narrative;
-using FendeZa.Core.Persistence;
-using FendeZa.Core.Staff;
-using FendeZa.Core.Staff.DataModels;
 
 namespace FendeZa.Core.Simulation;
 

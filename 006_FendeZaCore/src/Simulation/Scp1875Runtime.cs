@@ -1,13 +1,5 @@
-using FendeZa.Core.Campaign;
 using System.Text.Json.Serialization;
-using FendeZa.Core.Director;
-using FendeZa.Core.DataModels;
 using FendeZa.Core.Simulation;
-using FendeZa.Core.Staff;
-using FendeZa.Core.Staff.DataModels;
-using FendeZa.Core.Integrations.Content;
-using FendeZa.Core.Persistence;
-using FendeZa.Core.DataModels.Combat;
 
 namespace FendeZa.Core.Simulation;
 

@@ -1,11 +1,2 @@
-using FendeZa.Core.Campaign;
-using FendeZa.Core.Director;
-using FendeZa.Core.DataModels;
-using FendeZa.Core.Integrations;
-using FendeZa.Core.Staff;
-using FendeZa.Core.Staff.DataModels;
-using FendeZa.Core.Integrations.Content;
-using FendeZa.Core.Persistence;
-using FendeZa.Core.DataModels.Combat;
 
 namespace FendeZa.Core.Simulation;

@@ -1,11 +1,4 @@
 using System.Text.Json.Serialization;
-using FendeZa.Core.Campaign;
-using FendeZa.Core.DataModels;
-using FendeZa.Core.Integrations;
-using FendeZa.Core.Narrative;
-using FendeZa.Core.Persistence;
-using FendeZa.Core.Staff;
-using FendeZa.Core.Staff.DataModels;
 
 namespace FendeZa.Core.Simulation;
 

@@ -1,11 +1,4 @@
-using FendeZa.Core.Campaign;
-using FendeZa.Core.DataModels;
-using FendeZa.Core.DataModels.Access;
-using FendeZa.Core.Director;
-using FendeZa.Core.Environment;
 using FendeZa.Core.Simulation;
-using FendeZa.Core.Staff;
-using FendeZa.Core.Staff.DataModels;
 
 namespace FendeZa.Core.Simulation;
 

@@ -1,9 +1,4 @@
-using FendeZa.Core.Campaign;
-using FendeZa.Core.DataModels;
-using FendeZa.Core.Environment;
 using FendeZa.Core.Research;
-using FendeZa.Core.Staff;
-using FendeZa.Core.DataModels.Combat;
 
 namespace FendeZa.Core.Simulation;
 

@@ -2,11 +2,13 @@ using FendeZa.Core.Events;
 
 namespace FendeZa.Core.Simulation;
 
+#if DUPLICATE_COPY // a second declaration of this type; the built one is named in the README
 public enum TimelineSourceKind
 {
     Announcement,
     Log
 }
+#endif
 
 /// <summary>
 /// Minute holds the absolute game minute and GameDay holds the day number. The related IDs are

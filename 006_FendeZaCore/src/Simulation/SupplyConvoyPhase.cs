@@ -1,8 +1,3 @@
-using FendeZa.Core.Campaign;
-using FendeZa.Core.Environment;
-using FendeZa.Core.GameLoop;
-using FendeZa.Core.Narrative;
-using FendeZa.Core.Progression;
 using FendeZa.Core.SerpentsHand;
 
 namespace FendeZa.Core.Simulation;

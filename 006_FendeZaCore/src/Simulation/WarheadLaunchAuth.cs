@@ -1,14 +1,4 @@
 using System;
-using FendeZa.Core.Campaign;
-using FendeZa.Core.DataModels;
-using FendeZa.Core.DataModels.Access;
-using FendeZa.Core.Environment;
-using FendeZa.Core.GameLoop;
-using FendeZa.Core.Persistence;
-using FendeZa.Core.Progression;
-using FendeZa.Core.Staff;
-using FendeZa.Core.Staff.DataModels;
-using FendeZa.Core.Integrations.Repeat;
 
 namespace FendeZa.Core.Simulation;
 

@@ -1,6 +1,3 @@
-using FendeZa.Core.GameLoop;
-using FendeZa.Core.Progression;
-using FendeZa.Core.Staff;
 
 namespace FendeZa.Core.Simulation;
 

@@ -1,6 +1,5 @@
 using FendeZa.Core.Build;
 using FendeZa.Core.Cassie;
-using FendeZa.Core.Commands;
 using FendeZa.Core.Containment;
 using FendeZa.Core.Events;
 using FendeZa.Core.Personnel;

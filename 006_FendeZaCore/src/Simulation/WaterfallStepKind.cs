@@ -1,9 +1,5 @@
-using FendeZa.Core.Campaign;
-using FendeZa.Core.DataModels;
-using FendeZa.Core.Progression;
 using FendeZa.Core.Research;
 using FendeZa.Core.SerpentsHand;
-using FendeZa.Core.Staff;
 
 namespace FendeZa.Core.Simulation;
 

@@ -1,16 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using FendeZa.Core.Campaign;
-using FendeZa.Core.DataModels.Access;
-using FendeZa.Core.Environment;
-using FendeZa.Core.GameLoop;
-using FendeZa.Core.Persistence;
-using FendeZa.Core.Progression;
 using FendeZa.Core.SerpentsHand;
 using FendeZa.Core.Simulation;
-using FendeZa.Core.Staff;
-using FendeZa.Core.Staff.DataModels;
-using FendeZa.Core.Security;
 using FendeZa.Core.Simulation.Combat;
 
 namespace FendeZa.Core.Warhead;

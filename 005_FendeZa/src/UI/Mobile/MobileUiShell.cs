@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using FendeZa.Core.Simulation;
-using FendeZa.Game;
 using FendeZa.Input;
 using FendeZa.Modding;
 using FendeZa.Rendering;

@@ -28,7 +28,7 @@ public sealed class DesktopPlatformServices : IPlatformServices
     /// <summary>
     /// Desktop windows have no insets. A null size leaves the display size to the caller.
     /// </summary>
-    public (int Left, int Top, int Right, int Bottom) GetSafeAreaInsets() => (0, 0, 0, 0);
+    public (int X, int Y, int Right, int Bottom) GetSafeAreaInsets() => (0, 0, 0, 0);
 
     public (int Width, int Height)? TryGetDisplaySize() => null;
 
