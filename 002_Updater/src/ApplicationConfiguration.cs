@@ -10,6 +10,11 @@ internal static class ApplicationConfiguration
     {
         Application.EnableVisualStyles();
         Application.SetCompatibleTextRenderingDefault(false);
-        Application.SetHighDpiMode(HighDpiMode.SystemAware);
+        // .NET Framework has no SetHighDpiMode; SetProcessDPIAware gives the same system-aware mode.
+        if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            SetProcessDPIAware();
     }
+
+    [System.Runtime.InteropServices.DllImport("user32.dll")]
+    private static extern bool SetProcessDPIAware();
 }

@@ -810,7 +810,7 @@ public sealed class FendeZaGame : Game
 
         // A destroyed site forces pause on every frame, so unpausing by hand has no lasting
         // effect.
-        if (_world.Outcome == GameOutcome.SiteDestroyed)
+        if (_world.Outcome == GameOutcome.Lost)
         {
             _world.IsPaused = true;
         }

@@ -96,7 +96,7 @@ public sealed class BuildController
                 error = $"仅限{SiteFloorHelper.GetDisplayName(requiredFloor)}";
             }
 
-            if (canPlace && roomDef.Tags.HasFlag(RoomTags.Storage) &&
+            if (canPlace && roomDef.Tags.HasFlag(RoomTags.RequiresStorageAdjacency) &&
                 !world.Map.HasAdjacentStorage(gridX, gridY, w, h, world.RoomRegistry))
             {
                 canPlace = false;

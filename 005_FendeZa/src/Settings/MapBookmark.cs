@@ -9,7 +9,7 @@ public sealed class MapBookmark
     /// <summary>
     /// Grid coordinates are relative to this floor.
     /// </summary>
-    public SiteFloor Floor { get; set; } = SiteFloor.Site;
+    public SiteFloor Floor { get; set; } = SiteFloor.Middle;
     public int GridX { get; set; }
     public int GridY { get; set; }
 }

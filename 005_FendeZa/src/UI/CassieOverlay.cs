@@ -139,19 +139,19 @@ public sealed class CassieOverlay
         int metaH = UiText.LineHeight(smallFont, 14);
 
         var priorityColor = _playing != null ? PriorityColor(_playing.Priority) : UiTheme.TextMuted;
-        // High and Critical announcements pulse the accent towards white, at a rate of 6 radians
+        // Emergency and Critical announcements pulse the accent towards white, at a rate of 6 radians
         // per second.
-        if (_playing is { Priority: >= CassiePriority.High })
+        if (_playing is { Priority: >= CassiePriority.Emergency })
         {
             float pulse = 0.55f + 0.45f * MathF.Sin(_pulseTimer * 6f);
             priorityColor = Color.Lerp(priorityColor, Color.White, pulse * 0.35f);
         }
 
-        int bg = _playing is { Priority: >= CassiePriority.High } ? 230 : 210;
+        int bg = _playing is { Priority: >= CassiePriority.Emergency } ? 230 : 210;
         _ui.DrawPanel(sb, banner, new Color(8, 10, 16, bg));
         _ui.Fill(sb, new Rectangle(banner.X, banner.Y + UiScale.S(4), UiScale.S(4), banner.Height - UiScale.S(8)), priorityColor);
         _ui.Fill(sb, new Rectangle(banner.X, banner.Bottom - 1, banner.Width, 1), Color.Lerp(UiTheme.BorderAccent, priorityColor, 0.35f));
-        if (_playing is { Priority: >= CassiePriority.High })
+        if (_playing is { Priority: >= CassiePriority.Emergency })
         {
             float pulse = 0.55f + 0.45f * MathF.Sin(_pulseTimer * 6f);
             _ui.Fill(sb, new Rectangle(banner.X, banner.Y, banner.Width, UiScale.S(2)), Color.Lerp(UiTheme.AccentRed, Color.White, pulse * 0.25f));
@@ -189,7 +189,7 @@ public sealed class CassieOverlay
             }
         }
 
-        if (_playing is { Priority: >= CassiePriority.High })
+        if (_playing is { Priority: >= CassiePriority.Emergency })
             DrawScanlines(sb, banner);
 
         if (world.Cassie.PendingCount > 0)
@@ -308,16 +308,16 @@ public sealed class CassieOverlay
     private static float GetTypeSpeed(CassiePriority priority) => priority switch
     {
         CassiePriority.Critical => 0.022f,
-        CassiePriority.High => 0.028f,
-        CassiePriority.Normal => 0.034f,
-        CassiePriority.Low => 0.038f,
+        CassiePriority.Emergency => 0.028f,
+        CassiePriority.Warning => 0.034f,
+        CassiePriority.Attention => 0.038f,
         _ => 0.042f
     };
 
     public static Color TierColor(CassieVoiceTier tier) => tier switch
     {
-        CassieVoiceTier.Tier1 => UiTheme.AccentAmber,
-        CassieVoiceTier.Tier2 => UiTheme.AccentRed,
+        CassieVoiceTier.Warning => UiTheme.AccentAmber,
+        CassieVoiceTier.Critical => UiTheme.AccentRed,
         _ => UiTheme.AccentGreen
     };
 

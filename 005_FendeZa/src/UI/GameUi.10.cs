@@ -38,8 +38,7 @@ public sealed partial class GameUi
             _ui.DrawListRow(sb, fonts, r, title, discovered ? entry.Classification + classification : entry.UnlockHint,
                 selected: _selectedCodexId == entry.Id,
                 hovered: _hit.Hover(r),
-                customAccent: null,
-                badgeCount: 0);
+                indicator: null);
             if (_hit.Click(r) && discovered)
             {
                 // Non-standard entries always open the reader and clear the selection, so the
@@ -169,7 +168,7 @@ public sealed partial class GameUi
     {
         // Builds the same layout as drawing, with interactive set, so hit rects line up with what
         // is on screen.
-        var layout = BuildEthicsLayout(body, world, interactive: true);
+        var layout = BuildEthicsLayout(body, world, applyScroll: true);
         if (_hit.Click(layout.RequestDClassRect))
         {
             // Status text tells apart a new request, an existing approval and a request already in

@@ -126,14 +126,14 @@ public sealed partial class GameUi
 
             // Work injury cases show an HR confirmation row only until HR has confirmed that case
             // id.
-            if (selected.Type == EthicsCaseType.WorkInjury &&
+            if (selected.Type == EthicsCaseType.WorkInjuryDetermination &&
                 !WorkInjuryDeterminationSystem.IsHrConfirmed(selected.Id))
             {
                 layout.HrConfirmRect = new Rectangle(body.X, y, w, UiScale.S(34));
                 y += UiScale.S(38);
             }
 
-            if (selected.Type == EthicsCaseType.CiSleeperAccusation)
+            if (selected.Type == EthicsCaseType.CiInfiltrationReview)
             {
                 // The accusation list is capped at six suspects for the same space reason as leave
                 // orders.

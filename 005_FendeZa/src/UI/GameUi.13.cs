@@ -133,9 +133,9 @@ public sealed partial class GameUi
                 dim ? UiTheme.TextMuted : roomColor;
             _ui.DrawListRow(sb, fonts, row, item.Name, sub,
                 selected: _selectedBuildIndex == i && !dim,
-                hover: _hit.Hover(row) && !dim,
-                accentColor: subColor,
-                textIndent: icon != null ? 32 : 0);
+                hovered: _hit.Hover(row) && !dim,
+                indicator: subColor,
+                leftPadding: icon != null ? 32 : 0);
             y += UiScale.S(52);
         }
         }
@@ -146,11 +146,11 @@ public sealed partial class GameUi
         // Demolish is only enabled outside build mode and zone painting. Cancel is enabled
         // whenever any of the three modes is active.
         _ui.DrawButton(sb, fonts, demolishRect, "拆除", _hit.Hover(demolishRect),
-            active: false, enabled: !build.IsBuildMode && !IsZonePaintActive, accent: UiTheme.AccentRed);
+            pressed: false, enabled: !build.IsBuildMode && !IsZonePaintActive, accent: UiTheme.AccentRed);
         _ui.DrawButton(sb, fonts, zoneRect, IsZonePaintActive ? "区域划分中" : "区域划分",
-            _hit.Hover(zoneRect), active: IsZonePaintActive, enabled: true, accent: UiTheme.AccentBlue);
+            _hit.Hover(zoneRect), pressed: IsZonePaintActive, enabled: true, accent: UiTheme.AccentBlue);
         _ui.DrawButton(sb, fonts, cancelRect, "取消", _hit.Hover(cancelRect),
-            active: false, enabled: build.IsBuildMode || build.IsDemolishMode || IsZonePaintActive);
+            pressed: false, enabled: build.IsBuildMode || build.IsDemolishMode || IsZonePaintActive);
     }
 
     private void DrawZonePaintPanel(SpriteBatch sb, FontSet fonts, Rectangle body, FendeZa.Core.Simulation.GameWorld world)
@@ -180,7 +180,7 @@ public sealed partial class GameUi
                 continue;
             var color = GetZoneChipColor(zone);
             _ui.DrawButton(sb, fonts, r, label, _hit.Hover(r),
-                active: current == zone, enabled: true, accent: color);
+                pressed: current == zone, enabled: true, accent: color);
         }
 
         // Skips past every option row, rounding the count up to whole rows. Five options give (5 +
@@ -199,7 +199,7 @@ public sealed partial class GameUi
             if (!IsVisible(list, r))
                 continue;
             _ui.DrawButton(sb, fonts, r, $"{s}×{s}", _hit.Hover(r),
-                active: brush == s, enabled: true, accent: UiTheme.BgNavTab);
+                pressed: brush == s, enabled: true, accent: UiTheme.BgNavTab);
         }
 
         y += UiScale.S(40);
@@ -250,7 +250,7 @@ public sealed partial class GameUi
                 if (IsVisible(list, buyRect))
                     _ui.DrawButton(sb, fonts, buyRect,
                         $"申请 {SiteZoneHelper.GetShortName(zone)} 认证",
-                        _hit.Hover(buyRect), active: false, enabled: true, accent: UiTheme.BgNavTab);
+                        _hit.Hover(buyRect), pressed: false, enabled: true, accent: UiTheme.BgNavTab);
                 y += optH + optGap;
             }
         }
@@ -269,7 +269,7 @@ public sealed partial class GameUi
             if (IsVisible(list, assessRect))
                 _ui.DrawButton(sb, fonts, assessRect, assessText,
                     _hit.Hover(assessRect),
-                    active: false,
+                    pressed: false,
                     enabled: !assessed && !world.DeepStructuralAssessmentInProgress,
                     accent: UiTheme.BgNavTab);
             y += optH + optGap;

@@ -100,7 +100,7 @@ public sealed partial class GameUi
         // the button order depends on the FamilyHousingPolicy numbering rather than on the array
         // order.
         int famW = (body.Width - UiScale.S(8)) / 3;
-        foreach (var pol in new[] { ("禁止家属", FamilyHousingPolicy.Forbidden), ("限制家属", FamilyHousingPolicy.Restricted), ("允许家属", FamilyHousingPolicy.Allowed) })
+        foreach (var pol in new[] { ("禁止家属", FamilyHousingPolicy.Prohibited), ("限制家属", FamilyHousingPolicy.Restricted), ("允许家属", FamilyHousingPolicy.Permitted) })
         {
             int idx = (int)pol.Item2;
             var btn = new Rectangle(body.X + idx * (famW + UiScale.S(4)), y, famW, UiScale.S(30));
@@ -156,10 +156,10 @@ public sealed partial class GameUi
                 (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, xf, new Vector2(body.X + UiScale.S(260), card.Y + UiScale.S(32)), UiTheme.AccentAmber);
             if (staff.IsContractor)
                 (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, "契约工", new Vector2(body.X + UiScale.S(340), card.Y + UiScale.S(32)), UiTheme.AccentAmber);
-            // Containment specialists and legal guards show a percentage at x 120 instead of a
-            // shift label at x 12: training progress for guards, readiness for specialists.
-            if (staff.Type is PersonnelType.CLassContainmentSpecialist or PersonnelType.MtfLegalGuard)
-                (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, staff.Type == PersonnelType.MtfLegalGuard ? $"训练 {staff.MtfTrainingProgress:0}%" : $"就绪 {staff.MtfReadiness:0}%", new Vector2(body.X + UiScale.S(120), card.Y + UiScale.S(48)), UiTheme.TextAccent);
+            // MTF operatives and candidates show a percentage at x 120 instead of a
+            // shift label at x 12: training progress for candidates, readiness for operatives.
+            if (staff.Type is PersonnelType.Mtf or PersonnelType.MtfCandidate)
+                (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, staff.Type == PersonnelType.MtfCandidate ? $"训练 {staff.MtfTrainingProgress:0}%" : $"就绪 {staff.MtfReadiness:0}%", new Vector2(body.X + UiScale.S(120), card.Y + UiScale.S(48)), UiTheme.TextAccent);
             else
                 (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, ShiftScheduleSystem.ShiftLabel(staff.AssignedShift), new Vector2(body.X + UiScale.S(12), card.Y + UiScale.S(48)), UiTheme.TextSecondary);
             // Need bars sit at the bottom of the card, inset by 12 on each side, which is where

@@ -94,7 +94,7 @@ public sealed partial class GameUi
                 tiny?.DrawText(sb,
                     $"现场：{sq?.Designation ?? "?"} → {dep.ScpDefinitionId} · {MtfOnSiteDeploymentSystem.GetPhaseLabel(dep.Phase)}" +
                     vehicleTag +
-                    (dep.Phase == MtfDeploymentPhase.EnRoute
+                    (dep.Phase == MtfDeploymentPhase.Transit
                         ? $" {dep.EntryDelayRemainingSeconds:0}s"
                         : $" 接敌 {dep.HoldSeconds:0.0}s") +
                     (string.IsNullOrEmpty(status) ? "" : $" · {status}"),
@@ -147,7 +147,7 @@ public sealed partial class GameUi
                 var cmd = MtfCommanderSystem.GetCommander(world, squad);
                 var cmdLabel = cmd == null ? "" : $" · 指挥 {cmd.Name}（{MtfCommanderSystem.TraitLabel(cmd.MtfCommanderTrait)}）";
                 tiny?.DrawText(sb,
-                    $"装备 {MtfEquipmentSystem.GetLoadoutLabel(squad.EquippedLoadout)}{cmdLabel}{(squad.PendingReplacementSlots > 0 ? $" · 缺编 {squad.PendingReplacementSlots}" : "")}",
+                    $"装备 {MtfEquipmentSystem.GetLoadoutLabel(squad.EquippedLoadout ?? MtfEquipmentLoadout.Breach)}{cmdLabel}{(squad.PendingReplacementSlots > 0 ? $" · 缺编 {squad.PendingReplacementSlots}" : "")}",
                     new Vector2(body.X + 12, y + UiScale.S(48)), UiTheme.TextSecondary);
             }
             else if (squad.PendingReplacementSlots > 0)
@@ -179,9 +179,9 @@ public sealed partial class GameUi
                     // same three in the same sequence.
                     foreach (var loadout in new[]
                              {
-                                 MtfEquipmentLoadout.StandardIssue,
-                                 MtfEquipmentLoadout.HeavySuppression,
-                                 MtfEquipmentLoadout.AntiMemeticKit
+                                 MtfEquipmentLoadout.Breach,
+                                 MtfEquipmentLoadout.Contain,
+                                 MtfEquipmentLoadout.Memetic
                              })
                     {
                         var current = squad.EquippedLoadout == loadout;
@@ -321,8 +321,8 @@ public sealed partial class GameUi
     {
         MtfSquadStatus.Idle => "待命",
         MtfSquadStatus.Recovering => "恢复",
-        MtfSquadStatus.InField => squad.IsReconMission ? "侦察" : "外勤",
-        MtfSquadStatus.OnSite => "现场",
+        MtfSquadStatus.FieldDeploy => squad.IsReconMission ? "侦察" : "外勤",
+        MtfSquadStatus.OnSiteDeploy => "现场",
         MtfSquadStatus.Training => "训练",
         MtfSquadStatus.TacticalDrill => "战术预演",
         MtfSquadStatus.JointExercise => "联合演习",

@@ -24,8 +24,8 @@ public sealed partial class GameUi
             // The tab index is compared with the floor enum value, so the label order must follow
             // that enum's order.
             bool active = (int)world.Site.ViewFloor == i;
-            _ui.DrawButton(sb, fonts, tabs[i], labels[i], _hit.Hover(tabs[i]), active, compact: true,
-                activeColor: active ? UiTheme.AccentBlue : UiTheme.BgNavTab);
+            _ui.DrawButton(sb, fonts, tabs[i], labels[i], _hit.Hover(tabs[i]), active,
+                accent: active ? UiTheme.AccentBlue : UiTheme.BgNavTab);
         }
 
         int staffHere = world.Personnel.Count(p => p.Floor == world.Site.ViewFloor);
@@ -92,13 +92,13 @@ public sealed partial class GameUi
         // A pending milestone takes the screen only while the game is still running. Once an
         // outcome exists, the end screen wins.
         if (world.NarrativeCampaign.PendingMilestoneOverlay is { } milestone &&
-            world.Outcome == GameOutcome.None)
+            world.Outcome == GameOutcome.Playing)
         {
             DrawMilestoneOverlay(sb, fonts, world, screenWidth, screenHeight, milestone);
             return;
         }
 
-        if (world.Outcome == GameOutcome.None) return;
+        if (world.Outcome == GameOutcome.Playing) return;
 
         _ui.Fill(sb, new Rectangle(0, 0, screenWidth, screenHeight), Color.Black * 0.65f);
         int w = UiScale.S(420);
@@ -106,8 +106,8 @@ public sealed partial class GameUi
         int pad = UiScale.S(20);
         var panel = new Rectangle((screenWidth - w) / 2, (screenHeight - h) / 2, w, h);
         _ui.DrawPanel(sb, panel, UiTheme.BgPanel);
-        bool won = world.Outcome == GameOutcome.Victory;
-        bool gocKill = world.LossCause == LossCause.GocKillOrder;
+        bool won = world.Outcome == GameOutcome.Won;
+        bool gocKill = world.LossCause == LossCause.GocStrike;
         string title = won ? "任务完成" : gocKill ? "GOC 火力覆盖" : "站点失控";
         Color titleColor = won ? UiTheme.AccentGreen : UiTheme.AccentRed;
         fonts.Title?.DrawText(sb, title, new Vector2(panel.X + pad, panel.Y + UiScale.S(16)), titleColor);
@@ -208,7 +208,7 @@ public sealed partial class GameUi
         // The rectangle is stored so that TryHandleMilestoneOverlay can hit-test it. Input
         // therefore relies on this rect having been drawn in a previous frame.
         _milestoneContinueRect = new Rectangle(panel.X + (w - btnW) / 2, panel.Bottom - pad - btnH, btnW, btnH);
-        _ui.DrawButton(sb, fonts, _milestoneContinueRect, "继续经营", _hit.Hover(_milestoneContinueRect), activeColor: UiTheme.AccentGreen);
+        _ui.DrawButton(sb, fonts, _milestoneContinueRect, "继续经营", _hit.Hover(_milestoneContinueRect), false, accent: UiTheme.AccentGreen);
     }
 
     private bool TryHandleMilestoneOverlay(GameWorld world)
@@ -216,7 +216,7 @@ public sealed partial class GameUi
         if (world.NarrativeCampaign.PendingMilestoneOverlay is null) return false;
         // This mirrors the draw condition, so a click is not consumed by a milestone that is
         // hidden behind the end screen.
-        if (world.Outcome != GameOutcome.None) return false;
+        if (world.Outcome != GameOutcome.Playing) return false;
         if (!_hit.Click(_milestoneContinueRect)) return false;
         NarrativeMilestoneSystem.DismissAndContinue(world);
         SetStatus("站点继续运营。");
@@ -373,15 +373,15 @@ public sealed partial class GameUi
         small?.DrawText(sb, "O5 多阶段续约", new Vector2(body.X + padX, h1), UiTheme.TextAccent);
         tiny?.DrawText(sb, $"里程碑 {done}/3 · 剩余 {daysLeft} 天", new Vector2(body.X + padX, r1),
             UiTheme.TextMuted);
-        string m1 = $"收容 {prog.Contained}/{prog.ContainTarget}";
+        string m1 = $"收容 {prog.contained}/{prog.containTarget}";
         if (r.M1Done) m1 += " ✓";
         tiny?.DrawText(sb, m1, new Vector2(body.X + padX, r2), r.M1Done ? UiTheme.AccentGreen : UiTheme.TextSecondary);
-        string m2 = $"零突破 {prog.ZeroDays}/{prog.ZeroTarget} 天";
+        string m2 = $"零突破 {prog.breachDays}/{prog.breachTarget} 天";
         if (r.M2Done) m2 += " ✓";
         tiny?.DrawText(sb, m2, new Vector2(body.X + padX, r3), r.M2Done ? UiTheme.AccentGreen : UiTheme.TextSecondary);
-        string m3 = prog.Failed ? "伦理清白 ✗ 已违约" : prog.EthicsOk ? "伦理清白 ✓" : "伦理清白 · 进行中";
+        string m3 = prog.ethicsFailed ? "伦理清白 ✗ 已违约" : prog.ethicsOk ? "伦理清白 ✓" : "伦理清白 · 进行中";
         tiny?.DrawText(sb, m3, new Vector2(body.X + padX, r4),
-            prog.Failed ? UiTheme.AccentRed : prog.EthicsOk ? UiTheme.AccentGreen : UiTheme.TextSecondary);
+            prog.ethicsFailed ? UiTheme.AccentRed : prog.ethicsOk ? UiTheme.AccentGreen : UiTheme.TextSecondary);
         _ui.DrawProgressBar(sb, new Rectangle(body.X + padX, r5, body.Width - padX * 2, UiScale.S(4)), pct,
             UiTheme.AccentPurple);
         return blockH;
@@ -409,7 +409,7 @@ public sealed partial class GameUi
         small?.DrawText(sb, hostile, new Vector2(body.X + padX, h1), UiTheme.TextAccent);
         // Wager takes precedence over Secret when both flags are set, and only one tag is drawn on
         // the title row.
-        if (mission.Flags.HasFlag(MissionFlags.Wager))
+        if (mission.Flags.HasFlag(MissionFlags.HighStakes))
             tiny?.DrawText(sb, "对赌", new Vector2(body.X + padX + UiScale.S(200), r0), UiTheme.AccentRed);
         else if (mission.Flags.HasFlag(MissionFlags.Secret))
             tiny?.DrawText(sb, "机密", new Vector2(body.X + padX + UiScale.S(200), r0), UiTheme.AccentPurple);
@@ -422,7 +422,7 @@ public sealed partial class GameUi
         tiny?.DrawText(sb, MissionSystem.GetBriefingDescription(mission), new Vector2(body.X + padX, r2),
             UiTheme.TextSecondary);
         _ui.DrawProgressBar(sb, new Rectangle(body.X + padX, r3, body.Width - padX * 2, UiScale.S(4)), pct,
-            mission.Flags.HasFlag(MissionFlags.Wager) ? UiTheme.AccentRed : UiTheme.AccentBlue);
+            mission.Flags.HasFlag(MissionFlags.HighStakes) ? UiTheme.AccentRed : UiTheme.AccentBlue);
         return blockH;
     }
 

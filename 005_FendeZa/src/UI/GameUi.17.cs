@@ -270,10 +270,10 @@ public sealed partial class GameUi
     private static Color TypeColor(FendeZa.Core.Personnel.PersonnelType type) => type switch
     {
         FendeZa.Core.Personnel.PersonnelType.Security => UiTheme.AccentRed,
-        FendeZa.Core.Personnel.PersonnelType.Research => UiTheme.AccentPurple,
-        FendeZa.Core.Personnel.PersonnelType.Maintenance => UiTheme.AccentAmber,
+        FendeZa.Core.Personnel.PersonnelType.Scientist => UiTheme.AccentPurple,
+        FendeZa.Core.Personnel.PersonnelType.Engineer => UiTheme.AccentAmber,
         FendeZa.Core.Personnel.PersonnelType.DClass => UiTheme.TextMuted,
-        FendeZa.Core.Personnel.PersonnelType.TaskForceCandidate => new Color(99, 179, 237),
+        FendeZa.Core.Personnel.PersonnelType.MtfCandidate => new Color(99, 179, 237),
         FendeZa.Core.Personnel.PersonnelType.Mtf => UiTheme.AccentBlue,
         _ => UiTheme.AccentBlue
     };
@@ -283,12 +283,12 @@ public sealed partial class GameUi
     /// </summary>
     private static string TypeLabel(FendeZa.Core.Personnel.PersonnelType type) => type switch
     {
-        FendeZa.Core.Personnel.PersonnelType.Research => "科研",
+        FendeZa.Core.Personnel.PersonnelType.Scientist => "科研",
         FendeZa.Core.Personnel.PersonnelType.Security => "安保",
-        FendeZa.Core.Personnel.PersonnelType.Maintenance => "工程",
+        FendeZa.Core.Personnel.PersonnelType.Engineer => "工程",
         FendeZa.Core.Personnel.PersonnelType.DClass => "D级",
-        FendeZa.Core.Personnel.PersonnelType.Medical => "医疗",
-        FendeZa.Core.Personnel.PersonnelType.TaskForceCandidate => "特遣候选",
+        FendeZa.Core.Personnel.PersonnelType.Medic => "医疗",
+        FendeZa.Core.Personnel.PersonnelType.MtfCandidate => "特遣候选",
         FendeZa.Core.Personnel.PersonnelType.Mtf => "MTF",
         _ => type.ToString()
     };
@@ -299,7 +299,7 @@ public sealed partial class GameUi
     private static string StateLabel(FendeZa.Core.Personnel.PersonnelState state) => state switch
     {
         FendeZa.Core.Personnel.PersonnelState.Working => "工作中",
-        FendeZa.Core.Personnel.PersonnelState.Dining => "用餐",
+        FendeZa.Core.Personnel.PersonnelState.Eating => "用餐",
         FendeZa.Core.Personnel.PersonnelState.Resting => "休息",
         FendeZa.Core.Personnel.PersonnelState.Medical => "医疗",
         FendeZa.Core.Personnel.PersonnelState.Patrolling => "巡逻",
@@ -339,7 +339,7 @@ public sealed partial class GameUi
                     ? ConstructionSystem.FormatDuration(c.BuildDurationMinutes)
                     : ConstructionSystem.FormatDuration(ConstructionSystem.GetRequiredWorkMinutes(world, c.Id, true));
                 string profile = c.BlocksMovement ? "传电 · 不可通行 · " : "";
-                items.Add(new BuildItem(c.Id, c.Name, c.Cost, isCorridor: true, c.UnlockTechId, $"{profile}¥{c.Cost:N0} · 施工 {dur}"));
+                items.Add(new BuildItem(c.Id, c.Name, c.Cost, IsCorridor: true, c.UnlockTechId, $"{profile}¥{c.Cost:N0} · 施工 {dur}"));
             }
         }
         else
@@ -389,7 +389,7 @@ public sealed partial class GameUi
                 bool isScpLocked = r.AllowedScpId != null && world.PendingScpIds.Contains(r.AllowedScpId);
 
                 items.Add(new BuildItem(
-                    r.Id, r.Name, r.Cost, isCorridor: false, r.UnlockTechId, zoneInfo, isScpLocked, availabilityReason));
+                    r.Id, r.Name, r.Cost, IsCorridor: false, r.UnlockTechId, zoneInfo, isScpLocked, availabilityReason));
             }
         }
 

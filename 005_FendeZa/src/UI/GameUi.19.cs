@@ -62,17 +62,17 @@ public sealed partial class GameUi
     }
 
     /// <summary>
-    /// Order here is the on-screen button order. The Unknown entry acts as the eraser, so painting
-    /// with it clears the zone assignment.
+    /// Order here is the on-screen button order. The Unassigned entry acts as the eraser, so
+    /// painting with it clears the zone assignment.
     /// </summary>
     private static readonly (SiteZone Zone, string Label)[] ZonePaintOptions =
     {
-        (SiteZone.Administration, "行政"),
+        (SiteZone.Administrative, "行政"),
         (SiteZone.LightContainment, "LCZ"),
         (SiteZone.HeavyContainment, "HCZ"),
-        (SiteZone.Service, "后勤"),
+        (SiteZone.Support, "后勤"),
         (SiteZone.Entrance, "入口"),
-        (SiteZone.Unknown, "清除"),
+        (SiteZone.Unassigned, "清除"),
     };
 
     /// <summary>

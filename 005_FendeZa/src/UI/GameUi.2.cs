@@ -277,7 +277,7 @@ public sealed partial class GameUi
         {
             _entityInspect.RequestExecuteDClassTest = scpId =>
             {
-                if (DClassTestScheduleSystem.TryExecuteTest(world, scpId, onlyWhenDue: true))
+                if (DClassTestScheduleSystem.TryExecuteTest(world, scpId, manual: false))
                     SetStatus("D 级测试已完成。", 4f);
                 else
                     SetStatus("无法执行测试（检查劳务开关、D 级编制与到期状态）。", 4f);
@@ -694,7 +694,7 @@ public sealed partial class GameUi
         // nothing scrolls.
         if (_entityInspect.HasSelection)
             contentHeight = _entityInspect.GetDockedContentHeight(fonts, world);
-        else if (_roomInspect.HasSelection)
+        else if (_roomInspect.SelectedRoomId.HasValue)
             contentHeight = _roomInspect.GetDockedContentHeight(fonts, world);
 
         return Math.Max(0, contentHeight - body.Height);

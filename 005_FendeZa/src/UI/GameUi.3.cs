@@ -158,15 +158,12 @@ public sealed partial class GameUi
 
         switch (ActiveTab)
         {
-            case DepartmentTab.O5Briefing:
-            case DepartmentTab.Dispatch:
-            case DepartmentTab.Facilities:
+            case DepartmentTab.Briefing:
+            case DepartmentTab.Build:
             case DepartmentTab.Personnel:
             case DepartmentTab.Containment:
             case DepartmentTab.Finance:
-            case DepartmentTab.Security:
-            case DepartmentTab.NotificationHub:
-            case DepartmentTab.Contracts:
+            case DepartmentTab.Cassie:
             case DepartmentTab.Research:
                 {
                     // Mobile uses the active tab directly. Desktop maps it to the tab the left
@@ -174,7 +171,7 @@ public sealed partial class GameUi
                     var panelTab = FendeZa.Platform.GamePlatform.IsMobile ? ActiveTab : GetDesktopLeftPanelTab(ActiveTab);
                     // The briefing tab never shows a scroll hint here, even when its content
                     // overflows.
-                    if (panelTab != DepartmentTab.O5Briefing && GetPanelMaxScroll(layout.LeftTopContentBody, world, modLoader) > 0)
+                    if (panelTab != DepartmentTab.Briefing && GetPanelMaxScroll(layout.LeftTopContentBody, world, modLoader) > 0)
                         DrawScrollHint(sb, fonts, layout.LeftTopContentBody);
                 }
                 break;
@@ -190,6 +187,18 @@ public sealed partial class GameUi
         WithPanelScissor(sb, body, () => DrawInspect(sb, fonts, body, world));
         if (GetInspectMaxScroll(fonts, body, world) > 0)
             DrawScrollHint(sb, fonts, body);
+    }
+
+    /// <summary>
+    /// Draws the docked inspector. As in GetInspectMaxScroll, an entity selection wins over a room
+    /// selection; with neither, both panels draw nothing.
+    /// </summary>
+    private void DrawInspect(SpriteBatch sb, FontSet fonts, Rectangle body, GameWorld world)
+    {
+        if (_entityInspect.HasSelection)
+            _entityInspect.DrawDocked(sb, fonts, world, _hit, body, _inspectScrollY);
+        else
+            _roomInspect.DrawDocked(sb, fonts, _hit, world, body, _inspectScrollY);
     }
 
     private void DrawRightTopBriefingPanel(SpriteBatch sb, FontSet fonts, GameWorld world, DesktopScreenLayout layout)
@@ -291,6 +300,45 @@ public sealed partial class GameUi
             DrawScrollHint(sb, fonts, body);
     }
 
+    /// <summary>
+    /// Draws the standalone mail list newest first, below the bulk toolbar. The row layout must
+    /// match UpdateRightBottomMailPanel and GetRightBottomMailMaxScroll, or a click will land on a
+    /// different mail from the one drawn there.
+    /// </summary>
+    private void DrawMails(SpriteBatch sb, FontSet fonts, Rectangle body, GameWorld world)
+    {
+        int x = body.X + UiScale.S(4);
+        int w = body.Width - UiScale.S(8);
+        int y = body.Y + UiScale.S(4) + GetMailToolbarHeight() - _rightBottomMailScrollOffset;
+        // As in the briefing mail list, the tutorial glow goes to the first unread mail only.
+        bool tutorialHighlight = ShouldHighlightTutorialMail(world);
+        bool usedHelloHighlight = false;
+        foreach (var mail in GetMailsNewestFirst(world))
+        {
+            var row = new Rectangle(x, y, w, UiScale.S(40));
+            if (!IsVisible(body, row))
+            {
+                y += UiScale.S(44);
+                continue;
+            }
+            string title = string.IsNullOrEmpty(mail.Sender) ? mail.Subject : mail.Sender + " · " + mail.Subject;
+            string preview = GetMailPreview(fonts, mail.Body, w - UiScale.S(32));
+            _ui.DrawListRow(sb, fonts, row, (mail.IsRead ? "" : "● ") + title, preview,
+                _mailReader.OpenMailId == mail.Id || _selectedMailId == mail.Id, _hit.Hover(row));
+            if (tutorialHighlight && !usedHelloHighlight && !mail.IsRead)
+            {
+                float pulse = (MathF.Sin(_mailHighlightTimer * 5f) + 1f) * 0.5f;
+                _ui.Border(sb, row, Color.Lerp(UiTheme.AccentAmber, UiTheme.AccentGreen, pulse), Math.Max(2, UiScale.S(2)));
+                usedHelloHighlight = true;
+            }
+            y += UiScale.S(44);
+        }
+
+        // The toolbar stays at the top while the rows scroll, and is drawn last so it sits above
+        // them; its x matches the hit rects UpdateMailBulkActions builds.
+        DrawMailToolbar(sb, fonts, world, x, body.Y + UiScale.S(4), w);
+    }
+
     private void DrawRightBottomLogSection(SpriteBatch sb, FontSet fonts, GameWorld world, Rectangle body)
     {
         if (body.Width <= UiScale.S(24) || body.Height <= UiScale.S(24))
@@ -316,7 +364,7 @@ public sealed partial class GameUi
                 Color accent = e.Severity switch
                 {
                     Core.Events.GameEventSeverity.Warning => UiTheme.AccentAmber,
-                    Core.Events.GameEventSeverity.Alert => UiTheme.AccentRed,
+                    Core.Events.GameEventSeverity.Critical => UiTheme.AccentRed,
                     _ => UiTheme.AccentBlue
                 };
                 _ui.DrawListRow(sb, fonts, rowRect, e.Title, e.Message, false, false, accent);
@@ -379,7 +427,7 @@ public sealed partial class GameUi
         {
             // When the strike system gives no reason for the failure, a generic message is shown
             // instead.
-            if (PayrollStrikeSystem.TryResolve(world, StrikeResolutionChoice.EmergencyBoost, out var reason))
+            if (PayrollStrikeSystem.TryResolve(world, StrikeResolutionChoice.EmergencyPay, out var reason))
                 SetStatus("罢工已通过紧急拨款化解。", 4f);
             else
                 SetStatus(reason ?? "无法化解罢工。", 4f);
@@ -388,7 +436,7 @@ public sealed partial class GameUi
 
         if (_strikeArbRect != Rectangle.Empty && _hit.Click(_strikeArbRect))
         {
-            if (PayrollStrikeSystem.TryResolve(world, StrikeResolutionChoice.ExecutiveArbitration, out var reason))
+            if (PayrollStrikeSystem.TryResolve(world, StrikeResolutionChoice.O5Arbitration, out var reason))
                 SetStatus("O5 仲裁已结束罢工。", 4f);
             else
                 SetStatus(reason ?? "无法仲裁。", 4f);
@@ -397,7 +445,7 @@ public sealed partial class GameUi
 
         if (_strikeForceRect != Rectangle.Empty && _hit.Click(_strikeForceRect))
         {
-            if (PayrollStrikeSystem.TryResolve(world, StrikeResolutionChoice.ForceResume, out var reason))
+            if (PayrollStrikeSystem.TryResolve(world, StrikeResolutionChoice.ForcedResume, out var reason))
                 SetStatus("强制复工令已发布。", 4f);
             else
                 SetStatus(reason ?? "无法发布。", 4f);
@@ -406,8 +454,8 @@ public sealed partial class GameUi
 
         if (_securityAuditSubmitRect != Rectangle.Empty && _hit.Click(_securityAuditSubmitRect))
         {
-            // submitAnyway is false, so a report that the system rejects is not forced through.
-            if (RandomSecurityAuditSystem.TrySubmitReport(world, submitAnyway: false))
+            // auto is false: this is the player's own submission, not the one forced at the deadline.
+            if (RandomSecurityAuditSystem.TrySubmitReport(world, auto: false))
                 SetStatus("编内安保合规报告已提交。", 4f);
             else
                 SetStatus("无法提交合规报告。", 4f);

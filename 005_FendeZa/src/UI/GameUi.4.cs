@@ -47,7 +47,7 @@ public sealed partial class GameUi
                 // this mail, so the UI performs no checks of its own here.
                 switch (result.Action)
                 {
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.VerifyPropaganda:
+                    case MailReaderAction.VerifyPropaganda:
                         // On failure the system may supply its own reason through the out string.
                         // The literal after ?? is shown only when that reason is null.
                         if (FendeZa.Core.ChaosInsurgency.CiPropagandaMailSystem.TryRequestVerification(world, msg, out var verifyErr))
@@ -60,7 +60,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.ExecutePropaganda:
+                    case MailReaderAction.ExecutePropaganda:
                         if (FendeZa.Core.ChaosInsurgency.CiPropagandaMailSystem.TryExecutePropagandaAction(world, msg, out var execErr))
                         {
                             SetStatus("已执行邮件指令。");
@@ -71,7 +71,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.ArchivePropaganda:
+                    case MailReaderAction.ArchivePropaganda:
                         if (FendeZa.Core.ChaosInsurgency.CiPropagandaMailSystem.TryArchiveAsPropaganda(world, msg, out var archErr))
                         {
                             SetStatus("已归档为 CI 宣传邮件。");
@@ -82,7 +82,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.UnCooperate:
+                    case MailReaderAction.UnCooperate:
                         // In the UN cases the out string is also preferred on success, so a
                         // non-null text from TryApplyChoice replaces the generic "replied"
                         // message. This lets the system report the outcome of the chosen stance.
@@ -96,7 +96,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.UnCoverUp:
+                    case MailReaderAction.UnCoverUp:
                         if (FendeZa.Core.Goc.UnAnomalyContactSystem.TryApplyChoice(world, msg, FendeZa.Core.Goc.UnDiplomaticChoice.CoverUp, out var unCoverErr))
                         {
                             SetStatus(unCoverErr ?? "已答复 UN。");
@@ -107,7 +107,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.UnInvokeImmunity:
+                    case MailReaderAction.UnInvokeImmunity:
                         if (FendeZa.Core.Goc.UnAnomalyContactSystem.TryApplyChoice(world, msg, FendeZa.Core.Goc.UnDiplomaticChoice.InvokeImmunity, out var unImmErr))
                         {
                             SetStatus(unImmErr ?? "已答复 UN。");
@@ -118,7 +118,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.GocRansomPay:
+                    case MailReaderAction.GocRansomPay:
                         // Ransom replies use the same pattern. Text returned on success overrides
                         // the default confirmation.
                         if (FendeZa.Core.Goc.GocDiplomaticRansomSystem.TryApplyChoice(
@@ -135,7 +135,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.GocRansomDecline:
+                    case MailReaderAction.GocRansomDecline:
                         if (FendeZa.Core.Goc.GocDiplomaticRansomSystem.TryApplyChoice(
                                 world,
                                 msg,
@@ -150,11 +150,11 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.GocInfoShareLimited:
+                    case MailReaderAction.GocInfoShareLimited:
                         if (FendeZa.Core.Goc.GocInformationSharingSystem.TryApplyChoice(
                                 world,
                                 msg,
-                                FendeZa.Core.Goc.GocInfoShareChoice.SignLimited,
+                                FendeZa.Core.Goc.GocInfoShareChoice.Limited,
                                 out var infoLimitedErr))
                         {
                             SetStatus(infoLimitedErr ?? "已签署有限共享协议。");
@@ -165,11 +165,11 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.GocInfoShareDeep:
+                    case MailReaderAction.GocInfoShareDeep:
                         if (FendeZa.Core.Goc.GocInformationSharingSystem.TryApplyChoice(
                                 world,
                                 msg,
-                                FendeZa.Core.Goc.GocInfoShareChoice.SignDeep,
+                                FendeZa.Core.Goc.GocInfoShareChoice.Deep,
                                 out var infoDeepErr))
                         {
                             SetStatus(infoDeepErr ?? "已签署深度共享协议。");
@@ -180,7 +180,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.GocInfoShareDecline:
+                    case MailReaderAction.GocInfoShareDecline:
                         if (FendeZa.Core.Goc.GocInformationSharingSystem.TryApplyChoice(
                                 world,
                                 msg,
@@ -195,7 +195,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.McdCatalogAccept:
+                    case MailReaderAction.McdCatalogAccept:
                         // Accept requires goods chosen in the reader. With no McdGoods the trade
                         // system is never called, and the player is asked to pick a catalogue item
                         // instead.
@@ -224,7 +224,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.McdCatalogNegotiate:
+                    case MailReaderAction.McdCatalogNegotiate:
                         // Negotiate has the same goods requirement as Accept and reports the
                         // negotiated deal with the goods label.
                         if (result.McdGoods is { } mcdNeg)
@@ -249,7 +249,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.McdCatalogDecline:
+                    case MailReaderAction.McdCatalogDecline:
                         // Decline needs no goods, so null is passed for the goods argument.
                         if (FendeZa.Core.MarshallCarter.McdTradeSystem.TryApplyChoice(
                                 world,
@@ -266,7 +266,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.CogContactArchive:
+                    case MailReaderAction.CogContactArchive:
                         // The Broken God contact, infiltration and ideology replies use three
                         // separate Try methods, one for each kind of mail. Their success messages
                         // are fixed, and only failure shows the returned reason.
@@ -284,7 +284,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.CogContactSecurityMark:
+                    case MailReaderAction.CogContactSecurityMark:
                         if (FendeZa.Core.BrokenGod.CogIdeologySystem.TryApplyContactChoice(
                                 world,
                                 msg,
@@ -299,7 +299,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.CogContactIgnore:
+                    case MailReaderAction.CogContactIgnore:
                         if (FendeZa.Core.BrokenGod.CogIdeologySystem.TryApplyContactChoice(
                                 world,
                                 msg,
@@ -314,7 +314,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.CogInfiltrationInvestigate:
+                    case MailReaderAction.CogInfiltrationInvestigate:
                         if (FendeZa.Core.BrokenGod.CogIdeologySystem.TryApplyInfiltrationChoice(
                                 world,
                                 msg,
@@ -329,7 +329,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.CogInfiltrationSuppress:
+                    case MailReaderAction.CogInfiltrationSuppress:
                         if (FendeZa.Core.BrokenGod.CogIdeologySystem.TryApplyInfiltrationChoice(
                                 world,
                                 msg,
@@ -344,7 +344,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.CogIdeologyEmbrace:
+                    case MailReaderAction.CogIdeologyEmbrace:
                         if (FendeZa.Core.BrokenGod.CogIdeologySystem.TryApplyIdeologyChoice(
                                 world,
                                 msg,
@@ -359,7 +359,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.CogIdeologyReject:
+                    case MailReaderAction.CogIdeologyReject:
                         if (FendeZa.Core.BrokenGod.CogIdeologySystem.TryApplyIdeologyChoice(
                                 world,
                                 msg,
@@ -374,11 +374,11 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.CogIdeologyReportO5:
+                    case MailReaderAction.CogIdeologyReportO5:
                         if (FendeZa.Core.BrokenGod.CogIdeologySystem.TryApplyIdeologyChoice(
                                 world,
                                 msg,
-                                FendeZa.Core.BrokenGod.CogIdeologyChoice.ReportToO5,
+                                FendeZa.Core.BrokenGod.CogIdeologyChoice.ReportO5,
                                 out var cogO5Err))
                         {
                             SetStatus("已上报 O5。");
@@ -389,7 +389,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.FleshWhisperDismiss:
+                    case MailReaderAction.FleshWhisperDismiss:
                         // The flesh cult has four reply families (whisper, contact, ritual,
                         // convergence), each with its own Try method and choice enum. An action
                         // has to be sent to the method that matches the mail's family.
@@ -407,11 +407,11 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.FleshWhisperPatrol:
+                    case MailReaderAction.FleshWhisperPatrol:
                         if (FendeZa.Core.FleshCult.FleshCultSystem.TryApplyWhisperChoice(
                                 world,
                                 msg,
-                                FendeZa.Core.FleshCult.FleshWhisperChoice.IncreasePatrol,
+                                FendeZa.Core.FleshCult.FleshWhisperChoice.Patrol,
                                 out var fw2Err))
                         {
                             SetStatus("已加强 bio-seal 巡逻。");
@@ -422,11 +422,11 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.FleshContactRefuse:
+                    case MailReaderAction.FleshContactRefuse:
                         if (FendeZa.Core.FleshCult.FleshCultSystem.TryApplyContactChoice(
                                 world,
                                 msg,
-                                FendeZa.Core.FleshCult.FleshContactChoice.RefuseContact,
+                                FendeZa.Core.FleshCult.FleshContactChoice.Refuse,
                                 out var fc1Err))
                         {
                             SetStatus("已拒绝教派接触。");
@@ -437,11 +437,11 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.FleshContactListen:
+                    case MailReaderAction.FleshContactListen:
                         if (FendeZa.Core.FleshCult.FleshCultSystem.TryApplyContactChoice(
                                 world,
                                 msg,
-                                FendeZa.Core.FleshCult.FleshContactChoice.ListenAudit,
+                                FendeZa.Core.FleshCult.FleshContactChoice.Listen,
                                 out var fc2Err))
                         {
                             SetStatus("已启动聆听审查。");
@@ -452,11 +452,11 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.FleshContactSacrifice:
+                    case MailReaderAction.FleshContactSacrifice:
                         if (FendeZa.Core.FleshCult.FleshCultSystem.TryApplyContactChoice(
                                 world,
                                 msg,
-                                FendeZa.Core.FleshCult.FleshContactChoice.SacrificeSample,
+                                FendeZa.Core.FleshCult.FleshContactChoice.Sacrifice,
                                 out var fc3Err))
                         {
                             SetStatus("已献祭样本。");
@@ -467,11 +467,11 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.FleshRitualAccept:
+                    case MailReaderAction.FleshRitualAccept:
                         if (FendeZa.Core.FleshCult.FleshCultSystem.TryApplyRitualChoice(
                                 world,
                                 msg,
-                                FendeZa.Core.FleshCult.FleshRitualChoice.AcceptRitual,
+                                FendeZa.Core.FleshCult.FleshRitualChoice.Accept,
                                 out var fr1Err))
                         {
                             SetStatus("血肉仪式已启动。");
@@ -482,11 +482,11 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.FleshRitualPurge:
+                    case MailReaderAction.FleshRitualPurge:
                         if (FendeZa.Core.FleshCult.FleshCultSystem.TryApplyRitualChoice(
                                 world,
                                 msg,
-                                FendeZa.Core.FleshCult.FleshRitualChoice.PurgeCult,
+                                FendeZa.Core.FleshCult.FleshRitualChoice.Purge,
                                 out var fr2Err))
                         {
                             SetStatus("教派已清洗。");
@@ -497,11 +497,11 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.FleshRitualMtfSweep:
+                    case MailReaderAction.FleshRitualMtfSweep:
                         if (FendeZa.Core.FleshCult.FleshCultSystem.TryApplyRitualChoice(
                                 world,
                                 msg,
-                                FendeZa.Core.FleshCult.FleshRitualChoice.JointMtfSweep,
+                                FendeZa.Core.FleshCult.FleshRitualChoice.MtfSweep,
                                 out var fr3Err))
                         {
                             SetStatus("MTF 扫荡完成。");
@@ -512,11 +512,11 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.FleshConvergenceEmbrace:
+                    case MailReaderAction.FleshConvergenceEmbrace:
                         if (FendeZa.Core.FleshCult.FleshCultSystem.TryApplyConvergenceChoice(
                                 world,
                                 msg,
-                                FendeZa.Core.FleshCult.FleshConvergenceChoice.EmbraceSynthesis,
+                                FendeZa.Core.FleshCult.FleshConvergenceChoice.Embrace,
                                 out var fc4Err))
                         {
                             SetStatus("血肉合成路径已解锁。");
@@ -527,11 +527,11 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.FleshConvergencePurify:
+                    case MailReaderAction.FleshConvergencePurify:
                         if (FendeZa.Core.FleshCult.FleshCultSystem.TryApplyConvergenceChoice(
                                 world,
                                 msg,
-                                FendeZa.Core.FleshCult.FleshConvergenceChoice.PurifyOrdeal,
+                                FendeZa.Core.FleshCult.FleshConvergenceChoice.Purify,
                                 out var fc5Err))
                         {
                             SetStatus("净化仪式已执行。");
@@ -542,7 +542,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.GocJointOpAuthorize:
+                    case MailReaderAction.GocJointOpAuthorize:
                         // Authorize prefers the system text on success, while Decline always shows
                         // a fixed message. A success string from the decline call is dropped.
                         if (FendeZa.Core.Goc.GocJointOperationSystem.TryApplyChoice(
@@ -559,7 +559,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.GocJointOpDecline:
+                    case MailReaderAction.GocJointOpDecline:
                         if (FendeZa.Core.Goc.GocJointOperationSystem.TryApplyChoice(
                                 world,
                                 msg,
@@ -574,7 +574,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.AwcyDemolish:
+                    case MailReaderAction.AwcyDemolish:
                         if (FendeZa.Core.Awcy.AwcyNuisanceSystem.TryApplyChoice(
                                 world,
                                 msg,
@@ -589,7 +589,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.AwcyArchive:
+                    case MailReaderAction.AwcyArchive:
                         if (FendeZa.Core.Awcy.AwcyNuisanceSystem.TryApplyChoice(
                                 world,
                                 msg,
@@ -604,7 +604,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.AwcyCoverUp:
+                    case MailReaderAction.AwcyCoverUp:
                         if (FendeZa.Core.Awcy.AwcyNuisanceSystem.TryApplyChoice(
                                 world,
                                 msg,
@@ -619,7 +619,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.EpidemicStandard:
+                    case MailReaderAction.EpidemicStandard:
                         // The crisis systems below return a reason string only on failure. Success
                         // always shows the fixed confirmation.
                         if (FendeZa.Core.RandomCrises.EpidemicQuarantineSystem.TryApplyChoice(
@@ -636,7 +636,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.EpidemicAcceleratedPurge:
+                    case MailReaderAction.EpidemicAcceleratedPurge:
                         if (FendeZa.Core.RandomCrises.EpidemicQuarantineSystem.TryApplyChoice(
                                 world,
                                 msg,
@@ -651,7 +651,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.EpidemicO5BioTeam:
+                    case MailReaderAction.EpidemicO5BioTeam:
                         if (FendeZa.Core.RandomCrises.EpidemicQuarantineSystem.TryApplyChoice(
                                 world,
                                 msg,
@@ -666,7 +666,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.DreamMemeticRest:
+                    case MailReaderAction.DreamMemeticRest:
                         if (FendeZa.Core.RandomCrises.DreamMemeticOutbreakSystem.TryApplyChoice(
                                 world,
                                 msg,
@@ -681,11 +681,11 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.DreamMemeticSedation:
+                    case MailReaderAction.DreamMemeticSedation:
                         if (FendeZa.Core.RandomCrises.DreamMemeticOutbreakSystem.TryApplyChoice(
                                 world,
                                 msg,
-                                FendeZa.Core.RandomCrises.DreamMemeticChoice.MemeticSedation,
+                                FendeZa.Core.RandomCrises.DreamMemeticChoice.SedationProtocol,
                                 out var dmSedErr))
                         {
                             SetStatus("模因镇静协议已启动。");
@@ -696,11 +696,11 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.DreamMemeticNeglect:
+                    case MailReaderAction.DreamMemeticNeglect:
                         if (FendeZa.Core.RandomCrises.DreamMemeticOutbreakSystem.TryApplyChoice(
                                 world,
                                 msg,
-                                FendeZa.Core.RandomCrises.DreamMemeticChoice.HoldNeglect,
+                                FendeZa.Core.RandomCrises.DreamMemeticChoice.Neglect,
                                 out var dmNegErr))
                         {
                             SetStatus("已记录暂不处置。");
@@ -711,7 +711,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.ConvoyAmbushMtf:
+                    case MailReaderAction.ConvoyAmbushMtf:
                         if (FendeZa.Core.RandomCrises.ConvoyAmbushCrisisSystem.TryApplyChoice(
                                 world,
                                 msg,
@@ -726,11 +726,11 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.ConvoyAmbushReroute:
+                    case MailReaderAction.ConvoyAmbushReroute:
                         if (FendeZa.Core.RandomCrises.ConvoyAmbushCrisisSystem.TryApplyChoice(
                                 world,
                                 msg,
-                                FendeZa.Core.RandomCrises.ConvoyAmbushChoice.RerouteSupplies,
+                                FendeZa.Core.RandomCrises.ConvoyAmbushChoice.Reroute,
                                 out var cvReroErr))
                         {
                             SetStatus("补给车队已改道。");
@@ -741,7 +741,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.ConvoyAmbushAbandon:
+                    case MailReaderAction.ConvoyAmbushAbandon:
                         if (FendeZa.Core.RandomCrises.ConvoyAmbushCrisisSystem.TryApplyChoice(
                                 world,
                                 msg,
@@ -756,11 +756,11 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.RealityRiftResearch:
+                    case MailReaderAction.RealityRiftResearch:
                         if (FendeZa.Core.RandomCrises.RealityRiftCrisisSystem.TryApplyChoice(
                                 world,
                                 msg,
-                                FendeZa.Core.RandomCrises.RealityRiftChoice.EmergencyResearchPatch,
+                                FendeZa.Core.RandomCrises.RealityRiftChoice.ResearchSeal,
                                 out var rrResErr))
                         {
                             SetStatus("已启动科研封补。");
@@ -771,11 +771,11 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.RealityRiftEngineer:
+                    case MailReaderAction.RealityRiftEngineer:
                         if (FendeZa.Core.RandomCrises.RealityRiftCrisisSystem.TryApplyChoice(
                                 world,
                                 msg,
-                                FendeZa.Core.RandomCrises.RealityRiftChoice.EngineerPatch,
+                                FendeZa.Core.RandomCrises.RealityRiftChoice.EngineerEmergency,
                                 out var rrEngErr))
                         {
                             SetStatus("工程师应急封补已启动。");
@@ -786,11 +786,11 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.RealityRiftO5Stabilizer:
+                    case MailReaderAction.RealityRiftO5Stabilizer:
                         if (FendeZa.Core.RandomCrises.RealityRiftCrisisSystem.TryApplyChoice(
                                 world,
                                 msg,
-                                FendeZa.Core.RandomCrises.RealityRiftChoice.O5RealityStabilizer,
+                                FendeZa.Core.RandomCrises.RealityRiftChoice.O5Stabilizer,
                                 out var rrO5Err))
                         {
                             SetStatus("O5 现实稳定剂已投放。");
@@ -801,11 +801,11 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.TimeLoopArchive152:
+                    case MailReaderAction.TimeLoopArchive152:
                         if (FendeZa.Core.RandomCrises.TimeLoopCrisisSystem.TryApplyChoice(
                                 world,
                                 msg,
-                                FendeZa.Core.RandomCrises.TimeLoopResolutionChoice.Archive152,
+                                FendeZa.Core.RandomCrises.TimeLoopResolutionChoice.ArchiveSeal152,
                                 out var tlArchErr))
                         {
                             SetStatus("SCP-152 矛盾条目已封存。");
@@ -816,11 +816,11 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.TimeLoopAbort087:
+                    case MailReaderAction.TimeLoopAbort087:
                         if (FendeZa.Core.RandomCrises.TimeLoopCrisisSystem.TryApplyChoice(
                                 world,
                                 msg,
-                                FendeZa.Core.RandomCrises.TimeLoopResolutionChoice.AbortExpedition,
+                                FendeZa.Core.RandomCrises.TimeLoopResolutionChoice.Abort087Review,
                                 out var tlAbErr))
                         {
                             SetStatus("087 探索已中止并复核。");
@@ -831,11 +831,11 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.TimeLoopEthicsCase:
+                    case MailReaderAction.TimeLoopEthicsCase:
                         if (FendeZa.Core.RandomCrises.TimeLoopCrisisSystem.TryApplyChoice(
                                 world,
                                 msg,
-                                FendeZa.Core.RandomCrises.TimeLoopResolutionChoice.EthicsCase,
+                                FendeZa.Core.RandomCrises.TimeLoopResolutionChoice.EthicsTimeAnomaly,
                                 out var tlEthErr))
                         {
                             SetStatus("伦理时间异常案已提交。");
@@ -846,7 +846,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.SiteTransferAccept:
+                    case MailReaderAction.SiteTransferAccept:
                         // The continuity, vote, designation and regional systems return only a
                         // bool, so every failure message is fixed text. Hints such as
                         // "insufficient balance" in those strings are not backed by any value
@@ -861,7 +861,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.SiteTransferDecline:
+                    case MailReaderAction.SiteTransferDecline:
                         if (FendeZa.Core.Simulation.SiteTransferContinuitySystem.TryDecline(world, msg))
                         {
                             SetStatus("已拒绝转运方案。");
@@ -872,7 +872,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.GocSupervisionAccept:
+                    case MailReaderAction.GocSupervisionAccept:
                         if (FendeZa.Core.Simulation.GocSupervisionContinuitySystem.TryAccept(world, msg))
                         {
                             SetStatus("GOC 监管续营协议已生效。");
@@ -883,7 +883,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.GocSupervisionDecline:
+                    case MailReaderAction.GocSupervisionDecline:
                         if (FendeZa.Core.Simulation.GocSupervisionContinuitySystem.TryDecline(world, msg))
                         {
                             SetStatus("已拒绝 GOC 监管协议。");
@@ -894,8 +894,8 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.O5VoteRenewStatement:
-                        if (FendeZa.Core.Simulation.O5CouncilVoteSystem.TryApplyStance(world, msg, FendeZa.Core.Simulation.O5VoteStance.Renew))
+                    case MailReaderAction.O5VoteRenewStatement:
+                        if (FendeZa.Core.Simulation.O5CouncilVoteSystem.TryApplyStance(world, msg, FendeZa.Core.Simulation.O5VoteStance.RenewStatement))
                         {
                             SetStatus("O5 续任陈述已提交，站点继续运营。");
                         }
@@ -905,7 +905,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.O5VoteObservationPeriod:
+                    case MailReaderAction.O5VoteObservationPeriod:
                         if (FendeZa.Core.Simulation.O5CouncilVoteSystem.TryApplyStance(world, msg, FendeZa.Core.Simulation.O5VoteStance.ObservationPeriod))
                         {
                             SetStatus("观察期请求已受理。");
@@ -916,7 +916,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.O5VoteAbstain:
+                    case MailReaderAction.O5VoteAbstain:
                         if (FendeZa.Core.Simulation.O5CouncilVoteSystem.TryApplyStance(world, msg, FendeZa.Core.Simulation.O5VoteStance.Abstain))
                         {
                             SetStatus("O5 表决弃权已记录。");
@@ -927,7 +927,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.SubDesignationSilentMeridian:
+                    case MailReaderAction.SubDesignationSilentMeridian:
                         // The sub-designation choices and KeepDefault go through the same
                         // TryApplyChoice call, so keeping the default is recorded as a choice in
                         // its own right and can fail in the same way.
@@ -941,7 +941,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.SubDesignationDeepWell:
+                    case MailReaderAction.SubDesignationDeepWell:
                         if (FendeZa.Core.Simulation.SiteSubDesignationSystem.TryApplyChoice(world, msg, FendeZa.Core.Simulation.SiteSubDesignationChoice.DeepWellObservatory))
                         {
                             SetStatus("副代号「深井观测站」已登记。");
@@ -952,8 +952,8 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.SubDesignationLegacy422:
-                        if (FendeZa.Core.Simulation.SiteSubDesignationSystem.TryApplyChoice(world, msg, FendeZa.Core.Simulation.SiteSubDesignationChoice.Legacy422Outpost))
+                    case MailReaderAction.SubDesignationLegacy422:
+                        if (FendeZa.Core.Simulation.SiteSubDesignationSystem.TryApplyChoice(world, msg, FendeZa.Core.Simulation.SiteSubDesignationChoice.Legacy422))
                         {
                             SetStatus("副代号「422 遗脉」已登记。");
                         }
@@ -963,7 +963,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.SubDesignationContainmentFrontline:
+                    case MailReaderAction.SubDesignationContainmentFrontline:
                         if (FendeZa.Core.Simulation.SiteSubDesignationSystem.TryApplyChoice(world, msg, FendeZa.Core.Simulation.SiteSubDesignationChoice.ContainmentFrontline))
                         {
                             SetStatus("副代号「收容前线」已登记。");
@@ -974,7 +974,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.SubDesignationKeepDefault:
+                    case MailReaderAction.SubDesignationKeepDefault:
                         if (FendeZa.Core.Simulation.SiteSubDesignationSystem.TryApplyChoice(world, msg, FendeZa.Core.Simulation.SiteSubDesignationChoice.KeepDefault))
                         {
                             SetStatus("已保持默认站点代号。");
@@ -985,7 +985,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.SisterSiteInboundAccept:
+                    case MailReaderAction.SisterSiteInboundAccept:
                         if (FendeZa.Core.RegionalNetwork.SisterSiteInboundTransferSystem.TryAcceptProposal(world, msg))
                         {
                             SetStatus("已接受姐妹站入境押运。");
@@ -996,7 +996,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.SisterSiteInboundDecline:
+                    case MailReaderAction.SisterSiteInboundDecline:
                         if (FendeZa.Core.RegionalNetwork.SisterSiteInboundTransferSystem.TryDeclineProposal(world, msg))
                         {
                             SetStatus("已拒绝入境押运邀约。");
@@ -1007,14 +1007,14 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.InboundEventCiMtf:
+                    case MailReaderAction.InboundEventCiMtf:
                         // Inbound-transfer event choices share one entry point. The
                         // InboundEventChoice value alone picks which event branch is resolved for
                         // this mail.
                         if (FendeZa.Core.RegionalNetwork.SisterSiteInboundTransferSystem.TryApplyEventChoice(
                                 world,
                                 msg,
-                                FendeZa.Core.RegionalNetwork.InboundEventChoice.CiMtf))
+                                FendeZa.Core.RegionalNetwork.InboundEventChoice.CiMtfEscort))
                         {
                             SetStatus("已派遣 MTF 护卫押运车队。");
                         }
@@ -1024,7 +1024,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.InboundEventCiReroute:
+                    case MailReaderAction.InboundEventCiReroute:
                         if (FendeZa.Core.RegionalNetwork.SisterSiteInboundTransferSystem.TryApplyEventChoice(
                                 world,
                                 msg,
@@ -1038,11 +1038,11 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.InboundEventCiAbandon:
+                    case MailReaderAction.InboundEventCiAbandon:
                         if (FendeZa.Core.RegionalNetwork.SisterSiteInboundTransferSystem.TryApplyEventChoice(
                                 world,
                                 msg,
-                                FendeZa.Core.RegionalNetwork.InboundEventChoice.CiAbandon))
+                                FendeZa.Core.RegionalNetwork.InboundEventChoice.CiAbandonEscort))
                         {
                             SetStatus("已放弃护卫。");
                         }
@@ -1052,7 +1052,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.InboundEventContainerStabilize:
+                    case MailReaderAction.InboundEventContainerStabilize:
                         if (FendeZa.Core.RegionalNetwork.SisterSiteInboundTransferSystem.TryApplyEventChoice(
                                 world,
                                 msg,
@@ -1066,11 +1066,11 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.InboundEventContainerRisk:
+                    case MailReaderAction.InboundEventContainerRisk:
                         if (FendeZa.Core.RegionalNetwork.SisterSiteInboundTransferSystem.TryApplyEventChoice(
                                 world,
                                 msg,
-                                FendeZa.Core.RegionalNetwork.InboundEventChoice.ContainerRisk))
+                                FendeZa.Core.RegionalNetwork.InboundEventChoice.ContainerAcceptRisk))
                         {
                             SetStatus("已接受容器风险。");
                         }
@@ -1080,7 +1080,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.InboundEventMemeticProtocol:
+                    case MailReaderAction.InboundEventMemeticProtocol:
                         if (FendeZa.Core.RegionalNetwork.SisterSiteInboundTransferSystem.TryApplyEventChoice(
                                 world,
                                 msg,
@@ -1094,7 +1094,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.InboundEventMemeticRush:
+                    case MailReaderAction.InboundEventMemeticRush:
                         if (FendeZa.Core.RegionalNetwork.SisterSiteInboundTransferSystem.TryApplyEventChoice(
                                 world,
                                 msg,
@@ -1108,11 +1108,11 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.InboundEventGocPass:
+                    case MailReaderAction.InboundEventGocPass:
                         if (FendeZa.Core.RegionalNetwork.SisterSiteInboundTransferSystem.TryApplyEventChoice(
                                 world,
                                 msg,
-                                FendeZa.Core.RegionalNetwork.InboundEventChoice.GocPass))
+                                FendeZa.Core.RegionalNetwork.InboundEventChoice.GocDiplomaticPass))
                         {
                             SetStatus("外交通行已批准。");
                         }
@@ -1122,7 +1122,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.InboundEventGocDetour:
+                    case MailReaderAction.InboundEventGocDetour:
                         if (FendeZa.Core.RegionalNetwork.SisterSiteInboundTransferSystem.TryApplyEventChoice(
                                 world,
                                 msg,
@@ -1136,7 +1136,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.SiteMergeAccept:
+                    case MailReaderAction.SiteMergeAccept:
                         if (FendeZa.Core.RegionalNetwork.SiteMergeSystem.TryAccept(world, msg))
                         {
                             SetStatus("站点编制合并已生效，继续运营。");
@@ -1147,7 +1147,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.SiteMergeDecline:
+                    case MailReaderAction.SiteMergeDecline:
                         if (FendeZa.Core.RegionalNetwork.SiteMergeSystem.TryDecline(world, msg))
                         {
                             SetStatus("已拒绝编制合并。");
@@ -1158,7 +1158,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.SisterSiteLoanAccept:
+                    case MailReaderAction.SisterSiteLoanAccept:
                         if (FendeZa.Core.RegionalNetwork.SisterSitePersonnelLoanSystem.TryAcceptOffer(world, msg))
                         {
                             SetStatus("姐妹站专家借调已生效。");
@@ -1169,7 +1169,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.SisterSiteLoanDecline:
+                    case MailReaderAction.SisterSiteLoanDecline:
                         if (FendeZa.Core.RegionalNetwork.SisterSitePersonnelLoanSystem.TryDeclineOffer(world, msg))
                         {
                             SetStatus("已拒绝借调邀约。");
@@ -1180,11 +1180,11 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.JointBreachMtf:
+                    case MailReaderAction.JointBreachMtf:
                         if (FendeZa.Core.RegionalNetwork.ExternalBreachContagionSystem.TryApplyChoice(
                                 world,
                                 msg,
-                                FendeZa.Core.RegionalNetwork.JointBreachChoice.DispatchMtf))
+                                FendeZa.Core.RegionalNetwork.JointBreachChoice.MtfSupport))
                         {
                             SetStatus("MTF 远程支援已派遣。");
                         }
@@ -1194,7 +1194,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.JointBreachIntel:
+                    case MailReaderAction.JointBreachIntel:
                         if (FendeZa.Core.RegionalNetwork.ExternalBreachContagionSystem.TryApplyChoice(
                                 world,
                                 msg,
@@ -1208,7 +1208,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.JointBreachDecline:
+                    case MailReaderAction.JointBreachDecline:
                         if (FendeZa.Core.RegionalNetwork.ExternalBreachContagionSystem.TryApplyChoice(
                                 world,
                                 msg,
@@ -1222,7 +1222,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.BackupEvacAccept:
+                    case MailReaderAction.BackupEvacAccept:
                         if (FendeZa.Core.RegionalNetwork.BackupSiteEvacuationSystem.TryAccept(world, msg))
                         {
                             SetStatus("备用站撤离完成，站点继续运营。");
@@ -1233,7 +1233,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.BackupEvacDecline:
+                    case MailReaderAction.BackupEvacDecline:
                         if (FendeZa.Core.RegionalNetwork.BackupSiteEvacuationSystem.TryDecline(world, msg))
                         {
                             SetStatus("已拒绝备用站撤离方案。");
@@ -1244,7 +1244,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.FactoryFeedBlessing:
+                    case MailReaderAction.FactoryFeedBlessing:
                         // The already-taken flag passed in is true if either this mail or the
                         // factory state has recorded a choice. A second feeding reply, from this
                         // mail or from another one, therefore reaches the system marked as already
@@ -1266,7 +1266,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.FactoryFeedCurse:
+                    case MailReaderAction.FactoryFeedCurse:
                         if (FendeZa.Core.Simulation.Scp001ExFactorySystem.TryApplyChoice(
                                 world,
                                 FactoryFeedingMode.Curse,
@@ -1282,7 +1282,7 @@ public sealed partial class GameUi
                         }
 
                         break;
-                    case FendeZa.Game.Navigation.Mail.MailReaderAction.ModMailChoice:
+                    case MailReaderAction.ModMailChoice:
                         // A mod choice needs a non-empty choice id. When the id is null or empty,
                         // TryTakeChoice is skipped because of short-circuit evaluation and the
                         // generic failure text is shown.

@@ -166,7 +166,7 @@ public sealed partial class GameUi
         var hireD = new Rectangle(px, y, UiScale.S(68), UiScale.S(30));
         if (IsVisible(body, hireD) && _hit.Click(hireD))
         {
-            if (PersonnelCommands.Hire(world, PersonnelType.ClassD))
+            if (PersonnelCommands.Hire(world, PersonnelType.DClass))
                 SetStatus("已招聘 D级。", 4f);
             else
                 SetStatus("无法招聘（预算不足或宿舍已满）。", 4f);
@@ -188,9 +188,9 @@ public sealed partial class GameUi
         var familyY = laborY + UiScale.S(258);
         var policies = new[]
         {
-            FamilyHousingPolicy.Minimal,
-            FamilyHousingPolicy.Standard,
-            FamilyHousingPolicy.Premium
+            FamilyHousingPolicy.Prohibited,
+            FamilyHousingPolicy.Restricted,
+            FamilyHousingPolicy.Permitted
         };
         // Three tabs share the width after a total 8-unit gap budget. Each step is the tab width
         // plus 4.
@@ -246,11 +246,11 @@ public sealed partial class GameUi
         foreach (var member in world.Personnel)
         {
             var row = new Rectangle(body.X, staffY, body.Width, UiScale.S(84));
-            // Types from ClassD through MtfOperative have no shift to cycle, and their rows ignore
+            // Types from DClass through Mtf have no shift to cycle, and their rows ignore
             // clicks. The check depends on the enum declaring these types next to each other in
             // that order.
-            if (IsVisible(body, row) && _hit.Click(row) && member.Type is not (>= PersonnelType.ClassD
-                    and <= PersonnelType.MtfOperative))
+            if (IsVisible(body, row) && _hit.Click(row) && member.Type is not (>= PersonnelType.DClass
+                    and <= PersonnelType.Mtf))
             {
                 ShiftScheduleSystem.CycleShift(member);
                 SetStatus($"{member.Name} 轮班已调整为 {ShiftScheduleSystem.ShiftLabel(member.AssignedShift)}。", 4f);
@@ -351,7 +351,7 @@ public sealed partial class GameUi
             if (IsVisible(body, addOp) && _hit.Click(addOp))
             {
                 var officer = world.Personnel.FirstOrDefault(p =>
-                    p.Type == PersonnelType.MtfOperative && p.MtfSquadId != squad.Id);
+                    p.Type == PersonnelType.Mtf && p.MtfSquadId != squad.Id);
                 if (officer is null)
                 {
                     SetStatus("无可编入的 MTF 队员。", 4f);
@@ -371,7 +371,7 @@ public sealed partial class GameUi
                 {
                     if (MtfReplacementSystem.TryRequestReplacement(world, squad.Id))
                         SetStatus($"已为 {squad.Designation} 申请替补训练。", 4f);
-                    else if (MtfReplacementSystem.CanRequestReplacement(world, squad, ref replacementReason))
+                    else if (MtfReplacementSystem.CanRequestReplacement(world, squad, out replacementReason))
                         SetStatus("替补申请失败。", 4f);
                     else
                         SetStatus(replacementReason ?? "无法申请替补。", 4f);
@@ -386,9 +386,9 @@ public sealed partial class GameUi
             {
                 foreach (var loadout in new[]
                          {
-                             MtfEquipmentLoadout.Balanced,
-                             MtfEquipmentLoadout.Antimeme,
-                             MtfEquipmentLoadout.Assault
+                             MtfEquipmentLoadout.Breach,
+                             MtfEquipmentLoadout.Contain,
+                             MtfEquipmentLoadout.Memetic
                          })
                 {
                     var zone = new Rectangle(body.X + UiScale.S(8), y, body.Width - UiScale.S(16), UiScale.S(26));
@@ -460,7 +460,7 @@ public sealed partial class GameUi
                     var target = drillTargets[_mtfDrillTargetIndex];
                     if (MtfTacticalDrillSystem.TryStartDrill(world, squad, target.Id))
                         SetStatus($"已安排针对 {target.Name} 的战术预演。", 4f);
-                    else if (MtfTacticalDrillSystem.CanStartDrill(world, squad, target.Id, ref drillReason))
+                    else if (MtfTacticalDrillSystem.CanStartDrill(world, squad, target.Id, out drillReason))
                         SetStatus("预演安排失败。", 4f);
                     else
                         SetStatus(drillReason ?? "无法安排预演。", 4f);
@@ -480,7 +480,7 @@ public sealed partial class GameUi
                     var recon = reconTargets[_mtfReconTargetIndex];
                     if (MtfReconSystem.TryStartRecon(world, squad, recon.Id))
                         SetStatus($"已派遣侦察：{recon.Name}。", 4f);
-                    else if (MtfReconSystem.CanStartRecon(world, squad, recon.Id, ref reconReason))
+                    else if (MtfReconSystem.CanStartRecon(world, squad, recon.Id, out reconReason))
                         SetStatus("侦察派遣失败。", 4f);
                     else
                         SetStatus(reconReason ?? "无法派遣侦察。", 4f);
@@ -499,7 +499,7 @@ public sealed partial class GameUi
                 {
                     if (MtfRadiationReconSystem.TryStartRecon(world, squad))
                         SetStatus("已派遣辐射区 hazmat 侦察。", 4f);
-                    else if (MtfRadiationReconSystem.CanStartRecon(world, squad, ref radiationReason))
+                    else if (MtfRadiationReconSystem.CanStartRecon(world, squad, out radiationReason))
                         SetStatus("辐射侦察派遣失败。", 4f);
                     else
                         SetStatus(radiationReason ?? "无法派遣辐射侦察。", 4f);
@@ -520,7 +520,7 @@ public sealed partial class GameUi
                 {
                     if (MtfMemeticCombatSystem.TryStartTraining(world, member))
                         SetStatus($"{member.Name} 已开始模因战训。", 4f);
-                    else if (MtfMemeticCombatSystem.CanStartTraining(world, member, ref trainingReason))
+                    else if (MtfMemeticCombatSystem.CanStartTraining(world, member, out trainingReason))
                         SetStatus("模因战训失败。", 4f);
                     else
                         SetStatus(trainingReason ?? "无法开始模因战训。", 4f);

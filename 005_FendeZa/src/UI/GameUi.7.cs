@@ -114,7 +114,7 @@ public sealed partial class GameUi
         var extra = UiScale.S(16) * 3 + UiScale.S(24) * 2;
         if (DieselReserveSystem.HasInstalledMainGridSource(world) && net.DieselFuelCapacity > 0f)
             extra += UiScale.S(16);
-        if (net.BlackStart != BlackStartPhase.None)
+        if (net.BlackStart != BlackStartPhase.Idle)
             extra += UiScale.S(16);
         if (PowerAnomalyDetectionSystem.IsAnomalyActive(world))
             extra += UiScale.S(16);
@@ -159,8 +159,8 @@ public sealed partial class GameUi
                     var downR = new Rectangle(body.Right - UiScale.S(26), sy, UiScale.S(22), UiBtnH);
                     // The top row cannot move up and the bottom row cannot move down, so those
                     // arrows are disabled.
-                    _ui.DrawButton(sb, fonts, upR, "▲", _hit.Hover(upR), enabled: i > 0);
-                    _ui.DrawButton(sb, fonts, downR, "▼", _hit.Hover(downR), enabled: i < net.ShedOrder.Count - 1);
+                    _ui.DrawButton(sb, fonts, upR, "▲", _hit.Hover(upR), false, enabled: i > 0);
+                    _ui.DrawButton(sb, fonts, downR, "▼", _hit.Hover(downR), false, enabled: i < net.ShedOrder.Count - 1);
                 }
 
                 sy += UiScale.S(24);
@@ -181,7 +181,7 @@ public sealed partial class GameUi
                 ty += UiScale.S(16);
             }
 
-            if (net.BlackStart != BlackStartPhase.None)
+            if (net.BlackStart != BlackStartPhase.Idle)
             {
                 (fonts.Tiny ?? fonts.Primary)?.DrawText(sb,
                     $"黑启动阶段：{BlackStartPhaseHelper.GetDisplayName(net.BlackStart)}",
@@ -222,10 +222,10 @@ public sealed partial class GameUi
                 ty += UiScale.S(16);
             }
 
-            // B1 and B2 rows together account for the two 24-unit rows reserved in the height
+            // Middle and Deep rows together account for the two 24-unit rows reserved in the height
             // calculation.
-            DrawBusSwitchRow(sb, fonts, body, world, SiteFloor.B1, ref ty);
-            DrawBusSwitchRow(sb, fonts, body, world, SiteFloor.B2, ref ty);
+            DrawBusSwitchRow(sb, fonts, body, world, SiteFloor.Middle, ref ty);
+            DrawBusSwitchRow(sb, fonts, body, world, SiteFloor.Deep, ref ty);
         }
 
         return y + panelH + UiScale.S(8);
@@ -237,7 +237,7 @@ public sealed partial class GameUi
         var label = $"{SiteFloorHelper.GetDisplayName(floor)}母线：{FloorBusSourceHelper.GetDisplayName(bus)}";
         (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, label, new Vector2(body.X + 12, infoY + 2), UiTheme.TextSecondary);
         var swR = new Rectangle(body.Right - UiScale.S(56), infoY, UiScale.S(48), UiBtnH);
-        _ui!.DrawButton(sb, fonts, swR, "切换", _hit.Hover(swR));
+        _ui!.DrawButton(sb, fonts, swR, "切换", _hit.Hover(swR), false);
         infoY += UiScale.S(24);
     }
 
@@ -278,7 +278,7 @@ public sealed partial class GameUi
         var toggleR = new Rectangle(body.X + 12, ry, body.Width - 24, UiScale.S(22));
         bool custom = world.CassieProtocol.CustomProtocolEnabled;
         _ui.DrawButton(sb, fonts, toggleR, custom ? "自定义协议：启用" : "自定义协议：关闭",
-            _hit.Hover(toggleR), accent: custom ? UiTheme.AccentGreen : UiTheme.TextMuted);
+            _hit.Hover(toggleR), false, accent: custom ? UiTheme.AccentGreen : UiTheme.TextMuted);
         ry += UiScale.S(28);
 
         // Rules are drawn sorted by SortOrder, so row index i refers to the sorted list, not the
@@ -297,9 +297,9 @@ public sealed partial class GameUi
                 var upR = new Rectangle(body.Right - UiScale.S(78), ry + 2, UiScale.S(22), UiBtnH);
                 var downR = new Rectangle(body.Right - UiScale.S(52), ry + 2, UiScale.S(22), UiBtnH);
                 var removeR = new Rectangle(body.Right - UiScale.S(26), ry + 2, UiScale.S(22), UiBtnH);
-                _ui.DrawButton(sb, fonts, upR, "▲", _hit.Hover(upR), enabled: i > 0);
-                _ui.DrawButton(sb, fonts, downR, "▼", _hit.Hover(downR), enabled: i < rules.Count - 1);
-                _ui.DrawButton(sb, fonts, removeR, "×", _hit.Hover(removeR));
+                _ui.DrawButton(sb, fonts, upR, "▲", _hit.Hover(upR), false, enabled: i > 0);
+                _ui.DrawButton(sb, fonts, downR, "▼", _hit.Hover(downR), false, enabled: i < rules.Count - 1);
+                _ui.DrawButton(sb, fonts, removeR, "×", _hit.Hover(removeR), false);
             }
 
             ry += UiScale.S(28);
@@ -311,10 +311,10 @@ public sealed partial class GameUi
         var conservativeR = new Rectangle(body.X + 182, presetY, UiScale.S(72), UiScale.S(22));
         var adaptiveR = new Rectangle(body.X + 258, presetY, UiScale.S(72), UiScale.S(22));
         // Adding is disabled once there are 12 rules, which caps the list length.
-        _ui.DrawButton(sb, fonts, addR, "+ 规则", _hit.Hover(addR), enabled: world.CassieProtocol.Rules.Count < 12);
-        _ui.DrawButton(sb, fonts, standardR, "标准", _hit.Hover(standardR));
-        _ui.DrawButton(sb, fonts, conservativeR, "保守", _hit.Hover(conservativeR));
-        _ui.DrawButton(sb, fonts, adaptiveR, "建议", _hit.Hover(adaptiveR));
+        _ui.DrawButton(sb, fonts, addR, "+ 规则", _hit.Hover(addR), false, enabled: world.CassieProtocol.Rules.Count < 12);
+        _ui.DrawButton(sb, fonts, standardR, "标准", _hit.Hover(standardR), false);
+        _ui.DrawButton(sb, fonts, conservativeR, "保守", _hit.Hover(conservativeR), false);
+        _ui.DrawButton(sb, fonts, adaptiveR, "建议", _hit.Hover(adaptiveR), false);
 
         return y + panelH + UiScale.S(8);
     }

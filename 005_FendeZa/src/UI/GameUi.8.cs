@@ -50,7 +50,7 @@ public sealed partial class GameUi {
             int chipW = UiScale.S(36);
             var chipRect = new Rectangle(fx, cy, chipW, UiScale.S(18));
             _ui.DrawButton(sb, fonts, chipRect, chip, _hit.Hover(chipRect), _cassieHistoryFilter == chip,
-                color: _cassieHistoryFilter == chip ? UiTheme.AccentGreen : UiTheme.TextMuted);
+                accent: _cassieHistoryFilter == chip ? UiTheme.AccentGreen : UiTheme.TextMuted);
             fx += chipW + UiScale.S(4);
         }
 
@@ -392,9 +392,9 @@ public sealed partial class GameUi {
             // A new rule always starts from this fixed condition and action. Clicking its row
             // afterwards only toggles whether it is enabled.
             var newRule = new CassieProtocolRule {
-                Condition = CassieProtocolConditionType.BrokenGodIdeology,
+                Condition = CassieProtocolConditionType.LooseCountGte,
                 Threshold = 1,
-                Action = CassieProtocolActionType.RestrictGodProjectResearch,
+                Action = CassieProtocolActionType.SuggestOnly,
                 Enabled = true
             };
             if (CassieProtocolScriptSystem.TryAddRule(world, newRule, out var err))
@@ -409,12 +409,12 @@ public sealed partial class GameUi {
         }
 
         if (IsVisible(body, presetStrict) && _hit.Click(presetStrict)) {
-            CassieProtocolScriptSystem.ApplyPreset(world, CassieProtocolPreset.ConservativeLockdown);
+            CassieProtocolScriptSystem.ApplyPreset(world, CassieProtocolPreset.Conservative);
             SetStatus("已加载保守封锁预设。");
         }
 
         if (IsVisible(body, presetAdv) && _hit.Click(presetAdv)) {
-            CassieProtocolScriptSystem.ApplyPreset(world, CassieProtocolPreset.AdvisoryOnly);
+            CassieProtocolScriptSystem.ApplyPreset(world, CassieProtocolPreset.SuggestOnly);
             SetStatus("已加载建议模式预设。");
         }
 

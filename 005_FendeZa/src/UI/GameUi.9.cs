@@ -35,12 +35,12 @@ namespace FendeZa.UI
         {
             var enabled = rule.Enabled ? "●" : "○";
             var cond = CassieProtocolScriptSystem.GetConditionLabel(rule.Condition);
-            // A backup-power condition has no threshold, so its slot is left empty. A hazard
+            // An object-failure condition has no threshold, so its slot is left empty. A specific-SCP
             // condition shows the SCP id, falling back to "scp-?" when the id is null.
             var thr = rule.Condition switch
             {
-                CassieProtocolConditionType.PowerNetworkOnBackup => "",
-                CassieProtocolConditionType.HazardEnteredThreatLevel => rule.ScpId ?? "scp-?",
+                CassieProtocolConditionType.ObjectFailureAny => "",
+                CassieProtocolConditionType.SpecificScpLoose => rule.ScpId ?? "scp-?",
                 _ => rule.Threshold.ToString()
             };
             var act = CassieProtocolScriptSystem.GetActionLabel(rule.Action);
@@ -86,18 +86,18 @@ namespace FendeZa.UI
             // not match their click areas.
             var infoY = oy + UiScale.S(4);
             infoY += UiScale.S(16);
-            if (net.BlackStart != BlackStartPhase.None)
+            if (net.BlackStart != BlackStartPhase.Idle)
                 infoY += UiScale.S(16);
             infoY += UiScale.S(16) * 2;
             if (PowerAnomalyDetectionSystem.IsAnomalyActive(world))
                 infoY += UiScale.S(16);
 
-            // Returns straight away after a surface click, so one click cannot also fire the
-            // underground switch just below it.
-            if (TryBusSwitchClick(body, world, SiteFloor.Surface, infoY))
+            // Returns straight away after a middle-floor click, so one click cannot also fire the
+            // deep-floor switch just below it. The rows match DrawBusSwitchRow's Middle and Deep.
+            if (TryBusSwitchClick(body, world, SiteFloor.Middle, infoY))
                 return y + GetPowerNetworkPanelHeight(world) + UiScale.S(8);
             infoY += UiScale.S(24);
-            TryBusSwitchClick(body, world, SiteFloor.Underground, infoY);
+            TryBusSwitchClick(body, world, SiteFloor.Deep, infoY);
             return y + GetPowerNetworkPanelHeight(world) + UiScale.S(8);
         }
 
@@ -228,11 +228,11 @@ namespace FendeZa.UI
 
         /// <summary>
         /// Expects ids shaped "warhead_&lt;key&gt;". Index 8 is the length of that prefix. When it
-        /// returns false, type is left at TacticalBreach and must not be used.
+        /// returns false, type is left at its default and must not be used.
         /// </summary>
         private static bool TryParseWarheadCommandId(string commandId, out WarheadType type)
         {
-            type = WarheadType.TacticalBreach;
+            type = default;
             if (!commandId.StartsWith("warhead_", StringComparison.Ordinal))
                 return false;
             var key = commandId[8..];
@@ -327,9 +327,9 @@ namespace FendeZa.UI
                 {
                     _ when CassieManualCommandSystem.IsWarheadCommand(cmd.Id)
                            || cmd.Id is "o5_protocol" or "backup_power" or "lockdown" or "isolate" => CassiePriority.Critical,
-                    "mtf_emergency" or "dispatch_security" or "load_shed" => CassiePriority.High,
-                    "mtf_dispatch" or "dispatch_engineer" => CassiePriority.Normal,
-                    _ => CassiePriority.Low
+                    "mtf_emergency" or "dispatch_security" or "load_shed" => CassiePriority.Warning,
+                    "mtf_dispatch" or "dispatch_engineer" => CassiePriority.Attention,
+                    _ => CassiePriority.Routine
                 };
                 var accent = pending ? UiTheme.AccentRed
                     : status.Available ? CassieOverlay.PriorityColor(priority) : UiTheme.TextMuted;
@@ -345,7 +345,7 @@ namespace FendeZa.UI
             if (_hit.Click(_warheadMailAuthButtonRect)
                 && WarheadLaunchAuthSystem.IsAwaitingCoSign(world))
             {
-                if (WarheadLaunchAuthSystem.TrySubmitMailCodesFromInbox(world, ref mailErr))
+                if (WarheadLaunchAuthSystem.TrySubmitMailCodesFromInbox(world, out mailErr))
                     SetStatus(mailErr ?? "邮件密钥已验证，倒计时启动。", 4f);
                 else
                     SetStatus(mailErr ?? "密钥验证失败。", 4f);
@@ -389,7 +389,7 @@ namespace FendeZa.UI
             }
 
             _ui.DrawPanel(sb, authRect, UiTheme.BgCard, true, true);
-            var label = auth.PendingKind == WarheadLaunchPendingKind.CassieProtocol
+            var label = auth.PendingKind == WarheadLaunchPendingKind.O5Salvo
                 ? "O5 全面毁灭协议"
                 : world.WarheadRegistry.Get(auth.PendingWarheadType)?.DisplayName ?? "核弹";
             (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, $"双密钥授权 — {label}",
@@ -462,7 +462,7 @@ namespace FendeZa.UI
                 // Minutes left are multiplied by 60 to show seconds. For example, 3 game minutes
                 // left shows as 180 seconds. Past the end, the value is clamped to 0.
                 var warheadSec = Math.Max(0L, world.WarheadProtocol.CountdownEndMinute - world.GameMinute) * 60;
-                var warheadLabel = world.WarheadProtocol.Mode == WarheadProtocolMode.O5TotalAnnihilation
+                var warheadLabel = world.WarheadProtocol.Mode == WarheadProtocolMode.O5Salvo
                     ? "O5 全面毁灭协议"
                     : world.WarheadRegistry.Get(world.WarheadProtocol.LaunchOrder.FirstOrDefault())?.DisplayName ?? "核弹协议";
                 lines.Add($"{warheadLabel} 倒计时 {warheadSec} 秒");
@@ -504,7 +504,7 @@ namespace FendeZa.UI
                 lines.Add($"主网离线 · 应急发电燃料 {(int)net.DieselFuelReserve}/{(int)net.DieselFuelCapacity}");
             }
 
-            if (world.PowerNetwork.BlackStart != BlackStartPhase.None)
+            if (world.PowerNetwork.BlackStart != BlackStartPhase.Idle)
                 lines.Add("黑启动：" + BlackStartPhaseHelper.GetDisplayName(world.PowerNetwork.BlackStart));
 
             var shorts = PowerlineAgingSystem.CountShortedSegments(world);

@@ -43,7 +43,7 @@ public sealed partial class GameUi
                 // Any pending build selection is cleared before painting starts, so a map click
                 // paints instead of placing a facility.
                 build.Cancel();
-                _zonePaint?.Enter(SiteZone.General);
+                _zonePaint?.Enter(SiteZone.LightContainment);
                 SetStatus("区域划分 — 选择分区后在地图上涂抹", 4f);
             }
         }
@@ -162,7 +162,7 @@ public sealed partial class GameUi
         var floor = world.Site.ViewFloor;
         // Only zones not yet certified on the viewed floor get a button. The query is lazy and
         // runs once, when the foreach starts.
-        var certifiable = new[] { SiteZone.Containment, SiteZone.Research }
+        var certifiable = new[] { SiteZone.LightContainment, SiteZone.HeavyContainment }
             .Where(z => !SectorCertificationSystem.IsCertified(world, floor, z));
 
         foreach (var zone in certifiable)

@@ -85,8 +85,8 @@ namespace FendeZa.UI
                     var mode = CassieZonePolicySystem.GetMode(world, scope);
                     string label = $"{scope.GetShortLabel()} · {CassieZonePolicySystem.GetModeLabel(mode)}";
                     var modeBtn = new Rectangle(body.X + 12, py, body.Width - 24, UiBtnH);
-                    // Any mode other than Standard is drawn highlighted.
-                    _ui.DrawButton(sb, fonts, modeBtn, label, _hit.Hover(modeBtn), mode != CassieZoneResponseMode.Standard);
+                    // Any mode other than FullAuto is drawn highlighted.
+                    _ui.DrawButton(sb, fonts, modeBtn, label, _hit.Hover(modeBtn), mode != CassieZoneResponseMode.FullAuto);
                     py += UiScale.S(24);
                 }
             }
@@ -101,8 +101,8 @@ namespace FendeZa.UI
                 var autoBtn = new Rectangle(body.X + 12, py, body.Width - 24, UiScale.S(28));
                 _ui.DrawButton(sb, fonts, autoBtn,
                     auto.AutoObservationFillEnabled ? "自主观察补岗：开" : "自主观察补岗：关",
-                    _hit.Hover(autoBtn), prominent: false, showBackground: true,
-                    accentOverride: auto.AutoObservationFillEnabled ? UiTheme.AccentGreen : UiTheme.TextMuted);
+                    _hit.Hover(autoBtn), pressed: false,
+                    accent: auto.AutoObservationFillEnabled ? UiTheme.AccentGreen : UiTheme.TextMuted);
                 py += UiScale.S(34);
             }
             else
@@ -138,7 +138,7 @@ namespace FendeZa.UI
                 var advBtn = new Rectangle(body.X + 12, py, body.Width - 24, UiBtnH);
                 _ui.DrawButton(sb, fonts, advBtn,
                     $"采纳 · {adv.Scope.GetShortLabel()} · {adv.ActionLabel}",
-                    _hit.Hover(advBtn), prominent: false, showBackground: true, accentOverride: UiTheme.AccentAmber);
+                    _hit.Hover(advBtn), pressed: false, accent: UiTheme.AccentAmber);
                 py += UiScale.S(22);
             }
             return y + panelH + UiScale.S(8);

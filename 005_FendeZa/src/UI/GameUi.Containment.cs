@@ -27,7 +27,7 @@ public sealed partial class GameUi
         _sopExportBtnRect = sopExport;
         if (IsVisible(body, sopExport))
         {
-            _ui.DrawButton(sb, fonts, sopExport, "导出 SOP 摘要", _hit.Hover(sopExport), enabled: true, accent: UiTheme.AccentPurple);
+            _ui.DrawButton(sb, fonts, sopExport, "导出 SOP 摘要", _hit.Hover(sopExport), false, enabled: true, accent: UiTheme.AccentPurple);
         }
 
         y += UiScale.S(36);
@@ -152,7 +152,7 @@ public sealed partial class GameUi
 
                     var tempCell = new Rectangle(body.X + UiScale.S(12), inner, innerWidth, UiScale.S(28));
                     _ui.DrawButton(sb, fonts, tempCell, "部署临时封锁圈", _hit.Hover(tempCell),
-                        enabled: true, accent: UiTheme.AccentBlue);
+                        false, enabled: true, accent: UiTheme.AccentBlue);
                 }
                 else if (roomPresent)
                 {
@@ -237,17 +237,17 @@ public sealed partial class GameUi
                 string kindLabel = room.ObjectFailureKind switch
                 {
                     ObjectFailureKind.Theft => "失窃",
-                    ObjectFailureKind.ProductLoss => "产物失控",
-                    ObjectFailureKind.RefiningAccident => "精炼事故",
-                    ObjectFailureKind.ApparatusMalfunction => "装置失效",
-                    ObjectFailureKind.SpecimenLeak => "样本泄漏",
-                    ObjectFailureKind.MemeticSpread => "模因升级",
-                    ObjectFailureKind.SystemInfiltration => "系统渗透",
-                    ObjectFailureKind.HostConversion => "宿主转化",
-                    ObjectFailureKind.WearerLoss => "佩戴者失控",
-                    ObjectFailureKind.ZoneDebuffLeak => "zone debuff",
-                    ObjectFailureKind.FractalFragment => "微模因",
-                    ObjectFailureKind.PhantomExit => "搜救失败",
+                    ObjectFailureKind.Leak => "产物失控",
+                    ObjectFailureKind.Accident => "精炼事故",
+                    ObjectFailureKind.Malfunction => "装置失效",
+                    ObjectFailureKind.InfectionZone => "样本泄漏",
+                    ObjectFailureKind.MemeticEscalation => "模因升级",
+                    ObjectFailureKind.NetworkInfiltration => "系统渗透",
+                    ObjectFailureKind.HostPossession => "宿主转化",
+                    ObjectFailureKind.WearerRogue => "佩戴者失控",
+                    ObjectFailureKind.ZoneDebuff => "zone debuff",
+                    ObjectFailureKind.MemeticMisfire => "微模因",
+                    ObjectFailureKind.RescueFailed => "搜救失败",
                     _ => "原位失效"
                 };
 

@@ -12,7 +12,7 @@ public sealed partial class GameUi
     {
         // Button rectangles come from BuildEthicsLayout, so the y advances here must stay in step
         // with it; if they drift, drawn text and the clickable rectangles stop lining up.
-        var layout = BuildEthicsLayout(body, world, hasTopCommands: true);
+        var layout = BuildEthicsLayout(body, world, applyScroll: true);
         var y = layout.StartY;
         var w = body.Width;
         // Missing tiny or small fonts fall back to Primary, and every draw call is
@@ -87,9 +87,9 @@ public sealed partial class GameUi
                 _ui.DrawButton(sb, fonts, ciIqBtn, "隔离审讯（伦理案）", _hit.Hover(ciIqBtn), false, canCi, canCi ? UiTheme.AccentRed : UiTheme.TextMuted);
             if (layout.CiPoisonInvestigateRect is { } poisonBtn)
             {
-                // ciReason is passed by ref so the poison check can build on the reason from
+                // ciReason is reused for the poison check's reason, which replaces the one from
                 // CanStartReview; only the bool result is used here.
-                var canPoison = CiSupplyPoisonSystem.CanStartInvestigation(world, ref ciReason);
+                var canPoison = CiSupplyPoisonSystem.CanStartInvestigation(world, out ciReason);
                 _ui.DrawButton(sb, fonts, poisonBtn, "启动供应链溯源（4日）", _hit.Hover(poisonBtn), false,
                     canPoison, canPoison ? UiTheme.AccentAmber : UiTheme.TextMuted);
             }
@@ -278,7 +278,7 @@ public sealed partial class GameUi
                 }
             }
 
-            if (selectedCase.Type == EthicsCaseType.InternalAccusation)
+            if (selectedCase.Type == EthicsCaseType.CiInfiltrationReview)
             {
                 small?.DrawText(sb, "指认嫌疑人", new Vector2(body.X, y), UiTheme.TextSecondary);
                 y += UiScale.S(22);

@@ -66,8 +66,7 @@ public sealed partial class GameUi
         _ui.DrawPanel(
             sb,
             new Rectangle(body.X, y, w, UiScale.S(72)),
-            UiTheme.BgCard,
-            border: true);
+            UiTheme.BgCard);
         if ((fonts.Tiny ?? fonts.Primary) is { } fl)
             fl.DrawText(
                 sb,

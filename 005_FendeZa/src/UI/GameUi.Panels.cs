@@ -47,7 +47,7 @@ public sealed partial class GameUi
         int panelH = BriefPanelHeight(roaming.Count + rows, line);
         int padX = BriefPadX;
 
-        _ui.DrawPanel(sb, new Rectangle(body.X, y, body.Width, panelH), UiTheme.BgCard, round: true, glow: false);
+        _ui.DrawPanel(sb, new Rectangle(body.X, y, body.Width, panelH), UiTheme.BgCard);
         (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, "活跃收容突破", new Vector2(body.X + padX, BriefHeaderY(y)), UiTheme.AccentRed);
 
         int textY = BriefContentY(y);
@@ -217,7 +217,7 @@ public sealed partial class GameUi
         int panelH = UiScale.S(72);
         int padX = BriefPadX;
 
-        _ui.DrawPanel(sb, new Rectangle(body.X, y, body.Width, panelH), UiTheme.BgCard, round: true, glow: false);
+        _ui.DrawPanel(sb, new Rectangle(body.X, y, body.Width, panelH), UiTheme.BgCard);
         (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, "观察监控", new Vector2(body.X + padX, BriefHeaderY(y)), UiTheme.TextAccent);
         int textY = BriefContentY(y);
         (fonts.Small ?? fonts.Primary)?.DrawText(
@@ -248,7 +248,7 @@ public sealed partial class GameUi
         var header = fonts.Tiny ?? fonts.Primary;
         int panelH = UiScale.S(88);
         int padX = BriefPadX;
-        _ui.DrawPanel(sb, new Rectangle(body.X, y, body.Width, panelH), UiTheme.BgCard, round: true, glow: false);
+        _ui.DrawPanel(sb, new Rectangle(body.X, y, body.Width, panelH), UiTheme.BgCard);
         header?.DrawText(sb, "突破模拟演习", new Vector2(body.X + padX, BriefHeaderY(y)), UiTheme.TextAccent);
 
         // The status order mirrors the button label: running first, then readiness, then
@@ -330,7 +330,7 @@ public sealed partial class GameUi
         // Height follows the line count, so it grows with each active protocol.
         int panelH = BriefPanelHeight(lines.Count, line);
         int padX = BriefPadX;
-        _ui.DrawPanel(sb, new Rectangle(body.X, y, body.Width, panelH), UiTheme.BgCard, round: true, glow: false);
+        _ui.DrawPanel(sb, new Rectangle(body.X, y, body.Width, panelH), UiTheme.BgCard);
         (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, "C.A.S.S.I.E 响应状态", new Vector2(body.X + padX, BriefHeaderY(y)), UiTheme.TextAccent);
         int textY = BriefContentY(y);
         foreach (var text in lines)

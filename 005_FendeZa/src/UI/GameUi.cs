@@ -91,7 +91,7 @@ public sealed partial class GameUi
     private string? _warheadTargetCommandId;
     private string? _warheadSelectedSectorKey;
     private Rectangle _warheadMailAuthButtonRect;
-    private BlackMarketGoods? _blackMarketGoods;
+    private BlackMarketGoods _blackMarketGoods;
     private int _mcdGoodsIndex;
     private bool _roomRiskPanelExpanded;
     private bool _financeWaterfallExpanded;
@@ -202,11 +202,11 @@ public sealed partial class GameUi
         => GamePlatform.IsMobile ? NavItems : DesktopNavItems;
 
     /// <summary>
-    /// The desktop left panel never shows an empty state: with no tab active it falls back to
-    /// Finance.
+    /// The desktop left panel never shows an empty state: Briefing has no desktop nav tab (it is
+    /// drawn in the right-hand panel), so while it is active the left panel falls back to Finance.
     /// </summary>
     private static DepartmentTab GetDesktopLeftPanelTab(DepartmentTab activeTab) =>
-        activeTab == DepartmentTab.None ? DepartmentTab.Finance : activeTab;
+        activeTab == DepartmentTab.Briefing ? DepartmentTab.Finance : activeTab;
 
     public void SelectBuildForScp(GameWorld world, BuildController build, string scpId)
     {
@@ -219,11 +219,12 @@ public sealed partial class GameUi
             return;
 
         ActiveTab = DepartmentTab.Build;
-        // Build category 3 is used for rooms in SiteZone.ThreeDecoder and 2 for every other zone.
-        // The scroll offset is reset so the list shows the selected entry.
-        _buildCategory = room.Zone == SiteZone.ThreeDecoder ? 3 : 2;
+        // Build category 5 (重收容区) is used for rooms in SiteZone.HeavyContainment and 4 (轻收容区)
+        // for every other zone, matching the category the room is listed under. The scroll offset
+        // is reset so the list shows the selected entry.
+        _buildCategory = room.Zone == SiteZone.HeavyContainment ? 5 : 4;
         _scrollOffset = 0;
-        build.SelectBuild(scp.DedicatedRoomId);
+        build.SelectBuild(scp.DedicatedRoomId, false);
         SetStatus($"请建造 {room.Name}（首选 {SiteZoneHelper.GetDisplayName(scp.PreferredZone)}）");
     }
 

@@ -38,7 +38,7 @@ public sealed partial class GameUi
     {
         // This array sets the display order of the rows, and its length sets the panel height, so
         // adding a zone here grows the card.
-        var zones = new[] { SiteZone.Upper, SiteZone.Surface, SiteZone.Middle, SiteZone.Lower };
+        var zones = new[] { SiteZone.Administrative, SiteZone.Entrance, SiteZone.LightContainment, SiteZone.HeavyContainment };
         var small = fonts.Small ?? fonts.Primary;
         int zoneStep = BriefZoneRowStep(small);
         int panelH = BriefPanelHeight(zones.Length, zoneStep);
@@ -60,10 +60,10 @@ public sealed partial class GameUi
             double ratio = ZoneDensitySystem.GetOccupancyRatio(world, z);
             bool review = ZoneDensityHardCapSystem.IsUnderDensityReview(world, z);
             string suffix = review ? " · O5审查中" : "";
-            // The surface zone turns red once it is above 70% occupancy, while other zones only
+            // The entrance zone turns red once it is above 70% occupancy, while other zones only
             // turn amber there. The >= 0.95 branch gives the same amber as the > 0.7 branch.
             Color clr = review ? UiTheme.AccentRed
-                : z == SiteZone.Surface && ratio > 0.7 ? UiTheme.AccentRed
+                : z == SiteZone.Entrance && ratio > 0.7 ? UiTheme.AccentRed
                 : ratio >= 0.95 ? UiTheme.AccentAmber
                 : ratio > 0.7 ? UiTheme.AccentAmber
                 : UiTheme.TextSecondary;

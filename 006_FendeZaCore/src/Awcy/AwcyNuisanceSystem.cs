@@ -11,7 +11,7 @@ public static class AwcyNuisanceSystem
 {
     public static void Update(GameWorld world, int deltaMinutes)
     {
-        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Ongoing)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
             return;
 
         var installation = world.Awcy.ActiveInstallation;

@@ -15,7 +15,7 @@ public static class CogIdeologySystem
     /// </summary>
     public static void Update(GameWorld world, int deltaMinutes)
     {
-        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Ongoing)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
             return;
 
         // 仅在新游戏日开始时判定

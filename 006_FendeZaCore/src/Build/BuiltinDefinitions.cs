@@ -638,7 +638,7 @@ public static class BuiltinDefinitions
             MaxPerSite = 1,
             UpgradeTiers = new[]
             {
-                new RoomUpgradeTier(4, 3, 30000, 8640, 15, 400, 1, ResearchRateBonus: 0.5f)
+                new RoomUpgradeTier(4, 3, 30000, 8640, 15, 400, 1, ResearchSpeedBonus: 0.5f)
             }
         });
 

@@ -55,12 +55,12 @@ public static class CheckpointPlacementHelper
     }
 
     /// <summary>
-    /// A junction needs both sides zoned, neither being None, and the two zones must differ.
+    /// A junction needs both sides zoned, neither being Unassigned, and the two zones must differ.
     /// </summary>
     public static bool IsZoneJunction(SiteZoneMap zones, int x, int y, int width, int height)
     {
         GetJunctionZones(zones, x, y, width, height, out var zoneA, out var zoneB);
-        return zoneA != SiteZone.None && zoneB != SiteZone.None && zoneA != zoneB;
+        return zoneA != SiteZone.Unassigned && zoneB != SiteZone.Unassigned && zoneA != zoneB;
     }
 
     /// <summary>

@@ -12,4 +12,6 @@ public enum SiteZone
     LightContainment = 3,
     HeavyContainment = 4,
     Support = 5,
+    /// <summary>The deep floor's southern quadrant, below its heavy-containment half.</summary>
+    DeepEmbedded = 6,
 }

@@ -53,7 +53,8 @@ public static class StartingSiteLayout
 
         world.AddEvent(
             "站点就绪",
-            "三层基础设施已部署：40×40 四象限分区、地表 GATE 与行政/收容骨架。五台柴油机组与三层输电竖井 (26,20) 已并网，全站设施默认通电。");
+            "三层基础设施已部署：40×40 四象限分区、地表 GATE 与行政/收容骨架。五台柴油机组与三层输电竖井 (26,20) 已并网，全站设施默认通电。",
+            Events.GameEventSeverity.Info);
 
         // Power is recomputed last, once every structure and power-bus link group exists.
         PowerSystem.Update(world);

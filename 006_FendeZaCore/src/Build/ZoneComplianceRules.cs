@@ -77,7 +77,6 @@ public static class ZoneComplianceRules
             SiteFloor.Deep => north
                 ? SiteZone.HeavyContainment
                 : SiteZone.DeepEmbedded,
-            SiteFloor.Mountain => SiteZone.DeepEmbedded,
             _ => null
         };
     }

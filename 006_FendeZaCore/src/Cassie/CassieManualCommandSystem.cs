@@ -525,13 +525,13 @@ public static class CassieManualCommandSystem
             return false;
         }
 
-        if (!MtfSquadSystem.IsSquadDeployReady(world, squadA, requireEmergencyRecall: true))
+        if (!MtfSquadSystem.IsSquadDeployReady(world, squadA, recall: true))
         {
             reason = "编队 " + squadA.Designation + " 未就绪。";
             return false;
         }
 
-        if (!MtfSquadSystem.IsSquadDeployReady(world, squadB, requireEmergencyRecall: true))
+        if (!MtfSquadSystem.IsSquadDeployReady(world, squadB, recall: true))
         {
             reason = "编队 " + squadB.Designation + " 未就绪。";
             return false;
@@ -690,7 +690,7 @@ public static class CassieManualCommandSystem
 
     private static bool CanSurfaceDisguise(GameWorld world, out string reason)
     {
-        if (world.Outcome != GameOutcome.InProgress)
+        if (world.Outcome != GameOutcome.Playing)
         {
             reason = "游戏已结束。";
             return false;
@@ -717,7 +717,7 @@ public static class CassieManualCommandSystem
 
     private static bool CanSurfaceBlackout(GameWorld world, out string reason)
     {
-        if (world.Outcome != GameOutcome.InProgress)
+        if (world.Outcome != GameOutcome.Playing)
         {
             reason = "游戏已结束。";
             return false;

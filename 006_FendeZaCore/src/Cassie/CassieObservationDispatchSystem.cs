@@ -84,8 +84,8 @@ public static class CassieObservationDispatchSystem
                     "OBS-AUTO-02",
                     CassiePriority.Attention,
                     $"Observation auto-fill failed for {world.ScpRegistry.Get(entry.ScpId)?.Name ?? entry.ScpId}: no available scientist.",
-                    dedupeKey: $"obs:auto:fail:{entry.ScpId}",
-                    mergeWindowSeconds: 120,
+                    cooldownKey: $"obs:auto:fail:{entry.ScpId}",
+                    cooldownMinutes: 120,
                     holdSeconds: 5f);
             }
 
@@ -108,8 +108,8 @@ public static class CassieObservationDispatchSystem
             "OBS-AUTO-01",
             CassiePriority.Attention,
             $"C.A.S.S.I.E assigned {scientist.Name} to observation post for {scpName}.",
-            dedupeKey: $"obs:auto:ok:{entry.ScpId}",
-            mergeWindowSeconds: 60,
+            cooldownKey: $"obs:auto:ok:{entry.ScpId}",
+            cooldownMinutes: 60,
             holdSeconds: 5f);
     }
 

@@ -32,7 +32,7 @@ public static class CassieResponseSystem
         reason = null;
         if (!CassieManualCommandSystem.RequireCassieOnline(world, out reason))
             return false;
-        if (world.Outcome != SiteOutcome.Ongoing)
+        if (world.Outcome != GameOutcome.Playing)
         {
             reason = "游戏已结束。";
             return false;

@@ -31,7 +31,7 @@ public readonly record struct CassieZoneScope(SiteZone Zone, CassieWing Wing)
         (SiteZone.Administrative, _) => "行政办公区",
         (SiteZone.Support, _) => "后勤支援区",
         (SiteZone.Entrance, _) => "入口区",
-        _ => Zone.GetDisplayName(),
+        _ => SiteZoneHelper.GetDisplayName(Zone),
     };
 
     public string GetShortLabel() => (Zone, Wing) switch
@@ -42,7 +42,7 @@ public readonly record struct CassieZoneScope(SiteZone Zone, CassieWing Wing)
         (SiteZone.HeavyContainment, CassieWing.West) => "HCZ-W",
         (SiteZone.Administrative, _) => "行政",
         (SiteZone.Support, _) => "后勤",
-        _ => Zone.GetShortName(),
+        _ => SiteZoneHelper.GetShortName(Zone),
     };
 
     public static CassieZoneScope FromRoom(GameWorld world, PlacedStructure room, SiteFloor floor)

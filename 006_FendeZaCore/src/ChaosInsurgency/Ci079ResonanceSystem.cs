@@ -19,7 +19,7 @@ public static class Ci079ResonanceSystem
 
     public static void Update(GameWorld world, int deltaMinutes)
     {
-        if (deltaMinutes <= 0 || world.Outcome != RunOutcome.InProgress)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
             return;
 
         // Clearing the flag once resonance ends lets the next activation broadcast again, so the

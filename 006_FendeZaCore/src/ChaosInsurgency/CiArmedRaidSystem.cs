@@ -15,7 +15,7 @@ public static class CiArmedRaidSystem
 
     public static void Update(GameWorld world, int deltaMinutes)
     {
-        if (deltaMinutes <= 0 || world.Outcome != RunOutcome.InProgress)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
             return;
 
         var raid = world.CiInsurgency.ActiveRaid;

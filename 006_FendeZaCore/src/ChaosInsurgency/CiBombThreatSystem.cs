@@ -11,7 +11,7 @@ public static class CiBombThreatSystem
 {
     public static void Update(GameWorld world, int deltaMinutes)
     {
-        if (deltaMinutes <= 0 || world.Outcome != RunOutcome.InProgress)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
             return;
 
         var bomb = world.CiInsurgency.ActiveBomb;

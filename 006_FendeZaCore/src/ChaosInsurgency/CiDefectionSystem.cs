@@ -14,7 +14,7 @@ public static class CiDefectionSystem
     public static void Update(GameWorld world, int deltaMinutes)
     {
         // A zero or negative step, or a decided site outcome, leaves all defector state untouched.
-        if (deltaMinutes <= 0 || world.Outcome != SiteOutcome.None)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
         {
             return;
         }

@@ -28,7 +28,7 @@ public static class CiHelper
     public static bool CanPlantSleeper(PersonnelType type)
     {
         // Security and Mtf are not listed, so sleepers are never planted in those roles.
-        return type is PersonnelType.Researcher or PersonnelType.DBoy or PersonnelType.Logistics
+        return type is PersonnelType.Scientist or PersonnelType.DClass or PersonnelType.Engineer
             or PersonnelType.Medic;
     }
 

@@ -14,7 +14,7 @@ public static class CiInternalReviewSystem
     public static bool CanStartReview(GameWorld world, out string? reason)
     {
         reason = null;
-        if (world.Outcome != SiteOutcome.None)
+        if (world.Outcome != GameOutcome.Playing)
         {
             reason = "游戏已结束。";
             return false;

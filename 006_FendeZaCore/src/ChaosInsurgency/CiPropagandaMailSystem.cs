@@ -9,7 +9,7 @@ public static class CiPropagandaMailSystem
 {
     public static void Update(GameWorld world, int deltaMinutes)
     {
-        if (deltaMinutes <= 0 || world.Outcome != SiteOutcome.None)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
         {
             return;
         }

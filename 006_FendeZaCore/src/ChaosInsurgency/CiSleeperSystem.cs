@@ -15,7 +15,7 @@ public static class CiSleeperSystem
 
     public static void Update(GameWorld world, int deltaMinutes)
     {
-        if (deltaMinutes <= 0 || world.Outcome != SiteOutcome.None)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
         {
             return;
         }

@@ -31,7 +31,7 @@ public static class CiSupplyPoisonSystem
     /// </summary>
     public static void Update(GameWorld world, int deltaMinutes)
     {
-        if (deltaMinutes <= 0 || world.Outcome != RunOutcome.InProgress)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
             return;
 
         var poison = world.CiInsurgency.ActivePoison;

@@ -17,7 +17,7 @@ public static class CiTheftObjectiveSystem
 {
     public static void Update(GameWorld world, int deltaMinutes)
     {
-        if (deltaMinutes <= 0 || world.Outcome != RunOutcome.InProgress)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
             return;
 
         var theft = world.CiInsurgency.ActiveTheft;

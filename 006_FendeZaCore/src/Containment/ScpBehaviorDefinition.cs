@@ -11,6 +11,9 @@ public enum ScpEntityKind
     Object = 1,
     Apparatus = 2,
     Structure = 3,
+    Servant = 4,
+    Visitor = 5,
+    Resident = 6,
 }
 
 /// <summary>Runtime movement style authored behind the matching declarative enum name.</summary>
@@ -30,6 +33,12 @@ public enum ScpMovementKind
     PredatorySprint,
     SoundLure,
     Erratic,
+    /// <summary>Hunter with its own movement pattern; hunts staff of any loyalty within 320 units.</summary>
+    UniquePattern,
+    /// <summary>Observer that keeps to corridor routes; hunts staff of any loyalty within 320 units.</summary>
+    RouteCorridorObserver,
+    /// <summary>Calm until woken, then hunts; perceives targets within 320 units like CalmEnrageBreaker.</summary>
+    AwakenableCalmHunter,
 }
 
 public enum ScpMovementPhase

@@ -14,7 +14,7 @@ public static class ScpZoneHelper
         "Keter" => SiteZone.HeavyContainment,
         "Euclid" when threatLevel >= 5 => SiteZone.HeavyContainment,
         "Euclid" => SiteZone.LightContainment,
-        _ => threatLevel >= 5 ? SiteZone.HeavyContainment : SiteZone.EntranceZone
+        _ => threatLevel >= 5 ? SiteZone.HeavyContainment : SiteZone.Entrance
     };
 
     public static int GetOccupancyWeight(string objectClass, int threatLevel) => objectClass switch

@@ -44,12 +44,12 @@ public static class FleshCultSystem
     /// </summary>
     public static void Update(GameWorld world, int deltaMinutes)
     {
-        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Ongoing)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
         {
             return;
         }
 
-        if (world.GameMinute % GameWorld.MinutesPerDay != 0)
+        if (world.GameMinute % GameCalendar.MinutesPerDay != 0)
         {
             return;
         }
@@ -265,7 +265,7 @@ public static class FleshCultSystem
         }
         else
         {
-            world.FleshCult.PurgeUntilMinute = world.GameMinute + GameWorld.MinutesPerDay * 7;
+            world.FleshCult.PurgeUntilMinute = world.GameMinute + GameCalendar.MinutesPerDay * 7;
             world.AddEvent("欲肉收敛", "一次性净化仪式降低交叉污染乘数（7 日）。", GameEventSeverity.Info, GameEventCategory.Unknown);
         }
 
@@ -407,7 +407,7 @@ public static class FleshCultSystem
     {
         world.FleshCult.ActiveRite = true;
         // The rite lasts 14 days, which is 20160 minutes from acceptance.
-        world.FleshCult.RiteUntilMinute = world.GameMinute + GameWorld.MinutesPerDay * FleshBalance.RiteDurationDays;
+        world.FleshCult.RiteUntilMinute = world.GameMinute + GameCalendar.MinutesPerDay * FleshBalance.RiteDurationDays;
         world.FleshCult.RiteCrossContamBonus = 0f;
         world.AddEvent("欲肉仪式", "血肉仪式已启动，610 邻域交叉污染风险上升（14 日）。", GameEventSeverity.Critical, GameEventCategory.Unknown);
     }
@@ -422,7 +422,7 @@ public static class FleshCultSystem
             return;
         }
 
-        if (world.GameMinute % GameWorld.MinutesPerDay == 0)
+        if (world.GameMinute % GameCalendar.MinutesPerDay == 0)
         {
             // The bonus rises by 0.3 per day and is capped at 1.5, which it reaches after 5 days.
             world.FleshCult.RiteCrossContamBonus = Math.Min(

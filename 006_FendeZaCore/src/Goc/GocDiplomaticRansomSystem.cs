@@ -16,7 +16,7 @@ public static class GocDiplomaticRansomSystem
     /// </summary>
     public static void OfferRansom(GameWorld world, string scpId, string scpName, ScpDefinition scp)
     {
-        if (world.Outcome != EndingOutcome.InProgress || !world.GocStrikeCountdown.Active)
+        if (world.Outcome != GameOutcome.Playing || !world.GocStrikeCountdown.Active)
             return;
         if (!string.Equals(world.GocStrikeCountdown.TargetScpId, scpId, StringComparison.Ordinal))
             return;

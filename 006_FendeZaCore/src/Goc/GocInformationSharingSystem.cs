@@ -14,7 +14,7 @@ public static class GocInformationSharingSystem
     /// </summary>
     public static void Update(GameWorld world, int deltaMinutes)
     {
-        if (deltaMinutes <= 0 || world.Outcome != EndingOutcome.InProgress)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
             return;
         if (world.GameMinute % 1440 != 0)
             return;

@@ -17,7 +17,7 @@ public static class GocJointOperationSystem
     /// </summary>
     public static void Update(GameWorld world, int deltaMinutes)
     {
-        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Ongoing)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
             return;
 
         var joint = world.GocJointOperation;
@@ -131,7 +131,7 @@ public static class GocJointOperationSystem
 
     public static bool TryOfferProposal(GameWorld world, string scpId)
     {
-        if (world.Outcome != GameOutcome.Ongoing)
+        if (world.Outcome != GameOutcome.Playing)
             return false;
 
         var joint = world.GocJointOperation;

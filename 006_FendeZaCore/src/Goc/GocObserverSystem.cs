@@ -41,7 +41,7 @@ public static class GocObserverSystem
     /// </summary>
     public static void Update(GameWorld world, int deltaMinutes)
     {
-        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Ongoing)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
             return;
 
         if (world.GameMinute % 1440 != 0)

@@ -73,7 +73,7 @@ public static class GocSatelliteScanSystem
 
     public static void Update(GameWorld world, int deltaMinutes)
     {
-        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Ongoing)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
             return;
 
         // The daily step runs only on exact day boundaries, so disguise decay and the daily scan
@@ -103,7 +103,7 @@ public static class GocSatelliteScanSystem
     public static bool TryReinforceDisguise(GameWorld world, out string reason)
     {
         reason = "";
-        if (world.Outcome != GameOutcome.Ongoing)
+        if (world.Outcome != GameOutcome.Playing)
         {
             reason = "游戏已结束。";
             return false;
@@ -142,7 +142,7 @@ public static class GocSatelliteScanSystem
     public static bool TrySurfaceBlackout(GameWorld world, out string reason)
     {
         reason = "";
-        if (world.Outcome != GameOutcome.Ongoing)
+        if (world.Outcome != GameOutcome.Playing)
         {
             reason = "游戏已结束。";
             return false;

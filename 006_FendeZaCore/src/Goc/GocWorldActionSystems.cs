@@ -96,12 +96,12 @@ public static class GocStrikeSystem
     /// </summary>
     public static void Update(GameWorld world, int deltaMinutes)
     {
-        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Ongoing)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
         {
             return;
         }
 
-        if (world.GameMinute % GameWorld.MinutesPerDay != 0)
+        if (world.GameMinute % GameCalendar.MinutesPerDay != 0)
         {
             return;
         }
@@ -134,7 +134,7 @@ public static class GocStrikeSystem
     /// </summary>
     public static void EvaluatePostLock(GameWorld world, string scpId, ScpDefinition? scp, int locksBeforeAdd)
     {
-        if (world.Outcome != GameOutcome.Ongoing)
+        if (world.Outcome != GameOutcome.Playing)
         {
             return;
         }
@@ -237,7 +237,7 @@ public static class GocStrikeSystem
     /// </summary>
     public static void ExecuteStrike(GameWorld world, string scpLabel)
     {
-        if (world.Outcome != GameOutcome.Ongoing)
+        if (world.Outcome != GameOutcome.Playing)
         {
             return;
         }
@@ -286,12 +286,12 @@ public static class UnAnomalyContactSystem
 {
     public static void Update(GameWorld world, int deltaMinutes)
     {
-        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Ongoing)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
         {
             return;
         }
 
-        if (world.GameMinute % GameWorld.MinutesPerDay != 0)
+        if (world.GameMinute % GameCalendar.MinutesPerDay != 0)
         {
             return;
         }

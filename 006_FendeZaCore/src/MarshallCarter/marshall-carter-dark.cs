@@ -58,7 +58,7 @@ public static class McdCatalogSystem
 {
     public static void Update(GameWorld world, int deltaMinutes)
     {
-        if (deltaMinutes <= 0 || world.Outcome != GameOverReason.None)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
             return;
 
         // The system acts only on ticks that land exactly on a day boundary. A tick whose minute
@@ -213,7 +213,7 @@ public static class McdExposureSystem
 
     public static void Update(GameWorld world, int deltaMinutes)
     {
-        if (deltaMinutes <= 0 || world.Outcome != GameOverReason.None)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
             return;
 
         if (world.GameMinute % McdBalance.MinutesPerGameDay != 0)

@@ -20,11 +20,11 @@ public static class ModDeclarativeReloader
         // longer lists this mod's content afterwards.
         var roomIds = tracker.GetModContent(modId)
             .Where(x => x.Kind == ModContentKind.Room)
-            .Select(x => x.Id)
+            .Select(x => x.ContentId)
             .ToList();
         var scpIds = tracker.GetModContent(modId)
             .Where(x => x.Kind == ModContentKind.ScpBehavior)
-            .Select(x => x.Id)
+            .Select(x => x.ContentId)
             .ToHashSet(StringComparer.Ordinal);
 
         // The old content is torn down before reloading, so a failed load leaves the mod with

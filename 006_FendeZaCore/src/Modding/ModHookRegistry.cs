@@ -40,9 +40,9 @@ public static class ModHookRegistry
         // deployment takes precedence over an object recovery, and neither means manual.
         if (method == BreachResolutionMethod.Unknown)
         {
-            method = world.ActiveMtfDeployment != null ? BreachResolutionMethod.MtfDeployment
+            method = world.ActiveMtfDeployment != null ? BreachResolutionMethod.MtfRecall
                 : world.ActiveObjectRecovery != null ? BreachResolutionMethod.ObjectRecovery
-                : BreachResolutionMethod.Manual;
+                : BreachResolutionMethod.ManualRecontain;
         }
 
         // Core tracking and memetic escalation cleanup run before mod hooks, so mods observe the

@@ -102,9 +102,9 @@ public sealed class ServerModContext : IModContext
         // Default cooldown key is scoped per mod and code, so two mods using the same code never
         // share a cooldown.
         var key = cooldownKey ?? $"mod:{ModId}:{code}";
-        // High or above skips the queue and cooldown entirely; cooldownKey and cooldownMinutes are
+        // Emergency or above skips the queue and cooldown entirely; cooldownKey and cooldownMinutes are
         // ignored on that path.
-        if (priority >= CassiePriority.High)
+        if (priority >= CassiePriority.Emergency)
         {
             _world.Cassie.EnqueueImmediate(announcement);
         }

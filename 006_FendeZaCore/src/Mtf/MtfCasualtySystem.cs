@@ -70,7 +70,7 @@ public static class MtfCasualtySystem
         // The upper bound is exclusive, so damage ranges from 20 to 49. Values of 35 and above
         // count as serious.
         var damage = rng.Next(20, 50);
-        var injury = damage >= 35 ? InjuryLevel.Serious : InjuryLevel.Injured;
+        var injury = damage >= 35 ? InjuryLevel.Serious : InjuryLevel.Minor;
         PersonnelVitalsSystem.ApplyDamage(world, person, damage, injury, $"MTF 召回 — {scp.Name}");
     }
 
@@ -88,7 +88,7 @@ public static class MtfCasualtySystem
         squad.PendingReplacementSlots = Math.Max(squad.PendingReplacementSlots, shortfall);
 
         // Only squads still marked Ready raise the empty-squad warning.
-        if (squad.OperativeIds.Count == 0 && squad.Status == MtfSquadStatus.Ready)
+        if (squad.OperativeIds.Count == 0 && squad.Status == MtfSquadStatus.Idle)
         {
             world.AddEvent(
                 "MTF 编队",

@@ -80,7 +80,7 @@ public static class MtfCommanderSystem
 
     public static bool TryCycleCommander(GameWorld world, MtfSquad squad)
     {
-        if (!IsUnlocked(world) || squad.Status != MtfSquadStatus.Ready)
+        if (!IsUnlocked(world) || squad.Status != MtfSquadStatus.Idle)
         {
             return false;
         }

@@ -39,7 +39,7 @@ public static class MtfDispatchSystem
 
         // This first consumption ignores shortage; ammunition is drawn again for a capture
         // attempt, so that path uses two loads.
-        MtfEquipmentSystem.TryConsumeAmmunition(world, squad.EquippedLoadout, out _);
+        MtfEquipmentSystem.TryConsumeAmmunition(world, squad.EquippedLoadout ?? MtfEquipmentLoadout.Breach, out _);
         squad.Status = MtfSquadStatus.FieldDeploy;
         MtfCommanderSystem.EnsureCommander(world, squad);
         // Seeded from game minute and squad id, so the same squad dispatched in the same minute
@@ -82,7 +82,7 @@ public static class MtfDispatchSystem
                              - MtfFatigueSystem.GetSuccessPenalty(squad)
                              + MtfNightCombatSystem.GetDispatchPenalty(world)
                              - FendeZa.Core.Goc.GocGlobalAnomalyIndexSystem.GetMtfCapturePenalty(world);
-                MtfEquipmentSystem.TryConsumeAmmunition(world, squad.EquippedLoadout, out var loadoutPenalty);
+                MtfEquipmentSystem.TryConsumeAmmunition(world, squad.EquippedLoadout ?? MtfEquipmentLoadout.Breach, out var loadoutPenalty);
                 // Only this second draw's shortage costs 0.12 of capture chance.
                 chance += MtfEquipmentSystem.GetShortagePenalty(loadoutPenalty);
                 // Clamped so a capture is never certain and never impossible.
@@ -173,7 +173,7 @@ public static class MtfDispatchSystem
             return false;
         }
 
-        if (!MtfSquadSystem.IsSquadDeployReady(world, squad))
+        if (!MtfSquadSystem.IsSquadDeployReady(world, squad, recall: false))
         {
             reason = $"编队 {squad.Designation} 未就绪（需足够队员与就绪度 ≥{60f:0}）。";
             return false;

@@ -73,8 +73,8 @@ public static class MtfEmergencyRecallSystem
             return false;
         }
 
-        // The emergency flag lets IsSquadDeployReady apply its emergency readiness rule.
-        if (!MtfSquadSystem.IsSquadDeployReady(world, squad, emergency: true))
+        // The recall flag lets IsSquadDeployReady apply its lower recall readiness threshold.
+        if (!MtfSquadSystem.IsSquadDeployReady(world, squad, recall: true))
         {
             reason = $"编队 {squad.Designation} 未就绪。";
             return false;

@@ -60,7 +60,7 @@ public static class MtfFriendlyFireSystem
         const float maxRange = 112f;
         var rangeSq = maxRange * maxRange;
         return world.Personnel
-                    .Where(p => p.Type is PersonnelType.FendeZa or PersonnelType.Researcher or PersonnelType.ClassD or PersonnelType.SecurityGuard or PersonnelType.MaintenanceTechnician)
+                    .Where(p => p.Type is PersonnelType.Medic or PersonnelType.Scientist or PersonnelType.DClass or PersonnelType.Security or PersonnelType.Engineer)
                     .Where(p => p.Floor == entity.Floor && !p.Evacuated && p.Health > 0f)
                     .Where(p =>
                     {
@@ -79,15 +79,15 @@ public static class MtfFriendlyFireSystem
         if (lethal)
         {
             PersonnelVitalsSystem.ApplyStaffDeath(world, victim, $"MTF 友军误伤 — {scp.Name} 接敌区 ({squad.Designation})");
-            EthicsSystem.OpenFriendlyFireCase(world, victim, scp, squad, lethal: true);
+            EthicsSystem.OpenFriendlyFireCase(world, victim, scp, squad, fatal: true);
         }
         else
         {
             var injury = rng.Next(15, 40);
-            var level = injury >= 30 ? InjuryLevel.Major : InjuryLevel.Minor;
+            var level = injury >= 30 ? InjuryLevel.Serious : InjuryLevel.Minor;
             PersonnelVitalsSystem.ApplyDamage(world, victim, injury, level, $"MTF 友军误伤 — {scp.Name}");
-            WorkInjuryDeterminationSystem.OpenCase(world, victim, siteAnomaly: false);
-            EthicsSystem.OpenFriendlyFireCase(world, victim, scp, squad, lethal: false);
+            WorkInjuryDeterminationSystem.OpenCase(world, victim, isDeath: false);
+            EthicsSystem.OpenFriendlyFireCase(world, victim, scp, squad, fatal: false);
         }
 
         SiteMoraleSystem.Adjust(world, -3f, "MTF 友军误伤");

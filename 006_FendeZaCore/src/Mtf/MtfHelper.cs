@@ -39,7 +39,7 @@ public static class MtfHelper
             .Sum(r => world.RoomRegistry.GetRoom(r.DefinitionId)?.Capacity is > 0 ? world.RoomRegistry.GetRoom(r.DefinitionId)!.Capacity : 8);
 
     public static int CountMtfPersonnel(GameWorld world) =>
-        world.Personnel.Count(p => p.Type is PersonnelType.MtfAgent or PersonnelType.MtfOperative);
+        world.Personnel.Count(p => p.Type is PersonnelType.Mtf or PersonnelType.MtfCandidate);
 
     public static bool HasCommandRoom(GameWorld world) =>
         GetPoweredMtfRooms(world, RoomTags.MtfCommand).Any();

@@ -19,7 +19,7 @@ public static class MtfJointExerciseSystem
     /// </summary>
     public static bool CanSchedule(GameWorld world)
     {
-        if (world.Outcome != Progression.GameOutcome.InProgress)
+        if (world.Outcome != GameOutcome.Playing)
             return false;
         if (world.JointExercise.InProgress)
             return false;
@@ -51,7 +51,7 @@ public static class MtfJointExerciseSystem
 
     public static string GetUnavailableReason(GameWorld world)
     {
-        if (world.Outcome != Progression.GameOutcome.InProgress)
+        if (world.Outcome != GameOutcome.Playing)
             return "游戏已结束。";
         if (world.JointExercise.InProgress)
         {

@@ -42,7 +42,7 @@ public static class MtfMultiSquadCoordinationSystem
             return false;
         }
 
-        var ready = MtfHelper.GetReadySquads(world, requireFullyEquipped: true, minCondition: 50f).ToList();
+        var ready = MtfHelper.GetReadySquads(world, recall: true, readinessThreshold: 50f).ToList();
         if (ready.Count < 2)
         {
             reason = "至少需要两支就绪编队。";
@@ -57,8 +57,8 @@ public static class MtfMultiSquadCoordinationSystem
         if (!CanCoordinate(world, out _)) return false;
         // The same squad cannot take both targets.
         if (squadA.Id == squadB.Id) return false;
-        if (!MtfSquadSystem.IsSquadDeployReady(world, squadA, requireFullyEquipped: true)) return false;
-        if (!MtfSquadSystem.IsSquadDeployReady(world, squadB, requireFullyEquipped: true)) return false;
+        if (!MtfSquadSystem.IsSquadDeployReady(world, squadA, recall: true)) return false;
+        if (!MtfSquadSystem.IsSquadDeployReady(world, squadB, recall: true)) return false;
 
         var targets = PickPairedTargets(world);
         // Can still fail after CanCoordinate if fewer than two roaming entities resolve to a
@@ -80,11 +80,11 @@ public static class MtfMultiSquadCoordinationSystem
         // Targets are ordered by loose threat, so squad A always takes the highest-threat entity.
         var okA = MtfOnSiteDeploymentSystem.TryBeginRecallForTarget(
             world, squadA, targets[0].entity, targets[0].scp, coordinated: true,
-            minChanceModifier: bonusA + 0.08f);
+            coordinatedBonus: bonusA + 0.08f);
 
         var okB = MtfOnSiteDeploymentSystem.TryBeginRecallForTarget(
             world, squadB, targets[1].entity, targets[1].scp, coordinated: true,
-            minChanceModifier: bonusB + 0.08f);
+            coordinatedBonus: bonusB + 0.08f);
 
         // If only one recall starts, the full coordinated cost is still kept.
         if (!okA && !okB)
@@ -113,7 +113,7 @@ public static class MtfMultiSquadCoordinationSystem
     {
         // Uses the first two ready squads, which may differ from the pair the player selects; 0
         // means no estimate is available.
-        var ready = MtfHelper.GetReadySquads(world, requireFullyEquipped: true, minCondition: 50f).Take(2).ToList();
+        var ready = MtfHelper.GetReadySquads(world, recall: true, readinessThreshold: 50f).Take(2).ToList();
         if (ready.Count < 2) return 0m;
         var costA = MtfDispatchSystem.GetDispatchCost(world, ready[0]);
         var costB = MtfDispatchSystem.GetDispatchCost(world, ready[1]);

@@ -15,7 +15,7 @@ public static class MtfNightCombatSystem
     public static bool HasAdequateIllumination(GameWorld world, ScpMapEntity entity)
     {
         // The surface floor counts as lit in daytime regardless of power.
-        if (entity.Floor == SiteFloor.Level0 && !IsNight(world))
+        if (entity.Floor == SiteFloor.Surface && !IsNight(world))
             return true;
 
         var room = FindEntityRoom(world, entity);

@@ -53,7 +53,7 @@ public static class MtfOnSiteDeploymentSystem
         var room = RecontainmentSystem.FindRecontainmentRoom(world, scp);
         squad.Status = MtfSquadStatus.OnSiteDeploy;
         MtfCommanderSystem.EnsureCommander(world, squad);
-        MtfEquipmentSystem.TryConsumeAmmunition(world, squad.EquippedLoadout, out _);
+        MtfEquipmentSystem.TryConsumeAmmunition(world, squad.EquippedLoadout ?? MtfEquipmentLoadout.Breach, out _);
         MtfSupplySystem.OnRecallStarted(world, squad);
         // Example: a multiplier of 1.0 and surface mobility 0.5 give 18 / 0.5 = 36 seconds of
         // staging. Poor mobility lengthens the delay, so that multiplier must stay above zero.
@@ -92,8 +92,8 @@ public static class MtfOnSiteDeploymentSystem
             Cassie.CassiePriority.Critical,
             $"MTF deployment inbound. ETA {op.EntryDelayRemainingSeconds:0} seconds to engagement.",
             "mtf:entry:01",
-            validitySeconds: 360,
-            delaySeconds: 5f);
+            cooldownMinutes: 360,
+            holdSeconds: 5f);
         return true;
     }
 
@@ -111,7 +111,7 @@ public static class MtfOnSiteDeploymentSystem
 
         squad.Status = MtfSquadStatus.OnSiteDeploy;
         MtfCommanderSystem.EnsureCommander(world, squad);
-        MtfEquipmentSystem.TryConsumeAmmunition(world, squad.EquippedLoadout, out _);
+        MtfEquipmentSystem.TryConsumeAmmunition(world, squad.EquippedLoadout ?? MtfEquipmentLoadout.Breach, out _);
         var stagingDelay = 18f * MtfCommanderSystem.GetStagingMultiplier(world, squad)
             / RandomCrises.SurfaceWeatherCrisisSystem.GetSurfaceMobilityMultiplier(world);
         var op = new ActiveMtfDeployment
@@ -134,8 +134,8 @@ public static class MtfOnSiteDeploymentSystem
             Cassie.CassiePriority.Critical,
             "MTF rescue deployment inbound.",
             "mtf:entry:01",
-            validitySeconds: 360,
-            delaySeconds: 5f);
+            cooldownMinutes: 360,
+            holdSeconds: 5f);
         return true;
     }
 
@@ -167,7 +167,7 @@ public static class MtfOnSiteDeploymentSystem
 
         if (squad != null)
         {
-            MtfHelper.BeginRecovery(world, squad);
+            MtfHelper.BeginRecovery(world, squad, MtfBalance.OnSiteRecoveryMinutes);
             // The squad is set to Recovering only when no other deployment still references it.
             if (world.ActiveMtfDeployments.All(d => d.SquadId != squad.Id))
                 squad.Status = MtfSquadStatus.Recovering;
@@ -242,7 +242,7 @@ public static class MtfOnSiteDeploymentSystem
         specialBonus += MtfNightCombatSystem.GetRecallPenalty(world, entity);
         // Ammunition is consumed a second time at resolution (once at launch); whatever is missing
         // now becomes a shortage penalty.
-        MtfEquipmentSystem.TryConsumeAmmunition(world, squad.EquippedLoadout, out var missingGear);
+        MtfEquipmentSystem.TryConsumeAmmunition(world, squad.EquippedLoadout ?? MtfEquipmentLoadout.Breach, out var missingGear);
         specialBonus += MtfEquipmentSystem.GetShortagePenalty(missingGear);
         specialBonus -= sustainedPenalty;
 
@@ -300,7 +300,7 @@ public static class MtfOnSiteDeploymentSystem
         }
         else
         {
-            MtfFriendlyFireSystem.TryCheckDuringEngagement(world, op, squad, scp, deltaSeconds, forceCheck: true);
+            MtfFriendlyFireSystem.TryCheckDuringEngagement(world, op, squad, scp, deltaSeconds, afterFailedRoll: true);
             MtfLiveRecoverySystem.TryTerminalNeutralization(world, squad, scp, rng);
             MtfCasualtySystem.ApplyRecallCasualties(world, squad, scp, resistance);
             ApplyFieldSuppression(world, entity, scp);
@@ -341,8 +341,8 @@ public static class MtfOnSiteDeploymentSystem
                     Cassie.CassiePriority.Critical,
                     "MTF squads engaging hostile entity.",
                     "mtf:entry:02",
-                    validitySeconds: 360,
-                    delaySeconds: 5f);
+                    cooldownMinutes: 360,
+                    holdSeconds: 5f);
                 return true;
 
             // Engagement and any later phase keep re-issuing movement so operatives follow the
@@ -367,8 +367,8 @@ public static class MtfOnSiteDeploymentSystem
         var scpId = scp?.Id;
         ClearOperativeDirectives(world, squad);
         world.ActiveMtfDeployments.Remove(op);
-        MtfHelper.DrainSquadReadiness(world, squad);
-        MtfHelper.BeginRecovery(world, squad);
+        MtfHelper.DrainSquadReadiness(world, squad, success ? MtfBalance.PostMissionReadinessDrain : MtfBalance.FailedMissionReadinessDrain);
+        MtfHelper.BeginRecovery(world, squad, MtfBalance.OnSiteRecoveryMinutes);
         MtfFatigueSystem.OnMissionCompleted(world, squad, success);
 
         // The coordinated-end alert fires only when this was the last active deployment of any
@@ -380,8 +380,8 @@ public static class MtfOnSiteDeploymentSystem
                 Cassie.CassiePriority.Attention,
                 "Coordinated MTF recall operation concluded.",
                 "mtf:msqd:02",
-                validitySeconds: 720,
-                delaySeconds: 5f);
+                cooldownMinutes: 720,
+                holdSeconds: 5f);
         }
 
         if (scp == null)
@@ -614,8 +614,8 @@ public static class MtfOnSiteDeploymentSystem
                 Cassie.CassiePriority.Critical,
                 "MTF rescue squads on scene.",
                 "mtf:entry:02",
-                validitySeconds: 360,
-                delaySeconds: 5f);
+                cooldownMinutes: 360,
+                holdSeconds: 5f);
         }
 
         op.HoldSeconds += deltaSeconds;
@@ -644,8 +644,8 @@ public static class MtfOnSiteDeploymentSystem
         // coordinated broadcast.
         ClearOperativeDirectives(world, squad);
         world.ActiveMtfDeployments.Remove(op);
-        MtfHelper.DrainSquadReadiness(world, squad);
-        MtfHelper.BeginRecovery(world, squad);
+        MtfHelper.DrainSquadReadiness(world, squad, success ? MtfBalance.PostMissionReadinessDrain : MtfBalance.FailedMissionReadinessDrain);
+        MtfHelper.BeginRecovery(world, squad, MtfBalance.OnSiteRecoveryMinutes);
         MtfFatigueSystem.OnMissionCompleted(world, squad, success);
 
         Scp3008InfiniteRetailSystem.CompleteRescue(world, success);

@@ -145,8 +145,8 @@ public static class MtfSquadSystem
         if (squad == null)
             return (false, "编队不存在。");
         // Any status not listed here, including Idle, allows disbanding.
-        if (squad.Status is MtfSquadStatus.Deployed or MtfSquadStatus.Recalling
-            or MtfSquadStatus.PendingDispatch or MtfSquadStatus.TacticalDrill)
+        if (squad.Status is MtfSquadStatus.FieldDeploy or MtfSquadStatus.OnSiteDeploy
+            or MtfSquadStatus.TacticalDrill)
             return (false, "编队执行任务中。");
 
         // Each member's squad link is cleared before the squad is dropped, so no personnel record

@@ -35,9 +35,9 @@ public static class MtfSupplySystem
             return;
         op.SustainedAmmoAccumulator -= 4f;
 
-        // Before loadouts are unlocked, cost is always figured for the standard taser.
+        // Before loadouts are unlocked, cost is always figured for the Breach loadout.
         var cost = MtfBalance.GetSustainedAmmunitionCost(
-            MtfEquipmentSystem.IsLoadoutUnlocked(world) ? squad.EquippedLoadout : MtfEquipmentLoadout.StandardTaser);
+            MtfEquipmentSystem.IsLoadoutUnlocked(world) ? squad.EquippedLoadout ?? MtfEquipmentLoadout.Breach : MtfEquipmentLoadout.Breach);
         if (MtfCommanderSystem.GetTrait(squad, world) == MtfCommanderTrait.Logistician)
             cost = Math.Max(1, (int)(cost * 0.8f));
 

@@ -97,7 +97,7 @@ public static class MtfTrainingSystem
             return;
         }
 
-        if (squad?.Status is MtfSquadStatus.Deploying or MtfSquadStatus.Returning
+        if (squad?.Status is MtfSquadStatus.FieldDeploy or MtfSquadStatus.OnSiteDeploy
             or MtfSquadStatus.TacticalDrill)
             return;
 

@@ -67,16 +67,16 @@ public static class MtfVehicleSystem
             deployment.VehicleAttentionApplied = true;
         }
 
-        // The fixed dedupe key means repeat broadcasts within 360 seconds are suppressed across
+        // The fixed dedupe key means repeat broadcasts within 360 minutes are suppressed across
         // all deployments, not per squad.
         FendeZa.Core.Cassie.CassieAlertHelper.Broadcast(
             world,
             "MTF-VEH-01",
             FendeZa.Core.Cassie.CassiePriority.Attention,
             $"Armored transport deploying for {scp.Name}. Surface activity elevated.",
-            dedupeKey: $"mtf:veh:01",
-            suppressWithinSeconds: 360,
-            minimumInterruptSeconds: 5f);
+            cooldownKey: $"mtf:veh:01",
+            cooldownMinutes: 360,
+            holdSeconds: 5f);
 
         world.AddEvent(
             "MTF 载具",
@@ -90,9 +90,9 @@ public static class MtfVehicleSystem
         if (!deployment.UseVehicle) return;
 
         var floor = entity.Floor;
-        // Surface attention applies only on the surface or checkpoint floors and only once per
-        // deployment, guarded by its own flag.
-        if (floor is FendeZa.Core.Build.SiteFloor.Surface or FendeZa.Core.Build.SiteFloor.Checkpoint &&
+        // Surface attention applies only on the surface floor and only once per deployment,
+        // guarded by its own flag.
+        if (floor is FendeZa.Core.Build.SiteFloor.Surface &&
             !deployment.VehicleSurfaceAttentionApplied)
         {
             SurfaceDisguiseSystem.AddAttention(
@@ -103,15 +103,15 @@ public static class MtfVehicleSystem
         }
 
         // The critical alert is sent on every engagement of a vehicle deployment; only the
-        // 720-second dedupe window limits repeats.
+        // 720-minute dedupe window limits repeats.
         FendeZa.Core.Cassie.CassieAlertHelper.Broadcast(
             world,
             "MTF-VEH-02",
             FendeZa.Core.Cassie.CassiePriority.Critical,
             "MTF armored element on station. Engaging hostile.",
-            dedupeKey: $"mtf:veh:02",
-            suppressWithinSeconds: 720,
-            minimumInterruptSeconds: 5f);
+            cooldownKey: $"mtf:veh:02",
+            cooldownMinutes: 720,
+            holdSeconds: 5f);
     }
 
     /// <summary>Faster effective travel after vehicle deposit (applied by caller).</summary>

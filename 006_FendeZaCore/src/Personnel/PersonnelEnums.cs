@@ -69,6 +69,9 @@ public enum PersonnelType
     Medic = 4,
     MtfCandidate = 5,
     Mtf = 6,
+    SiteAdmin = 7,
+    ChaosAgent = 8,
+    GocObserver = 9,
 }
 
 /// <summary>

@@ -42,7 +42,7 @@ public static class ConvoyAmbushCrisisSystem
     {
         // Zero or negative steps and finished games do nothing, so deadline and delivery checks
         // never fire after the outcome is set.
-        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Ongoing)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
             return;
 
         // While a crisis is active no new one can trigger; the active path runs every tick, not
@@ -53,7 +53,7 @@ public static class ConvoyAmbushCrisisSystem
             return;
         }
 
-        if (world.GameMinute % GameTimeConstants.MinutesPerDay != 0)
+        if (world.GameMinute % GameCalendar.MinutesPerDay != 0)
             return;
 
         TryTrigger(world, rng);
@@ -89,7 +89,7 @@ public static class ConvoyAmbushCrisisSystem
             return $"车队遇袭 · 待处置 · 剩余 {hoursLeft}h";
         }
 
-        var daysLeft = Math.Max(0, (world.ConvoyAmbushCrisis.DeliveryMinute - world.GameMinute) / GameTimeConstants.MinutesPerDay);
+        var daysLeft = Math.Max(0, (world.ConvoyAmbushCrisis.DeliveryMinute - world.GameMinute) / GameCalendar.MinutesPerDay);
         return $"车队遇袭 · {GetChoiceLabel(world.ConvoyAmbushCrisis.Choice)} · 预计 {daysLeft} 日后抵达";
     }
 
@@ -151,7 +151,7 @@ public static class ConvoyAmbushCrisisSystem
 
         // Whole days until arrival, rounded down; a convoy 3 to 5 days out is the only one
         // eligible.
-        var etaDays = (convoy.NextArrivalMinute - world.GameMinute) / GameTimeConstants.MinutesPerDay;
+        var etaDays = (convoy.NextArrivalMinute - world.GameMinute) / GameCalendar.MinutesPerDay;
         if (etaDays is < 3 or > 5)
             return;
 
@@ -218,7 +218,7 @@ public static class ConvoyAmbushCrisisSystem
                 CassiePriority.Critical,
                 "Supply convoy under attack. Cargo frozen in transit.",
                 "log:amb:01",
-                cooldownMinutes: 6 * GameTimeConstants.MinutesPerHour,
+                cooldownMinutes: 6 * GameCalendar.MinutesPerHour,
                 6f);
         }
 

@@ -23,7 +23,7 @@ public static class DeviceAgingWaveSystem
     /// </summary>
     public static void Update(GameWorld world, int deltaMinutes, Random rng)
     {
-        if (deltaMinutes <= 0 || world.Outcome != SiteOutcome.Ongoing)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
             return;
 
         if (world.DeviceAgingWave.Active)
@@ -31,12 +31,12 @@ public static class DeviceAgingWaveSystem
             ProcessRepairs(world, deltaMinutes);
             // Daily processing runs after this tick's repairs, so a wave whose last target was
             // fixed this tick resolves the same day.
-            if (world.GameMinute % GameWorld.MinutesPerGameDay == 0)
+            if (world.GameMinute % GameCalendar.MinutesPerDay == 0)
                 ProcessDaily(world, rng);
             return;
         }
 
-        if (world.GameMinute % GameWorld.MinutesPerGameDay != 0)
+        if (world.GameMinute % GameCalendar.MinutesPerDay != 0)
             return;
 
         TryTrigger(world, rng);
@@ -52,7 +52,7 @@ public static class DeviceAgingWaveSystem
         int total = world.DeviceAgingWave.Targets.Count;
         // Whole days remaining, truncated and floored at 0; with 1.5 days of minutes left this
         // shows 1.
-        int daysLeft = Math.Max(0, (int)((world.DeviceAgingWave.EndsAtMinute - world.GameMinute) / GameWorld.MinutesPerGameDay));
+        int daysLeft = Math.Max(0, (int)((world.DeviceAgingWave.EndsAtMinute - world.GameMinute) / GameCalendar.MinutesPerDay));
         return $"设备老化潮 · 待修 {pending}/{total} · 剩余 {daysLeft} 日";
     }
 
@@ -120,7 +120,7 @@ public static class DeviceAgingWaveSystem
 
         state.Active = true;
         state.StartedMinute = world.GameMinute;
-        state.EndsAtMinute = world.GameMinute + GameWorld.MinutesPerGameDay * 7;
+        state.EndsAtMinute = world.GameMinute + GameCalendar.MinutesPerDay * 7;
         state.LastCooldownDay = world.GameDay;
         state.StartAlertSent = false;
         state.EndPenaltyApplied = false;

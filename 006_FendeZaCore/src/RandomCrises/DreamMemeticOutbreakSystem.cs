@@ -15,17 +15,17 @@ public static class DreamMemeticOutbreakSystem
 
     public static void Update(GameWorld world, int deltaMinutes, Random rng)
     {
-        if (deltaMinutes <= 0 || world.Outcome != SiteOutcome.Ongoing)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
             return;
 
         if (world.DreamMemeticOutbreak.Active)
         {
-            if (world.GameMinute % GameWorld.MinutesPerGameDay == 0)
+            if (world.GameMinute % GameCalendar.MinutesPerDay == 0)
                 ProcessDaily(world);
             return;
         }
 
-        if (world.GameMinute % GameWorld.MinutesPerGameDay != 0)
+        if (world.GameMinute % GameCalendar.MinutesPerDay != 0)
             return;
 
         TryTrigger(world, rng);
@@ -45,7 +45,7 @@ public static class DreamMemeticOutbreakSystem
     {
         if (!world.DreamMemeticOutbreak.Active)
             return "";
-        int daysLeft = Math.Max(0, (int)((world.DreamMemeticOutbreak.EndsAtMinute - world.GameMinute) / GameWorld.MinutesPerGameDay));
+        int daysLeft = Math.Max(0, (int)((world.DreamMemeticOutbreak.EndsAtMinute - world.GameMinute) / GameCalendar.MinutesPerDay));
         string choice = world.DreamMemeticOutbreak.ChoiceTaken ? GetChoiceLabel(world.DreamMemeticOutbreak.Choice) : "待处置";
         return $"梦境模因 · {choice} · 剩余 {daysLeft} 日";
     }
@@ -134,7 +134,7 @@ public static class DreamMemeticOutbreakSystem
             durationDays -= 2;
         state.Active = true;
         state.StartedMinute = world.GameMinute;
-        state.EndsAtMinute = world.GameMinute + durationDays * GameWorld.MinutesPerGameDay;
+        state.EndsAtMinute = world.GameMinute + durationDays * GameCalendar.MinutesPerDay;
         state.LastCooldownDay = world.GameDay;
         state.StartAlertSent = false;
         state.ChoiceTaken = false;
@@ -176,7 +176,7 @@ public static class DreamMemeticOutbreakSystem
         {
             // Stage is 1 plus the days elapsed since the start day, capped at 3; each stage is
             // broadcast once, since LastBroadcastStage only rises.
-            int stage = Math.Min(3, 1 + (world.GameDay - (int)(state.StartedMinute / GameWorld.MinutesPerGameDay)));
+            int stage = Math.Min(3, 1 + (world.GameDay - (int)(state.StartedMinute / GameCalendar.MinutesPerDay)));
             if (stage > state.LastBroadcastStage)
             {
                 state.LastBroadcastStage = stage;

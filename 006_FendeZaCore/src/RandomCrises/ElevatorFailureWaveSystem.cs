@@ -22,7 +22,7 @@ public static class ElevatorFailureWaveSystem
     /// </summary>
     public static void Update(GameWorld world, int deltaMinutes, Random rng)
     {
-        if (deltaMinutes <= 0 || world.Outcome != SimulationOutcome.InProgress)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
             return;
 
         if (world.ElevatorFailureWave.Active)
@@ -31,12 +31,12 @@ public static class ElevatorFailureWaveSystem
             // Repairs accrue every tick, but resolution and timeout are only checked at day
             // boundaries, so a crisis whose shafts are all fixed stays active until the next day
             // boundary.
-            if (world.GameMinute % GameWorld.MinutesPerDay == 0)
+            if (world.GameMinute % GameCalendar.MinutesPerDay == 0)
                 ProcessDaily(world);
             return;
         }
 
-        if (world.GameMinute % GameWorld.MinutesPerDay != 0)
+        if (world.GameMinute % GameCalendar.MinutesPerDay != 0)
             return;
 
         TryTrigger(world, rng);
@@ -57,7 +57,7 @@ public static class ElevatorFailureWaveSystem
             return "";
         int open = world.ElevatorFailureWave.FailedShafts.Count(s => !s.IsRepaired);
         int total = world.ElevatorFailureWave.FailedShafts.Count;
-        int daysLeft = Math.Max(0, (int)((world.ElevatorFailureWave.EndsAtMinute - world.GameMinute) / GameWorld.MinutesPerDay));
+        int daysLeft = Math.Max(0, (int)((world.ElevatorFailureWave.EndsAtMinute - world.GameMinute) / GameCalendar.MinutesPerDay));
         return $"电梯故障潮 · 故障井 {open}/{total} · 剩余 {daysLeft} 日";
     }
 

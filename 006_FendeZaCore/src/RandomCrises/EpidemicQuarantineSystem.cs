@@ -48,7 +48,7 @@ public static class EpidemicQuarantineSystem
 
     public static void Update(GameWorld world, int deltaMinutes, Random rng)
     {
-        if (deltaMinutes <= 0 || world.Outcome != SimulationOutcome.Running)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
             return;
 
         // Runs every tick, even while a quarantine is active, so the infection start minute is
@@ -300,8 +300,8 @@ public static class EpidemicQuarantineSystem
             CassiePriority.Critical,
             "Biological hazard detected. Quarantine protocols initiating.",
             "bio:quar:01",
-            expireRealtimeSeconds: 240,
-            preDelay: 5f);
+            cooldownMinutes: 240,
+            holdSeconds: 5f);
 
         // The second broadcast and SealSent only happen when the seal succeeds; the quarantine
         // stays active either way.
@@ -314,8 +314,8 @@ public static class EpidemicQuarantineSystem
                 CassiePriority.Critical,
                 $"Sector quarantine active: {scope.GetShortLabel()}. Unauthorized transit prohibited.",
                 "bio:quar:02",
-                expireRealtimeSeconds: 120,
-                preDelay: 5f);
+                cooldownMinutes: 120,
+                holdSeconds: 5f);
         }
 
         world.Mails.Add(new MailMessage
@@ -356,8 +356,8 @@ public static class EpidemicQuarantineSystem
             CassiePriority.Attention,
             "Biological quarantine lifted. Transit restrictions removed.",
             "bio:quar:clr",
-            expireRealtimeSeconds: 60,
-            preDelay: 5f);
+            cooldownMinutes: 60,
+            holdSeconds: 5f);
     }
 
     private static void TrackScp008Escalation(GameWorld world)

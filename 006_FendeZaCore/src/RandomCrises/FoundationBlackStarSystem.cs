@@ -79,8 +79,8 @@ public static class FoundationBlackStarSystem
             CassiePriority.Critical,
             "Foundation black star mark applied. Permanent threat baseline increased.",
             "thr:blk:01",
-            expireRealtimeSeconds: 720,
-            preDelay: 6f);
+            cooldownMinutes: 720,
+            holdSeconds: 6f);
     }
 
     public static int GetPermanentThreatBaseline(GameWorld world) =>

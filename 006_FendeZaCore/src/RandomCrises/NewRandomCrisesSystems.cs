@@ -44,7 +44,7 @@ public static class ResearchRaceCrisisSystem
 
     public static void Update(GameWorld world, int deltaMinutes, Random rng)
     {
-        if (deltaMinutes <= 0 || world.Outcome != MissionOutcome.InProgress) return;
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing) return;
         if (!world.ResearchRace.Active || world.ResearchRace.Resolved) return;
         // Peer progress only advances on exact day boundaries (GameMinute divisible by 1440), so a
         // tick whose deltaMinutes steps over the boundary minute skips that day's advance.
@@ -100,7 +100,7 @@ public static class ResearchRaceCrisisSystem
         CassieAlertHelper.Broadcast(world, "RSH-RCE-01", CassiePriority.Attention,
             $"Research race initiated with {peer}. Complete {name} before peer site.",
             "rsh:rce:01",
-            expireMinutes: 10080, throttleMinutes: 5f);
+            cooldownMinutes: 10080, holdSeconds: 5f);
     }
 
     public static void OnResearchCompleted(GameWorld world, TechDefinition tech)
@@ -179,7 +179,7 @@ public static class ResearchRaceCrisisSystem
         CassieAlertHelper.Broadcast(world, "RSH-RCE-02", CassiePriority.Attention,
             "Research race won. Peer site notified.",
             "rsh:rce:02",
-            expireMinutes: 10080, throttleMinutes: 5f);
+            cooldownMinutes: 10080, holdSeconds: 5f);
     }
 
     private static void ResolvePeerWin(GameWorld world)
@@ -215,7 +215,7 @@ public static class ResearchRaceCrisisSystem
         CassieAlertHelper.Broadcast(world, "RSH-RCE-02", CassiePriority.Warning,
             $"Research race lost to {state.PeerSite}. Catch-up acceleration authorized.",
             "rsh:rce:02",
-            expireMinutes: 10080, throttleMinutes: 5f);
+            cooldownMinutes: 10080, holdSeconds: 5f);
     }
 }
 
@@ -253,7 +253,7 @@ public static class Scp079CascadeSystem
 
     public static void Update(GameWorld world, Random rng, int deltaMinutes)
     {
-        if (deltaMinutes <= 0 || world.Outcome != MissionOutcome.InProgress) return;
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing) return;
 
         // The cascade state is re-evaluated every tick; as soon as no trigger remains, the cascade
         // is cleared and announced, with no hysteresis.
@@ -300,8 +300,8 @@ public static class Scp079CascadeSystem
             CassieAlertHelper.Broadcast(world, "NET-079-CASCADE", CassiePriority.Critical,
                 "SCP-079 cascade failure detected. Door and relay malfunction rates elevated site-wide.",
                 "net:079:cascade",
-                expireMinutes: 240,
-                throttleMinutes: 7f);
+                cooldownMinutes: 240,
+                holdSeconds: 7f);
         }
 
         float doorMult = cascade.BreachSeverity
@@ -413,8 +413,8 @@ public static class Scp079CascadeSystem
         CassieAlertHelper.Broadcast(world, "NET-079-02", CassiePriority.Critical,
             "SCP-079 remote door anomaly detected. Checkpoint override engaged.",
             "net:079:02",
-            expireMinutes: 240,
-            throttleMinutes: 5f);
+            cooldownMinutes: 240,
+            holdSeconds: 5f);
         world.AddEvent("079 级联故障", "级联故障导致随机检查点遭远程开启。", GameEventSeverity.Critical);
         AuditSystem.AdjustRating(world, -1, "079 级联门禁故障");
 
@@ -460,8 +460,8 @@ public static class Scp079CascadeSystem
         CassieAlertHelper.Broadcast(world, "PWR-CASCADE-01", CassiePriority.Critical,
             "Cascade relay malfunction detected. Engineering dispatch required.",
             "pwr:cascade:01",
-            expireMinutes: 180,
-            throttleMinutes: 5f);
+            cooldownMinutes: 180,
+            holdSeconds: 5f);
     }
 
     private static void ClearCascade(GameWorld world, Scp079CascadeState state, bool announced)
@@ -472,8 +472,8 @@ public static class Scp079CascadeSystem
         CassieAlertHelper.Broadcast(world, "NET-079-CLEAR", CassiePriority.Attention,
             "SCP-079 cascade failure cleared. Door and relay systems stabilizing.",
             "net:079:clear",
-            expireMinutes: 120,
-            throttleMinutes: 5f);
+            cooldownMinutes: 120,
+            holdSeconds: 5f);
     }
 }
 
@@ -504,7 +504,7 @@ public static class SurfaceWeatherCrisisSystem
 {
     public static void Update(GameWorld world, int deltaMinutes, Random rng)
     {
-        if (deltaMinutes <= 0 || world.Outcome != MissionOutcome.InProgress) return;
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing) return;
 
         // Active weather is processed every tick, and a new weather event is only tried on
         // day-boundary minutes while none is active.
@@ -668,8 +668,8 @@ public static class SurfaceWeatherCrisisSystem
                 ? "Surface weather alert: heavy precipitation. Limit GATE and helipad activity."
                 : "Surface weather alert: extreme heat. Infrared surveillance risk elevated.",
             "sur:wth:01",
-            expireMinutes: 1440,
-            throttleMinutes: 5f);
+            cooldownMinutes: 1440,
+            holdSeconds: 5f);
     }
 
     private static void ClearWeather(GameWorld world)
@@ -682,8 +682,8 @@ public static class SurfaceWeatherCrisisSystem
         CassieAlertHelper.Broadcast(world, "SUR-WTH-CLR", CassiePriority.Routine,
             "Surface weather advisory cleared.",
             "sur:wth:clr",
-            expireMinutes: 4320,
-            throttleMinutes: 5f);
+            cooldownMinutes: 4320,
+            holdSeconds: 5f);
     }
 }
 

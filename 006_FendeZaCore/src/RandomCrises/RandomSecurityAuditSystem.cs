@@ -14,7 +14,7 @@ public static class RandomSecurityAuditSystem
     public static void Update(GameWorld world, int deltaMinutes)
     {
         // Zero or negative ticks and finished games never move the audit forward.
-        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.InProgress)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
             return;
 
         if (world.RandomSecurityAudit.Active)

@@ -13,7 +13,7 @@ public static class RealityRiftCrisisSystem
 {
     public static void Update(GameWorld world, int deltaMinutes, Random rng)
     {
-        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Ongoing)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
             return;
 
         if (world.RealityRift.Active)
@@ -165,7 +165,7 @@ public static class RealityRiftCrisisSystem
             "Reality rift containment protocol selected. Execute seal procedure.",
             "rlt:rft:02",
             cooldownMinutes: 720,
-            minGapMinutes: 5f);
+            holdSeconds: 5f);
     }
 
     private static bool CanStartRealityAnchorResearch(GameWorld world)
@@ -329,7 +329,7 @@ public static class RealityRiftCrisisSystem
             "Reality rift seal overdue. Adjacent containment stability compromised.",
             "rlt:rft:03",
             cooldownMinutes: 1440,
-            minGapMinutes: 5f);
+            holdSeconds: 5f);
     }
 
     private static void SendStartMail(GameWorld world)
@@ -364,7 +364,7 @@ public static class RealityRiftCrisisSystem
             "Reality rift detected. Corridor routing rules compromised. Select seal protocol.",
             "rlt:rft:01",
             cooldownMinutes: 1440,
-            minGapMinutes: 5f);
+            holdSeconds: 5f);
     }
 
     public static bool TryApplyChoice(GameWorld world, MailMessage mail, RealityRiftChoice choice, out string? reason)
@@ -530,7 +530,7 @@ public static class RealityRiftCrisisSystem
             "Reality rift seal complete. Corridor routing normalized.",
             "rlt:rft:clr",
             cooldownMinutes: 10080,
-            minGapMinutes: 5f);
+            holdSeconds: 5f);
     }
 }
 

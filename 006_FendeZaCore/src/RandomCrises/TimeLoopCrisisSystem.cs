@@ -14,7 +14,7 @@ public static class TimeLoopCrisisSystem
     /// </summary>
     public static void Update(GameWorld world, int deltaMinutes)
     {
-        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.None)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
             return;
         if (world.TimeLoopCrisis.Completed)
             return;
@@ -185,7 +185,7 @@ public static class TimeLoopCrisisSystem
             "Temporal anomaly detected. Chronicle timestamps contradict descent logs.",
             "tmp:loop:01",
             cooldownMinutes: 24 * 60,
-            historyWeight: 5f);
+            holdSeconds: 5f);
     }
 
     private static void ProcessActive(GameWorld world)
@@ -264,6 +264,6 @@ public static class TimeLoopCrisisSystem
             "Temporal anomaly crisis resolved.",
             "tmp:loop:clr",
             cooldownMinutes: 30 * 24 * 60,
-            historyWeight: 5f);
+            holdSeconds: 5f);
     }
 }

@@ -16,7 +16,7 @@ public static class BackupSiteEvacuationSystem
     /// </summary>
     public static void Update(GameWorld world)
     {
-        if (world.Outcome != GameOutcome.InProgress) return;
+        if (world.Outcome != GameOutcome.Playing) return;
         if (world.GameMinute % 1440 != 0) return;
 
         var net = world.RegionalNetwork;

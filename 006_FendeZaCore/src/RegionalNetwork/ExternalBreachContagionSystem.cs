@@ -14,7 +14,7 @@ public static class ExternalBreachContagionSystem
     /// </summary>
     public static void Update(GameWorld world, Random rng)
     {
-        if (world.Outcome != GameOutcome.InProgress) return;
+        if (world.Outcome != GameOutcome.Playing) return;
         if (world.GameMinute % 1440 != 0) return;
 
         var net = world.RegionalNetwork;
@@ -123,7 +123,7 @@ public static class ExternalBreachContagionSystem
             "Regional breach contagion. External site containment failure.",
             "reg:brh:01",
             cooldownMinutes: 720,
-            dedupeWindowDays: 5f);
+            holdSeconds: 5f);
     }
 
     private static void EndJointBreach(GameWorld world)

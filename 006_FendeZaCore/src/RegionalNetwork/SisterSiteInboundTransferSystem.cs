@@ -24,14 +24,14 @@ public static class SisterSiteInboundTransferSystem
     /// </summary>
     public static void Update(GameWorld world, Random rng)
     {
-        if (world.Outcome != GameOutcome.Ongoing)
+        if (world.Outcome != GameOutcome.Playing)
         {
             return;
         }
 
         // Minutes that are not a multiple of MinutesPerDay are skipped, so deadlines set in whole
         // days are reached exactly on a tick.
-        if (world.GameMinute % GameConstants.MinutesPerDay != 0L)
+        if (world.GameMinute % GameCalendar.MinutesPerDay != 0L)
         {
             return;
         }
@@ -66,7 +66,7 @@ public static class SisterSiteInboundTransferSystem
         {
             InboundTransferPhase.ProposalPending => "姐妹站入境邀约 · 待答复",
             InboundTransferPhase.InTransit =>
-                $"{rn.InboundSourceSite} → GATE · 剩余 {Math.Max(0L, (rn.InboundArrivalMinute - world.GameMinute) / GameConstants.MinutesPerDay)} 日",
+                $"{rn.InboundSourceSite} → GATE · 剩余 {Math.Max(0L, (rn.InboundArrivalMinute - world.GameMinute) / GameCalendar.MinutesPerDay)} 日",
             InboundTransferPhase.EventPending =>
                 rn.PendingEventChoiceTaken
                     ? $"押运途中事件 · {GetEventLabel(rn.PendingEventKind)}"
@@ -106,7 +106,7 @@ public static class SisterSiteInboundTransferSystem
         // is not reproduced by seeding the update rng.
         var days = 5 + Random.Shared.Next(4);
         rn.InboundPhase = InboundTransferPhase.InTransit;
-        rn.InboundArrivalMinute = world.GameMinute + days * GameConstants.MinutesPerDay;
+        rn.InboundArrivalMinute = world.GameMinute + days * GameCalendar.MinutesPerDay;
         rn.InboundEventsTriggered = 0;
         rn.InboundTransferFailed = false;
 
@@ -237,7 +237,7 @@ public static class SisterSiteInboundTransferSystem
         // The player has two days to answer; ProcessProposalTimeout declines automatically on the
         // first daily tick at or after this minute.
         rn.InboundProposalDeadlineMinute =
-            world.GameMinute + 2 * GameConstants.MinutesPerDay;
+            world.GameMinute + 2 * GameCalendar.MinutesPerDay;
 
         world.Mails.Add(new MailMessage
         {
@@ -336,7 +336,7 @@ public static class SisterSiteInboundTransferSystem
         // 10%, and the phase stays InTransit.
         if (kind == InboundTransferEventKind.WeatherDelay)
         {
-            rn.InboundArrivalMinute += (1 + rng.Next(2)) * GameConstants.MinutesPerDay;
+            rn.InboundArrivalMinute += (1 + rng.Next(2)) * GameCalendar.MinutesPerDay;
             rn.InboundLogisticsCost *= 1.1m;
             rn.InboundEventsTriggered++;
             world.AddEvent("姐妹站押运", "途中恶劣天气延误，抵达时间延长。", GameEventSeverity.Warning);
@@ -377,7 +377,7 @@ public static class SisterSiteInboundTransferSystem
                         world.Balance -= 45000m;
                         break;
                     case InboundEventChoice.CiReroute:
-                        rn.InboundArrivalMinute += 3 * GameConstants.MinutesPerDay;
+                        rn.InboundArrivalMinute += 3 * GameCalendar.MinutesPerDay;
                         break;
                     case InboundEventChoice.CiAbandonEscort:
                         AuditSystem.AdjustRating(world, -5, "放弃护卫入境押运");
@@ -424,7 +424,7 @@ public static class SisterSiteInboundTransferSystem
                 // entry.
                 if (choice == InboundEventChoice.GocDetour)
                 {
-                    rn.InboundArrivalMinute += 2 * GameConstants.MinutesPerDay;
+                    rn.InboundArrivalMinute += 2 * GameCalendar.MinutesPerDay;
                     AuditSystem.AdjustRating(world, -3, "GOC 检查站绕行");
                 }
 

@@ -19,12 +19,12 @@ public static class SisterSitePersonnelLoanSystem
     /// </summary>
     public static void Update(GameWorld world, Random rng)
     {
-        if (world.Outcome != GameOutcome.Ongoing)
+        if (world.Outcome != GameOutcome.Playing)
         {
             return;
         }
 
-        if (world.GameMinute % GameConstants.MinutesPerDay != 0L)
+        if (world.GameMinute % GameCalendar.MinutesPerDay != 0L)
         {
             return;
         }

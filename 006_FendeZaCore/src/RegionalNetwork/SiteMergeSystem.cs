@@ -13,7 +13,7 @@ public static class SiteMergeSystem
     /// </summary>
     public static void Update(GameWorld world)
     {
-        if (world.Outcome != GameOutcome.Ongoing || world.GameMinute % 1440L != 0L)
+        if (world.Outcome != GameOutcome.Playing || world.GameMinute % 1440L != 0L)
             return;
 
         var rn = world.RegionalNetwork;
@@ -88,7 +88,7 @@ public static class SiteMergeSystem
             CassiePriority.Attention,
             "Site merge authorization complete. Operations continue.",
             "reg:mrg:01",
-            cooldownMinutes: 7 * GameTimeConstants.MinutesPerDay);
+            cooldownMinutes: 7 * GameCalendar.MinutesPerDay);
         return true;
     }
 

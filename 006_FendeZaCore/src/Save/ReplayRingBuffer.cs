@@ -53,7 +53,7 @@ public static class ReplayRingBuffer
     {
         // Nothing is sampled once the run has ended, so a capture still waiting for after frames
         // is never flushed in that case.
-        if (world.Outcome != RunOutcome.Playing)
+        if (world.Outcome != GameOutcome.Playing)
             return;
 
         // Tick may run many times per game minute; only the first call in a minute takes a frame.

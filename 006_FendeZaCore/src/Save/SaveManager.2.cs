@@ -1207,10 +1207,10 @@ public static partial class SaveManager
                     }
 
                     world.ResearchPoints = save.ResearchPoints;
-                    // An outcome name that cannot be parsed loads as InProgress.
+                    // An outcome name that cannot be parsed loads as Playing.
                     world.Outcome = Enum.TryParse<GameOutcome>(save.Outcome, out var outcome)
                         ? outcome
-                        : GameOutcome.InProgress;
+                        : GameOutcome.Playing;
                     if (save.Version >= 73)
                     {
                         world.LossCause = Enum.TryParse<LossCause>(save.LossCause, out var lc)

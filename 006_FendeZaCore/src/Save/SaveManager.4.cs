@@ -243,7 +243,7 @@ public static partial class SaveManager
                 for (var x = 0; x < zoneMap.Width; x++)
                 {
                     var zone = zoneMap.GetZone(x, y);
-                    if (zone == SiteZone.Unzoned)
+                    if (zone == SiteZone.Unassigned)
                     {
                         continue;
                     }
@@ -275,7 +275,7 @@ public static partial class SaveManager
         foreach (var cell in cells)
         {
             // Unzoned cells are skipped because the maps were already cleared to that state.
-            if (!Enum.TryParse<SiteZone>(cell.Zone, out var zone) || zone == SiteZone.Unzoned)
+            if (!Enum.TryParse<SiteZone>(cell.Zone, out var zone) || zone == SiteZone.Unassigned)
             {
                 continue;
             }

@@ -150,7 +150,7 @@ public static class ShInterceptSystem
             return false;
         }
 
-        if (!MtfSquadSystem.IsSquadDeployReady(world, squad))
+        if (!MtfSquadSystem.IsSquadDeployReady(world, squad, recall: false))
         {
             message = $"编队 {squad.Designation} 未就绪。";
             return false;
@@ -158,7 +158,7 @@ public static class ShInterceptSystem
 
         squad.Status = MtfSquadStatus.OnSiteDeploy;
         MtfCommanderSystem.EnsureCommander(world, squad);
-        MtfEquipmentSystem.TryConsumeAmmunition(world, squad.EquippedLoadout, out _);
+        MtfEquipmentSystem.TryConsumeAmmunition(world, squad.EquippedLoadout ?? MtfEquipmentLoadout.Breach, out _);
         _ = MtfCommanderSystem.GetStagingMultiplier(world, squad);
 
         world.ActiveMtfDeployments.Add(new ActiveMtfDeployment

@@ -10,7 +10,7 @@ public static class ShTheftSystem
     {
         // A zero or negative delta would make TryTheftRoll's chance zero or negative, so such
         // ticks are skipped.
-        if (deltaMinutes <= 0 || world.Outcome != MissionOutcome.InProgress)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
             return;
 
         var theft = world.SerpentsHand.ActiveTheft;

@@ -24,7 +24,7 @@ public static class BankruptcyReorganizationSystem
     /// </summary>
     public static void Update(GameWorld world)
     {
-        if (world.Outcome != GameOutcome.InProgress)
+        if (world.Outcome != GameOutcome.Playing)
             return;
 
         // 缓冲期到期后解除重组状态

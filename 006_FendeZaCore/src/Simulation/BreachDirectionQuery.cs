@@ -10,12 +10,12 @@ public static class BreachDirectionQuery
 
     public static bool IsBreachRelatedAnnouncement(string? code, CassiePriority priority)
     {
-        // Emergency and above count regardless of code; only High is checked by code prefix or
+        // Emergency and above count regardless of code; only Warning is checked by code prefix or
         // content.
         if (priority >= CassiePriority.Emergency)
             return true;
 
-        if (priority < CassiePriority.High)
+        if (priority < CassiePriority.Warning)
             return false;
 
         if (string.IsNullOrEmpty(code))

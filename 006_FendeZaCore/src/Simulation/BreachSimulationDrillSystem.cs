@@ -33,7 +33,7 @@ public static class BreachSimulationDrillSystem
     /// </summary>
     public static bool CanSchedule(GameWorld world)
     {
-        if (world.Outcome != GameWorld.GameOutcome.Play)
+        if (world.Outcome != GameOutcome.Playing)
             return false;
         if (world.BreachDrill.InProgress)
             return false;
@@ -59,7 +59,7 @@ public static class BreachSimulationDrillSystem
     /// </summary>
     public static string GetUnavailableReason(GameWorld world)
     {
-        if (world.Outcome != GameWorld.GameOutcome.Play)
+        if (world.Outcome != GameOutcome.Playing)
             return "游戏已结束。";
         if (world.BreachDrill.InProgress)
         {
@@ -125,7 +125,7 @@ public static class BreachSimulationDrillSystem
         CassieAlertHelper.Broadcast(world, "DRILL-01", CassiePriority.Attention,
             "Containment breach simulation drill initiated. " +
             "Non-participating personnel maintain normal duties.",
-            responseKey: "drill:01", responseCooldownMinutes: 360, 6f);
+            cooldownKey: "drill:01", cooldownMinutes: 360, 6f);
 
         return true;
     }
@@ -177,7 +177,7 @@ public static class BreachSimulationDrillSystem
         CassieAlertHelper.Broadcast(world, "DRILL-02", CassiePriority.Attention,
             "Breach simulation drill complete. " +
             "Response readiness elevated for twenty-eight days.",
-            responseKey: "drill:02", responseCooldownMinutes: 720, 5f);
+            cooldownKey: "drill:02", cooldownMinutes: 720, 5f);
     }
 
     /// <summary>
@@ -193,7 +193,7 @@ public static class BreachSimulationDrillSystem
 
         CassieAlertHelper.Broadcast(world, "CNT-DR-01", CassiePriority.Warning,
             $"Containment breach detected. Drill readiness protocols engaged for {scpName}.",
-            responseKey: "cnt:dr:01", responseCooldownMinutes: 1440, 6f);
+            cooldownKey: "cnt:dr:01", cooldownMinutes: 1440, 6f);
     }
 
     private static int CountAvailableGuards(GameWorld world)

@@ -19,7 +19,7 @@ public static class BuildAvailability
     public static (bool Ok, string? Reason) CheckMaxPerSite(GameWorld world, RoomDefinition room)
     {
         var labPre = LabSlotSystem.CheckLabBuildLimit(world, room);
-        if (!labPre.Ok)
+        if (!labPre.Allowed)
             return labPre;
 
         if (room.MaxPerSite <= 0)

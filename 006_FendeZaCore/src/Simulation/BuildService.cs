@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using FendeZa.Core.Build;
 using FendeZa.Core.Cassie;
+using FendeZa.Core.Events;
 using FendeZa.Core.Personnel;
 
 namespace FendeZa.Core.Simulation;

@@ -324,7 +324,7 @@ public static class CassieBroadcastAckSystem
         // 60 gets 6 → 9 → 15 → 20 minutes.
         var baseMinutes = person.Type switch
         {
-            PersonnelType.Security => person.SecurityRank >= SecurityRank.OfficerTrainee ? 2 : 3,
+            PersonnelType.Security => person.SecurityRank >= SecurityRank.L2 ? 2 : 3,
             PersonnelType.Medic => 5,
             PersonnelType.Engineer => 6,
             PersonnelType.Scientist => 6,

@@ -60,7 +60,7 @@ public static class CassieWarheadResponse
             .First();
 
         var warheadType = WarheadSelector.SelectForScp(world, worst.Entity, worst.Def);
-        // No warhead type suits this anomaly, so manual handling is requested; the keyed 30-second
+        // No warhead type suits this anomaly, so manual handling is requested; the keyed 30-minute
         // cooldown stops this warning from repeating every check.
         if (warheadType == null)
         {
@@ -72,7 +72,7 @@ public static class CassieWarheadResponse
                 Priority = CassiePriority.Emergency,
                 GameMinute = world.GameMinute,
                 HoldSeconds = 8f
-            }, $"wrn:warhead:{worst.Def.Id}", cooldownSeconds: 30);
+            }, $"wrn:warhead:{worst.Def.Id}", cooldownMinutes: 30);
             return;
         }
 

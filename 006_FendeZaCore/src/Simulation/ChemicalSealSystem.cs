@@ -54,7 +54,7 @@ public static class ChemicalSealProtocolSystem
     public static bool CanTrigger(GameWorld world, out string? reason)
     {
         reason = null;
-        if (world.Outcome != GameOutcome.Ongoing)
+        if (world.Outcome != GameOutcome.Playing)
         {
             reason = "游戏已结束。";
             return false;
@@ -240,7 +240,7 @@ public static class ChemicalSealProtocolSystem
             for (var x = 0; x < map.Width; x++)
             {
                 var zone = zoneMap.GetZone(x, y);
-                if (zone == SiteZone.None)
+                if (zone == SiteZone.Unassigned)
                     continue;
                 sectors.Add(TopologyHelper.BuildSectorKey(floor, zone));
             }

@@ -283,7 +283,7 @@ public static class ConstructionSystem
 
         world.AddEvent(
             "建造完成",
-            $"已在{floor.GetDisplayName()}建成 {displayName}",
+            $"已在{SiteFloorHelper.GetDisplayName(floor)}建成 {displayName}",
             GameEventSeverity.Info,
             GameEventCategory.Unknown);
 
@@ -302,7 +302,7 @@ public static class ConstructionSystem
             else if (room.Tags.HasFlag(RoomTags.Containment) && room.Zone != SiteZone.Unassigned && zone != room.Zone && zone != SiteZone.Unassigned)
                 world.AddEvent("建造提示", "非首选区域建造，突破风险上升。", GameEventSeverity.Warning, GameEventCategory.Unknown);
             else if (!room.Tags.HasFlag(RoomTags.Containment) &&
-                     (zone == SiteZone.Area2 || zone == SiteZone.Area3))
+                     (zone == SiteZone.LightContainment || zone == SiteZone.HeavyContainment))
                 world.AddEvent("建造提示", "在收容区内建造后勤/行政设施，可能影响分区合规。",
                     GameEventSeverity.Warning, GameEventCategory.Unknown);
             else if (zone == SiteZone.Unassigned)

@@ -81,7 +81,7 @@ public static class ContainmentCrossContaminationSystem
     public static void UpdateDaily(GameWorld world)
     {
         // Runs only on the minute a day starts. Any other tick returns without doing anything.
-        if (world.GameMinute % GameWorld.MinutesPerDay != 0) return;
+        if (world.GameMinute % GameCalendar.MinutesPerDay != 0) return;
 
         foreach (var room in world.GetAllRooms())
         {

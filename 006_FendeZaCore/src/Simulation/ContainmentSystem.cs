@@ -194,7 +194,7 @@ public static class ContainmentSystem
         }
         EntityPositionSystem.SyncScpEntities(world);
         Platform.SteamAchievementTracker.Notify(world, Platform.AchievementEventKind.FirstContainment);
-        Platform.SteamAchievementTracker.AddStat("STAT_TOTAL_CONTAINED");
+        Platform.SteamAchievementTracker.AddStat("STAT_TOTAL_CONTAINED", 1);
 
         if (zoneMismatch)
         {

@@ -56,8 +56,8 @@ public static class DClassLaborSystem
         }
         if (DClassSourceSystem.NeedsSourceDeclaration(world))
             DClassSourceSystem.TryOpenSourceDeclarationCase(world);
-        int capacity = StaffQuotaSystem.GetHousingCapacity(world, dclass: true);
-        int housed = StaffQuotaSystem.GetHousedCount(world, dclass: true);
+        int capacity = StaffQuotaSystem.GetHousingCapacity(world, dClassOnly: true);
+        int housed = StaffQuotaSystem.GetHousedCount(world, dClassOnly: true);
         int gateBBonus = GateSystem.GetGateBDClassBonus(world);
         // Tops the housed count up to 3 plus the Gate B bonus; e.g. bonus 2 with 1 housed adds 4.
         // This is not limited to the spare capacity.

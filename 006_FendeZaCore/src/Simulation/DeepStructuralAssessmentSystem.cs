@@ -102,8 +102,8 @@ public static class DeepStructuralAssessmentSystem
 
         bool hasDeepFacility = world.GetAllRoomsWithFloor().Any(p =>
             p.Floor == SiteFloor.Deep &&
-            world.Site.GetZoneMap(p.Floor).GetRoomZone(p.Structure) == SiteZone.HeavyContainment &&
-            (p.Structure.IsUnderConstruction || p.Structure.TagsContainment(world.RoomRegistry)));
+            world.Site.GetZoneMap(p.Floor).GetRoomZone(p.Room) == SiteZone.HeavyContainment &&
+            (p.Room.IsUnderConstruction || p.Room.TagsContainment(world.RoomRegistry)));
 
         // 15% chance per qualifying day, and only while a deep HCZ containment room exists or is
         // being built.

@@ -150,7 +150,7 @@ public static class EmpAftermathSystem
 
         world.AddEvent(
             "备用母线",
-            $"{floor.GetDisplayName()}备用母线过载跳闸，{targets.Count} 处中继暂时断电。",
+            $"{SiteFloorHelper.GetDisplayName(floor)}备用母线过载跳闸，{targets.Count} 处中继暂时断电。",
             GameEventSeverity.Critical);
     }
 

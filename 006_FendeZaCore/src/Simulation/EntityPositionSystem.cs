@@ -154,9 +154,9 @@ public static class EntityPositionSystem
         foreach (var loose in looseDocile)
         {
             var def = world.ScpRegistry.Get(loose.ScpDefinitionId);
-            // A loose entity with a known non-Sentience definition is dropped. An entity whose
+            // A loose entity with a known non-Entity definition is dropped. An entity whose
             // definition is unknown (null) still falls through to the checks below.
-            if (def is not null && def.EntityKind != Containment.ScpKind.Sentience)
+            if (def is not null && def.EntityKind != ScpEntityKind.Entity)
                 continue;
 
             // A loose entity is re-added only if it belongs to a pack, is a horde minion, or has
@@ -1095,12 +1095,12 @@ public static class EntityPositionSystem
         var map = world.Site.GetMap(entity.Floor);
         var corridors = map.GetCorridorCells()
             .Where(c => !world.Cassie.Enabled || CassieIsolationResponse.IsCorridorPassable(
-                world.Cassie, (int)entity.Floor, c.X, c.Y))
+                world.Cassie, (int)entity.Floor, c.x, c.y))
             .ToList();
         if (corridors.Count == 0)
             return;
         var cell = corridors[rng.Next(corridors.Count)];
-        var point = MapEntityHelper.GridCenter(map, cell.X, cell.Y);
+        var point = MapEntityHelper.GridCenter(map, cell.x, cell.y);
         SetScpTarget(world, entity, point, null, entity.Floor);
     }
 

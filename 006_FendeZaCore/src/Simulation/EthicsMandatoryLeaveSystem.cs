@@ -94,7 +94,7 @@ public static class EthicsMandatoryLeaveSystem
             if (person.OnMandatoryLeave)
                 continue;
             // Traumatised staff are excluded and their low-mental timer is left as it stands.
-            if (person.Trauma != TraumaState.None)
+            if (person.Trauma != TraumaSeverity.None)
                 continue;
 
             if (person.MentalState < threshold)

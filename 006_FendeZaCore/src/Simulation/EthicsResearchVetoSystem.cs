@@ -78,7 +78,7 @@ public static class EthicsResearchVetoSystem
             return false;
 
         var tier = ResearchThreatHelper.ResolveEffectiveTier(tech, world);
-        if (tier >= ResearchThreatTier.Critical)
+        if (tier >= ResearchThreatTier.Keter)
             return true;
         if (tech.RequiresEthicsApproval && tier >= ResearchThreatTier.High)
             return true;

@@ -1090,7 +1090,7 @@ public static class EthicsSystem {
 
         var tech = world.TechRegistry.Get(techId);
         // An unknown tech id counts as not high risk.
-        return tech != null && (tech.ThreatTier >= 3 || tech.IsReverseEngineering);
+        return tech != null && (tech.ThreatTier >= ResearchThreatTier.High || tech.IsReverseEngineering);
     }
 
     private static void TryProactiveDClassCapHearing(GameWorld world) {
@@ -2038,14 +2038,14 @@ public static class EthicsSystem {
         switch (resolution) {
             case EthicsResolution.CooperateInvestigation:
                 if (world.CiInsurgency.PendingAccusationPersonId is { } accusedId) {
-                    CiInternalReviewSystem.ResolveAccusation(world, accusedId, correct: true);
+                    CiInternalReviewSystem.ResolveAccusation(world, accusedId, confirmed: true);
                 } else {
                     AuditSystem.AdjustRating(world, -2, "隔离审讯未指认对象");
                 }
                 break;
             case EthicsResolution.Dispute:
                 if (world.CiInsurgency.PendingAccusationPersonId is { } disputed) {
-                    CiInternalReviewSystem.ResolveAccusation(world, disputed, correct: false);
+                    CiInternalReviewSystem.ResolveAccusation(world, disputed, confirmed: false);
                 }
                 world.CiInsurgency.PendingAccusationPersonId = null;
                 break;

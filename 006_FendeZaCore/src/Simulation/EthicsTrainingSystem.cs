@@ -15,7 +15,7 @@ public static class EthicsTrainingSystem
     {
         // D-class, site commanders and researchers never get a training deadline, so they are
         // never in training and can enter HCZ right away.
-        if (person.Type is PersonnelType.DClass or PersonnelType.SiteCommander or PersonnelType.Researcher)
+        if (person.Type is PersonnelType.DClass or PersonnelType.SiteAdmin or PersonnelType.Scientist)
             return;
 
         var days = EthicsSystem.HasEthicsOffice(world) ? TrainingDaysWithOffice : TrainingDaysWithoutOffice;

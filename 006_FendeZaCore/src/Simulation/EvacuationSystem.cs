@@ -84,8 +84,8 @@ public static class EvacuationSystem
 
     public static List<PlacedStructure> GetEvacuationRooms(GameWorld world) =>
         world.Site.AllRooms()
-            .Where(p => p.Floor == SiteFloor.Surface && p.Room.Powered)
-            .Select(p => p.Room)
+            .Where(p => p.Floor == SiteFloor.Surface && p.Structure.Powered)
+            .Select(p => p.Structure)
             .Where(r =>
             {
                 var d = world.RoomRegistry.GetRoom(r.DefinitionId);

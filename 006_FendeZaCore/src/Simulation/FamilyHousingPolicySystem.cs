@@ -25,8 +25,8 @@ public static class FamilyHousingPolicySystem
         }
 
         FamilyHousingPolicy policy = world.HrDeep.FamilyHousingPolicy;
-        // Forbidden adds no attention, rumours or morale.
-        if (policy == FamilyHousingPolicy.Forbidden)
+        // Prohibited adds no attention, rumours or morale.
+        if (policy == FamilyHousingPolicy.Prohibited)
         {
             return;
         }
@@ -86,7 +86,7 @@ public static class FamilyHousingPolicySystem
         {
             FendeZaReputationSystem.RecordDecision(world, DirectorStyleAxis.Pragmatic, 4);
         }
-        else if (policy == FamilyHousingPolicy.Forbidden)
+        else if (policy == FamilyHousingPolicy.Prohibited)
         {
             FendeZaReputationSystem.RecordDecision(world, DirectorStyleAxis.Ethical, 3);
         }
@@ -109,7 +109,7 @@ public static class FamilyHousingPolicySystem
         }
 
         // These personnel types never get on-site family.
-        if (person.Type is PersonnelType.DClass or PersonnelType.MTFAlpha1 or PersonnelType.ChaosESpy)
+        if (person.Type is PersonnelType.DClass or PersonnelType.Mtf or PersonnelType.ChaosAgent)
         {
             return;
         }

@@ -58,7 +58,7 @@ public sealed class FinanceState
 
     public ProjectBudgetCategory? O5GrantCategory { get; set; }
 
-    public InsurancePolicy InsurancePolicy { get; set; } = InsurancePolicy.None;
+    public InsurancePolicy InsurancePolicy { get; set; } = InsurancePolicy.FoundationPooled;
 
     public int LastInsurancePolicyChangeDay { get; set; } = -1;
 

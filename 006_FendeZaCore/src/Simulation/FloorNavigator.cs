@@ -418,7 +418,7 @@ public static class FloorNavigator
         }
 
         return MapDoorHelper.GetDoorCells(map, passage).Any(cell =>
-            cell.GridX == gridX && cell.GridY == gridY);
+            cell.X == gridX && cell.Y == gridY);
     }
 
     private static void RequestPassageOpen(
@@ -498,7 +498,7 @@ public static class FloorNavigator
 
         // 找到 D 上同一 LinkGroupId 的配对门
         var gateToDeep = VerticalConnectorSystem.GetLinkedConnectors(world, gate.LinkGroupId!.Value)
-            .FirstOrDefault(p => p.Floor == deepFloor).Connector;
+            .FirstOrDefault(p => p.Floor == deepFloor).Structure;
         if (gateToDeep is null)
         {
             return false;

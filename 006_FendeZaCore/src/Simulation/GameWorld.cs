@@ -409,7 +409,7 @@ public sealed class GameWorld
     /// <summary>
     /// Flattens the rooms of every floor and drops the floor information.
     /// </summary>
-    public IEnumerable<PlacedStructure> GetAllRooms() => Site.AllRooms().Select(p => p.Room);
+    public IEnumerable<PlacedStructure> GetAllRooms() => Site.AllRooms().Select(p => p.Structure);
 
     /// <summary>各楼层的房间及其所在楼层。</summary>
     public IEnumerable<(PlacedStructure Room, SiteFloor Floor)> GetAllRoomsWithFloor() => Site.AllRooms();
@@ -879,9 +879,9 @@ public sealed class GameWorld
 
     /// <summary>
     /// The newest event always sits at index 0. Once the log is full, the oldest entry at the end
-    /// is dropped, so the log holds at most 100 events.
+    /// is dropped, so the log holds at most 100 events. Callers that give no severity log at Info.
     /// </summary>
-    public void AddEvent(string title, string message, Events.GameEventSeverity severity,
+    public void AddEvent(string title, string message, Events.GameEventSeverity severity = Events.GameEventSeverity.Info,
         Events.GameEventCategory category = Events.GameEventCategory.Unknown)
     {
         // category 随事件一并交给 CASSIE；老调用点默认 Unknown。

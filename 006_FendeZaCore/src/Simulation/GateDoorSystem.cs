@@ -68,11 +68,11 @@ public static class GateDoorSystem
                 {
                     GateInstanceId = room.InstanceId,
                     Floor = floor,
-                    DoorX = c.x,
-                    DoorY = c.y,
+                    DoorX = c.X,
+                    DoorY = c.Y,
                     Edge = edge
                 });
-                DoorCellIndex[(floor, c.x, c.y)] = room.InstanceId;
+                DoorCellIndex[(floor, c.X, c.Y)] = room.InstanceId;
             }
         }
         // Sealing is reapplied at once so a freshly added Gate D cannot be opened before the next
@@ -291,9 +291,7 @@ public static class GateDoorSystem
         if (string.IsNullOrEmpty(passengerId) || !Guid.TryParse(passengerId, out var id))
             return false;
         var directive = world.Personnel.FirstOrDefault(p => p.Id == id)?.CassieDirective;
-        return directive is CassieDirective.InterceptScp
-            or CassieDirective.ForceRetreatFromUnknown or CassieDirective.ForceRetreatFromBreach
-            or CassieDirective.ForceRetreatFromScp;
+        return directive is CassieDirective.InterceptScp or CassieDirective.EvacuateToSurface;
     }
     /// <summary>
     /// Only Gate D is affected. Sealing requires power, so losing power lifts the seal and leaves

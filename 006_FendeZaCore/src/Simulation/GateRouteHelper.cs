@@ -48,7 +48,7 @@ public static class GateRouteHelper
         }
 
         // Passages are kept sorted by PathIndex so later readers can walk them in route order.
-        route.GatePassages = passages.OrderBy(p => p.PathIndex).ToList();
+        route.GatePassages = passages.OrderBy(p => p.Index).ToList();
     }
 
     /// <summary>登记楼层换乘处起止两端 GATE 的通过记录。</summary>
@@ -70,7 +70,7 @@ public static class GateRouteHelper
         route.FloorTransitionGates ??= new Dictionary<int, List<Guid>>();
         // Overwrites any earlier pair recorded for the same transition index.
         route.FloorTransitionGates[transitionAfter] = new List<Guid> { startGateId, endGateId };
-        route.GatePassages = passages.OrderBy(p => p.PathIndex).ToList();
+        route.GatePassages = passages.OrderBy(p => p.Index).ToList();
     }
 
     /// <summary>

@@ -13,7 +13,7 @@ public static class GocSupervisionContinuitySystem
 
     public static void Update(GameWorld world, int deltaMinutes)
     {
-        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.InProgress)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
             return;
 
         // Checked once per day, at the exact day-boundary minute.
@@ -84,9 +84,9 @@ public static class GocSupervisionContinuitySystem
         if (!noCharge)
             world.Balance -= SupervisionCost;
 
-        // Accepting cancels the strike countdown and sends a GOC observer due in 45 ticks.
+        // Accepting cancels the strike countdown and deploys a GOC observer, with a 45-day cooldown.
         world.GocStrikeCountdown.Reset();
-        GocObserverSystem.ForceDeploy(world, ticksToArrive: 45);
+        GocObserverSystem.ForceDeploy(world, extendedDays: 45);
         // Paid acceptance costs 6 rating, free acceptance 3.
         AuditSystem.AdjustRating(world, noCharge ? -3 : -6, "GOC 监管协议");
         world.SiteThreatBonus += 1;

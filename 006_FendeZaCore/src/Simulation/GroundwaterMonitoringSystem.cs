@@ -154,7 +154,7 @@ public static class GroundwaterMonitoringSystem
         AuditSystem.AdjustRating(world, -3, "106/682 区域渗水");
         world.AddEvent(
             "地基渗水",
-            $"{damagedFloor.GetDisplayName()} {name} 因地下水位异常发生地基损伤，须工程师抢修。",
+            $"{SiteFloorHelper.GetDisplayName(damagedFloor)} {name} 因地下水位异常发生地基损伤，须工程师抢修。",
             GameEventSeverity.Warning);
 
         world.Mails.Add(new MailMessage

@@ -53,7 +53,7 @@ public static class HeadquartersAuditTeamSystem
     {
         if (deltaMinutes <= 0)
             return;
-        if (world.Outcome != GameOutcome.Ongoing)
+        if (world.Outcome != GameOutcome.Playing)
             return;
         // Daily tracking runs only on ticks landing exactly on a day boundary, so a delta that
         // skips over the boundary skips that day's check.

@@ -91,7 +91,7 @@ public static class IncidentTimelineQuery
                     ethicsCase.Severity,
                     ethicsCase.Title,
                     subtitle,
-                    TimelineSourceKind.EthicsCase,
+                    TimelineSourceKind.Ethics,
                     ethicsCase.RelatedScpId,
                     null,
                     ethicsCase.Id));
@@ -137,7 +137,7 @@ public static class IncidentTimelineQuery
     /// <summary>
     /// Days are 1-based: minute 0 through MinutesPerDay − 1 is day 1.
     /// </summary>
-    private static int DayFromMinute(long minute) => (int)(minute / GameTimeSystem.MinutesPerDay) + 1;
+    private static int DayFromMinute(long minute) => (int)(minute / GameCalendar.MinutesPerDay) + 1;
 
     /// <summary>
     /// Example with 1440 minutes per day and 60 per hour: minute 1530 is day 2, 01:30.
@@ -145,9 +145,9 @@ public static class IncidentTimelineQuery
     private static string FormatMinute(long minute)
     {
         var day = DayFromMinute(minute);
-        var timeInDay = minute % GameTimeSystem.MinutesPerDay;
-        var hour = timeInDay / GameTimeSystem.MinutesPerHour;
-        var minuteOfHour = timeInDay % GameTimeSystem.MinutesPerHour;
+        var timeInDay = minute % GameCalendar.MinutesPerDay;
+        var hour = timeInDay / GameCalendar.MinutesPerHour;
+        var minuteOfHour = timeInDay % GameCalendar.MinutesPerHour;
         return $"第{day}日 {hour:D2}:{minuteOfHour:D2}";
     }
 

@@ -59,7 +59,7 @@ public static class InsuranceClaimsSystem
         }
 
         // Under foundation coverage no claim is queued; the death only costs 2 audit rating.
-        if (world.Finance.InsurancePolicy == InsurancePolicy.None)
+        if (world.Finance.InsurancePolicy == InsurancePolicy.FoundationPooled)
         {
             AuditSystem.AdjustRating(world, -2, person.Name + " 阵亡理赔");
             return;
@@ -75,7 +75,7 @@ public static class InsuranceClaimsSystem
     /// </summary>
     public static decimal ComputeMonthlyPremium(GameWorld world)
     {
-        if (world.Finance.InsurancePolicy != InsurancePolicy.None)
+        if (world.Finance.InsurancePolicy != InsurancePolicy.FoundationPooled)
             return 0m;
 
         int regulars = world.Personnel.Count(p => p.Type != PersonnelType.DClass);
@@ -106,9 +106,9 @@ public static class InsuranceClaimsSystem
 
         // Toggles between the two policies and restarts the 30-day cooldown. Claims already
         // pending stay pending.
-        world.Finance.InsurancePolicy = world.Finance.InsurancePolicy == InsurancePolicy.None
+        world.Finance.InsurancePolicy = world.Finance.InsurancePolicy == InsurancePolicy.FoundationPooled
             ? InsurancePolicy.SelfInsured
-            : InsurancePolicy.None;
+            : InsurancePolicy.FoundationPooled;
         world.Finance.LastInsurancePolicyChangeDay = world.GameDay;
         world.AddEvent(
             "保险策略变更",
@@ -145,7 +145,7 @@ public static class InsuranceClaimsSystem
     /// </summary>
     public static void AddDeferredClaim(GameWorld world, decimal claim)
     {
-        if (world.Finance.InsurancePolicy == InsurancePolicy.None)
+        if (world.Finance.InsurancePolicy == InsurancePolicy.FoundationPooled)
         {
             AuditSystem.AdjustRating(world, -2, "工伤理赔确认");
             return;
@@ -157,14 +157,14 @@ public static class InsuranceClaimsSystem
     }
 
     public static string GetPolicyLabel(InsurancePolicy policy) =>
-        policy == InsurancePolicy.None ? "基金会统保" : "自留风险";
+        policy == InsurancePolicy.FoundationPooled ? "基金会统保" : "自留风险";
 
     public static string GetStatusLabel(GameWorld world)
     {
         string policy = GetPolicyLabel(world.Finance.InsurancePolicy);
         if (world.Finance.PendingClaimsTotal > 0m)
             return $"{policy} · 待赔 ¥{world.Finance.PendingClaimsTotal:N0}";
-        if (world.Finance.LastInsurancePremium > 0m && world.Finance.InsurancePolicy == InsurancePolicy.None)
+        if (world.Finance.LastInsurancePremium > 0m && world.Finance.InsurancePolicy == InsurancePolicy.FoundationPooled)
             return $"{policy} · 月保费 ¥{world.Finance.LastInsurancePremium:N0}";
         return policy;
     }

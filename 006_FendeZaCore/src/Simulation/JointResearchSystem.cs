@@ -144,7 +144,7 @@ public static class JointResearchSystem
     {
         // Runs only on the exact minute that starts a day; a tick that steps past the boundary
         // skips that day.
-        if (world.GameMinute % GameWorld.MinutesPerDay != 0)
+        if (world.GameMinute % GameCalendar.MinutesPerDay != 0)
             return;
         if (!HasCompletedJoint(world, "research.joint.682-106"))
             return;

@@ -62,10 +62,10 @@ public static class MedicalPrioritySystem
         if (person.Type is PersonnelType.Security or PersonnelType.Medic)
             return true;
 
-        if (person.Injury >= InjuryLevel.Severe)
+        if (person.Injury >= InjuryLevel.Serious)
             return true;
 
-        return person.Type != PersonnelType.DClass || person.Injury >= InjuryLevel.Severe;
+        return person.Type != PersonnelType.DClass || person.Injury >= InjuryLevel.Serious;
     }
 
     public static float GetTreatmentEfficiencyMultiplier(GameWorld world, StaffMember person)

@@ -172,8 +172,8 @@ public static class MemeticBreachEscalationSystem
 
         foreach (var p in world.Personnel.Where(p => !p.Evacuated))
         {
-            float ratePerMinute = p.Type == PersonnelType.Researcher ? 5f : 3f;
-            float resist = p.Type == PersonnelType.Researcher
+            float ratePerMinute = p.Type == PersonnelType.Scientist ? 5f : 3f;
+            float resist = p.Type == PersonnelType.Scientist
                 ? MemeticTrainingSystem.GetCasualtyReduction(p)
                 : 0f;
             // Rates are per 15 minutes: a researcher with Basic training at stage 2, 30 minutes,

@@ -80,7 +80,7 @@ public static class MemeticContainmentSystem
         world.ResearchPoints = Math.Max(0, world.ResearchPoints - 15);
         AuditSystem.AdjustRating(world, -4, $"{scp.Name} 模因泄露");
 
-        var researchers = world.Personnel.Where(p => p.Type == PersonnelType.Researcher && !p.Evacuated).ToList();
+        var researchers = world.Personnel.Where(p => p.Type == PersonnelType.Scientist && !p.Evacuated).ToList();
         if (researchers.Count > 0)
         {
             // The victim is drawn from Random.Shared, not the rng passed to Update, so this choice
@@ -116,10 +116,10 @@ public static class MemeticContainmentSystem
         AuditSystem.AdjustRating(world, -8, $"{scp.Name} 模因突破");
         foreach (var p in world.Personnel.Where(p => !p.Evacuated))
         {
-            var reduction = p.Type == PersonnelType.Researcher
+            var reduction = p.Type == PersonnelType.Scientist
                 ? MemeticTrainingSystem.GetCasualtyReduction(p)
                 : 0f;
-            var loss = (p.Type == PersonnelType.Researcher ? 20f : 10f) * (1f - reduction);
+            var loss = (p.Type == PersonnelType.Scientist ? 20f : 10f) * (1f - reduction);
             p.MentalState = Math.Max(0f, p.MentalState - loss);
         }
 

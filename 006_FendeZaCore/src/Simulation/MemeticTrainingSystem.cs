@@ -22,7 +22,7 @@ public static class MemeticTrainingSystem
     {
         reason = null;
         // D-Class, security officers and site admins can never train, whatever the budget.
-        if (person.Type is PersonnelType.DClass or PersonnelType.SecurityOfficer or PersonnelType.SiteAdmin)
+        if (person.Type is PersonnelType.DClass or PersonnelType.Security or PersonnelType.SiteAdmin)
         {
             reason = "该人员类型不可参加模因培训。";
             return false;

@@ -13,7 +13,7 @@ public static class MissionDowngradeSystem
 
     public static void Update(GameWorld world)
     {
-        if (world.Outcome != GameOutcome.InProgress)
+        if (world.Outcome != GameOutcome.Playing)
         {
             return;
         }

@@ -15,7 +15,7 @@ public static class MissionNegotiationSystem
 
     public static void Update(GameWorld world)
     {
-        if (world.Outcome != GameOutcome.InProgress)
+        if (world.Outcome != GameOutcome.Playing)
         {
             return;
         }

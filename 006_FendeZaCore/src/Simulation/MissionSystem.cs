@@ -51,7 +51,7 @@ public static class MissionSystem
 
     public static void Update(GameWorld world, Random rng, int deltaMinutes)
     {
-        if (world.Outcome != GameOutcome.Ongoing)
+        if (world.Outcome != GameOutcome.Playing)
             return;
 
         // This flag is cleared at the start of each tick. Completing or failing a mission during
@@ -647,7 +647,7 @@ public static class MissionSystem
                 "High-stakes O5 contract issued.",
                 $"o5:gmb:{id}",
                 cooldownMinutes: 10080,
-                speechSeconds: 5f);
+                holdSeconds: 5f);
         }
         else if (template.Flags.HasFlag(MissionFlags.Secret))
         {
@@ -658,7 +658,7 @@ public static class MissionSystem
                 "Classified O5 directive issued.",
                 $"o5:sec:{id}",
                 cooldownMinutes: 10080,
-                speechSeconds: 5f);
+                holdSeconds: 5f);
         }
     }
 
@@ -765,7 +765,7 @@ public static class MissionSystem
 
     private static void CheckOutcome(GameWorld world)
     {
-        if (world.Outcome != GameOutcome.Ongoing)
+        if (world.Outcome != GameOutcome.Playing)
             return;
 
         int looseCount = ScpBreachQuery.CountGameOverLooseEntities(world);
@@ -780,7 +780,7 @@ public static class MissionSystem
         if (bankrupt || looseCount >= 3)
         {
             world.Outcome = GameOutcome.Lost;
-            world.LossCause = bankrupt ? LossCause.EconomicCollapse : LossCause.ContainmentOverwhelmed;
+            world.LossCause = bankrupt ? LossCause.Bankruptcy : LossCause.SiteOverrun;
             world.AddEvent("站点失控", "站点已失去控制，主管职务被撤销。", GameEventSeverity.Critical, GameEventCategory.Unknown);
             NarrativeTimelineRecorder.RecordTermination(world,
                 bankrupt ? "财政崩溃 — 任期终止" : "全面失控 — 任期终止");

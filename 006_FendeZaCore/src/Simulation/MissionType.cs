@@ -13,5 +13,9 @@ public enum MissionType
     ObservationCompliance,
     SecurityStaff,
     /// <summary>sd-v1 §6.2 — recruit by NIJ weapon family + threat tag (+ optional Keter).</summary>
-    HeadcountGrant
+    HeadcountGrant,
+    /// <summary>Quota removal of site assets; its target doubles while the HQ audit team is on site.</summary>
+    QuotaRemoval,
+    /// <summary>Emergency removal of site assets; its target doubles while the HQ audit team is on site.</summary>
+    EmergencyRemoval
 }

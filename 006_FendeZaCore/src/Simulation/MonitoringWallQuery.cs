@@ -43,12 +43,12 @@ public static class MonitoringWallQuery
             if (!ObservationRotationSystem.RequiresRotation(scp))
                 continue;
 
-            // With no match, FirstOrDefault returns a default tuple, so Structure is null. The
+            // With no match, FirstOrDefault returns a default tuple, so Room is null. The
             // null check below depends on this.
             var containment = world.GetAllRoomsWithFloor()
-                .FirstOrDefault(p => p.Structure.AssignedScpId == scp.Id
-                                     && p.Structure.ContainmentStatus != ContainmentStatus.Breach)
-                .Structure;
+                .FirstOrDefault(p => p.Room.AssignedScpId == scp.Id
+                                     && p.Room.ContainmentStatus != ContainmentStatus.Breach)
+                .Room;
 
             // Unpowered or unfinished containment rooms produce no feed, even when a rotation is
             // required.

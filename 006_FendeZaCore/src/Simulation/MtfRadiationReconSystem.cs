@@ -58,6 +58,12 @@ public static class MtfRadiationReconSystem
             $"核后辐射区待确认 {pending.Count} 个扇区。请派遣 MTF 编队执行 hazmat 侦察。");
     }
 
+    /// <summary>
+    /// True while at least one sector still waits for a recon squad.
+    /// </summary>
+    public static bool HasPendingRecon(GameWorld world) =>
+        world.RadiationRecon.PendingSectorKeys.Count > 0;
+
     public static bool CanStartRecon(GameWorld world, MtfSquad squad, out string? reason)
     {
         reason = null;
@@ -79,7 +85,7 @@ public static class MtfRadiationReconSystem
             return false;
         }
 
-        if (squad.Status != MtfSquadStatus.Standby)
+        if (squad.Status != MtfSquadStatus.Idle)
         {
             reason = "编队须待命。";
             return false;
@@ -282,8 +288,7 @@ public static class MtfRadiationReconSystem
     private static bool HasHazmatLoadout(MtfSquad squad)
     {
         var loadout = squad.EquippedLoadout;
-        return loadout == MtfEquipmentLoadout.ContainHazmat15 ||
-               loadout == MtfEquipmentLoadout.ContainShield5;
+        return loadout == MtfEquipmentLoadout.Contain;
     }
 
     private static string FormatOutcome(RadiationReconOutcome outcome) => outcome switch

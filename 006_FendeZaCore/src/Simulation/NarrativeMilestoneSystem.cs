@@ -47,7 +47,7 @@ public static class NarrativeMilestoneSystem
                 NarrativeCatalog.GetMilestoneCassieMessage(milestone),
                 $"milestone:{milestone}:{world.GameDay}",
                 cooldownMinutes: 20160,
-                delaySeconds: 5f);
+                holdSeconds: 5f);
 
         // Runs last so the vote check sees this milestone already recorded.
         O5CouncilVoteSystem.TryTriggerAfterMilestone(world);

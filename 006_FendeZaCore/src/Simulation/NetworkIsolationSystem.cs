@@ -115,7 +115,7 @@ public static class NetworkIsolationSystem
             "SCP-079 remote door anomaly detected. Checkpoint override engaged.",
             "net:079:02",
             cooldownMinutes: 240,
-            delaySeconds: 5f);
+            holdSeconds: 5f);
 
         world.AddEvent("远程门禁", $"{scp.Name} 网络隔离失效，随机检查点遭远程开启。", GameEventSeverity.Critical);
         AuditSystem.AdjustRating(world, -2, "079 远程门禁异常");

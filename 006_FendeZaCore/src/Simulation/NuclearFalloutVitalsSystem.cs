@@ -59,7 +59,7 @@ public static class NuclearFalloutVitalsSystem
                     + "Rotate staff and schedule engineer purge.",
                     $"rnw:fal:vitals:{sectorKey}",
                     cooldownMinutes: 1440,
-                    delaySeconds: 5f);
+                    holdSeconds: 5f);
             }
         }
 

@@ -44,7 +44,7 @@ public static class NuclearMaintenanceSystem
             if (state.InMaintenanceUntilMinute > 0 && state.InMaintenanceUntilMinute <= world.GameMinute)
             {
                 state.InMaintenanceUntilMinute = 0;
-                state.NextDueMinute = world.GameMinute + GameMinutes.Day * MaintenanceCycleDays;
+                state.NextDueMinute = world.GameMinute + GameCalendar.MinutesPerDay * MaintenanceCycleDays;
                 state.ScheduledStartMinute = null;
                 world.AddEvent("核电站", "核电站计划检修已完成，反应堆已恢复并网。", GameEventSeverity.Info);
             }
@@ -59,7 +59,7 @@ public static class NuclearMaintenanceSystem
                 state.ForcedShutdownUntilMinute = 0;
                 // After a forced shutdown the cycle restarts from now, giving the reactor a fresh
                 // 60 days.
-                state.NextDueMinute = world.GameMinute + GameMinutes.Day * MaintenanceCycleDays;
+                state.NextDueMinute = world.GameMinute + GameCalendar.MinutesPerDay * MaintenanceCycleDays;
             }
 
             // Warnings must run before CheckDue, because CheckDue can reset the warning flags and
@@ -112,7 +112,7 @@ public static class NuclearMaintenanceSystem
             return false;
         }
 
-        var minLead = GameMinutes.Day * ScheduleLeadDays;
+        var minLead = GameCalendar.MinutesPerDay * ScheduleLeadDays;
         // Scheduling needs at least 7 days before the due minute; for example, at 6.5 days left
         // the request is refused and only an overdue forced shutdown remains.
         if (state.NextDueMinute - world.GameMinute < minLead)
@@ -125,14 +125,14 @@ public static class NuclearMaintenanceSystem
         // start.
         state.ScheduledStartMinute = state.NextDueMinute;
         // The due day is shown one-based, so a due minute inside the first day reads as day 1.
-        world.AddEvent("核电站", $"核电站检修已排程，将于游戏日 {state.NextDueMinute / GameMinutes.Day + 1} 开始。", GameEventSeverity.Info);
+        world.AddEvent("核电站", $"核电站检修已排程，将于游戏日 {state.NextDueMinute / GameCalendar.MinutesPerDay + 1} 开始。", GameEventSeverity.Info);
         message = "检修窗口已排程。";
         return true;
     }
 
     public static void RegisterNewNuclear(GameWorld world, Guid roomId)
     {
-        var due = world.GameMinute + GameMinutes.Day * MaintenanceCycleDays;
+        var due = world.GameMinute + GameCalendar.MinutesPerDay * MaintenanceCycleDays;
         // Existing state is kept, so registering the same room twice never pushes its due date
         // back.
         if (!world.PowerNetwork.Nuclear.ContainsKey(roomId))
@@ -154,7 +154,7 @@ public static class NuclearMaintenanceSystem
     {
         // Float division keeps fractional days, so a warning fires as soon as the remaining time
         // drops to the threshold rather than at whole-day boundaries.
-        var inDays = (state.NextDueMinute - world.GameMinute) / (float)GameMinutes.Day;
+        var inDays = (state.NextDueMinute - world.GameMinute) / (float)GameCalendar.MinutesPerDay;
         if (inDays > WarningDays[0])
             return;
 
@@ -196,7 +196,7 @@ public static class NuclearMaintenanceSystem
         if (state.ScheduledStartMinute.HasValue)
             return;
 
-        state.ForcedShutdownUntilMinute = world.GameMinute + GameMinutes.Day * ForcedShutdownDays;
+        state.ForcedShutdownUntilMinute = world.GameMinute + GameCalendar.MinutesPerDay * ForcedShutdownDays;
         // Setting the due minute to the shutdown end keeps CheckDue quiet during the shutdown; on
         // release Update replaces it with a fresh cycle.
         state.NextDueMinute = state.ForcedShutdownUntilMinute;
@@ -219,7 +219,7 @@ public static class NuclearMaintenanceSystem
 
     private static void BeginMaintenance(GameWorld world, PlacedStructure room, NuclearMaintenanceState state)
     {
-        var duration = GameMinutes.Day * MaintenanceDurationDays;
+        var duration = GameCalendar.MinutesPerDay * MaintenanceDurationDays;
         // Only engineers who are not evacuated count; with two or more, the 2-day window shrinks
         // to 1.5 days (2880 minutes becomes 2160).
         var engineers = world.Personnel.Count(p => p is { Type: PersonnelType.Engineer, Evacuated: false });
@@ -240,7 +240,7 @@ public static class NuclearMaintenanceSystem
             Code = "PWR-NUC-03",
             Headline = "注意。",
             Message = $"核电站须在 {days} 游戏日内完成检修排程（提前 {ScheduleLeadDays} 日申报）。",
-            Priority = days <= 3 ? CassiePriority.Warning : CassiePriority.Notice,
+            Priority = days <= 3 ? CassiePriority.Warning : CassiePriority.Attention,
             GameMinute = world.GameMinute,
             HoldSeconds = 5
         }, $"pwr:nuc:warn:{days}:{room.InstanceId}", cooldownMinutes: 1440);

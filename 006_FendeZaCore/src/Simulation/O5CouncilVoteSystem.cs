@@ -28,7 +28,7 @@ public static class O5CouncilVoteSystem
 
     public static void TryTriggerAfterMilestone(GameWorld world)
     {
-        if (world.Outcome != GameOutcome.InProgress)
+        if (world.Outcome != GameOutcome.Playing)
             return;
         // The vote is offered at most once per campaign: either flag stops a second offer.
         if (world.NarrativeCampaign.O5VoteResolved || world.NarrativeCampaign.O5VotePending)
@@ -46,7 +46,7 @@ public static class O5CouncilVoteSystem
     /// </summary>
     public static void TryTriggerOnRenewalComplete(GameWorld world)
     {
-        if (world.Outcome != GameOutcome.InProgress)
+        if (world.Outcome != GameOutcome.Playing)
             return;
         if (world.NarrativeCampaign.O5VoteResolved || world.NarrativeCampaign.O5VotePending)
             return;

@@ -262,7 +262,7 @@ public static class ObservationRotationSystem
 
         foreach (var p in world.Personnel)
         {
-            if (p.Type != PersonnelType.Researcher || p.HasManualOrder || p.CassieDirective != CassieDutyDirective.None)
+            if (p.Type != PersonnelType.Scientist || p.HasManualOrder || p.CassieDirective != CassieDirective.None)
                 continue;
             if (p.State is PersonnelState.Eating or PersonnelState.Medical)
                 continue;
@@ -349,7 +349,7 @@ public static class ObservationRotationSystem
     private static bool IsValidObserver(GameWorld world, Guid personId, Guid containmentRoomId)
     {
         var staff = world.Personnel.FirstOrDefault(p => p.Id == personId);
-        if (staff == null || staff.Type != PersonnelType.Researcher)
+        if (staff == null || staff.Type != PersonnelType.Scientist)
             return false;
         if (TraumaChainSystem.BlocksDuty(staff))
             return false;

@@ -64,7 +64,7 @@ public static class ObservationStaffSystem
         {
             if (person.Floor != floor)
                 continue;
-            if (person.Type is not (PersonnelType.Scientist or PersonnelType.Researcher))
+            if (person.Type is not PersonnelType.Scientist)
                 continue;
             // Euclidean distance in map units; only scientists and researchers on the same floor
             // count here, whatever their assignment.
@@ -114,9 +114,9 @@ public static class ObservationStaffSystem
 
             // These directives take priority over observation duty; the duty link is dropped so
             // the person is not counted as an observer or kept by ShouldSkipAutoTarget.
-            if (person.CassieDirective is CassieDirective.InterceptScp or CassieDirective.KeepClear
-                or CassieDirective.AccompanyResearcher or CassieDirective.MedicalIsolation
-                or CassieDirective.RetreatToSafety)
+            if (person.CassieDirective is CassieDirective.InterceptScp or CassieDirective.RepairPower
+                or CassieDirective.MedicalSupport or CassieDirective.RecontainScp
+                or CassieDirective.EvacuateToSurface)
             {
                 person.ObservationDutyRoomId = null;
                 continue;
@@ -161,7 +161,7 @@ public static class ObservationStaffSystem
             // A move is ordered only when the scientist is not already bound to the room or the
             // route has stalled, which avoids re-issuing the same route every turn.
             if (person.AssignedRoomId != slot.RoomId || EntityPositionSystem.IsStaffRouteStalledPublic(person))
-                EntityPositionSystem.OrderStaffCassieMoveToRoom(world, person, room, StaffCassieTrigger.ObservationPost);
+                EntityPositionSystem.OrderStaffCassieMoveToRoom(world, person, room);
         }
     }
 

@@ -16,7 +16,7 @@ public static class PerimeterDefenseSystem
 
     public static void Update(GameWorld world, int deltaMinutes)
     {
-        if (world.Outcome != SiteOutcome.Ongoing)
+        if (world.Outcome != GameOutcome.Playing)
             return;
 
         if (world.PerimeterDefense.Active)

@@ -75,7 +75,7 @@ public static class PersonnelFileClassificationSystem
             FendeZaReputationSystem.RecordDecision(
                 world,
                 DirectorStyleAxis.Ethical,
-                magnitude: 4);
+                weight: 4);
             return;
         }
 
@@ -84,7 +84,7 @@ public static class PersonnelFileClassificationSystem
             FendeZaReputationSystem.RecordDecision(
                 world,
                 DirectorStyleAxis.Bureaucratic,
-                magnitude: 3);
+                weight: 3);
         }
     }
 

@@ -140,7 +140,7 @@ public static class PersonnelSystem
             if (TryContinueActivity(person, deltaMinutes, atDestination, canteens, dorms, world))
                 continue;
 
-            if (person.Injury != StaffInjuryState.Healthy && medicalRooms.Count > 0)
+            if (person.Injury != InjuryLevel.None && medicalRooms.Count > 0)
             {
                 person.State = PersonnelState.Medical;
                 continue;
@@ -243,7 +243,7 @@ public static class PersonnelSystem
             case PersonnelState.Medical:
                 // Medical care lasts while injured, with no medical room required once already in
                 // that state.
-                return person.Injury != StaffInjuryState.Healthy;
+                return person.Injury != InjuryLevel.None;
         }
 
         return false;

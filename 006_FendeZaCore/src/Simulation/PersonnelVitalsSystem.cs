@@ -104,7 +104,7 @@ public static class PersonnelVitalsSystem
         // even after a Minor hit.
         if (person.Health > 0f && injury >= InjuryLevel.Serious)
         {
-            WorkInjuryDeterminationSystem.OpenCase(world, person, deferTreatment: false);
+            WorkInjuryDeterminationSystem.OpenCase(world, person, isDeath: false);
         }
 
         if (person.Health > 0f && person.Injury >= InjuryLevel.Serious)
@@ -165,7 +165,7 @@ public static class PersonnelVitalsSystem
         {
             person.MentalState = Math.Max(0f, person.MentalState - stress * deltaMinutes);
         }
-        else if (person.State is PersonnelState.Idle or PersonnelState.MoveToRest
+        else if (person.State is PersonnelState.Idle or PersonnelState.Resting
                  && person.Hunger >= MentalRecoveryThreshold
                  && person.Fatigue >= MentalRecoveryThreshold)
         {
@@ -287,7 +287,7 @@ public static class PersonnelVitalsSystem
     {
         bool laborCase = person.Type != PersonnelType.DClass;
         if (laborCase)
-            WorkInjuryDeterminationSystem.OpenCase(world, person, deferTreatment: true);
+            WorkInjuryDeterminationSystem.OpenCase(world, person, isDeath: true);
 
         // The work-injury case is opened before removal, so it can still find the person in the
         // roster.

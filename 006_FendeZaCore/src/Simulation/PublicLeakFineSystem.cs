@@ -53,7 +53,7 @@ public static class PublicLeakFineSystem
             GameMinute = world.GameMinute
         });
         string? code = tier >= 4 ? "FIN-LEAK-02" : "FIN-LEAK-01";
-        CassiePriority prio = tier >= 4 ? CassiePriority.Warning : CassiePriority.Notice;
+        CassiePriority prio = tier >= 4 ? CassiePriority.Warning : CassiePriority.Attention;
         Announce(world, code, tier >= 4
             ? $"财政告警。异常 {name} 引发媒体关注，已扣除泄密处置费。"
             : $"财政通知。异常 {name} 民间传闻升级，已扣除公关处置费。", prio);

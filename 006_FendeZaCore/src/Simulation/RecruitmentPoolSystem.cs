@@ -133,7 +133,7 @@ public static class RecruitmentPoolSystem
             security = SecurityRank.L3;
         var specialty = (tier == RecruitmentQualityTier.A && type == PersonnelType.Scientist)
             ? RollQualitySpecialty()
-            : ResearchSpecialty.Generalist;
+            : ResearchSpecialty.General;
 
         return new RecruitmentCandidate
         {

@@ -57,7 +57,7 @@ public static class RenewalContractSystem
 
     public static void Update(GameWorld world, int deltaMinutes)
     {
-        if (world.Outcome != GameOutcome.InProgress)
+        if (world.Outcome != GameOutcome.Playing)
             return;
 
         // An offer is checked every tick before the active-state guard, so the contract can start
@@ -214,7 +214,7 @@ public static class RenewalContractSystem
                 label = "零突破纪律";
                 CassieAlertHelper.Broadcast(world, "O5-RNW-01", CassiePriority.Attention,
                     "Renewal contract milestone: zero-breach discipline achieved.",
-                    $"o5:rnw:02:{world.GameDay}", 20160, volume: 5f);
+                    $"o5:rnw:02:{world.GameDay}", 20160, holdSeconds: 5f);
                 break;
             case 3:
                 if (c.M3Done || c.M3EthicsFailed) return;
@@ -284,7 +284,7 @@ public static class RenewalContractSystem
 
         CassieAlertHelper.Broadcast(world, "O5-RNW-02", CassiePriority.Attention,
             "Multi-stage renewal contract complete. Fendeza tenure standard renewal track unlocked.",
-            $"o5:rnw:final:{world.GameDay}", 43200, volume: 5f);
+            $"o5:rnw:final:{world.GameDay}", 43200, holdSeconds: 5f);
 
         world.Mails.Add(new MailMessage
         {
@@ -318,7 +318,7 @@ public static class RenewalContractSystem
 
         CassieAlertHelper.Broadcast(world, "O5-RNW-FAIL", CassiePriority.Warning,
             "Multi-stage renewal contract failed.",
-            $"o5:rnw:fail:{world.GameDay}", 30240, volume: 5f);
+            $"o5:rnw:fail:{world.GameDay}", 30240, holdSeconds: 5f);
 
         world.Mails.Add(new MailMessage
         {

@@ -92,7 +92,7 @@ public static class ResearchAccidentSystem
                 rate *= 0.85f;
 
             // Counts all senior scientists, including evacuated ones.
-            int seniorCount = world.Personnel.Count(p => p.Type == StaffType.Scientist && p.ScientistRank == ScientistRank.Senior);
+            int seniorCount = world.Personnel.Count(p => p.Type == PersonnelType.Scientist && p.ScientistRank == ScientistRank.Senior);
             if (seniorCount >= 2)
                 rate *= 0.9f;
 
@@ -131,7 +131,7 @@ public static class ResearchAccidentSystem
 
     private static float GetAverageMemeticTraining(GameWorld world)
     {
-        var active = world.Personnel.Where(p => p.Type == StaffType.Scientist && !p.Evacuated).ToList();
+        var active = world.Personnel.Where(p => p.Type == PersonnelType.Scientist && !p.Evacuated).ToList();
         if (active.Count == 0)
             return 0f;
         return active.Average(p => MemeticTrainingSystem.GetCasualtyReduction(p));
@@ -196,7 +196,7 @@ public static class ResearchAccidentSystem
         }
 
         var candidate = world.Personnel
-            .Where(p => p.Type == StaffType.Scientist && !p.Evacuated)
+            .Where(p => p.Type == PersonnelType.Scientist && !p.Evacuated)
             .OrderBy(_ => Random.Shared.Next())
             .FirstOrDefault();
         if (candidate is not null)
@@ -222,7 +222,7 @@ public static class ResearchAccidentSystem
         {
             var room = world.GetAllRooms().FirstOrDefault(r =>
                 r.AssignedScpId == scpId && r.ContainmentStatus == Build.ContainmentStatus.Secure);
-            if (room is not null && world.ScpRegistry.Get(scpId) is { EntityKind: Containment.ScpEntityKind.Keter })
+            if (room is not null && world.ScpRegistry.Get(scpId) is { ObjectClass: "Keter" })
             {
                 ScpBreachRouter.TriggerBreach(world, room, scpId, "研究事故引发收容单元局部失效。");
                 CassieAlertHelper.Broadcast(world, "RSH-ACC-03", CassiePriority.Critical,
@@ -233,7 +233,7 @@ public static class ResearchAccidentSystem
         }
 
         var victim = world.Personnel
-            .Where(p => p.Type == StaffType.Scientist && !p.Evacuated)
+            .Where(p => p.Type == PersonnelType.Scientist && !p.Evacuated)
             .OrderBy(_ => Random.Shared.Next())
             .FirstOrDefault();
         if (victim is not null)
@@ -251,7 +251,7 @@ public static class ResearchAccidentSystem
     private static void ApplyCatastrophic(GameWorld world, TechDefinition tech, ResearchThreatTier tier)
     {
         var victim = world.Personnel
-            .Where(p => p.Type == StaffType.Scientist && !p.Evacuated)
+            .Where(p => p.Type == PersonnelType.Scientist && !p.Evacuated)
             .OrderBy(_ => Random.Shared.Next())
             .FirstOrDefault();
 

@@ -112,7 +112,7 @@ public static class ReverseEngineeringSystem
 
         CassieAlertHelper.Broadcast(world, "RSH-REV-01", CassiePriority.Attention,
             "Anomalous breach sample secured for reverse engineering catalog.",
-            dedupKey: $"rsh:rev:{scpId}");
+            cooldownKey: $"rsh:rev:{scpId}");
         return true;
     }
 

@@ -34,9 +34,9 @@ public static class RoomRiskRankingQuery
 
             var unsatisfied = ScpBreachRiskSummary.GetForRoom(world, room, def)
                 .Where(l => !l.Satisfied).ToList();
-            // A fully satisfied anomaly still appears as Low with score 5 as baseline escape risk;
+            // A fully satisfied entity still appears as Low with score 5 as baseline escape risk;
             // other kinds with nothing unsatisfied are left out.
-            if (unsatisfied.Count == 0 && def.EntityKind == ScpEntityKind.Anomaly)
+            if (unsatisfied.Count == 0 && def.EntityKind == ScpEntityKind.Entity)
             {
                 list.Add(new RoomRiskEntry(room.InstanceId, def.Id,
                     CognitiveHazardUiSystem.FilterDisplayName(world, def.Id, def.Name), floor, 5, 0, "基础脱逃", RoomRiskTier.Low));

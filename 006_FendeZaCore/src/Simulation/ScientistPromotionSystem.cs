@@ -20,7 +20,7 @@ public static class ScientistPromotionSystem
     {
         // Every false return sets reason; reason stays null only on success.
         reason = null;
-        if (scientist.Type != StaffType.Scientist)
+        if (scientist.Type != PersonnelType.Scientist)
         {
             reason = "仅科研人员可提拔为高级研究员。";
             return false;
@@ -79,7 +79,7 @@ public static class ScientistPromotionSystem
     }
 
     public static int CountSeniorScientists(GameWorld world) =>
-        world.Personnel.Count(p => p.Type == StaffType.Scientist && p.ScientistRank == ScientistRank.Senior);
+        world.Personnel.Count(p => p.Type == PersonnelType.Scientist && p.ScientistRank == ScientistRank.Senior);
 
     public static bool HasSeniorScientist(GameWorld world) => CountSeniorScientists(world) > 0;
 
@@ -87,7 +87,7 @@ public static class ScientistPromotionSystem
     /// Returns an empty string, not null, for everyone who is not a senior scientist.
     /// </summary>
     public static string RankLabel(StaffMember person) =>
-        person.Type == StaffType.Scientist && person.ScientistRank == ScientistRank.Senior
+        person.Type == PersonnelType.Scientist && person.ScientistRank == ScientistRank.Senior
             ? "高级研究员"
             : "";
 }

@@ -71,7 +71,7 @@ public static class Scp096WitnessChainSystem
                 return true;
         }
 
-        return person.MemeticResistanceTier >= MemeticResistanceTier.Enhanced;
+        return person.MemeticResistanceTier >= MemeticResistanceTier.Advanced;
     }
 
     private static void DetectDirectWitnesses(

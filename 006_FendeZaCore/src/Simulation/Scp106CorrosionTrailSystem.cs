@@ -190,6 +190,6 @@ public static class Scp106CorrosionTrailSystem
 
         CassieAlertHelper.Broadcast(world, "COR-106-01", CassiePriority.Warning,
             "SCP-106 corrosion trail detected. Predict emergence via trail overlay.",
-            "cor:106:01", cooldownMinutes: 360, channelBusySeconds: 5f);
+            "cor:106:01", cooldownMinutes: 360, holdSeconds: 5f);
     }
 }

@@ -47,7 +47,7 @@ public static class Scp109CanteenSystem
 
             CassieAlertHelper.Broadcast(world, "H2O-109-01", CassiePriority.Warning,
                 "SCP-109 extraction quota exceeded. Logistics audit required.",
-                "h2o:109:01", cooldownMinutes: 720, channelBusySeconds: 5f);
+                "h2o:109:01", cooldownMinutes: 720, holdSeconds: 5f);
         }
 
         // 4% daily chance of a dare, blocked entirely while the pedestal measure is active.
@@ -164,7 +164,7 @@ public static class Scp109CanteenSystem
         {
             ScpBreachRouter.TriggerBreach(world, room, Scp109Id, "SCP-109 D 级 dare 失控取水，水壶未直立封存。");
             CassieAlertHelper.Broadcast(world, "H2O-109-02", CassiePriority.Critical,
-                "SCP-109 uncontrolled extraction incident.", "h2o:109:02", cooldownMinutes: 360, channelBusySeconds: 5f);
+                "SCP-109 uncontrolled extraction incident.", "h2o:109:02", cooldownMinutes: 360, holdSeconds: 5f);
             world.Scp109.SupplementPaused = true;
             return;
         }

@@ -134,7 +134,7 @@ public static class Scp1162MirrorSystem
             ScpBreachRouter.TriggerBreach(world, room, Scp1162Id, "SCP-1162 多次未 vault 伸出物，装置失控。");
             CassieAlertHelper.Broadcast(world, "OBJ-1162-01", CassiePriority.Critical,
                 "SCP-1162 mirror extrusion breach. Vault all objects immediately.",
-                "obj:1162:01", cooldownMinutes: 360, channelBusySeconds: 5f);
+                "obj:1162:01", cooldownMinutes: 360, holdSeconds: 5f);
         }
     }
 

@@ -117,7 +117,7 @@ public static class Scp1875ChessMailSystem
         else
         {
             world.Scp1875.LossCount++;
-            foreach (var p in world.Personnel.Where(p => p.Type == PersonnelType.Researcher && !p.Evacuated))
+            foreach (var p in world.Personnel.Where(p => p.Type == PersonnelType.Scientist && !p.Evacuated))
                 p.MentalState = Math.Max(0f, p.MentalState - 20f);
             world.AddEvent("1875 棋局", "SCP-1875 棋局：错误着法，研究岗 mental 受损。",
                 GameEventSeverity.Warning);

@@ -42,7 +42,7 @@ public static class Scp1981MemeticSystem
             world.ResearchPoints = Math.Max(0, world.ResearchPoints - loss);
             AuditSystem.AdjustRating(world, -5, "SCP-1981 模因录像泄露");
 
-            foreach (var p in world.Personnel.Where(p => p.Type == PersonnelType.Researcher && !p.Evacuated))
+            foreach (var p in world.Personnel.Where(p => p.Type == PersonnelType.Scientist && !p.Evacuated))
                 p.MentalState = Math.Max(0f, p.MentalState - 8f * MemeticFirewallSystem.GetMentalReductionMultiplier(world));
 
             world.AddEvent("模因录像", "SCP-1981 分裂画面录像在非隔离环境播放，研究人员出现生理异常反应。",

@@ -118,7 +118,7 @@ public static class Scp198DoorSystem
             CassiePriority.Warning,
             success ? "SCP-198 extradimensional rescue complete." : "SCP-198 rescue partial failure.",
             "dr:198:02",
-            dedupeWindowMinutes: 240);
+            cooldownMinutes: 240);
 
         return success;
     }
@@ -161,7 +161,7 @@ public static class Scp198DoorSystem
             CassiePriority.Critical,
             "Personnel lost via SCP-198 extradimensional door. Launch rescue.",
             "dr:198:01",
-            dedupeWindowMinutes: 360);
+            cooldownMinutes: 360);
     }
 
     private static void FailRescue(GameWorld world)

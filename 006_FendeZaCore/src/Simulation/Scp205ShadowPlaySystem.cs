@@ -58,7 +58,7 @@ public static class Scp205ShadowPlaySystem
                     CassiePriority.Warning,
                     "SCP-205 shadow hunt window begins within 24 hours. Verify photic isolation.",
                     "lgt:205:01",
-                    dedupeWindowMinutes: (int)MinutesPerDay);
+                    cooldownMinutes: (int)MinutesPerDay);
             }
 
             if (IsHuntWindowActive(world) && !PhoticIsolationSystem.IsPhoticIsolated(world, room))
@@ -96,7 +96,7 @@ public static class Scp205ShadowPlaySystem
                         CassiePriority.Critical,
                         "SCP-205 shadow kill window active. Casualties in adjacent sector.",
                         "lgt:205:02",
-                        dedupeWindowMinutes: 360);
+                        cooldownMinutes: 360);
                 }
 
                 if (rng.NextDouble() < 0.05 * photicRisk)

@@ -105,7 +105,7 @@ public static class Scp207ColaSystem
             CassiePriority.Critical,
             "SCP-207 cola inventory breach. Lock down bio-containment.",
             "bio:207:01",
-            dedupeWindowMinutes: 360);
+            cooldownMinutes: 360);
     }
 
     public static void ApplyMisdrink(GameWorld world, StaffMember person, string reason)

@@ -240,6 +240,6 @@ public static class Scp217ClockworkSystem
             Cassie.CassiePriority.Critical,
             "SCP-217 clockwork infection zone breach.",
             "bio:217:01",
-            durationSeconds: 240);
+            cooldownMinutes: 240);
     }
 }

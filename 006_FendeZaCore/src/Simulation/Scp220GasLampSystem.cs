@@ -74,7 +74,7 @@ public static class Scp220GasLampSystem
             Cassie.CassiePriority.Warning,
             "SCP-220 gas lamp leak detected. Deploy engineers.",
             "gas:220:01",
-            durationSeconds: 360);
+            cooldownMinutes: 360);
     }
 
     private static void TriggerLeakBreach(GameWorld world, PlacedStructure room)

@@ -40,7 +40,7 @@ public static class Scp2521TextBanSystem
     {
         if (scpId != Scp2521Id || !ShouldFilterUi(world))
             return name;
-        return InfohazardTextFilter.Filter2521Symbol(name, applyFilter: true);
+        return InfohazardTextFilter.Filter2521Symbol(name, containedOnSite: true);
     }
 
     public static void Update(GameWorld world, int deltaMinutes)
@@ -104,7 +104,7 @@ public static class Scp2521TextBanSystem
             Cassie.CassiePriority.Critical,
             "Infohazard text violation detected. SCP-2521 response imminent.",
             "inf:2521:01",
-            durationSeconds: 360);
+            cooldownMinutes: 360);
 
         // Starting from the second counted violation, every further violation opens a compliance
         // case again.

@@ -66,7 +66,7 @@ public static class Scp2845RitualSystem
 
         var floor = world.GetStructureFloor(room.InstanceId);
         var researchers = world.Personnel.Count(p =>
-            p.Type == PersonnelType.Researcher
+            p.Type == PersonnelType.Scientist
             && p.State == PersonnelState.Working
             && !p.Evacuated
             && p.Floor == floor);

@@ -67,7 +67,7 @@ public static class Scp3008InfiniteRetailSystem
             CassiePriority.Warning,
             "Personnel lost inside SCP-3008 retail anomaly. Dispatch MTF rescue.",
             "mtf:3008:01",
-            dedupWindowMinutes: 240);
+            cooldownMinutes: 240);
         return true;
     }
 
@@ -80,7 +80,7 @@ public static class Scp3008InfiniteRetailSystem
         }
 
         Scp3008RetailState state = world.Scp3008Retail;
-        int remaining = state.RescueDeadlineMinute - world.GameMinute;
+        long remaining = state.RescueDeadlineMinute - world.GameMinute;
         // The window is recomputed from the current room state, so switching measures on or off
         // mid-incident moves the hostile threshold; with a 60-minute window hostility starts at 30
         // minutes left.
@@ -201,7 +201,7 @@ public static class Scp3008InfiniteRetailSystem
             CassiePriority.Critical,
             "SCP-3008 personnel rescue timeout. Casualties confirmed.",
             "mtf:3008:02",
-            dedupWindowMinutes: 360);
+            cooldownMinutes: 360);
         CompleteRescue(world, success: false);
     }
 

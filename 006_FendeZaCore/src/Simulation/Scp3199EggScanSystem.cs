@@ -173,7 +173,7 @@ public static class Scp3199EggScanSystem
                 CassiePriority.Warning,
                 "SCP-3199 egg activity elevated. Pre-breach incubation warning.",
                 "egg:3199:01",
-                dedupWindowMinutes: 720);
+                cooldownMinutes: 720);
         }
 
         if (state.EggActivityPercent >= CriticalActivityThreshold) {

@@ -61,7 +61,7 @@ public static class Scp3199HatchSystem
                 CassiePriority.Critical,
                 "SCP-3199 hatching countdown active. Deploy cryo scan immediately.",
                 "egg:3199:02",
-                dedupWindowMinutes: 480);
+                cooldownMinutes: 480);
             world.Scp3199Hatch.HatchAlertSent = true;
         }
 

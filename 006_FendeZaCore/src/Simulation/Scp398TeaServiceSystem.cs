@@ -149,7 +149,7 @@ public static class Scp398TeaServiceSystem
             return guest.DClassEthicsApproved;
         }
 
-        return person.Type is PersonnelType.Scientist or PersonnelType.GoC or PersonnelType.Researcher or PersonnelType.Medic;
+        return person.Type is PersonnelType.Scientist or PersonnelType.GocObserver or PersonnelType.Medic;
     }
 
     private static void RecordMismatch(GameWorld world, StaffMember? person, string reason)
@@ -163,7 +163,7 @@ public static class Scp398TeaServiceSystem
             CassiePriority.Warning,
             "SCP-398 tea service protocol mismatch.",
             "tea:398:01",
-            dedupWindowMinutes: 720);
+            cooldownMinutes: 720);
 
         // The third mismatch and every later one trigger a breach until OnObjectRecovery resets
         // the count.
@@ -192,7 +192,7 @@ public static class Scp398TeaServiceSystem
             CassiePriority.Critical,
             "SCP-398 silver service displacement detected.",
             "tea:398:02",
-            dedupWindowMinutes: 360);
+            cooldownMinutes: 360);
     }
 
     private static bool IsSilverLockActive(GameWorld world)

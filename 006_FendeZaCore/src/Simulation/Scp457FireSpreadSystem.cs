@@ -36,7 +36,7 @@ public static class Scp457FireSpreadSystem
             CassiePriority.Critical,
             "SCP-457 fire breach. Deploy firebreak corridors and engineer suppression.",
             "fir:457:01",
-            cooldownSeconds: 360);
+            cooldownMinutes: 360);
     }
 
     public static void Update(GameWorld world, int deltaMinutes, Random rng)
@@ -161,7 +161,7 @@ public static class Scp457FireSpreadSystem
                     CassiePriority.Warning,
                     "SCP-457 fire spreading to adjacent corridor sector.",
                     $"fir:457:02:{key}",
-                    cooldownSeconds: 30);
+                    cooldownMinutes: 30);
             }
         }
 

@@ -63,7 +63,7 @@ public static class Scp513CowbellSystem
                     Cassie.CassiePriority.Warning,
                     "SCP-513 auditory memetic leak. Deploy acoustic dampening.",
                     "aco:513:01",
-                    cooldownSeconds: 480);
+                    cooldownMinutes: 480);
                 // At most one SCP-513 breach per day. The remaining rooms are skipped after one
                 // breaches.
                 return;

@@ -125,7 +125,7 @@ public static class Scp572BladeSystem
             Cassie.CassiePriority.Critical,
             "SCP-572 blade breach. Holder may be violent — do not engage.",
             "bld:572:01",
-            cooldownSeconds: 480);
+            cooldownMinutes: 480);
     }
 
     public static string GetStatusLabel(GameWorld world) =>

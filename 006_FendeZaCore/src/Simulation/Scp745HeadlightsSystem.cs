@@ -75,9 +75,9 @@ public static class Scp745HeadlightsSystem
                 // Damage is 15 to 39, because the upper bound of Random.Next is exclusive; Health
                 // is clamped at 0.
                 victim.Health = Math.Max(0, victim.Health - rng.Next(15, 40));
-                // The injury is overwritten rather than escalated, so an existing Severe injury
-                // drops back to Moderate whenever Health stays at 40 or above.
-                victim.Injury = victim.Health < 40 ? InjuryLevel.Severe : InjuryLevel.Moderate;
+                // The injury is overwritten rather than escalated, so an existing Serious injury
+                // drops back to Minor whenever Health stays at 40 or above.
+                victim.Injury = victim.Health < 40 ? InjuryLevel.Serious : InjuryLevel.Minor;
                 victim.MentalState = Math.Max(0, victim.MentalState - 12);
             }
 
@@ -87,7 +87,7 @@ public static class Scp745HeadlightsSystem
             FendeZa.Core.Cassie.CassieAlertHelper.Broadcast(
                 world, "SUR-745-01", Cassie.CassiePriority.Warning,
                 "SCP-745 headlight entity active near surface gate. Increase perimeter security.",
-                "sur:745:01", durationSeconds: 240);
+                "sur:745:01", cooldownMinutes: 240);
 
             if (rng.NextDouble() < 0.08)
             {
@@ -95,7 +95,7 @@ public static class Scp745HeadlightsSystem
                 FendeZa.Core.Cassie.CassieAlertHelper.Broadcast(
                     world, "SUR-745-02", Cassie.CassiePriority.Critical,
                     "SCP-745 containment breach at surface perimeter.",
-                    "sur:745:02", durationSeconds: 360);
+                    "sur:745:02", cooldownMinutes: 360);
             }
 
             // At most one 745 room is processed per check, even if several qualify.

@@ -21,5 +21,7 @@ public enum Scp914OutputTarget
     /// </summary>
     Research,
     Medical,
-    Mtf
+    Mtf,
+    /// <summary>No target chosen; a switch to it is never penalised as unapproved.</summary>
+    None
 }

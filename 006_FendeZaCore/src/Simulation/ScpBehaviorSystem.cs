@@ -283,13 +283,13 @@ public static class ScpBehaviorSystem
 
         if (!hasMemeticHazard) return;
         // With no researchers on site there is nothing to impair, so the roll is skipped.
-        if (world.Personnel.All(p => p.Type != PersonnelType.Researcher)) return;
+        if (world.Personnel.All(p => p.Type != PersonnelType.Scientist)) return;
 
         if (rng.NextDouble() >= 0.0008 * deltaMinutes) return;
 
         // Psychological resilience mitigates the cognitive penalty.
         int resilientCount = world.Personnel.Count(p =>
-            p.Type == PersonnelType.Researcher && p.MemeticResistanceTier != 0);
+            p.Type == PersonnelType.Scientist && p.MemeticResistanceTier != 0);
         // Any single resilient researcher cuts the loss from 8 to (int)(8 × 0.7) = 5 points. In
         // that case the rating penalty and event are skipped entirely.
         float mitigation = resilientCount > 0 ? 0.7f : 1.0f;

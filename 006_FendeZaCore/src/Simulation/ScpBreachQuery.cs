@@ -45,7 +45,7 @@ public static class ScpBreachQuery
         return world.GetAllRooms().Where(r =>
             r.ContainmentStatus == ContainmentStatus.Breach &&
             !string.IsNullOrEmpty(r.AssignedScpId) &&
-            r.ObjectFailureKind != ScpObjectFailureKind.None);
+            r.ObjectFailureKind != ObjectFailureKind.None);
     }
 
     public static bool HasEntityBreachEmergency(GameWorld world) =>
@@ -76,5 +76,5 @@ public static class ScpBreachQuery
     /// the room.
     /// </summary>
     public static bool IsRecoverableObjectFailure(GameWorld world, PlacedStructure room) =>
-        IsObjectFailureRoom(world, room) && room.ObjectFailureKind != ScpObjectFailureKind.None;
+        IsObjectFailureRoom(world, room) && room.ObjectFailureKind != ObjectFailureKind.None;
 }

@@ -62,9 +62,9 @@ public static class ScpBreachRiskSummary
         }
 
         var zone = TempContainmentHelper.GetRoomZone(world, room);
-        // An unset zone produces no zone-mismatch line, but it is still passed to the density and
+        // An unassigned zone produces no zone-mismatch line, but it is still passed to the density and
         // certification checks below.
-        if (zone != SiteZone.Unset && zone != scp.PreferredZone)
+        if (zone != SiteZone.Unassigned && zone != scp.PreferredZone)
         {
             lines.Add(new RiskLine(
                 "收容区域",
@@ -138,7 +138,7 @@ public static class ScpBreachRiskSummary
 
         // A creature with none of the specialised behaviour flags always gets this baseline line,
         // marked satisfied as an informational note.
-        if (!HasSpecializedContainmentRules(scp.BehaviorFlags) && scp.EntityKind == ScpEntityKind.Creature)
+        if (!HasSpecializedContainmentRules(scp.BehaviorFlags) && scp.EntityKind == ScpEntityKind.Entity)
             lines.Add(new RiskLine("基础脱逃", "异常持续施压，低概率随机突破", true));
 
         var protocolMul = ContainmentMeasureHelper.GetProtocolRiskMultiplier(world, room, scp.Id);
@@ -506,7 +506,7 @@ public static class ScpBreachRiskSummary
     /// </summary>
     private static void AppendEntityKindRisks(ScpDefinition scp, List<RiskLine> lines)
     {
-        if (scp.EntityKind == ScpEntityKind.Creature)
+        if (scp.EntityKind == ScpEntityKind.Entity)
             return;
 
         // Listed ids win over the apparatus fallback; any unlisted non-apparatus kind gets the
@@ -595,7 +595,7 @@ public static class ScpBreachRiskSummary
         if (!scp.RequiresPeriodicDClassTest)
             return;
 
-        if (scp.PreferredTestBackground == DClassBackground.Unset)
+        if (scp.PreferredTestBackground == DClassBackground.General)
             return;
 
         var preferredLabel = DClassSpecializationSystem.BackgroundLabel(scp.PreferredTestBackground);

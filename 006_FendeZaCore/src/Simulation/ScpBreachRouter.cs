@@ -225,7 +225,7 @@ public static class ScpBreachRouter
                     person.MentalState = Math.Max(0, person.MentalState - 15);
                 break;
             case "scp-1875":
-                foreach (var person in world.Personnel.Where(p => p.Type == PersonnelType.SecurityOfficer && !p.Evacuated))
+                foreach (var person in world.Personnel.Where(p => p.Type == PersonnelType.Security && !p.Evacuated))
                     person.MentalState = Math.Max(0, person.MentalState - 30);
                 break;
             case "scp-220":

@@ -208,10 +208,9 @@ public static class ScpCombatSystem
             return;
         }
 
-        // For example, threat 5 with no guards gives 50 damage at Critical. Threat 7 and above is
-        // Fatal.
+        // For example, threat 5 with no guards gives 50 damage at Critical, the highest level.
         var damage = (scp.ThreatLevel * 8f + 10f) * damageMultiplier;
-        var injury = scp.ThreatLevel >= 7 ? InjuryLevel.Fatal : scp.ThreatLevel >= 4 ? InjuryLevel.Critical : InjuryLevel.Serious;
+        var injury = scp.ThreatLevel >= 4 ? InjuryLevel.Critical : InjuryLevel.Serious;
         // Corrosive contact uses a fixed Serious injury and registers no casualty even if the
         // victim dies.
         if (scp.BehaviorFlags.HasFlag(ScpBehaviorFlags.CorrosiveHazard))

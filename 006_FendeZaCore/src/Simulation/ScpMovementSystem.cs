@@ -170,11 +170,11 @@ public static class ScpMovementSystem
                 return ObservationStaffSystem.CountObserversForContainment(world, containmentRoom);
         }
 
-        // Only regular staff and scientists on the same floor within 200 units count; security and
+        // Only engineers and scientists on the same floor within 200 units count; security and
         // other types never freeze the entity.
         return world.Personnel.Count(p =>
             p.Floor == entity.Floor &&
-            (p.Type == PersonnelType.RegularStaff || p.Type == PersonnelType.Scientist) &&
+            (p.Type == PersonnelType.Engineer || p.Type == PersonnelType.Scientist) &&
             Distance(entity.PosX, entity.PosY, p.PosX, p.PosY) < ObserverRange);
     }
 

@@ -13,7 +13,7 @@ public static class ScpOverdueEventSystem
     /// </summary>
     public static void Update(GameWorld world, Random rng)
     {
-        if (world.Outcome != RunOutcome.InProgress)
+        if (world.Outcome != GameOutcome.Playing)
             return;
 
         // A copy is iterated because escalation can change world collections, such as spawning or
@@ -91,7 +91,7 @@ public static class ScpOverdueEventSystem
             case 4:
                 // Spawns a loose entity only if none exists for this SCP; otherwise it falls
                 // through to a fine.
-                if (highThreat && scp != null && scp.EntityKind == ScpEntityKind.EntityScp &&
+                if (highThreat && scp != null && scp.EntityKind == ScpEntityKind.Entity &&
                     !world.ScpEntities.Any(e => e.ScpDefinitionId == scpId))
                 {
                     EntityPositionSystem.SpawnLooseScpFromOverdue(world, scpId);

@@ -30,7 +30,7 @@ public static class ScpReportSystem
     /// <summary>推进节律上报。</summary>
     public static void Update(GameWorld world)
     {
-        if (world.Outcome != MatchOutcome.InProgress) return;
+        if (world.Outcome != GameOutcome.Playing) return;
         if (world.GameMinute < world.ScpNextReportAfterMinute) return;
 
         var next = PickNextReport(world);

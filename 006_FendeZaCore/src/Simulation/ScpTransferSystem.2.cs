@@ -1,4 +1,5 @@
 using FendeZa.Core.Build;
+using FendeZa.Core.Cassie;
 using FendeZa.Core.Containment;
 using FendeZa.Core.Events;
 using FendeZa.Core.Personnel;
@@ -28,7 +29,7 @@ public static class ScpTransferSystem
         return world.Personnel.Count(p =>
             p.Type == PersonnelType.Security &&
             !p.HasManualOrder &&
-            p.CassieDirective == CassieDirectiveKind.None &&
+            p.CassieDirective == CassieDirective.None &&
             !p.Evacuated &&
             (!floor.HasValue || p.Floor == floor.Value));
     }
@@ -95,7 +96,7 @@ public static class ScpTransferSystem
         var dstZone = TempContainmentHelper.GetRoomZone(world, target);
         // Both rooms must share a zone, and that zone must be one of the two containment zones.
         if (srcZone != dstZone ||
-            srcZone is not (SiteZone.ClassifiedHazardousZone or SiteZone.ContainmentLockdownZone))
+            srcZone is not (SiteZone.LightContainment or SiteZone.HeavyContainment))
             return (false, "押送须在相同收容区域内进行。");
 
         var scpDef = world.ScpRegistry.Get(scpId);
@@ -236,7 +237,7 @@ public static class ScpTransferSystem
             .Where(p =>
                 p.Type == PersonnelType.Security &&
                 !p.HasManualOrder &&
-                p.CassieDirective == CassieDirectiveKind.None &&
+                p.CassieDirective == CassieDirective.None &&
                 !p.Evacuated &&
                 p.Floor == floor)
             .Take(count)

@@ -48,7 +48,7 @@ public sealed class SimulationEngine
     {
         // Once an outcome is decided, the clock and all systems freeze, even though Update keeps
         // draining the accumulator.
-        if (world.Outcome != GameOutcome.InProgress)
+        if (world.Outcome != GameOutcome.Playing)
         {
             return;
         }

@@ -120,6 +120,6 @@ public static class Site465OriginChapterSystem
             CassiePriority.Routine,
             $"Site origin archive part {act} of 3 delivered.",
             $"origin465:{act}:{world.GameDay}",
-            ttlMinutes: 10080);
+            cooldownMinutes: 10080);
     }
 }

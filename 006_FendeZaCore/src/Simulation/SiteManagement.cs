@@ -35,7 +35,7 @@ public static class SiteNpcMailSystem
 
     public static void Update(GameWorld world, int deltaMinutes)
     {
-        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.None)
+        if (deltaMinutes <= 0 || world.Outcome != GameOutcome.Playing)
             return;
         // Mail checks run once per day and only when a tick ends exactly on midnight; a delta that
         // jumps past a day boundary skips that day.
@@ -349,7 +349,7 @@ public static class SiteSubDesignationSystem
 
     public static void Update(GameWorld world)
     {
-        if (world.Outcome != GameOutcome.None)
+        if (world.Outcome != GameOutcome.Playing)
             return;
         var campaign = world.NarrativeCampaign;
         // Pending blocks a second offer while the first mail is still waiting for an answer, and
@@ -529,7 +529,7 @@ public static class SiteTransferContinuitySystem
 
     public static void Update(GameWorld world)
     {
-        if (world.Outcome != GameOutcome.None)
+        if (world.Outcome != GameOutcome.Playing)
             return;
         var campaign = world.NarrativeCampaign;
         if (campaign.SiteTransferOfferResolved || campaign.SiteTransferOfferPending)

@@ -73,7 +73,7 @@ public static class TemporaryIsolationZoneSystem
 
         CassieAlertHelper.Broadcast(world, "ISO-01", CassiePriority.Warning,
             "Temporary isolation zone deployment initiated.",
-            "iso:01", delayMinutes: DeployMinutes);
+            "iso:01", cooldownMinutes: DeployMinutes);
 
         world.AddEvent("临时封锁圈", $"已在收容单元周围部署临时封锁圈（{cells.Count} 格），预计 {DeployMinutes} 分钟完成。", Events.GameEventSeverity.Warning);
         return (true, null);
@@ -100,7 +100,7 @@ public static class TemporaryIsolationZoneSystem
             {
                 zone.ExpiryAlertSent = true;
                 CassieAlertHelper.Broadcast(world, "ISO-02", CassiePriority.Warning,
-                    "Temporary isolation zone expiring soon.", "iso:02", delayMinutes: 20);
+                    "Temporary isolation zone expiring soon.", "iso:02", cooldownMinutes: 20);
             }
 
             // Zones are removed in reverse index order so RemoveAt does not skip the next entry.

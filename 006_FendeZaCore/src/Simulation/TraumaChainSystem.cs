@@ -67,7 +67,7 @@ public static class TraumaChainSystem
                 Message = $"{person.Name} 因高危异常接触须强制休假并接受心理评估。",
                 Priority = CassiePriority.Warning,
                 GameMinute = world.GameMinute
-            }, dedupeKey: $"hr.trm.{person.Id}", cooldownMinutes: 720);
+            }, cooldownKey: $"hr.trm.{person.Id}", cooldownMinutes: 720);
         }
     }
 
@@ -237,7 +237,7 @@ public static class TraumaChainSystem
             Message = $"{person.Name} 慢性创伤未处置，须立即安排医护干预。",
             Priority = CassiePriority.Warning,
             GameMinute = world.GameMinute
-        }, dedupeKey: $"hr.trm.chronic.{person.Id}", cooldownMinutes: MinutesPerDay);
+        }, cooldownKey: $"hr.trm.chronic.{person.Id}", cooldownMinutes: MinutesPerDay);
     }
 
     /// <summary>

@@ -137,6 +137,9 @@ public static partial class VerticalConnectorSystem
 
     public static bool IsStairwell(RoomDefinition? def) => def?.Id == "room.vertical.stairwell";
 
+    /// <summary>The surface GATE-D, which joins the shaft column whether or not it is linked yet.</summary>
+    public static bool IsGateDConnector(PlacedStructure structure) => structure.DefinitionId == "room.gate.d";
+
     public static Guid AssignLinkGroup(GameWorld world, PlacedStructure structure, SiteFloor floor)
     {
         var def = world.RoomRegistry.GetRoom(structure.DefinitionId);

@@ -197,7 +197,7 @@ public static class VerticalLinkSystem
         }
 
         var deepConn = VerticalConnectorSystem.GetLinkedConnectors(world, groupId)
-            .FirstOrDefault(p => p.Floor == SiteFloor.Deep).Room;
+            .FirstOrDefault(p => p.Floor == SiteFloor.Deep).Structure;
         if (deepConn is null)
         {
             return false;

@@ -23,7 +23,7 @@ public static class WarheadLaunchAuthSystem
     /// </summary>
     public static void Update(GameWorld world, int deltaMinutes)
     {
-        if (world.Outcome != FacilityOutcome.Running) return;
+        if (world.Outcome != GameOutcome.Playing) return;
         var auth = world.WarheadLaunchAuth;
         if (!auth.IsPending) return;
         // The boundary is inclusive. Codes issued at minute 100 expire at minute 115, not after
@@ -40,10 +40,9 @@ public static class WarheadLaunchAuthSystem
         out string? message)
     {
         message = null;
-        // logEvent is false here so that only registering a request logs nothing. The check runs
-        // again with logging at launch time, because conditions can change while authorization is
-        // pending.
-        if (!WarheadProtocolSystem.CanTriggerManual(world, type, out message, logEvent: false)) return false;
+        // The check runs again at launch time, because conditions can change while authorization
+        // is pending.
+        if (!WarheadProtocolSystem.CanTriggerManual(world, type, out message)) return false;
         var def = world.WarheadRegistry.Get(type);
         if (WarheadSectorSystem.RequiresSectorTarget(def.DetonationScope) && string.IsNullOrEmpty(targetSectorKey))
         {
@@ -244,8 +243,8 @@ public static class WarheadLaunchAuthSystem
         out string? message)
     {
         message = null;
-        // Logging is enabled here, so a rejection at launch time is recorded.
-        if (!WarheadProtocolSystem.CanTriggerManual(world, type, out message, logEvent: true))
+        // Checked again at launch time; the request was reset just before, so it does not block.
+        if (!WarheadProtocolSystem.CanTriggerManual(world, type, out message))
             return false;
         // The audit penalty is applied before the silo lookup, so it is still charged when no
         // powered silo is found.

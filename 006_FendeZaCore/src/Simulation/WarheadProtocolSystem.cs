@@ -436,10 +436,10 @@ public static class WarheadProtocolSystem
 
         return warhead.DetonationScope switch
         {
-            WarheadDetonationScope.FullUnderground => person.Floor != SiteFloor.Shelter,
+            WarheadDetonationScope.FullUnderground => person.Floor != SiteFloor.Surface,
             WarheadDetonationScope.Floor => person.Floor == GetTargetFloor(world, entry),
             WarheadDetonationScope.Sector or WarheadDetonationScope.CellAdjacent => WarheadSectorSystem.IsPersonInTargetSector(world, person, entry),
-            _ => person.Floor is not (SiteFloor.Shelter or SiteFloor.Middle)
+            _ => person.Floor is not (SiteFloor.Surface or SiteFloor.Middle)
         };
     }
 

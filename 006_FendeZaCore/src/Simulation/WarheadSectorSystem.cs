@@ -17,13 +17,13 @@ public static class WarheadSectorSystem
     const int NuclearFalloutIntensity = 3;
 
     public static bool RequiresSectorTarget(WarheadDetonationScope scope)
-        => scope is WarheadDetonationScope.Room or WarheadDetonationScope.Sector or WarheadDetonationScope.Zone;
+        => scope is WarheadDetonationScope.CellAdjacent or WarheadDetonationScope.Sector;
 
     public static bool UsesLocalizedSurvival(WarheadDetonationScope scope)
-        => scope is WarheadDetonationScope.Sector or WarheadDetonationScope.Zone;
+        => scope is WarheadDetonationScope.Sector;
 
     public static bool UsesLocalizedPersonnel(WarheadDetonationScope scope)
-        => scope is WarheadDetonationScope.Sector or WarheadDetonationScope.Zone;
+        => scope is WarheadDetonationScope.Sector;
 
     /// <summary>
     /// Expects "Floor:Zone" enum names; splitting at most once keeps any further colons inside the
@@ -123,7 +123,7 @@ public static class WarheadSectorSystem
             .ToList();
 
     /// <summary>
-    /// Room scope and any other scope fall through with no destruction here.
+    /// CellAdjacent scope and any other scope fall through with no destruction here.
     /// </summary>
     public static void ApplyDestructionForScope(GameWorld world, ActiveWarheadEntry entry, WarheadDefinition def)
     {
@@ -135,7 +135,6 @@ public static class WarheadSectorSystem
                 ApplyFloorDestruction(world, floor, def.Type);
                 break;
             }
-            case WarheadDetonationScope.Zone:
             case WarheadDetonationScope.Sector:
             {
                 var sectorKey = ResolveSectorKey(world, entry);
@@ -204,7 +203,7 @@ public static class WarheadSectorSystem
             };
         }
 
-        world.AddEvent("分区核净化", $"{floor.GetDisplayName()} 全层设施已销毁。站点其余层级继续运营。",
+        world.AddEvent("分区核净化", $"{SiteFloorHelper.GetDisplayName(floor)} 全层设施已销毁。站点其余层级继续运营。",
             GameEventSeverity.Critical);
     }
 

@@ -316,7 +316,7 @@ public static class WarheadSiloMaintenanceSystem
             Code = "RNW-MNT-01",
             Headline = "注意。",
             Message = $"{GetSiloLabel(room)} 须在 {days} 游戏日内完成检修排程（提前 {ScheduleLeadDays} 日申报）。",
-            Priority = days <= 3 ? CassiePriority.Warning : CassiePriority.Advisory,
+            Priority = days <= 3 ? CassiePriority.Warning : CassiePriority.Attention,
             GameMinute = world.GameMinute,
             HoldSeconds = 5f
         }, $"rnw:mnt:warn:{days}:{room.InstanceId}", 1440);

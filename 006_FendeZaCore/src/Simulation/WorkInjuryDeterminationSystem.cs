@@ -146,7 +146,7 @@ public static class WorkInjuryDeterminationSystem
                 Message = $"{caseItem.RelatedPersonName} 工伤认定超期，审计与诉讼风险已触发。",
                 Priority = Cassie.CassiePriority.Warning,
                 GameMinute = world.GameMinute
-            }, latchKey: $"hr.win.{caseItem.Id}", cooldownMinutes: MinutesPerDay);
+            }, cooldownKey: $"hr.win.{caseItem.Id}", cooldownMinutes: MinutesPerDay);
 
             // Resolving the case takes it out of the open list, so the rating and lawsuit penalty
             // apply once per case, not on every tick.

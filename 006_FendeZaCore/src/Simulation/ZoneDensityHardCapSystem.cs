@@ -75,7 +75,7 @@ public static class ZoneDensityHardCapSystem
                     else
                     {
                         world.ZoneDensityReviewUntilMinute[key] =
-                            world.GameMinute + ReviewExtensionDays * SiteTimeComponents.MinutesPerDay;
+                            world.GameMinute + ReviewExtensionDays * GameCalendar.MinutesPerDay;
                         world.AddEvent("O5 密度审查", $"{SiteZoneHelper.GetDisplayName(zone)} 密度仍超限，审查延长 {ReviewExtensionDays} 日。", GameEventSeverity.Warning);
                     }
                 }
@@ -92,7 +92,7 @@ public static class ZoneDensityHardCapSystem
 
             // Warnings are checked only at midnight; the mail id limits them to one per zone per
             // 7-day block.
-            if (ratio >= ReviewTriggerRatio && world.GameMinute % SiteTimeComponents.MinutesPerDay == 0)
+            if (ratio >= ReviewTriggerRatio && world.GameMinute % GameCalendar.MinutesPerDay == 0)
                 MaybeSendWarningMail(world, zone, ratio);
         }
     }
@@ -104,7 +104,7 @@ public static class ZoneDensityHardCapSystem
             return;
 
         world.ZoneDensityReviewUntilMinute[key] =
-            world.GameMinute + ReviewDurationDays * SiteTimeComponents.MinutesPerDay;
+            world.GameMinute + ReviewDurationDays * GameCalendar.MinutesPerDay;
 
         AuditSystem.StartFoundationReview(world, ReviewDurationDays);
         world.Mails.Add(new MailMessage

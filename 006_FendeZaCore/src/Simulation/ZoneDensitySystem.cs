@@ -59,8 +59,8 @@ public static class ZoneDensitySystem
     {
         var floor = world.Site.GetStructureFloor(room);
         var zone = world.Site.GetZoneMap(floor).GetRoomZone(room);
-        // Unzoned and surface rooms get no density, hard-cap or certification multiplier.
-        if (zone is SiteZone.None or SiteZone.Surface)
+        // Unassigned and entrance rooms get no density, hard-cap or certification multiplier.
+        if (zone is SiteZone.Unassigned or SiteZone.Entrance)
             return 1.0;
 
         double ratio = GetOccupancyRatio(world, zone);

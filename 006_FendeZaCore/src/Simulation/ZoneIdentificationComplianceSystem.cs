@@ -36,7 +36,7 @@ public static class ZoneIdentificationComplianceSystem
     {
         var map = world.Site.GetZoneMap(floor);
         var painted = map.GetZone(x, y);
-        if (painted == SiteZone.None) return true;
+        if (painted == SiteZone.Unassigned) return true;
         if (!ZoneComplianceRules.ShouldCheckCell(painted)) return true;
 
         var expected = ZoneComplianceRules.GetExpectedZone(floor, x, y);
@@ -79,7 +79,7 @@ public static class ZoneIdentificationComplianceSystem
     {
         // Runs only on the exact midnight minute, so a tick that skips past it misses that day's
         // check.
-        if ((world.GameMinute % SiteTimeComponents.MinutesPerDay) != 0) return;
+        if ((world.GameMinute % GameCalendar.MinutesPerDay) != 0) return;
 
         var report = EvaluateCompliance(world);
         const double threshold = ViolationThresholdRatio;
@@ -128,7 +128,7 @@ public static class ZoneIdentificationComplianceSystem
             else
             {
                 var paintedEarly = zoneMap.GetZone(x, y);
-                if (paintedEarly != SiteZone.None && ZoneComplianceRules.ShouldCheckCell(paintedEarly) && ZoneComplianceRules.IsHardViolation(floor, x, y, paintedEarly))
+                if (paintedEarly != SiteZone.Unassigned && ZoneComplianceRules.ShouldCheckCell(paintedEarly) && ZoneComplianceRules.IsHardViolation(floor, x, y, paintedEarly))
                 {
                     total++;
                     violations++;
@@ -140,7 +140,7 @@ public static class ZoneIdentificationComplianceSystem
     private static void CheckCell(SiteZoneMap zoneMap, SiteFloor floor, int x, int y, ref int violations, ref int total)
     {
         var painted = zoneMap.GetZone(x, y);
-        if (painted == SiteZone.None) return;
+        if (painted == SiteZone.Unassigned) return;
         if (!ZoneComplianceRules.ShouldCheckCell(painted)) return;
 
         var expected = ZoneComplianceRules.GetExpectedZone(floor, x, y);

@@ -30,27 +30,28 @@ namespace FendeZa.Updater
                 CreateNoWindow = true,
                 UseShellExecute = false,
             };
-            // ArgumentList passes each value as its own argument, so paths containing spaces
-            // arrive intact.
-            psi.ArgumentList.Add("-NoProfile");
-            psi.ArgumentList.Add("-ExecutionPolicy");
-            psi.ArgumentList.Add("Bypass");
-            psi.ArgumentList.Add("-WindowStyle");
-            psi.ArgumentList.Add("Hidden");
-            psi.ArgumentList.Add("-File");
-            psi.ArgumentList.Add(scriptPath);
-            psi.ArgumentList.Add("-UpdaterPid");
+            // Each value is quoted as its own argument, so paths containing spaces arrive intact.
+            var argumentList = new List<string>();
+            argumentList.Add("-NoProfile");
+            argumentList.Add("-ExecutionPolicy");
+            argumentList.Add("Bypass");
+            argumentList.Add("-WindowStyle");
+            argumentList.Add("Hidden");
+            argumentList.Add("-File");
+            argumentList.Add(scriptPath);
+            argumentList.Add("-UpdaterPid");
             // The script waits up to 120 seconds for this process id to exit; a timeout there is
             // reported as an install failure.
-            psi.ArgumentList.Add(updaterProcessId.ToString());
-            psi.ArgumentList.Add("-StagingDir");
-            psi.ArgumentList.Add(stagingDir);
-            psi.ArgumentList.Add("-GameDir");
-            psi.ArgumentList.Add(args.GameDir);
-            psi.ArgumentList.Add("-RestartExe");
-            psi.ArgumentList.Add(args.RestartExe);
-            psi.ArgumentList.Add("-LogPath");
-            psi.ArgumentList.Add(logPath);
+            argumentList.Add(updaterProcessId.ToString());
+            argumentList.Add("-StagingDir");
+            argumentList.Add(stagingDir);
+            argumentList.Add("-GameDir");
+            argumentList.Add(args.GameDir);
+            argumentList.Add("-RestartExe");
+            argumentList.Add(args.RestartExe);
+            argumentList.Add("-LogPath");
+            argumentList.Add(logPath);
+            psi.Arguments = string.Join(" ", argumentList.Select(a => "\"" + a.Replace("\"", "\\\"") + "\""));
 
             var process = Process.Start(psi);
             if (process is null)

@@ -7,11 +7,11 @@ namespace FendeZa.Updater
 {
     internal sealed class UpdateArgs
     {
-        public required string GameDir { get; init; }
-        public required string DownloadUrl { get; init; }
-        public required string Sha256 { get; init; }
-        public required string TargetVersion { get; init; }
-        public required string RestartExe { get; init; }
+        public string GameDir { get; set; }
+        public string DownloadUrl { get; set; }
+        public string Sha256 { get; set; }
+        public string TargetVersion { get; set; }
+        public string RestartExe { get; set; }
         public string CurrentVersion => GameMetadata.Version;
 
         /// <summary>
@@ -28,7 +28,7 @@ namespace FendeZa.Updater
                     continue;
                 }
 
-                var key = args[i][2..];
+                var key = args[i].Substring(2);
                 if (i + 1 < args.Length && !args[i + 1].StartsWith("--", StringComparison.Ordinal))
                 {
                     map[key] = args[++i];

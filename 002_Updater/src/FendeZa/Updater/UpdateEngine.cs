@@ -56,7 +56,7 @@ namespace FendeZa.Updater
             progress.Report(new UpdateProgressReport { Stage = "正在安装更新…" });
             // Scheduling is the last step; the script waits for this process id to exit before it
             // copies anything.
-            DeferredUpdateApplier.Schedule(_args, _stagingDir, Environment.ProcessId, _workRoot);
+            DeferredUpdateApplier.Schedule(_args, _stagingDir, Process.GetCurrentProcess().Id, _workRoot);
 
             progress.Report(new UpdateProgressReport { Stage = "更新即将完成" });
         }
@@ -80,8 +80,8 @@ namespace FendeZa.Updater
             // ContentLength can be null when the server sends no length, so the running total is
             // reported as unknown.
             var total = response.Content.Headers.ContentLength;
-            await using var input = await response.Content.ReadAsStreamAsync(cancellationToken).ConfigureAwait(false);
-            await using var output = new FileStream(_zipPath, FileMode.CreateNew, FileAccess.Write, FileShare.None);
+            using var input = await response.Content.ReadAsStreamAsync().ConfigureAwait(false);
+            using var output = new FileStream(_zipPath, FileMode.CreateNew, FileAccess.Write, FileShare.None);
 
             var buffer = new byte[81920];
             long received = 0;
@@ -90,13 +90,13 @@ namespace FendeZa.Updater
 
             while (true)
             {
-                var read = await input.ReadAsync(buffer.AsMemory(0, buffer.Length), cancellationToken).ConfigureAwait(false);
+                var read = await input.ReadAsync(buffer, 0, buffer.Length, cancellationToken).ConfigureAwait(false);
                 if (read == 0)
                 {
                     break;
                 }
 
-                await output.WriteAsync(buffer.AsMemory(0, read), cancellationToken).ConfigureAwait(false);
+                await output.WriteAsync(buffer, 0, read, cancellationToken).ConfigureAwait(false);
                 received += read;
 
                 // Progress is throttled to roughly one report every 120 ms rather than one per 80
@@ -128,16 +128,17 @@ namespace FendeZa.Updater
         private async Task VerifySha256Async(CancellationToken cancellationToken)
         {
             // The expected hash is trimmed and compared case-insensitively against the uppercase
-            // hex from Convert.ToHexString.
+            // hex of the computed hash.
             var expected = _args.Sha256.Trim();
             if (string.IsNullOrWhiteSpace(expected))
             {
                 throw new InvalidOperationException("更新清单缺少 SHA256 校验值。");
             }
 
-            await using var stream = new FileStream(_zipPath, FileMode.Open, FileAccess.Read, FileShare.Read);
-            var hash = await SHA256.HashDataAsync(stream, cancellationToken).ConfigureAwait(false);
-            var actual = Convert.ToHexString(hash);
+            using var stream = new FileStream(_zipPath, FileMode.Open, FileAccess.Read, FileShare.Read);
+            using var sha256 = SHA256.Create();
+            var hash = await Task.Run(() => sha256.ComputeHash(stream), cancellationToken).ConfigureAwait(false);
+            var actual = BitConverter.ToString(hash).Replace("-", "");
             if (!string.Equals(actual, expected, StringComparison.OrdinalIgnoreCase))
             {
                 throw new InvalidOperationException("更新包校验失败，文件可能已损坏或被篡改。");
@@ -149,7 +150,7 @@ namespace FendeZa.Updater
             cancellationToken.ThrowIfCancellationRequested();
             Directory.CreateDirectory(_stagingDir);
             // Extraction is synchronous; cancellation is only checked before it starts.
-            ZipFile.ExtractToDirectory(_zipPath, _stagingDir, overwriteFiles: true);
+            ZipFile.ExtractToDirectory(_zipPath, _stagingDir);
             return Task.CompletedTask;
         }
 

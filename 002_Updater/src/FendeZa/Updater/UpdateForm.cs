@@ -109,7 +109,7 @@ internal sealed class UpdateForm : Form
                     // Percentage is clamped because received bytes can exceed the reported total;
                     // e.g. 52 MB of 50 MB gives 104, shown as 100, which keeps ProgressBar.Value
                     // inside 0..100 and avoids ArgumentOutOfRangeException.
-                    var pct = (int)Math.Clamp(report.BytesReceived * 100.0 / report.TotalBytes.Value, 0, 100);
+                    var pct = (int)Math.Max(0, Math.Min(100, report.BytesReceived * 100.0 / report.TotalBytes.Value));
                     _progressBar.Value = pct;
                     _detailLabel.Text = $"{FormatBytes(report.BytesReceived)} / {FormatBytes(report.TotalBytes.Value)} · {FormatBytes((long)report.BytesPerSecond)}/s · {pct}%";
                 }

@@ -5,9 +5,9 @@ namespace FendeZa.Updater
     /// </summary>
     internal sealed class UpdateProgressReport
     {
-        public required string Stage { get; init; }
-        public long BytesReceived { get; init; }
-        public long? TotalBytes { get; init; }
-        public double BytesPerSecond { get; init; }
+        public string Stage { get; set; }
+        public long BytesReceived { get; set; }
+        public long? TotalBytes { get; set; }
+        public double BytesPerSecond { get; set; }
     }
 }
