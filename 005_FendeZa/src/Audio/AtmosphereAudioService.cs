@@ -23,9 +23,9 @@ public sealed class AtmosphereAudioService : IDisposable
     private float _targetVolume;
     private float _heartbeatVolume;
     private bool _forceMuted;
-    private Scp096SilencePhase _lastPhase = Scp096SilencePhase.Inactive;
+    private Scp096SilencePhase _lastPhase = Scp096SilencePhase.Normal;
     private bool _inRecovery;
-    private ZoneAmbientKind _activeKind = ZoneAmbientKind.Site;
+    private ZoneAmbientKind _activeKind = ZoneAmbientKind.Generic;
     private readonly Dictionary<ZoneAmbientKind, float> _loopCrossfade = new();
     private ICassieAlertMixSource? _alertMixSource;
 
@@ -43,7 +43,7 @@ public sealed class AtmosphereAudioService : IDisposable
 
         try
         {
-            RegisterLoop(ZoneAmbientKind.Site, ProceduralSound.CreateSiteAmbientHum(0.12f));
+            RegisterLoop(ZoneAmbientKind.Generic, ProceduralSound.CreateSiteAmbientHum(0.12f));
             RegisterLoop(ZoneAmbientKind.Lcz, ProceduralSound.CreateLczAmbientLoop(0.11f));
             RegisterLoop(ZoneAmbientKind.Hcz, ProceduralSound.CreateHczAmbientLoop(0.13f));
             RegisterLoop(ZoneAmbientKind.Admin, ProceduralSound.CreateAdminAmbientLoop(0.10f));
@@ -55,7 +55,7 @@ public sealed class AtmosphereAudioService : IDisposable
             // Site ambience starts fully audible and every other kind silent, matching the initial
             // _activeKind.
             foreach (ZoneAmbientKind kind in Enum.GetValues<ZoneAmbientKind>())
-                _loopCrossfade[kind] = kind == ZoneAmbientKind.Site ? 1f : 0f;
+                _loopCrossfade[kind] = kind == ZoneAmbientKind.Generic ? 1f : 0f;
 
             _initialized = true;
         }
@@ -111,18 +111,18 @@ public sealed class AtmosphereAudioService : IDisposable
         {
             var phase = Scp096SilenceCueQuery.GetPhase(world);
 
-            // Leaving the Approaching or Gaze phase for Inactive starts a recovery phase that
+            // Leaving the DistressFade or Silent phase for Normal starts a recovery phase that
             // holds until the volume returns near normal or a new phase begins.
-            if (phase == Scp096SilencePhase.Inactive && _lastPhase is Scp096SilencePhase.Approaching
-                    or Scp096SilencePhase.Gaze)
+            if (phase == Scp096SilencePhase.Normal && _lastPhase is Scp096SilencePhase.DistressFade
+                    or Scp096SilencePhase.Silent)
                 _inRecovery = true;
 
             if (_inRecovery)
             {
-                if (phase != Scp096SilencePhase.Inactive)
+                if (phase != Scp096SilencePhase.Normal)
                     _inRecovery = false;
                 else
-                    phase = Scp096SilencePhase.Recovery;
+                    phase = Scp096SilencePhase.Recovering;
             }
 
             _lastPhase = phase;
@@ -139,7 +139,7 @@ public sealed class AtmosphereAudioService : IDisposable
         }
         else
         {
-            _lastPhase = Scp096SilencePhase.Inactive;
+            _lastPhase = Scp096SilencePhase.Normal;
             _targetVolume = ambientBase;
             _heartbeatVolume = 0f;
         }

@@ -173,7 +173,7 @@ public sealed class CassieAudio : ICassieAlertMixSource, IDisposable
             CassieVoiceTier.Critical => _critical,
             _ => priority switch
             {
-                CassiePriority.Alert => _attention,
+                CassiePriority.Attention => _attention,
                 CassiePriority.Emergency => _emergency,
                 _ => _routine
             }

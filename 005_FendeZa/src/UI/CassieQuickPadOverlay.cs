@@ -58,7 +58,7 @@ public sealed class CassieQuickPadOverlay
         foreach (var (_, label) in GetCommands())
         {
             var rect = new Rectangle(panel.X + UiScale.S(16), y, panel.Width - UiScale.S(32), buttonH);
-            ui.DrawButton(sb, fonts, rect, label, hit.Hover(rect));
+            ui.DrawButton(sb, fonts, rect, label, hit.Hover(rect), false);
             y += buttonH + gap;
         }
     }

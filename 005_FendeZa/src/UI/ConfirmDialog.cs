@@ -67,7 +67,7 @@ public sealed class ConfirmDialog
         PublishRegions(layout, screenWidth, screenHeight);
 
         var panel = layout.Panel;
-        _ui.DrawPanel(sb, panel, border: true);
+        _ui.DrawPanel(sb, panel);
 
         var bodyFont = fonts.Body ?? fonts.Primary;
         var smallFont = fonts.Small ?? fonts.Primary;
@@ -79,12 +79,12 @@ public sealed class ConfirmDialog
 
         UiText.DrawWrappedParagraphs(sb, smallFont, new[] { _message },
             new Vector2(panel.X + pad, panel.Y + UiScale.S(50)), textWidth, UiTheme.TextSecondary,
-            lineSpacing: 18);
+            refLineHeight: 18);
 
         _ui.DrawButton(sb, fonts, layout.ConfirmButton, "确定",
-            _hit.Hover(layout.ConfirmButton), fill: true, accent: UiTheme.AccentGreen);
+            _hit.Hover(layout.ConfirmButton), false, accent: UiTheme.AccentGreen);
         _ui.DrawButton(sb, fonts, layout.CancelButton, "取消",
-            _hit.Hover(layout.CancelButton), fill: true, accent: UiTheme.TextMuted);
+            _hit.Hover(layout.CancelButton), false, accent: UiTheme.TextMuted);
     }
 
     private static void PublishRegions(ConfirmLayout layout, int screenWidth, int screenHeight)
@@ -93,10 +93,10 @@ public sealed class ConfirmDialog
         // Regions are republished from both Update and Draw so layout checks always see the
         // current frame's rectangles.
         ctx.Begin(new Rectangle(0, 0, screenWidth, screenHeight));
-        ctx.Add("confirm.panel", layout.Panel, LayoutRegionKind.Panel, interactive: true);
+        ctx.Add("confirm.panel", layout.Panel, LayoutRegionKind.Panel);
         ctx.Add("confirm.ok", layout.ConfirmButton, LayoutRegionKind.Button);
         ctx.Add("confirm.cancel", layout.CancelButton, LayoutRegionKind.Button);
-        ctx.End(includeUnclaimed: true);
+        ctx.End();
     }
 
     private ConfirmLayout BuildLayout(FontSet fonts, int screenWidth, int screenHeight)
@@ -107,7 +107,7 @@ public sealed class ConfirmDialog
         int pad = UiScale.S(20);
         int desiredW = UiScale.S(400);
         int textWidth = desiredW - pad * 2;
-        int bodyH = UiText.MeasureWrappedParagraphs(fonts.Small ?? fonts.Primary, new[] { _message }, textWidth, lineSpacing: 18);
+        int bodyH = UiText.MeasureWrappedParagraphs(fonts.Small ?? fonts.Primary, new[] { _message }, textWidth, refLineHeight: 18);
         int buttonH = UiText.ButtonHeight(fonts.Small ?? fonts.Primary, 36);
 
         int buttonW = UiScale.S(120);
@@ -133,7 +133,7 @@ public sealed class ConfirmDialog
         int desiredW = System.Math.Min(UiScale.S(480), screen.Width - pad * 2);
         int textWidth = desiredW - pad * 2;
         var smallFont = fonts.Small ?? fonts.Primary;
-        int bodyH = UiText.MeasureWrappedParagraphs(smallFont, new[] { _message }, textWidth, lineSpacing: 18);
+        int bodyH = UiText.MeasureWrappedParagraphs(smallFont, new[] { _message }, textWidth, refLineHeight: 18);
         // The touch minimum wins over the font-derived height, so buttons stay tappable with small
         // fonts.
         int buttonH = System.Math.Max(MobileScreenLayout.MinTouchTarget, UiText.ButtonHeight(smallFont, 44));

@@ -136,7 +136,7 @@ public sealed partial class EntityInspectPanel
             {
                 // Picks the first non-evacuated Class-D in personnel order. Nothing happens if
                 // none is left.
-                var ClassD = world.Personnel.FirstOrDefault(p => p.Type == PersonnelType.ClassD && !p.Evacuated);
+                var ClassD = world.Personnel.FirstOrDefault(p => p.Type == PersonnelType.DClass && !p.Evacuated);
                 if (ClassD != null)
                     Scp3002WalkerSystem.TryAssignHolder(world, ClassD);
             }
@@ -176,12 +176,12 @@ public sealed partial class EntityInspectPanel
             ScientistPromotionSystem.TryPromote(world, staff.Id);
         if (hit.Click(_memeticBtnRect))
         {
-            // Clicking cycles the target tier None → Level1 → Level2 → None. Reaching None starts
-            // no training, so a click on a Level2 member does nothing.
+            // Clicking cycles the target tier None → Basic → Advanced → None. Reaching None starts
+            // no training, so a click on an Advanced member does nothing.
             var next = staff.MemeticResistanceTier switch
             {
-                MemeticResistanceTier.None => MemeticResistanceTier.Level1,
-                MemeticResistanceTier.Level1 => MemeticResistanceTier.Level2,
+                MemeticResistanceTier.None => MemeticResistanceTier.Basic,
+                MemeticResistanceTier.Basic => MemeticResistanceTier.Advanced,
                 _ => MemeticResistanceTier.None
             };
             if (next != MemeticResistanceTier.None)
@@ -308,6 +308,149 @@ public sealed partial class EntityInspectPanel
     }
 
     /// <summary>
+    /// Staff card: name and type badge, the stat rows that <see cref="StatLineCount"/> counts (in
+    /// the same order), the four button rows when docked, then the bio foldout. The bubble passes
+    /// no world, so the rows that need one show a plain reading and no buttons are drawn.
+    /// </summary>
+    private void DrawStaffContent(SpriteBatch sb, FontSet fonts, StaffMember staff, Rectangle rect,
+        int scrollY, bool docked, GameWorld? world, UiHitTest? hit)
+    {
+        if (!docked)
+        {
+            _ui.DrawPanel(sb, rect, UiTheme.BgCard, shadow: true);
+            FillAccent(sb, rect, TypeColor(staff.Type));
+        }
+        else
+            _ui.DrawLeftAccent(sb, rect, TypeColor(staff.Type));
+
+        var pad = UiScale.S(12);
+        var accentOffset = UiScale.S(8);
+        var x = rect.X + pad + accentOffset;
+        float y = rect.Y + UiScale.S(docked ? 6 : 12) - scrollY;
+        var tiny = fonts.Tiny ?? fonts.Primary!;
+        var innerW = rect.Width - pad * 2 - accentOffset;
+
+        (fonts.Body ?? fonts.Primary)?.DrawText(sb, staff.Name, new Vector2(x, y), UiTheme.TextPrimary);
+        y += UiText.LineHeight(fonts.Body ?? fonts.Primary!, 18);
+        _ui.DrawBadge(sb, fonts, new Vector2(x, y), TypeLabel(staff.Type), TypeColor(staff.Type));
+        UiText.AdvanceLine(ref y, tiny, 14, 6);
+
+        // Eight fixed rows.
+        DrawStatLine(sb, fonts, x, ref y, "类型", TypeLabel(staff.Type), TypeColor(staff.Type));
+        DrawStatLine(sb, fonts, x, ref y, "状态", StateLabel(staff.State), UiTheme.TextSecondary);
+        DrawStatLine(sb, fonts, x, ref y, "楼层", SiteFloorHelper.GetDisplayName(staff.Floor), UiTheme.TextSecondary);
+        var post = world != null
+            ? StaffAssignmentSystem.GetHomeRoomLabel(world, staff)
+            : staff.HomeRoomId != null ? "已分配" : null;
+        DrawStatLine(sb, fonts, x, ref y, "岗位", post ?? "未分配", post != null ? UiTheme.TextSecondary : UiTheme.TextMuted);
+        DrawStatLine(sb, fonts, x, ref y, "健康", $"{staff.Health:0}", BarColor(staff.Health));
+        DrawStatLine(sb, fonts, x, ref y, "饱食", $"{staff.Hunger:0}", BarColor(staff.Hunger));
+        DrawStatLine(sb, fonts, x, ref y, "精力", $"{staff.Fatigue:0}", BarColor(staff.Fatigue));
+        DrawStatLine(sb, fonts, x, ref y, "心理", $"{staff.MentalState:0}", BarColor(staff.MentalState));
+
+        // Conditional rows, one per condition in StatLineCount.
+        var tag = StaffSpecializationSystem.StaffTagLabel(staff);
+        if (!string.IsNullOrEmpty(tag))
+            DrawStatLine(sb, fonts, x, ref y, "专长", tag, UiTheme.AccentPurple);
+        if (staff.Trauma != TraumaSeverity.None)
+        {
+            DrawStatLine(sb, fonts, x, ref y, "创伤", TraumaChainSystem.TraumaLabel(staff), UiTheme.AccentRed);
+            if (staff.TraumaTreatmentProgress > 0)
+                DrawStatLine(sb, fonts, x, ref y, "治疗", $"{staff.TraumaTreatmentProgress}%", UiTheme.AccentAmber);
+        }
+        // Class-D and medics are on duty at every minute, so only the others show a shift.
+        if (staff.Type is not (PersonnelType.DClass or PersonnelType.Medic))
+            DrawStatLine(sb, fonts, x, ref y, "班次", ShiftScheduleSystem.ShiftLabel(staff.AssignedShift), UiTheme.TextSecondary);
+        if (staff.CrossFloorSinceMinute > 0)
+        {
+            var crossFloor = world != null ? CrossFloorDeploymentSystem.CrossFloorLabel(world, staff) : "";
+            DrawStatLine(sb, fonts, x, ref y, "跨层", string.IsNullOrEmpty(crossFloor) ? "跨层部署" : crossFloor, UiTheme.AccentAmber);
+        }
+        if (staff.ScientistRank == ScientistRank.Senior)
+            DrawStatLine(sb, fonts, x, ref y, "职级", "高级研究员", UiTheme.TextAccent);
+        if (staff.MemeticResistanceTier != MemeticResistanceTier.None)
+            DrawStatLine(sb, fonts, x, ref y, "模因", MemeticTrainingSystem.TierLabel(staff.MemeticResistanceTier), UiTheme.AccentPurple);
+        if (staff.IsContractor)
+            DrawStatLine(sb, fonts, x, ref y, "合同", "契约工", UiTheme.AccentAmber);
+        if (staff.Clearance != PersonnelFileClearance.Unclassified)
+            DrawStatLine(sb, fonts, x, ref y, "档案", PersonnelFileClassificationSystem.ClearanceLabel(staff.Clearance), UiTheme.TextAccent);
+        if (staff.HasFamilyOnSite)
+            DrawStatLine(sb, fonts, x, ref y, "家属", "随迁在站", UiTheme.TextSecondary);
+        if (staff.Injury != InjuryLevel.None)
+            DrawStatLine(sb, fonts, x, ref y, "伤情", InjuryLabel(staff.Injury), InjuryColor(staff.Injury));
+        if (staff.Salary > 0 || staff.Type != PersonnelType.DClass)
+            DrawStatLine(sb, fonts, x, ref y, "薪资", $"¥{staff.Salary:N0}", UiTheme.TextSecondary);
+
+        if (docked && world != null && hit != null)
+        {
+            // Four button rows of S(32): assign and clear share the first row.
+            y += UiScale.S(6);
+            var btnH = UiScale.S(28);
+            var gap = UiScale.S(6);
+            var halfW = (innerW - gap) / 2;
+            _assignBtnRect = new Rectangle(x, (int)y, halfW, btnH);
+            _clearAssignBtnRect = new Rectangle(x + halfW + gap, (int)y, innerW - halfW - gap, btnH);
+            _ui.DrawButton(sb, fonts, _assignBtnRect, "分配岗位", hit.Hover(_assignBtnRect), false, true, UiTheme.AccentBlue);
+            var canClear = staff.HomeRoomId != null;
+            _ui.DrawButton(sb, fonts, _clearAssignBtnRect, "清除分配", canClear && hit.Hover(_clearAssignBtnRect), false, canClear, UiTheme.BgNavTab);
+            y += UiScale.S(32);
+
+            _promoteBtnRect = new Rectangle(x, (int)y, innerW, btnH);
+            var canPromote = ScientistPromotionSystem.CanPromote(world, staff, out var promoteReason);
+            _ui.DrawButton(sb, fonts, _promoteBtnRect, canPromote ? "晋升高级研究员" : promoteReason ?? "不可晋升",
+                canPromote && hit.Hover(_promoteBtnRect), false, canPromote, UiTheme.AccentGreen);
+            y += UiScale.S(32);
+
+            // Same cycle as UpdateDocked: the button offers the next tier up.
+            var nextTier = staff.MemeticResistanceTier switch
+            {
+                MemeticResistanceTier.None => MemeticResistanceTier.Basic,
+                MemeticResistanceTier.Basic => MemeticResistanceTier.Advanced,
+                _ => MemeticResistanceTier.None
+            };
+            string? memeticReason = "已达最高抗性";
+            var canTrain = nextTier != MemeticResistanceTier.None
+                && MemeticTrainingSystem.CanStartTraining(world, staff, nextTier, out memeticReason);
+            _memeticBtnRect = new Rectangle(x, (int)y, innerW, btnH);
+            _ui.DrawButton(sb, fonts, _memeticBtnRect,
+                canTrain ? $"模因培训 → {MemeticTrainingSystem.TierLabel(nextTier)}" : memeticReason ?? "不可培训",
+                canTrain && hit.Hover(_memeticBtnRect), false, canTrain, UiTheme.AccentPurple);
+            y += UiScale.S(32);
+
+            _backupBtnRect = new Rectangle(x, (int)y, innerW, btnH);
+            _ui.DrawButton(sb, fonts, _backupBtnRect, staff.CriticalBackupForRoomId != null ? "更换关键后备岗位" : "设为关键岗位后备",
+                hit.Hover(_backupBtnRect), false, true, UiTheme.AccentAmber);
+            y += UiScale.S(32);
+        }
+        else
+        {
+            _assignBtnRect = Rectangle.Empty;
+            _clearAssignBtnRect = Rectangle.Empty;
+            _promoteBtnRect = Rectangle.Empty;
+            _memeticBtnRect = Rectangle.Empty;
+            _backupBtnRect = Rectangle.Empty;
+        }
+
+        y += UiScale.S(4);
+        // Only UpdateDocked toggles the foldout, so the bubble cannot expand the bio.
+        _bioHeaderRect = docked ? new Rectangle(x, (int)y, innerW, UiScale.S(18)) : Rectangle.Empty;
+        tiny?.DrawText(sb, (_staffBioExpanded ? "▾ " : "▸ ") + "人员档案", new Vector2(x, y), UiTheme.TextAccent);
+        UiText.AdvanceLine(ref y, tiny, 14);
+        if (_staffBioExpanded)
+        {
+            // Top Secret files are redacted by the audit rating when the world is at hand.
+            var bio = world != null
+                ? PersonnelFileClassificationSystem.GetDisplayBio(staff, world)
+                : PersonnelBioDatabase.GetBio(staff);
+            foreach (var line in UiText.WrapToLines(tiny, bio, innerW, int.MaxValue))
+            {
+                tiny?.DrawText(sb, line, new Vector2(x, y), UiTheme.TextMuted);
+                y += UiText.LineHeight(tiny, 16);
+            }
+        }
+    }
+
+    /// <summary>
     /// Counts the stat rows the staff card shows: 8 fixed rows plus one per condition below. The
     /// trauma treatment row is only possible when trauma is present. The count feeds
     /// MeasureStaffContentHeight, so a row added to the card needs a matching line here.
@@ -323,7 +466,7 @@ public sealed partial class EntityInspectPanel
             if (staff.TraumaTreatmentProgress > 0)
                 lines++;
         }
-        if (staff.Type is not (PersonnelType.ClassD or PersonnelType.Medic))
+        if (staff.Type is not (PersonnelType.DClass or PersonnelType.Medic))
             lines++;
         if (staff.CrossFloorSinceMinute > 0)
             lines++;
@@ -333,14 +476,14 @@ public sealed partial class EntityInspectPanel
             lines++;
         if (staff.IsContractor)
             lines++;
-        if (staff.Clearance != PersonnelFileClearance.Public)
+        if (staff.Clearance != PersonnelFileClearance.Unclassified)
             lines++;
         if (staff.HasFamilyOnSite)
             lines++;
         if (staff.Injury != InjuryLevel.None)
             lines++;
         // The salary row shows for every non-Class-D, and for Class-D only when they are paid.
-        if (staff.Salary > 0 || staff.Type != PersonnelType.ClassD)
+        if (staff.Salary > 0 || staff.Type != PersonnelType.DClass)
             lines++;
         return lines;
     }
@@ -387,9 +530,9 @@ public sealed partial class EntityInspectPanel
         if (!docked)
             _ui.DrawPanel(sb, rect, UiTheme.BgCard, shadow: true);
 
-        // "Loose" here needs both a breach and the LogicalEscapee kind. Most sections below switch
+        // "Loose" here needs both a breach and the Entity kind. Most sections below switch
         // between contained and loose readings on this flag.
-        var looseLego = entity.IsLoose && def.EntityKind == ScpEntityKind.LogicalEscapee;
+        var looseLego = entity.IsLoose && def.EntityKind == ScpEntityKind.Entity;
         if (docked)
             _ui.DrawLeftAccent(sb, rect, looseLego ? UiTheme.AccentRed : new Color(153, 0, 0));
 
@@ -434,7 +577,7 @@ public sealed partial class EntityInspectPanel
             DrawStatLine(sb, fonts, x, ref y, "档案", "细节已从记忆中抹除", UiTheme.TextMuted);
 
         var failedObj = world.GetAllRooms().FirstOrDefault(r =>
-            r.AssignedScpId == def.Id && r.ObjectFailureKind != ContainmentObjectFailureKind.None);
+            r.AssignedScpId == def.Id && r.ObjectFailureKind != ObjectFailureKind.None);
         // Status precedence: loose beats a failed containment object, which beats contained.
         var statusLabel = looseLego
             ? "游荡中"
@@ -455,7 +598,7 @@ public sealed partial class EntityInspectPanel
             // The colour depends on the label text: any label containing 缺岗 turns red.
             var rotColor = rotLabel.Contains("缺岗") ? UiTheme.AccentRed : UiTheme.AccentGreen;
             DrawStatLine(sb, fonts, x, ref y, "观察轮换", rotLabel, rotColor);
-            if (def.BehaviorFlags.HasFlag(ScpBehaviorFlags.IndirectVisualObservation))
+            if (def.BehaviorFlags.HasFlag(ScpBehaviorFlags.FaceSensitive))
             {
                 var host = world.GetAllRooms().FirstOrDefault(r => r.AssignedScpId == def.Id);
                 var indirectOk = host != null && ObservationRotationSystem.IsIndirectMonitoringCompliant(world, host, def);
@@ -496,7 +639,7 @@ public sealed partial class EntityInspectPanel
                 DrawStatLine(sb, fonts, x, ref y, "测试间", isoLabel, isoOk ? UiTheme.AccentGreen : UiTheme.AccentAmber);
             }
 
-            if (def.PreferredTestBackground != DClassBackground.None)
+            if (def.PreferredTestBackground != DClassBackground.General)
             {
                 var prefLabel = DClassSpecializationSystem.BackgroundLabel(def.PreferredTestBackground);
                 DrawStatLine(sb, fonts, x, ref y, "推荐背景", prefLabel, UiTheme.AccentPurple);
@@ -567,7 +710,7 @@ public sealed partial class EntityInspectPanel
                 var faceRem = world.SiteWideFaceCoverOrder.ActiveUntilMinute - world.GameMinute;
                 DrawStatLine(sb, fonts, x, ref y, "蒙眼令", $"生效 · 剩余 {faceRem} 分", UiTheme.AccentPurple);
             }
-            else if (world.Scp096WitnessChain.Count(w => w.Source == WitnessExposureSource.VideoCapture) >= 3)
+            else if (world.Scp096WitnessChain.Count(w => w.Source == WitnessExposureSource.Media) >= 3)
                 DrawStatLine(sb, fonts, x, ref y, "蒙眼令", "链≥3 · 建议 CASSIE 发布", UiTheme.AccentAmber);
         }
 
@@ -860,7 +1003,7 @@ public sealed partial class EntityInspectPanel
         {
             DrawStatLine(sb, fonts, x, ref y, "工厂档案",
                 Scp001ExFactorySystem.GetStatusLabel(world),
-                world.Scp001ExFactory.FeedingMode != FactoryFeedingMode.Empty ? UiTheme.AccentGreen : UiTheme.AccentAmber);
+                world.Scp001ExFactory.FeedingMode != FactoryFeedingMode.None ? UiTheme.AccentGreen : UiTheme.AccentAmber);
         }
 
         // SCP-4000 命名拼接
@@ -986,7 +1129,7 @@ public sealed partial class EntityInspectPanel
         if (def.Id == "scp-423" && !looseLego)
         {
             DrawStatLine(sb, fonts, x, ref y, "423 Fred", Scp423FredBookSystem.GetStatusLabel(world),
-                world.Scp423.CurrentHost == Scp423HostLocation.Site02 ? UiTheme.AccentRed : UiTheme.AccentGreen);
+                world.Scp423.CurrentHost == Scp423HostLocation.External ? UiTheme.AccentRed : UiTheme.AccentGreen);
         }
 
         if (def.Id == "scp-135" && !looseLego)
@@ -1027,7 +1170,7 @@ public sealed partial class EntityInspectPanel
             if (predicted.Count > 0)
             {
                 // Each predicted cell is shown as F<floor number>(x,y), all joined on one line.
-                var preview = string.Join(" · ", predicted.Select(p => $"F{(int)p.Floor}({p.CellX},{p.CellY})"));
+                var preview = string.Join(" · ", predicted.Select(p => $"F{(int)p.Floor}({p.X},{p.Y})"));
                 DrawStatLine(sb, fonts, x, ref y, "预测出现点", preview, UiTheme.AccentAmber);
             }
 
@@ -1036,14 +1179,14 @@ public sealed partial class EntityInspectPanel
         }
 
         // 移动相态
-        if (looseLego || def.MovementKind != ScpMovementKind.Stationary || entity.MovementPhase != ScpMovementPhase.Idle)
+        if (looseLego || def.MovementKind != ScpMovementKind.Stationary || entity.MovementPhase != ScpMovementPhase.Normal)
         {
             var phaseColor = entity.MovementPhase switch
             {
-                ScpMovementPhase.CoolingDown => UiTheme.TextMuted,
-                ScpMovementPhase.Seeking => UiTheme.AccentRed,
-                ScpMovementPhase.Transit => UiTheme.TextSecondary,
-                ScpMovementPhase.Arrived => UiTheme.AccentAmber,
+                ScpMovementPhase.Frozen => UiTheme.TextMuted,
+                ScpMovementPhase.Enraged => UiTheme.AccentRed,
+                ScpMovementPhase.Lurking => UiTheme.TextSecondary,
+                ScpMovementPhase.Distress => UiTheme.AccentAmber,
                 _ => UiTheme.TextSecondary
             };
             DrawStatLine(sb, fonts, x, ref y, "移动相态", ScpMovementSystem.GetPhaseLabel(entity, def), phaseColor);
@@ -1264,10 +1407,10 @@ public sealed partial class EntityInspectPanel
     {
         return type switch
         {
-            PersonnelType.Researcher => new Color(245, 245, 245),
-            PersonnelType.Guard => new Color(140, 140, 145),
+            PersonnelType.Scientist => new Color(245, 245, 245),
+            PersonnelType.Security => new Color(140, 140, 145),
             PersonnelType.Engineer => new Color(139, 90, 43),
-            PersonnelType.ClassD => new Color(255, 153, 0),
+            PersonnelType.DClass => new Color(255, 153, 0),
             PersonnelType.Medic => new Color(100, 200, 220),
             _ => UiTheme.AccentBlue
         };
@@ -1277,10 +1420,10 @@ public sealed partial class EntityInspectPanel
     {
         return type switch
         {
-            PersonnelType.Researcher => "科研人员",
-            PersonnelType.Guard => "安保人员",
+            PersonnelType.Scientist => "科研人员",
+            PersonnelType.Security => "安保人员",
             PersonnelType.Engineer => "工程师",
-            PersonnelType.ClassD => "D级人员",
+            PersonnelType.DClass => "D级人员",
             PersonnelType.Medic => "医疗官",
             _ => type.ToString()
         };
@@ -1304,7 +1447,7 @@ public sealed partial class EntityInspectPanel
         return injury switch
         {
             InjuryLevel.Minor => "轻伤",
-            InjuryLevel.Severe => "重伤",
+            InjuryLevel.Serious => "重伤",
             InjuryLevel.Critical => "危重",
             _ => "—"
         };
@@ -1315,7 +1458,7 @@ public sealed partial class EntityInspectPanel
         return injury switch
         {
             InjuryLevel.Minor => UiTheme.AccentAmber,
-            InjuryLevel.Severe => UiTheme.AccentRed,
+            InjuryLevel.Serious => UiTheme.AccentRed,
             InjuryLevel.Critical => UiTheme.AccentRed,
             _ => UiTheme.TextSecondary
         };

@@ -5,9 +5,9 @@ using Microsoft.Xna.Framework.Graphics;
 using FendeZa.Core.Simulation;
 
 /// <summary>
-/// Draws a waterfall of monthly finance steps: a Start step only sets the running total and shifts
+/// Draws a waterfall of monthly finance steps: an Opening step only sets the running total and shifts
 /// x by half a bar, Income and Expense bars span from the previous to the new running total, and
-/// Total bars sit centred on the zero line.
+/// Net bars sit centred on the zero line.
 /// </summary>
 public static class FinanceWaterfallChart
 {
@@ -15,7 +15,7 @@ public static class FinanceWaterfallChart
 
     public static void Draw(SpriteBatch sb, FontSet fonts, UiRenderer ui, Rectangle rect, WaterfallStep[] steps)
     {
-        ui.DrawPanel(sb, rect, UiTheme.BgCard, border: true);
+        ui.DrawPanel(sb, rect, UiTheme.BgCard);
 
         var tiny = fonts.Tiny ?? fonts.Primary;
         if (steps.Length == 0)
@@ -46,7 +46,7 @@ public static class FinanceWaterfallChart
 
         foreach (var step in steps)
         {
-            if (step.Kind == WaterfallStepKind.Start)
+            if (step.Kind == WaterfallStepKind.Opening)
             {
                 running = step.RunningTotal;
                 x += barWidth / 2;
@@ -57,13 +57,13 @@ public static class FinanceWaterfallChart
             // gives 36 px for the largest amount.
             var barHeight = (int)(Math.Abs((double)step.Amount) / (double)maxAbs * (chartHeight / 2 - UiScale.S(4)));
             // Totals keep at least S(6) so a zero total still shows as a visible block.
-            barHeight = Math.Max(step.Kind == WaterfallStepKind.Total ? UiScale.S(6) : 2, barHeight);
+            barHeight = Math.Max(step.Kind == WaterfallStepKind.Net ? UiScale.S(6) : 2, barHeight);
 
             Color color = step.Kind switch
             {
                 WaterfallStepKind.Income => UiTheme.AccentGreen,
                 WaterfallStepKind.Expense => UiTheme.AccentRed,
-                WaterfallStepKind.Total => step.Amount >= 0 ? UiTheme.AccentGreen : UiTheme.AccentRed,
+                WaterfallStepKind.Net => step.Amount >= 0 ? UiTheme.AccentGreen : UiTheme.AccentRed,
                 _ => UiTheme.TextMuted
             };
 
@@ -73,7 +73,7 @@ public static class FinanceWaterfallChart
             var endY = zeroY - (int)((double)step.RunningTotal / (double)maxAbs * (chartHeight / 2));
             var barTop = Math.Min(startY, endY);
             var barBottom = Math.Max(startY, endY);
-            if (step.Kind == WaterfallStepKind.Total)
+            if (step.Kind == WaterfallStepKind.Net)
             {
                 barTop = zeroY - barHeight / 2;
                 barBottom = zeroY + barHeight / 2;

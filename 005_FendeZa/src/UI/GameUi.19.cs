@@ -62,6 +62,26 @@ public sealed partial class GameUi
     }
 
     /// <summary>
+    /// The list AddTextLine appends its coloured lines to.
+    /// </summary>
+    private struct _TextListBuilder
+    {
+        public List<(string Text, Color Color)> list;
+    }
+
+    /// <summary>
+    /// What DrawTinyLine draws with: the batch, the fonts, the body whose left edge it indents
+    /// from, and the running y it advances.
+    /// </summary>
+    private struct TinyLineContext
+    {
+        public SpriteBatch sb;
+        public FontSet fonts;
+        public Rectangle body;
+        public int y;
+    }
+
+    /// <summary>
     /// Order here is the on-screen button order. The Unassigned entry acts as the eraser, so
     /// painting with it clears the zone assignment.
     /// </summary>

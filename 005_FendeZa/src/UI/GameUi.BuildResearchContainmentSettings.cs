@@ -305,7 +305,7 @@ public sealed partial class GameUi
                     reservedW,
                     world,
                     isLooseSelected || hasFailure,
-                    expandedBreachDetails: isLooseSelected);
+                    isLooseEntity: isLooseSelected);
 
                 // A loose SCP takes precedence over a failure in its room, so only one action set
                 // appears at the bottom of the block.

@@ -1,5 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using FendeZa.Core;
 using FendeZa.Core.Build;
 using FendeZa.Core.Containment;
 using FendeZa.Core.Simulation;
@@ -411,7 +412,7 @@ public sealed partial class GameUi
                 ? "空闲"
                 : Scp2521TextBanSystem.FilterScpName(world, room.AssignedScpId,
                     world.ScpRegistry.Get(room.AssignedScpId)?.Name ?? "?");
-            bool tempHint = def.Tags.HasFlag(RoomTags.SystemTemporaryContainmentCell);
+            bool tempHint = def.Tags.HasFlag(RoomTags.TemporaryContainment);
             string detail = $"{scpName} · {room.ContainmentStatus}";
             // The remaining-time note appears only on temporary cells with an expiry above zero.
             // Zero means no expiry has been set.
@@ -424,12 +425,12 @@ public sealed partial class GameUi
                 detail += $" · 剩余 {remainM} 分钟";
             }
 
-            // Only Valid and Violated have distinct colours. Every other status uses the muted
+            // Only Secure and Breach have distinct colours. Every other status uses the muted
             // colour.
             Color statusColor = room.ContainmentStatus switch
             {
-                ContainmentStatus.Valid => UiTheme.AccentGreen,
-                ContainmentStatus.Violated => UiTheme.AccentRed,
+                ContainmentStatus.Secure => UiTheme.AccentGreen,
+                ContainmentStatus.Breach => UiTheme.AccentRed,
                 _ => UiTheme.TextMuted
             };
 

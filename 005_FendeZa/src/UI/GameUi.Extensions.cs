@@ -314,10 +314,10 @@ public sealed partial class GameUi
             // Any status not listed here is drawn in the primary text colour.
             Color statusColor = status switch
             {
-                RegionalNodeStatus.Threat => UiTheme.AccentRed,
-                RegionalNodeStatus.Lockdown => UiTheme.AccentAmber,
-                RegionalNodeStatus.Recovering => UiTheme.AccentBlue,
-                RegionalNodeStatus.Healthy => UiTheme.AccentGreen,
+                RegionalNodeStatus.Crisis => UiTheme.AccentRed,
+                RegionalNodeStatus.GocWatch => UiTheme.AccentAmber,
+                RegionalNodeStatus.TransferActive => UiTheme.AccentBlue,
+                RegionalNodeStatus.Operational => UiTheme.AccentGreen,
                 _ => UiTheme.TextPrimary
             };
             Rectangle row = new Rectangle(body.X, y, body.Width, UiScale.S(36));

@@ -23,7 +23,7 @@ public sealed partial class GameUi
         // The scroll offset is subtracted once here. Every later position derives from y, so all
         // content scrolls together, and rows above the viewport get negative y.
         int y = body.Y + UiScale.S(4) - _scrollOffset;
-        if (world.Difficulty.Preset == DifficultyPreset.Keter)
+        if (world.Difficulty.Preset == DifficultyPreset.KeterDirector)
         {
             // Tiny falls back to Primary. If both are null the pattern match skips drawing, but y
             // still advances below, so the layout does not depend on which fonts are loaded.
@@ -498,7 +498,7 @@ public sealed partial class GameUi
             body.X,
             ref y,
             w,
-            ProjectBudgetCategory.Maintenance,
+            ProjectBudgetCategory.Construction,
             world);
         DrawFinanceBudgetRow(
             sb,
@@ -506,7 +506,7 @@ public sealed partial class GameUi
             body.X,
             ref y,
             w,
-            ProjectBudgetCategory.Upgrade,
+            ProjectBudgetCategory.Mtf,
             world);
         if ((fonts.Tiny ?? fonts.Primary) is { } quotaTax)
             quotaTax.DrawText(
@@ -701,7 +701,7 @@ public sealed partial class GameUi
         // Interactive rectangles come from BuildFinanceLayout, not from the running y. Drawn
         // positions therefore match whatever the layout computes for hit testing, and y is
         // re-synced from each rect's bottom.
-        FinanceLayout actionLayout = BuildFinanceLayout(body, world);
+        FinanceLayout actionLayout = BuildFinanceLayout(body, world, true);
         // An empty rect means the layout omitted the appeal button, so nothing is drawn and y is
         // unchanged.
         if (actionLayout.AppealSubmitRect != Rectangle.Empty)
@@ -949,7 +949,7 @@ public sealed partial class GameUi
         y += UiText.LineHeight(fonts.Small ?? fonts.Primary, 22);
         // The layout is built again here, and the logistics widgets below take their rects from
         // this copy.
-        FinanceLayout logLayout = BuildFinanceLayout(body, world);
+        FinanceLayout logLayout = BuildFinanceLayout(body, world, true);
 
         DrawFinanceChipRow(
             sb,
@@ -961,7 +961,7 @@ public sealed partial class GameUi
             new (string Label, RationLevel Value)[]
             {
                 ("标准", RationLevel.Standard),
-                ("紧缩", RationLevel.Tight),
+                ("紧缩", RationLevel.Austerity),
                 ("战时", RationLevel.Wartime)
             },
             world.Logistics.RationLevel,
@@ -1089,7 +1089,7 @@ public sealed partial class GameUi
         }
         if (Scp294OrderSystem.Is294Contained(world))
         {
-            // With no pending order, the chip row treats ClassDBath as the selected recipe.
+            // With no pending order, the chip row treats Water as the selected recipe.
             DrawFinanceChipRow(
                 sb,
                 fonts,
@@ -1100,7 +1100,7 @@ public sealed partial class GameUi
                 logLayout.Scp294RecipeRects
                     .Select(r => (Scp294OrderSystem.GetRecipeLabel(r.Recipe), r.Recipe))
                     .ToArray(),
-                world.Logistics.Scp294PendingOrder?.Recipe ?? Scp294RecipeId.ClassDBath,
+                world.Logistics.Scp294PendingOrder?.Recipe ?? Scp294RecipeId.Water,
                 logLayout.Scp294RecipeRects);
             if ((fonts.Tiny ?? fonts.Primary) is { } o294lbl)
                 o294lbl.DrawText(
@@ -1158,9 +1158,9 @@ public sealed partial class GameUi
             $"500 政策（余 {world.Logistics.Scp500RemainingPills}）",
             new (string Label, Scp500Policy Value)[]
             {
-                ("危急", Scp500Policy.CriticalOnly),
-                ("通用", Scp500Policy.GeneralRations),
-                ("O5批", Scp500Policy.O5Approval)
+                ("危急", Scp500Policy.ReserveCritical),
+                ("通用", Scp500Policy.General),
+                ("O5批", Scp500Policy.DenyExceptO5)
             },
             world.Logistics.Scp500Policy,
             logLayout.Scp500Rects);
@@ -1280,7 +1280,7 @@ public sealed partial class GameUi
                     sb,
                     Scp001ExFactorySystem.GetStatusLabel(world),
                     new Vector2(body.X + 14, y),
-                    world.Scp001ExFactory.FeedingMode == FactoryFeedingMode.BribePacket
+                    world.Scp001ExFactory.FeedingMode == FactoryFeedingMode.Blessing
                         ? UiTheme.AccentAmber
                         : UiTheme.TextSecondary);
             y += UiText.LineHeight(fonts.Tiny ?? fonts.Primary, 16);
@@ -1307,7 +1307,7 @@ public sealed partial class GameUi
                 w,
                 "135 光频",
                 logLayout.Scp135FreqRects
-                    .Select(f => (Scp135MusicLightSystem.GetFrequencyLabel(f.Freq), f.Freq))
+                    .Select(f => (Scp135MusicLightSystem.GetFrequencyLabel(f.Frequency), f.Frequency))
                     .ToArray(),
                 world.Scp135.Frequency,
                 logLayout.Scp135FreqRects);

@@ -192,9 +192,9 @@ public sealed partial class GameUi
             var sponsorY = actionRow;
             layout.SponsorshipRects = BuildFinanceChipRects(body.X, ref sponsorY, w, new[]
             {
-                ResearchSponsorshipDepartment.Antimemetics,
-                ResearchSponsorshipDepartment.Biomedical,
-                ResearchSponsorshipDepartment.Security
+                ResearchSponsorshipDepartment.BioResearch,
+                ResearchSponsorshipDepartment.AppliedPhysics,
+                ResearchSponsorshipDepartment.AnomalousMaterials
             });
             // This adds extra space below the 44-px chip stride before the collaboration buttons.
             sponsorY += UiScale.S(26);
@@ -228,7 +228,7 @@ public sealed partial class GameUi
         // below them in the same order.
         layout.RationRects = BuildFinanceChipRects(body.X, ref y, w, new[]
         {
-            RationLevel.Minimal, RationLevel.Standard, RationLevel.Enhanced
+            RationLevel.Standard, RationLevel.Austerity, RationLevel.Wartime
         });
         // These repeat the logistics text lines counted in the measuring pass so the anomaly rows
         // below clear them.
@@ -242,13 +242,13 @@ public sealed partial class GameUi
         {
             layout.Scp914Rects = BuildFinanceChipRects(body.X, ref y, w, new[]
             {
-                Scp914OutputTarget.Coarse,
-                Scp914OutputTarget.Fine,
-                Scp914OutputTarget.Quick
+                Scp914OutputTarget.Research,
+                Scp914OutputTarget.Medical,
+                Scp914OutputTarget.Mtf
             });
             var dials = new List<Scp914Dial>
             {
-                Scp914Dial.Rough, Scp914Dial.Coarse, Scp914Dial.One, Scp914Dial.Fine
+                Scp914Dial.Rough, Scp914Dial.Coarse, Scp914Dial.OneToOne, Scp914Dial.Fine
             };
             // The VeryFine dial is appended only once unlocked. This makes five chips instead of
             // four, so each chip gets narrower.
@@ -272,9 +272,9 @@ public sealed partial class GameUi
         {
             layout.Scp294RecipeRects = BuildFinanceChipRects(body.X, ref y, w, new[]
             {
-                Scp294RecipeId.Coffee, Scp294RecipeId.Tea,
-                Scp294RecipeId.WaterPlain, Scp294RecipeId.WaterCustom,
-                Scp294RecipeId.ContainmentReady
+                Scp294RecipeId.Water, Scp294RecipeId.Coffee,
+                Scp294RecipeId.Acid, Scp294RecipeId.Antimatter,
+                Scp294RecipeId.Memetic
             });
             // The research and ethics buttons exist only while an order is pending.
             if (world.Logistics.Scp294PendingOrder is not null)
@@ -289,9 +289,9 @@ public sealed partial class GameUi
         // SCP-500 policy chips.
         layout.Scp500Rects = BuildFinanceChipRects(body.X, ref y, w, new[]
         {
-            Scp500Policy.ApproachingSubstances,
-            Scp500Policy.NotApproaching,
-            Scp500Policy.Study
+            Scp500Policy.ReserveCritical,
+            Scp500Policy.General,
+            Scp500Policy.DenyExceptO5
         });
 
         if (Scp261VendingSystem.Is261Contained(world))
@@ -316,7 +316,7 @@ public sealed partial class GameUi
         {
             layout.Scp1875SteamRects = BuildFinanceChipRects(body.X, ref y, w, new[]
             {
-                Scp1875SteamSpeed.None, Scp1875SteamSpeed.Low, Scp1875SteamSpeed.Medium, Scp1875SteamSpeed.High
+                Scp1875SteamSpeed.Idle, Scp1875SteamSpeed.Low, Scp1875SteamSpeed.Medium, Scp1875SteamSpeed.High
             });
             y += UiScale.S(6);
             layout.Scp1875FullSpeedRect = new Rectangle(body.X, y, w, UiScale.S(32));
@@ -342,7 +342,7 @@ public sealed partial class GameUi
         {
             layout.Scp135FreqRects = BuildFinanceChipRects(body.X, ref y, w, new[]
             {
-                Scp135Frequency.Low, Scp135Frequency.Mid, Scp135Frequency.High
+                Scp135Frequency.Calm, Scp135Frequency.Focus, Scp135Frequency.Stimulate
             });
             y += UiScale.S(6);
         }

@@ -187,8 +187,8 @@ public sealed partial class GameUi
         int score = (int)(VerticalLinkSystem.GetConnectivityScore(world) * 100);
         bool helipad = GateSystem.HasGate(world, "room.surface.helipad");
         bool extract = world.GetAllRoomsWithFloor().Any(p =>
-            p.Room.Powered && (world.RoomRegistry.GetRoom(p.Room.DefinitionId)?.Tags.HasFlag(RoomTags.Extractionable) ?? false));
-        int shelters = GetRoomsCount(world, RoomTags.Shelterable);
+            p.Room.Powered && (world.RoomRegistry.GetRoom(p.Room.DefinitionId)?.Tags.HasFlag(RoomTags.Evacuation) ?? false));
+        int shelters = GetRoomsCount(world, RoomTags.Shelter);
         var small = fonts.Small ?? fonts.Primary;
         int linkStep = BriefLineStep(small);
         // The height is fixed at 5 rows because exactly five lines are drawn below; change this

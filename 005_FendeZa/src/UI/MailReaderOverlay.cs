@@ -249,7 +249,7 @@ public sealed class MailReaderOverlay
             {
                 var id = _mail.Id;
                 Close();
-                return new MailReaderUpdateResult(true, false, id, MailReaderAction.ModDeclarativeChoice, ModChoiceId: choiceId);
+                return new MailReaderUpdateResult(true, false, id, MailReaderAction.ModMailChoice, ModMailChoiceId: choiceId);
             }
         }
 
@@ -440,7 +440,7 @@ public sealed class MailReaderOverlay
                 fonts,
                 layout.VerifyButton,
                 "向 O5 核实",
-                hit.Hover(layout.VerifyButton),
+                hit.Hover(layout.VerifyButton), false,
                 enabled: true,
                 accent: UiTheme.AccentBlue);
         }
@@ -452,7 +452,7 @@ public sealed class MailReaderOverlay
                 fonts,
                 layout.ExecuteButton,
                 "执行指令",
-                hit.Hover(layout.ExecuteButton),
+                hit.Hover(layout.ExecuteButton), false,
                 enabled: !_mail.PropagandaActionTaken,
                 accent: UiTheme.AccentRed);
         }
@@ -464,7 +464,7 @@ public sealed class MailReaderOverlay
                 fonts,
                 layout.ArchiveButton,
                 "归档 CI 宣传",
-                hit.Hover(layout.ArchiveButton),
+                hit.Hover(layout.ArchiveButton), false,
                 enabled: !_mail.PropagandaActionTaken,
                 accent: UiTheme.AccentAmber);
         }
@@ -476,7 +476,7 @@ public sealed class MailReaderOverlay
                 fonts,
                 layout.UnCooperateButton,
                 "配合 UN 调查",
-                hit.Hover(layout.UnCooperateButton),
+                hit.Hover(layout.UnCooperateButton), false,
                 enabled: !_mail.UnChoiceTaken,
                 accent: UiTheme.AccentBlue);
         }
@@ -488,7 +488,7 @@ public sealed class MailReaderOverlay
                 fonts,
                 layout.UnCoverUpButton,
                 "公关封口",
-                hit.Hover(layout.UnCoverUpButton),
+                hit.Hover(layout.UnCoverUpButton), false,
                 enabled: !_mail.UnChoiceTaken,
                 accent: UiTheme.AccentAmber);
         }
@@ -500,7 +500,7 @@ public sealed class MailReaderOverlay
                 fonts,
                 layout.UnImmunityButton,
                 "援引外交豁免",
-                hit.Hover(layout.UnImmunityButton),
+                hit.Hover(layout.UnImmunityButton), false,
                 enabled: !_mail.UnChoiceTaken,
                 accent: UiTheme.AccentRed);
         }
@@ -512,7 +512,7 @@ public sealed class MailReaderOverlay
                 fonts,
                 layout.GocRansomPayButton,
                 "支付协调金",
-                hit.Hover(layout.GocRansomPayButton),
+                hit.Hover(layout.GocRansomPayButton), false,
                 enabled: !_mail.GocRansomChoiceTaken,
                 accent: UiTheme.AccentAmber);
         }
@@ -524,7 +524,7 @@ public sealed class MailReaderOverlay
                 fonts,
                 layout.GocRansomDeclineButton,
                 "拒绝协议",
-                hit.Hover(layout.GocRansomDeclineButton),
+                hit.Hover(layout.GocRansomDeclineButton), false,
                 enabled: !_mail.GocRansomChoiceTaken,
                 accent: UiTheme.TextSecondary);
         }
@@ -536,7 +536,7 @@ public sealed class MailReaderOverlay
                 fonts,
                 layout.GocInfoLimitedButton,
                 "有限共享",
-                hit.Hover(layout.GocInfoLimitedButton),
+                hit.Hover(layout.GocInfoLimitedButton), false,
                 enabled: !_mail.GocInfoShareChoiceTaken,
                 accent: UiTheme.AccentBlue);
         }
@@ -548,7 +548,7 @@ public sealed class MailReaderOverlay
                 fonts,
                 layout.GocInfoDeepButton,
                 "深度共享",
-                hit.Hover(layout.GocInfoDeepButton),
+                hit.Hover(layout.GocInfoDeepButton), false,
                 enabled: !_mail.GocInfoShareChoiceTaken,
                 accent: UiTheme.AccentAmber);
         }
@@ -560,7 +560,7 @@ public sealed class MailReaderOverlay
                 fonts,
                 layout.GocInfoDeclineButton,
                 "拒绝协议",
-                hit.Hover(layout.GocInfoDeclineButton),
+                hit.Hover(layout.GocInfoDeclineButton), false,
                 enabled: !_mail.GocInfoShareChoiceTaken,
                 accent: UiTheme.AccentRed);
         }
@@ -572,18 +572,18 @@ public sealed class MailReaderOverlay
             {
                 if (btn.Width > 0)
                 {
-                    _ui.DrawButton(sb, fonts, btn, $"接受 · {McdTradeSystem.GetGoodsLabel(goods)}", hit.Hover(btn), enabled: true, accent: UiTheme.AccentAmber);
+                    _ui.DrawButton(sb, fonts, btn, $"接受 · {McdTradeSystem.GetGoodsLabel(goods)}", hit.Hover(btn), false, enabled: true, accent: UiTheme.AccentAmber);
                 }
             }
 
             if (_mcdNegotiateButton.Width > 0)
             {
-                _ui.DrawButton(sb, fonts, _mcdNegotiateButton, "压价谈判", hit.Hover(_mcdNegotiateButton), enabled: true, accent: UiTheme.AccentBlue);
+                _ui.DrawButton(sb, fonts, _mcdNegotiateButton, "压价谈判", hit.Hover(_mcdNegotiateButton), false, enabled: true, accent: UiTheme.AccentBlue);
             }
 
             if (_mcdDeclineButton.Width > 0)
             {
-                _ui.DrawButton(sb, fonts, _mcdDeclineButton, "拒绝并上报", hit.Hover(_mcdDeclineButton), enabled: true, accent: UiTheme.AccentRed);
+                _ui.DrawButton(sb, fonts, _mcdDeclineButton, "拒绝并上报", hit.Hover(_mcdDeclineButton), false, enabled: true, accent: UiTheme.AccentRed);
             }
         }
 
@@ -591,7 +591,7 @@ public sealed class MailReaderOverlay
         {
             if (btn.Width > 0)
             {
-                _ui.DrawButton(sb, fonts, btn, label, hit.Hover(btn), enabled: true, accent: UiTheme.AccentBlue);
+                _ui.DrawButton(sb, fonts, btn, label, hit.Hover(btn), false, enabled: true, accent: UiTheme.AccentBlue);
             }
         }
 
@@ -599,7 +599,7 @@ public sealed class MailReaderOverlay
         {
             if (btn.Width > 0)
             {
-                _ui.DrawButton(sb, fonts, btn, label, hit.Hover(btn), enabled: true, accent: UiTheme.AccentAmber);
+                _ui.DrawButton(sb, fonts, btn, label, hit.Hover(btn), false, enabled: true, accent: UiTheme.AccentAmber);
             }
         }
 
@@ -608,7 +608,7 @@ public sealed class MailReaderOverlay
             fonts,
             layout.DeleteButton,
             "删除",
-            hit.Hover(layout.DeleteButton),
+            hit.Hover(layout.DeleteButton), false,
             enabled: true,
             accent: UiTheme.AccentRed);
         _ui.DrawButton(
@@ -616,7 +616,7 @@ public sealed class MailReaderOverlay
             fonts,
             layout.CloseButton,
             "关闭",
-            hit.Hover(layout.CloseButton),
+            hit.Hover(layout.CloseButton), false,
             enabled: true,
             accent: UiTheme.AccentBlue);
     }
@@ -1123,20 +1123,20 @@ public sealed class MailReaderOverlay
             // below.
             switch (_mail.SisterSiteInboundEventKind)
             {
-                case InboundTransferEventKind.Ambush:
+                case InboundTransferEventKind.CiAmbush:
                     Add("MTF 护卫", MailReaderAction.InboundEventCiMtf);
                     Add("改道绕行", MailReaderAction.InboundEventCiReroute);
                     Add("放弃护卫", MailReaderAction.InboundEventCiAbandon);
                     break;
-                case InboundTransferEventKind.ContainerBreach:
+                case InboundTransferEventKind.ContainerAnomaly:
                     Add("工程师 stabilize", MailReaderAction.InboundEventContainerStabilize);
                     Add("接受风险", MailReaderAction.InboundEventContainerRisk);
                     break;
-                case InboundTransferEventKind.MemeticContagionScare:
+                case InboundTransferEventKind.MemeticLeak:
                     Add("反模因协议", MailReaderAction.InboundEventMemeticProtocol);
                     Add("加速通过", MailReaderAction.InboundEventMemeticRush);
                     break;
-                case InboundTransferEventKind.DiplomaticHoldIncident:
+                case InboundTransferEventKind.GocCheckpoint:
                     Add("外交通行", MailReaderAction.InboundEventGocPass);
                     Add("绕行", MailReaderAction.InboundEventGocDetour);
                     break;

@@ -148,14 +148,14 @@ public readonly struct MainMenuMainLayout
 
         var regions = new List<LayoutRegion>
         {
-            new("main.panel", panel, LayoutRegionKind.Panel, consumesHit: true),
+            new("main.panel", panel, LayoutRegionKind.Panel),
             new("main.campaign", campaign, LayoutRegionKind.Button),
             new("main.single", single, LayoutRegionKind.Button),
             new("main.daily", daily, LayoutRegionKind.Button),
             new("main.load", load, LayoutRegionKind.Button),
             new("main.settings", settings, LayoutRegionKind.Button),
             new("main.quit", quit, LayoutRegionKind.Button),
-            new("main.header", mainHeader, LayoutRegionKind.Label, consumesHit: true),
+            new("main.header", mainHeader, LayoutRegionKind.Label),
         };
         if (includeMultiplayer)
             regions.Add(new LayoutRegion("main.multiplayer", multiplayer, LayoutRegionKind.Button));

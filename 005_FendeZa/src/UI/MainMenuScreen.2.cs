@@ -175,8 +175,8 @@ namespace FendeZa.UI
                         s.IsCurrent ? UiTheme.TextAccent : UiTheme.TextSecondary);
                     sy += UiScale.S(36);
                 }
-                _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Bottom - UiScale.S(96), panel.Width - UiScale.S(40), UiScale.S(36)), "注销其他设备", hover: false, warning: false);
-                _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(16), panel.Bottom - UiScale.S(44), UiScale.S(100), UiScale.S(32)), "返回", hover: false, warning: false);
+                _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Bottom - UiScale.S(96), panel.Width - UiScale.S(40), UiScale.S(36)), "注销其他设备", false, false);
+                _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(16), panel.Bottom - UiScale.S(44), UiScale.S(100), UiScale.S(32)), "返回", false, false);
                 return;
             }
 
@@ -190,8 +190,8 @@ namespace FendeZa.UI
                 body?.DrawText(sb, _lastShareCode!, new Vector2(panel.X + UiScale.S(20), panel.Y + UiScale.S(56)), UiTheme.TextAccent);
                 body?.DrawText(sb, "有效期至 " + _lastShareExpires, new Vector2(panel.X + UiScale.S(20), panel.Y + UiScale.S(78)), UiTheme.TextMuted);
                 body?.DrawText(sb, "只读元数据，不含存档正文", new Vector2(panel.X + UiScale.S(20), panel.Y + UiScale.S(100)), UiTheme.TextSecondary);
-                _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Bottom - UiScale.S(96), panel.Width - UiScale.S(40), UiScale.S(36)), "在论坛公布", hover: false, warning: false);
-                _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(16), panel.Bottom - UiScale.S(44), UiScale.S(100), UiScale.S(32)), "返回", hover: false, warning: false);
+                _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Bottom - UiScale.S(96), panel.Width - UiScale.S(40), UiScale.S(36)), "在论坛公布", false, false);
+                _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(16), panel.Bottom - UiScale.S(44), UiScale.S(100), UiScale.S(32)), "返回", false, false);
             }
         }
 

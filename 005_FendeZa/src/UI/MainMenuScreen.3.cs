@@ -58,7 +58,7 @@ public sealed partial class MainMenuScreen
             var tw = (int)(small?.MeasureString(_toast).X ?? 0) + UiScale.S(32);
             var th = UiScale.S(36);
             var toastRect = new Rectangle((screenWidth - tw) / 2, screenHeight - UiScale.S(80), tw, th);
-            _ui.DrawPanel(sb, toastRect, UiTheme.BgPanel, active: true);
+            _ui.DrawPanel(sb, toastRect, UiTheme.BgPanel, accentLeft: true);
             small?.DrawText(sb, _toast, new Vector2(toastRect.X + UiScale.S(16), toastRect.Y + UiScale.S(10)), UiTheme.TextAccent);
         }
 
@@ -95,7 +95,7 @@ public sealed partial class MainMenuScreen
     private void DrawMainButtons(SpriteBatch sb, FontSet fonts, MainMenuMainLayout layout)
     {
         // The panel alpha of 230 lets the background grid show faintly through it.
-        _ui.DrawPanel(sb, layout.Panel, new Color(UiTheme.BgPanel.R, UiTheme.BgPanel.G, UiTheme.BgPanel.B, (byte)230), active: true);
+        _ui.DrawPanel(sb, layout.Panel, new Color(UiTheme.BgPanel.R, UiTheme.BgPanel.G, UiTheme.BgPanel.B, (byte)230), accentLeft: true);
 
         var cb = Scp001CampaignEnabled ? "☑ " : "☐ ";
         var cLabel = cb + "001 提案：守门者（可选战役）";
@@ -229,7 +229,7 @@ public sealed partial class MainMenuScreen
             .Select(b => $"{b.Action}={b.Key}").ToList();
         (fonts.Tiny ?? fonts.Small)?.DrawText(sb, "快捷键: " + string.Join(" · ", hotkeys),
             new Vector2(layout.PanelRect.X + UiScale.S(20), layout.PanelRect.Bottom - UiScale.S(78)), UiTheme.TextMuted);
-        _ui.DrawButton(sb, fonts, layout.BackRect, "返回", _hit.Hover(layout.BackRect), enabled: true, accent: UiTheme.TextMuted);
+        _ui.DrawButton(sb, fonts, layout.BackRect, "返回", _hit.Hover(layout.BackRect), false, enabled: true, accent: UiTheme.TextMuted);
     }
 
     private void DrawSettingRow(SpriteBatch sb, FontSet fonts, SettingRowLayout row, string label, string value)
@@ -240,8 +240,8 @@ public sealed partial class MainMenuScreen
         var labelSize = font?.MeasureString(label) ?? Vector2.Zero;
         font?.DrawText(sb, label, new Vector2(row.RowRect.X + UiScale.S(12), row.RowRect.Y + (row.RowRect.Height - labelSize.Y) / 2),
             UiTheme.TextMuted);
-        _ui.DrawButton(sb, fonts, row.LeftBtn, "<", _hit.Hover(row.LeftBtn), enabled: true, accent: UiTheme.BgNavTab);
-        _ui.DrawButton(sb, fonts, row.RightBtn, ">", _hit.Hover(row.RightBtn), enabled: true, accent: UiTheme.BgNavTab);
+        _ui.DrawButton(sb, fonts, row.LeftBtn, "<", _hit.Hover(row.LeftBtn), false, enabled: true, accent: UiTheme.BgNavTab);
+        _ui.DrawButton(sb, fonts, row.RightBtn, ">", _hit.Hover(row.RightBtn), false, enabled: true, accent: UiTheme.BgNavTab);
         var valueSize = valueFont?.MeasureString(value) ?? Vector2.Zero;
         valueFont?.DrawText(sb, value,
             new Vector2(row.ValueRect.X + (row.ValueRect.Width - valueSize.X) / 2, row.ValueRect.Y + (row.ValueRect.Height - valueSize.Y) / 2),
@@ -329,7 +329,7 @@ public sealed partial class MainMenuScreen
     };
 
     private void DrawMenuButton(SpriteBatch sb, FontSet fonts, Rectangle rect, string label, Color accent, bool enabled = true)
-        => _ui.DrawButton(sb, fonts, rect, label, _hit.Hover(rect), enabled: enabled, accent: accent);
+        => _ui.DrawButton(sb, fonts, rect, label, _hit.Hover(rect), false, enabled: enabled, accent: accent);
 
     private void DrawLoadPanel(SpriteBatch sb, FontSet fonts, int screenWidth, int screenHeight)
     {
@@ -377,7 +377,7 @@ public sealed partial class MainMenuScreen
             }
             y += layout.RowH + layout.Gap;
         }
-        _ui.DrawButton(sb, fonts, layout.BackRect, "返回", _hit.Hover(layout.BackRect), enabled: true, accent: UiTheme.TextMuted);
+        _ui.DrawButton(sb, fonts, layout.BackRect, "返回", _hit.Hover(layout.BackRect), false, enabled: true, accent: UiTheme.TextMuted);
     }
 
     private static LoadPanelLayout GetLoadPanelLayout(int screenWidth, int screenHeight)

@@ -294,15 +294,15 @@ public sealed partial class MainMenuScreen
         if (!ShouldShowFooter)
             return;
 
-        _ui.DrawButton(sb, fonts, layout.Changelog, "更新日志", _hit.Hover(layout.Changelog), secondary: false, accent: UiTheme.TextSecondary);
-        _ui.DrawButton(sb, fonts, layout.Timeline, "时间线档案", _hit.Hover(layout.Timeline), secondary: false, accent: UiTheme.TextSecondary);
-        _ui.DrawButton(sb, fonts, layout.SaveLibrary, "存档库", _hit.Hover(layout.SaveLibrary), secondary: false, accent: UiTheme.TextSecondary);
+        _ui.DrawButton(sb, fonts, layout.Changelog, "更新日志", _hit.Hover(layout.Changelog), false, accent: UiTheme.TextSecondary);
+        _ui.DrawButton(sb, fonts, layout.Timeline, "时间线档案", _hit.Hover(layout.Timeline), false, accent: UiTheme.TextSecondary);
+        _ui.DrawButton(sb, fonts, layout.SaveLibrary, "存档库", _hit.Hover(layout.SaveLibrary), false, accent: UiTheme.TextSecondary);
         var cloudEnabled = Account?.IsLoggedIn == true;
-        _ui.DrawButton(sb, fonts, layout.CloudSaves, "云存档", cloudEnabled && _hit.Hover(layout.CloudSaves), cloudEnabled, accent: cloudEnabled ? UiTheme.TextSecondary : UiTheme.TextMuted);
-        _ui.DrawButton(sb, fonts, layout.ImportExport, "导入导出", _hit.Hover(layout.ImportExport), secondary: false, accent: UiTheme.TextSecondary);
-        _ui.DrawButton(sb, fonts, layout.Replays, "突破回放", _hit.Hover(layout.Replays), secondary: false, accent: UiTheme.TextSecondary);
+        _ui.DrawButton(sb, fonts, layout.CloudSaves, "云存档", cloudEnabled && _hit.Hover(layout.CloudSaves), false, cloudEnabled, accent: cloudEnabled ? UiTheme.TextSecondary : UiTheme.TextMuted);
+        _ui.DrawButton(sb, fonts, layout.ImportExport, "导入导出", _hit.Hover(layout.ImportExport), false, accent: UiTheme.TextSecondary);
+        _ui.DrawButton(sb, fonts, layout.Replays, "突破回放", _hit.Hover(layout.Replays), false, accent: UiTheme.TextSecondary);
         var accountLabel = Account?.IsLoggedIn == true ? "账号 · " + Account.CurrentSession?.Username : "账号";
-        _ui.DrawButton(sb, fonts, layout.Account, accountLabel, _hit.Hover(layout.Account), secondary: false, accent: UiTheme.TextSecondary);
+        _ui.DrawButton(sb, fonts, layout.Account, accountLabel, _hit.Hover(layout.Account), false, accent: UiTheme.TextSecondary);
     }
 
     private void HandleMainMenuFooterClicks(MainMenuFooterLayout layout)

@@ -77,7 +77,7 @@ namespace FendeZa.UI
                 {
                     var kickRect = new Rectangle(hudX + hudW - UiScale.S(56), rowY - UiScale.S(2), UiScale.S(40), UiScale.S(16));
                     bool confirm = _mpPendingKickPlayerId == player.PlayerId;
-                    _ui.DrawButton(sb, fonts, kickRect, confirm ? "确认" : "踢", _hit.Hover(kickRect));
+                    _ui.DrawButton(sb, fonts, kickRect, confirm ? "确认" : "踢", _hit.Hover(kickRect), false);
                 }
                 rowY += UiScale.S(16);
             }

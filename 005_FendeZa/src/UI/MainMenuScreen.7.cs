@@ -301,7 +301,7 @@ public sealed partial class MainMenuScreen
         {
             header?.DrawText(sb, "云存档", new Vector2(panel.X + UiScale.S(16), panel.Y + UiScale.S(12)), UiTheme.TextPrimary);
             body?.DrawText(sb, "请先登录基金会账号", new Vector2(panel.X + UiScale.S(20), panel.Y + UiScale.S(56)), UiTheme.TextSecondary);
-            _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(16), panel.Bottom - UiScale.S(44), UiScale.S(100), UiScale.S(32)), "返回");
+            _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(16), panel.Bottom - UiScale.S(44), UiScale.S(100), UiScale.S(32)), "返回", false, false);
             return;
         }
 
@@ -327,13 +327,13 @@ public sealed partial class MainMenuScreen
             y += UiScale.S(52);
         }
 
-        _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(16), panel.Bottom - UiScale.S(96), UiScale.S(120), UiScale.S(32)), "上传");
-        _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(144), panel.Bottom - UiScale.S(96), UiScale.S(120), UiScale.S(32)), "下载");
-        _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(272), panel.Bottom - UiScale.S(96), UiScale.S(120), UiScale.S(32)), "设为活动");
-        _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(400), panel.Bottom - UiScale.S(96), UiScale.S(120), UiScale.S(32)), "版本历史");
-        _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(400), panel.Bottom - UiScale.S(132), UiScale.S(120), UiScale.S(32)), "分享码");
+        _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(16), panel.Bottom - UiScale.S(96), UiScale.S(120), UiScale.S(32)), "上传", false, false);
+        _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(144), panel.Bottom - UiScale.S(96), UiScale.S(120), UiScale.S(32)), "下载", false, false);
+        _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(272), panel.Bottom - UiScale.S(96), UiScale.S(120), UiScale.S(32)), "设为活动", false, false);
+        _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(400), panel.Bottom - UiScale.S(96), UiScale.S(120), UiScale.S(32)), "版本历史", false, false);
+        _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(400), panel.Bottom - UiScale.S(132), UiScale.S(120), UiScale.S(32)), "分享码", false, false);
         DrawCloudExtendedPanel(sb, fonts, panel);
-        _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(16), panel.Bottom - UiScale.S(44), UiScale.S(100), UiScale.S(32)), "返回");
+        _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(16), panel.Bottom - UiScale.S(44), UiScale.S(100), UiScale.S(32)), "返回", false, false);
     }
 
     private void DrawSaveLibraryPanel(SpriteBatch sb, FontSet fonts, int screenWidth, int screenHeight)
@@ -355,7 +355,7 @@ public sealed partial class MainMenuScreen
         }
 
         var back = new Rectangle(panel.X + UiScale.S(16), panel.Bottom - UiScale.S(44), UiScale.S(100), UiScale.S(32));
-        _ui.DrawButton(sb, fonts, back, "返回", _hit.Hover(back));
+        _ui.DrawButton(sb, fonts, back, "返回", _hit.Hover(back), false);
     }
 
     private void DrawImportExportPanel(SpriteBatch sb, FontSet fonts, int screenWidth, int screenHeight)
@@ -367,9 +367,9 @@ public sealed partial class MainMenuScreen
         var body = fonts.Small ?? fonts.Tiny;
         body?.DrawText(sb, "导入：将 .sdsave 放入游戏目录 Import/ 后点下方按钮", new Vector2(panel.X + UiScale.S(20), panel.Y + UiScale.S(44)), UiTheme.TextMuted);
         body?.DrawText(sb, "导出：写入游戏目录 Export/", new Vector2(panel.X + UiScale.S(20), panel.Y + UiScale.S(62)), UiTheme.TextMuted);
-        _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Y + UiScale.S(96), panel.Width - UiScale.S(40), UiScale.S(40)), "从 Import/ 导入");
-        _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Y + UiScale.S(148), panel.Width - UiScale.S(40), UiScale.S(40)), "导出到 Export/", _continueSlot?.Exists == true);
-        _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(16), panel.Bottom - UiScale.S(44), UiScale.S(100), UiScale.S(32)), "返回");
+        _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Y + UiScale.S(96), panel.Width - UiScale.S(40), UiScale.S(40)), "从 Import/ 导入", false, false);
+        _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Y + UiScale.S(148), panel.Width - UiScale.S(40), UiScale.S(40)), "导出到 Export/", false, false, _continueSlot?.Exists == true);
+        _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(16), panel.Bottom - UiScale.S(44), UiScale.S(100), UiScale.S(32)), "返回", false, false);
     }
 
     private void DrawReplaysPanel(SpriteBatch sb, FontSet fonts, int screenWidth, int screenHeight)

@@ -454,14 +454,14 @@ public sealed partial class MainMenuScreen
                 titleFont?.DrawText(sb, "启用云同步？", new Vector2(panel.X + UiScale.S(20), panel.Y + UiScale.S(16)), UiTheme.TextPrimary);
                 bodyFont?.DrawText(sb, "登录后可自动将存档同步至基金会云端（5 个槽位）。", new Vector2(panel.X + UiScale.S(20), panel.Y + UiScale.S(56)), UiTheme.TextSecondary);
                 bodyFont?.DrawText(sb, "未启用时仍可正常本地游玩。", new Vector2(panel.X + UiScale.S(20), panel.Y + UiScale.S(78)), UiTheme.TextMuted);
-                _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Bottom - UiScale.S(96), UiScale.S(140), UiScale.S(36)), "启用");
-                _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(176), panel.Bottom - UiScale.S(96), UiScale.S(140), UiScale.S(36)), "暂不");
+                _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Bottom - UiScale.S(96), UiScale.S(140), UiScale.S(36)), "启用", false, false);
+                _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(176), panel.Bottom - UiScale.S(96), UiScale.S(140), UiScale.S(36)), "暂不", false, false);
                 break;
             case AccountView.LogoutConfirm:
                 titleFont?.DrawText(sb, "确认登出？", new Vector2(panel.X + UiScale.S(20), panel.Y + UiScale.S(16)), UiTheme.TextPrimary);
                 bodyFont?.DrawText(sb, _logoutClearCloudCache ? "☑ 同时清除本地云缓存副本" : "☐ 同时清除本地云缓存副本", new Vector2(panel.X + UiScale.S(20), panel.Y + UiScale.S(140)), UiTheme.TextSecondary);
-                _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Bottom - UiScale.S(96), UiScale.S(140), UiScale.S(36)), "登出");
-                _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(176), panel.Bottom - UiScale.S(96), UiScale.S(140), UiScale.S(36)), "取消");
+                _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Bottom - UiScale.S(96), UiScale.S(140), UiScale.S(36)), "登出", false, false);
+                _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(176), panel.Bottom - UiScale.S(96), UiScale.S(140), UiScale.S(36)), "取消", false, false);
                 break;
             default:
                 titleFont?.DrawText(sb, "基金会账号", new Vector2(panel.X + UiScale.S(20), panel.Y + UiScale.S(16)), UiTheme.TextPrimary);
@@ -504,14 +504,14 @@ public sealed partial class MainMenuScreen
                     {
                         bodyFont?.DrawText(sb, statsLine!, new Vector2(panel.X + UiScale.S(20), panel.Y + UiScale.S(122)), UiTheme.TextMuted);
                     }
-                    _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Y + UiScale.S(148), panel.Width - UiScale.S(40), UiScale.S(32)), "活跃设备");
-                    _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Y + UiScale.S(186), panel.Width - UiScale.S(40), UiScale.S(32)), "浏览器重新绑定");
+                    _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Y + UiScale.S(148), panel.Width - UiScale.S(40), UiScale.S(32)), "活跃设备", false, false);
+                    _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Y + UiScale.S(186), panel.Width - UiScale.S(40), UiScale.S(32)), "浏览器重新绑定", false, false);
                     if (SteamAccountLinker.IsSteamRuntimeAvailable())
                     {
-                        _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Y + UiScale.S(224), panel.Width - UiScale.S(40), UiScale.S(32)), "关联 Steam");
+                        _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Y + UiScale.S(224), panel.Width - UiScale.S(40), UiScale.S(32)), "关联 Steam", false, false);
                     }
 
-                    _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Bottom - UiScale.S(96), panel.Width - UiScale.S(40), UiScale.S(36)), "登出");
+                    _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Bottom - UiScale.S(96), panel.Width - UiScale.S(40), UiScale.S(36)), "登出", false, false);
                     if (_accountExtendedView != AccountViewExtended.None)
                     {
                         DrawAccountExtendedOverlay(sb, fonts, panel);
@@ -529,13 +529,13 @@ public sealed partial class MainMenuScreen
                         bodyFont?.DrawText(sb, _accountError!, new Vector2(panel.X + UiScale.S(20), panel.Y + UiScale.S(122)), UiTheme.AccentRed);
                     }
 
-                    _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Y + UiScale.S(180), panel.Width - UiScale.S(40), UiScale.S(40)), "用户名密码登录");
-                    _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Y + UiScale.S(232), panel.Width - UiScale.S(40), UiScale.S(40)), "官网一键登录");
-                    _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Y + UiScale.S(340), panel.Width - UiScale.S(40), UiScale.S(32)), "发送魔法链接");
+                    _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Y + UiScale.S(180), panel.Width - UiScale.S(40), UiScale.S(40)), "用户名密码登录", false, false);
+                    _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Y + UiScale.S(232), panel.Width - UiScale.S(40), UiScale.S(40)), "官网一键登录", false, false);
+                    _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Y + UiScale.S(340), panel.Width - UiScale.S(40), UiScale.S(32)), "发送魔法链接", false, false);
                     bodyFont?.DrawText(sb, "提示：Tab 切换 账号/密码/邮箱 输入框", new Vector2(panel.X + UiScale.S(20), panel.Y + UiScale.S(280)), UiTheme.TextMuted);
                 }
 
-                _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(16), panel.Bottom - UiScale.S(44), UiScale.S(100), UiScale.S(32)), "返回");
+                _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(16), panel.Bottom - UiScale.S(44), UiScale.S(100), UiScale.S(32)), "返回", false, false);
                 break;
         }
     }

@@ -126,7 +126,7 @@ public sealed class MemeticDocumentReaderOverlay
         // without throwing.
         var font = fonts.Primary ?? fonts.Small;
         var tiny = fonts.Tiny ?? fonts.Primary;
-        var accent = _entry.DisplayMode is CodexDisplayMode.Hazard or CodexDisplayMode.Redacted
+        var accent = _entry.DisplayMode is CodexDisplayMode.Classified or CodexDisplayMode.Redacted
             ? UiTheme.AccentRed
             : UiTheme.AccentAmber;
 
@@ -200,10 +200,10 @@ public sealed class MemeticDocumentReaderOverlay
     private static string PrepareBodyText(GameWorld world, CodexEntryDef entry)
     {
         string raw = entry.Body;
-        if (entry.DisplayMode == CodexDisplayMode.Logic)
+        if (entry.DisplayMode == CodexDisplayMode.Memetic2521)
             raw = Scp2521TextBanSystem.FilterDisplayText(world, raw);
 
-        if (entry.DisplayMode == CodexDisplayMode.Memory)
+        if (entry.DisplayMode == CodexDisplayMode.Memetic055)
         {
             // Clearness 3 or more shows the full text; the floor of 0.15 keeps at least 15%, e.g.
             // clearness 1 on 300 chars shows 100.

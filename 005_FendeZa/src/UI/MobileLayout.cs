@@ -22,7 +22,7 @@ public static class MobileLayout
         => MobileSafeArea.GetContentRect(screenWidth, screenHeight);
 
     public static Rectangle GetMapViewport(int screenWidth, int screenHeight)
-        => MobileScreenLayout.Compute(screenWidth, screenHeight, false).MapViewport;
+        => MobileScreenLayout.Compute(screenWidth, screenHeight, false, MobileBottomSheet.DefaultHeightRatio, true).MapViewport;
 
     /// <summary>
     /// Always returns exactly three tabs laid out left to right from the map's top-left corner.
@@ -60,10 +60,10 @@ public static class MobileLayout
             UiScale.S(18));
 
     public static Rectangle GetPauseButton(int screenWidth, int screenHeight)
-        => MobileScreenLayout.Compute(screenWidth, screenHeight, false).PauseButton;
+        => MobileScreenLayout.Compute(screenWidth, screenHeight, false, MobileBottomSheet.DefaultHeightRatio, true).PauseButton;
 
     public static Rectangle[] GetTimeScaleButtons(int screenWidth, int screenHeight)
-        => MobileScreenLayout.Compute(screenWidth, screenHeight, false).TimeScaleButtons;
+        => MobileScreenLayout.Compute(screenWidth, screenHeight, false, MobileBottomSheet.DefaultHeightRatio, true).TimeScaleButtons;
 
     /// <summary>
     /// Builds a new layout on every call, so hit tests and drawing agree as long as they use the
@@ -71,7 +71,7 @@ public static class MobileLayout
     /// </summary>
     public static bool IsFloatingChrome(Point point, int screenWidth, int screenHeight)
     {
-        var layout = MobileScreenLayout.Compute(screenWidth, screenHeight, false);
+        var layout = MobileScreenLayout.Compute(screenWidth, screenHeight, false, MobileBottomSheet.DefaultHeightRatio, true);
         return layout.IsMapChrome(point) || layout.IsBottomNav(point);
     }
 }

@@ -128,7 +128,7 @@ public sealed class MonitoringWallOverlay
         (fonts.Body ?? fonts.Primary)?.DrawText(sb, "监控墙 · OBS-CCTV", new Vector2(_panelRect.X + UiScale.S(12), _panelRect.Y + UiScale.S(8)), UiTheme.TextPrimary);
 
         _closeRect = new Rectangle(_panelRect.Right - UiScale.S(36), _panelRect.Y + UiScale.S(6), UiScale.S(28), UiScale.S(22));
-        _ui.DrawButton(sb, fonts, _closeRect, "×", false, false, active: true, UiTheme.TextMuted);
+        _ui.DrawButton(sb, fonts, _closeRect, "×", false, false, true, UiTheme.TextMuted);
 
         var content = new Rectangle(
             _panelRect.X + UiScale.S(10),
@@ -204,7 +204,7 @@ public sealed class MonitoringWallOverlay
         _feedHitRects.Add(primaryRect);
         // In the mobile layout the primary tile is always drawn as selected, whatever index was
         // clicked.
-        _feeds!.DrawFeed(sb, fonts, _world!, primary, primaryRect, isSelected: true);
+        _feeds!.DrawFeed(sb, fonts, _world!, primary, primaryRect, selected: true);
 
         var bottomY = content.Y + topHeight + gap;
         var halfWidth = (content.Width - gap) / 2;

@@ -38,7 +38,7 @@ public sealed class ResearchDependencyOverlay
         var panelX = (screenWidth - panelW) / 2;
         var panelY = (screenHeight - panelH) / 2;
         var panel = new Rectangle(panelX, panelY, panelW, panelH);
-        ui.DrawPanel(sb, panel, UiTheme.BgSidebar, drawShadow: false);
+        ui.DrawPanel(sb, panel, UiTheme.BgSidebar, shadow: false);
         ui.Fill(sb, new Rectangle(panel.X, panel.Y, panel.Width, UiScale.S(3)), UiTheme.AccentPurple);
 
         var header = ResearchDescriptionResolver.GetDisplayName(world, tech);
@@ -48,7 +48,7 @@ public sealed class ResearchDependencyOverlay
         // The 120 units held back below the graph leave room for the prerequisite list and the
         // blocking-reason line.
         var graphRect = new Rectangle(panel.X + UiScale.S(12), panel.Y + UiScale.S(44), panel.Width - UiScale.S(24), panel.Height - UiScale.S(120));
-        ui.DrawPanel(sb, graphRect, UiTheme.BgCard, drawShadow: false);
+        ui.DrawPanel(sb, graphRect, UiTheme.BgCard, shadow: false);
         DrawMiniGraph(sb, fonts, ui, graphRect, world, tech);
 
         var statusY = panel.Bottom - UiScale.S(68);
@@ -58,11 +58,11 @@ public sealed class ResearchDependencyOverlay
         {
             var status = line.Status switch
             {
-                PrerequisiteStatus.Satisfied => "✓",
-                PrerequisiteStatus.InProgress => "…",
+                PrerequisiteStatus.Met => "✓",
+                PrerequisiteStatus.Hidden => "…",
                 _ => "✗"
             };
-            var color = line.Status == PrerequisiteStatus.Satisfied ? UiTheme.AccentGreen : UiTheme.AccentAmber;
+            var color = line.Status == PrerequisiteStatus.Met ? UiTheme.AccentGreen : UiTheme.AccentAmber;
             (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, $"{status} {line.DisplayName}", new Vector2(panel.X + UiScale.S(16), statusY), color);
             statusY += UiScale.S(14);
             // The list stops once the next line would fall within 8 units of the panel bottom, so
@@ -124,7 +124,7 @@ public sealed class ResearchDependencyOverlay
                 continue;
 
             var rect = new Rectangle(leftX, y, UiScale.S(100), UiScale.S(32));
-            ui.DrawCard(sb, rect, selected: false, enabled: world.UnlockedTechs.Contains(id));
+            ui.DrawCard(sb, rect, hovered: world.UnlockedTechs.Contains(id), selected: false);
             labelFont?.DrawText(sb, ResearchDescriptionResolver.GetDisplayName(world, prereq), new Vector2(rect.X + UiScale.S(4), rect.Y + UiScale.S(10)), UiTheme.TextSecondary);
             // Prerequisite links light up once that prerequisite is unlocked.
             DrawMiniLink(ui, sb, rect.Right, rect.Y + rect.Height / 2, centerNode.Left, centerNode.Y + centerNode.Height / 2, world.UnlockedTechs.Contains(id));
@@ -139,7 +139,7 @@ public sealed class ResearchDependencyOverlay
                 continue;
 
             var rect = new Rectangle(rightX, y, UiScale.S(100), UiScale.S(32));
-            ui.DrawCard(sb, rect, selected: false, enabled: world.UnlockedTechs.Contains(id));
+            ui.DrawCard(sb, rect, hovered: world.UnlockedTechs.Contains(id), selected: false);
             labelFont?.DrawText(sb, ResearchDescriptionResolver.GetDisplayName(world, dependent), new Vector2(rect.X + UiScale.S(4), rect.Y + UiScale.S(10)), UiTheme.TextSecondary);
             // Dependent links light up only once the centre tech itself is unlocked.
             DrawMiniLink(ui, sb, centerNode.Right, centerNode.Y + centerNode.Height / 2, rect.Left, rect.Y + rect.Height / 2, world.UnlockedTechs.Contains(center.Id));

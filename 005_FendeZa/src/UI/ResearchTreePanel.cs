@@ -749,10 +749,10 @@ public sealed class ResearchTreePanel
         var prereqEntries = ResearchDependencyGraph.GetPrerequisiteEntries(world, def);
         foreach (var entry in prereqEntries)
         {
-            // Decrypting prerequisites get "?" but share the amber color with unmet ones.
+            // Hidden (still classified) prerequisites get "?" but share the amber color with unmet ones.
             var mark = entry.Status == PrerequisiteStatus.Met
                 ? "✓"
-                : entry.Status == PrerequisiteStatus.TechDecrypting
+                : entry.Status == PrerequisiteStatus.Hidden
                     ? "?"
                     : "✗";
             var color = entry.Status == PrerequisiteStatus.Met

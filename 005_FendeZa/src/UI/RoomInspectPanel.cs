@@ -468,7 +468,7 @@ public sealed class RoomInspectPanel
 
         string phaseBadge = room.IsUpgrading ? "扩建中" : "施工中";
         _ui!.DrawBadge(sb, fonts, new Vector2(tx, y), phaseBadge, UiTheme.AccentAmber);
-        UiText.AdvanceLine(ref y, fonts.Tiny ?? fonts.Primary, lineHeight: 14, extraGap: 6);
+        UiText.AdvanceLine(ref y, fonts.Tiny ?? fonts.Primary, refPixels: 14, extraGap: 6);
 
         // def is null only for a corridor under construction. In that case the description and the
         // target-size lines are skipped.
@@ -528,14 +528,14 @@ public sealed class RoomInspectPanel
         if (powerLine)
         {
             _ui!.DrawBadge(sb, fonts, new Vector2(tx, y), "电缆", UiTheme.AccentAmber);
-            UiText.AdvanceLine(ref y, fonts.Tiny ?? fonts.Primary, lineHeight: 14, extraGap: 6);
+            UiText.AdvanceLine(ref y, fonts.Tiny ?? fonts.Primary, refPixels: 14, extraGap: 6);
             (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, "传电 · 不可通行", new Vector2(tx, y), UiTheme.TextSecondary);
-            UiText.AdvanceLine(ref y, fonts.Tiny ?? fonts.Primary, lineHeight: 14, extraGap: 6);
+            UiText.AdvanceLine(ref y, fonts.Tiny ?? fonts.Primary, refPixels: 14, extraGap: 6);
         }
         else
         {
             _ui!.DrawBadge(sb, fonts, new Vector2(tx, y), "走廊", UiTheme.AccentBlue);
-            UiText.AdvanceLine(ref y, fonts.Tiny ?? fonts.Primary, lineHeight: 14, extraGap: 6);
+            UiText.AdvanceLine(ref y, fonts.Tiny ?? fonts.Primary, refPixels: 14, extraGap: 6);
         }
 
         var corDesc = corridor?.Description ?? "";
@@ -549,14 +549,14 @@ public sealed class RoomInspectPanel
         if (room.DefinitionId == "corridor.powerline")
             DrawPowerlineAgingStats(sb, fonts, world, room, rect, ref y, scrollY);
 
-        if (corridor?.Tags.HasFlag(RoomTags.Biocontainment) == true)
+        if (corridor?.Tags.HasFlag(RoomTags.BioSealedCorridor) == true)
             DrawStatLine(sb, fonts, tx, ref y, "生物密封", "已启用", UiTheme.AccentGreen);
-        if (corridor?.Tags.HasFlag(RoomTags.Acoustic) == true)
+        if (corridor?.Tags.HasFlag(RoomTags.AcousticDampening) == true)
             DrawStatLine(sb, fonts, tx, ref y, "声学阻尼", "已启用", UiTheme.AccentGreen);
-        if (corridor?.Tags.HasFlag(RoomTags.RedundantEvacuation) == true)
+        if (corridor?.Tags.HasFlag(RoomTags.EvacuationBackup) == true)
             DrawStatLine(sb, fonts, tx, ref y, "冗余疏散", "封锁时优先", UiTheme.AccentGreen);
 
-        if (corridor?.Tags.HasFlag(RoomTags.Throttle) == true)
+        if (corridor?.Tags.HasFlag(RoomTags.ThrottleValve) == true)
         {
             DrawStatLine(sb, fonts, tx, ref y, "节流阀", room.ThrottleNormallyClosed ? "常闭" : "常开",
                 room.ThrottleNormallyClosed ? UiTheme.AccentAmber : UiTheme.AccentGreen);
@@ -756,7 +756,7 @@ public sealed class RoomInspectPanel
         y += UiText.LineHeight(fonts.Body ?? fonts.Primary, 18);
 
         _ui!.DrawBadge(sb, fonts, new Vector2(tx, y), def.Category, UiTheme.AccentBlue);
-        UiText.AdvanceLine(ref y, fonts.Tiny ?? fonts.Primary, lineHeight: 14, extraGap: 6);
+        UiText.AdvanceLine(ref y, fonts.Tiny ?? fonts.Primary, refPixels: 14, extraGap: 6);
         DrawDescriptionSection(sb, fonts, def.Description, tx, ref y, scrollY, rect.Width - pad * 2 - contentPad);
         DrawStatLine(sb, fonts, tx, ref y, "功能", TagLabel(def.Tags));
         DrawStatLine(sb, fonts, tx, ref y, "楼层", SiteFloorHelper.GetDisplayName(floor));
@@ -839,15 +839,15 @@ public sealed class RoomInspectPanel
             DrawStatLine(sb, fonts, tx, ref y, "模因密封", "隔离等级 III", UiTheme.AccentGreen);
         // Only the first matching tag among these five gets a line. The corridor view shows each
         // tag independently.
-        if (def.Tags.HasFlag(RoomTags.Biocontainment))
+        if (def.Tags.HasFlag(RoomTags.BioSealedCorridor))
             DrawStatLine(sb, fonts, tx, ref y, "生物密封", "已启用", UiTheme.AccentGreen);
-        else if (def.Tags.HasFlag(RoomTags.RedundantEvacuation))
+        else if (def.Tags.HasFlag(RoomTags.EvacuationBackup))
             DrawStatLine(sb, fonts, tx, ref y, "冗余疏散", "封锁时优先", UiTheme.AccentGreen);
-        else if (def.Tags.HasFlag(RoomTags.Acoustic))
+        else if (def.Tags.HasFlag(RoomTags.AcousticDampening))
             DrawStatLine(sb, fonts, tx, ref y, "声学阻尼", "已启用", UiTheme.AccentGreen);
-        else if (def.Tags.HasFlag(RoomTags.Construction))
+        else if (def.Tags.HasFlag(RoomTags.ConstructionShed))
             DrawStatLine(sb, fonts, tx, ref y, "施工工棚", "噪音缓冲", UiTheme.AccentGreen);
-        else if (def.Tags.HasFlag(RoomTags.Monitoring))
+        else if (def.Tags.HasFlag(RoomTags.GroundwaterMonitoring))
             DrawStatLine(sb, fonts, tx, ref y, "监测井", "地下水位", UiTheme.AccentGreen);
 
         if (def.Tags.HasFlag(RoomTags.Containment))
@@ -914,7 +914,7 @@ public sealed class RoomInspectPanel
         if (room.DefinitionId == ObservationStaffSystem.ObservationRoomDefinitionId)
             DrawObservationRoomSection(sb, fonts, world, room, floor, tx, ref y);
 
-        if (def.Tags.HasFlag(RoomTags.Expedition))
+        if (def.Tags.HasFlag(RoomTags.Cassie))
         {
             DrawStatLine(sb, fonts, tx, ref y, "系统", world.Cassie.Enabled ? "在线" : "离线",
                 world.Cassie.Enabled ? UiTheme.AccentGreen : UiTheme.AccentRed);
@@ -930,7 +930,7 @@ public sealed class RoomInspectPanel
                 DrawStatLine(sb, fonts, tx, ref y, "倒计时", $"{warhead.CountdownSeconds} 秒");
         }
 
-        if (def.Tags.HasFlag(RoomTags.NuclearResearch))
+        if (def.Tags.HasFlag(RoomTags.WarheadResearch))
         {
             DrawStatLine(sb, fonts, tx, ref y, "职能", "核弹科研 · 元素合成");
             DrawStatLine(sb, fonts, tx, ref y, "状态", room.Powered ? "研究中" : "未通电",
@@ -947,7 +947,7 @@ public sealed class RoomInspectPanel
             else
                 DrawStatLine(sb, fonts, tx, ref y, "输电", "未配对 · 需同坐标节点", UiTheme.AccentAmber);
         }
-        else if (def.Tags.HasFlag(RoomTags.Shaft))
+        else if (def.Tags.HasFlag(RoomTags.VerticalConnector))
         {
             // A shaft with no link group gets no stat line and no evacuation button.
             // MeasureRoomContentHeight skips its line under the same condition.
@@ -979,15 +979,15 @@ public sealed class RoomInspectPanel
                 long left = Math.Max(0, poll.WorkRequiredMinutes - poll.WorkDoneMinutes);
                 var label = poll.Source switch
                 {
-                    PollutionSource.Breach => "突破污染",
-                    PollutionSource.RadiationAftermath => "辐射余波",
-                    PollutionSource.ChemicalAftermath => "化学污染",
+                    PollutionSource.BreachContamination => "突破污染",
+                    PollutionSource.NuclearFallout => "辐射余波",
+                    PollutionSource.ChemicalContamination => "化学污染",
                     _ => "污染区",
                 };
                 var suffix = poll.Source switch
                 {
-                    PollutionSource.RadiationAftermath => " · 人员 vitals 受影响",
-                    PollutionSource.ChemicalAftermath => " · mental 受影响",
+                    PollutionSource.NuclearFallout => " · 人员 vitals 受影响",
+                    PollutionSource.ChemicalContamination => " · mental 受影响",
                     _ => "",
                 };
                 DrawStatLine(sb, fonts, tx, ref y, label,
@@ -1017,21 +1017,20 @@ public sealed class RoomInspectPanel
             DrawStatLine(sb, fonts, tx, ref y, "闸口",
                 GateDoorSystem.GetPhaseLabel(phase),
                 phase == GateDoorPhase.Open ? UiTheme.AccentGreen
-                : phase == GateDoorPhase.Breached ? UiTheme.AccentRed
+                : phase == GateDoorPhase.Sealed ? UiTheme.AccentRed
                 : UiTheme.TextSecondary);
             // A breached gate disables both buttons. Close is disabled only when the gate is
             // already closed.
             DrawDoorButtons(sb, fonts, hit, rect, room, scrollY,
-                canOpen: phase != GateDoorPhase.Breached,
-                canClose: phase != GateDoorPhase.Breached && phase != GateDoorPhase.Closed);
+                canOpen: phase != GateDoorPhase.Sealed,
+                canClose: phase != GateDoorPhase.Sealed && phase != GateDoorPhase.Closed);
         }
         else if (isCheckpoint)
         {
             var map = world.Site.GetZoneMap(floor);
-            SiteZone zoneA = default, zoneB = default;
-            // zoneA and zoneB start at default and are filled through ref by the helper.
+            // zoneA and zoneB are filled through out by the helper.
             CheckpointPlacementHelper.GetJunctionZones(map, room.GridX, room.GridY, room.Width, room.Height,
-                ref zoneA, ref zoneB);
+                out SiteZone zoneA, out SiteZone zoneB);
             DrawStatLine(sb, fonts, tx, ref y, "交界",
                 $"{SiteZoneHelper.GetShortName(zoneA)} ↔ {SiteZoneHelper.GetShortName(zoneB)}");
             var phase = CheckpointDoorSystem.GetRuntime(room.InstanceId)?.Phase ?? GateDoorPhase.Closed;
@@ -1258,7 +1257,7 @@ public sealed class RoomInspectPanel
         }
 
         var (targetW, targetH) = UpgradeSystem.GetTargetSize(room, nextTier);
-        var (can, _) = UpgradeSystem.CanUpgrade(world, room, requireSpace: false);
+        var (can, _) = UpgradeSystem.CanUpgrade(world, room, checkBalance: false);
         (fonts.Tiny ?? fonts.Primary)?.DrawText(sb,
             $"目标 {targetW}×{targetH} · ¥{nextTier.Cost:N0} · 施工 {UpgradeSystem.FormatDuration(nextTier.DurationMinutes)}",
             new Vector2(rect.X + UiScale.S(12), y), UiTheme.TextMuted);
@@ -1266,9 +1265,9 @@ public sealed class RoomInspectPanel
 
         int upgradeBtnY = (int)y;
         _upgradeBtnRect = new Rectangle(rect.X + UiScale.S(12), upgradeBtnY - scrollY, rect.Width - UiScale.S(24), UiScale.S(28));
-        // The first check ignores free space, and this one requires it. Both must pass, so a
+        // The first check ignores the balance, and this one includes it. Both must pass, so a
         // shortage of either space or funds shows the same disabled label.
-        var (spaceOk, _) = UpgradeSystem.CanUpgrade(world, room, requireSpace: true);
+        var (spaceOk, _) = UpgradeSystem.CanUpgrade(world, room);
         bool active = can && spaceOk;
         _ui!.DrawButton(sb, fonts, _upgradeBtnRect, active ? "开始扩建" : "空间或资金不足", hit.Hover(_upgradeBtnRect), false, active, active ? UiTheme.AccentBlue : UiTheme.BgCard);
         _hasUpgradeButton = true;
@@ -1289,7 +1288,7 @@ public sealed class RoomInspectPanel
             return;
 
         (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, "概述", new Vector2(x, y - scrollY), UiTheme.TextAccent);
-        UiText.AdvanceLine(ref y, fonts.Tiny ?? fonts.Primary, lineHeight: 14);
+        UiText.AdvanceLine(ref y, fonts.Tiny ?? fonts.Primary, refPixels: 14);
         foreach (var line in UiText.WrapToLines(fonts.Tiny ?? fonts.Primary, description, textW, int.MaxValue))
         {
             (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, line, new Vector2(x, y - scrollY), UiTheme.TextMuted);
@@ -1346,7 +1345,7 @@ public sealed class RoomInspectPanel
         int powerDraw = UpgradeSystem.GetEffectivePowerDraw(def, room);
         // An unpowered generator shows "未供电" rather than its output. A negative draw is printed as
         // a positive generation figure.
-        if (powerDraw < 0 && def.Tags.HasFlag(RoomTags.Generator))
+        if (powerDraw < 0 && def.Tags.HasFlag(RoomTags.PowerSource))
         {
             if (!room.Powered) return "未供电";
             if (MicroReactorSystem.IsMicroReactor(def))
@@ -1370,32 +1369,32 @@ public sealed class RoomInspectPanel
     private static string TagLabel(RoomTags tags)
     {
         var parts = new List<string>();
-        if (tags.HasFlag(RoomTags.Generator)) parts.Add("发电");
-        if (tags.HasFlag(RoomTags.PowerBus)) parts.Add("输电");
+        if (tags.HasFlag(RoomTags.PowerSource)) parts.Add("发电");
+        if (tags.HasFlag(RoomTags.VerticalPowerLink)) parts.Add("输电");
         if (tags.HasFlag(RoomTags.Containment)) parts.Add("收容");
         if (tags.HasFlag(RoomTags.MemeticContainment)) parts.Add("模因");
-        if (tags.HasFlag(RoomTags.Biocontainment)) parts.Add("生物密封");
-        if (tags.HasFlag(RoomTags.RedundantEvacuation)) parts.Add("冗余疏散");
-        if (tags.HasFlag(RoomTags.Acoustic)) parts.Add("声学阻尼");
-        if (tags.HasFlag(RoomTags.Throttle)) parts.Add("节流阀");
-        if (tags.HasFlag(RoomTags.Construction)) parts.Add("施工工棚");
-        if (tags.HasFlag(RoomTags.TempContainment)) parts.Add("临时间");
-        if (tags.HasFlag(RoomTags.Dormitory)) parts.Add("宿舍");
-        if (tags.HasFlag(RoomTags.Cafeteria)) parts.Add("餐饮");
+        if (tags.HasFlag(RoomTags.BioSealedCorridor)) parts.Add("生物密封");
+        if (tags.HasFlag(RoomTags.EvacuationBackup)) parts.Add("冗余疏散");
+        if (tags.HasFlag(RoomTags.AcousticDampening)) parts.Add("声学阻尼");
+        if (tags.HasFlag(RoomTags.ThrottleValve)) parts.Add("节流阀");
+        if (tags.HasFlag(RoomTags.ConstructionShed)) parts.Add("施工工棚");
+        if (tags.HasFlag(RoomTags.TemporaryContainment)) parts.Add("临时间");
+        if (tags.HasFlag(RoomTags.Housing)) parts.Add("宿舍");
+        if (tags.HasFlag(RoomTags.Food)) parts.Add("餐饮");
         if (tags.HasFlag(RoomTags.Medical)) parts.Add("医疗");
         if (tags.HasFlag(RoomTags.Storage)) parts.Add("仓储");
         if (tags.HasFlag(RoomTags.Production)) parts.Add("生产");
         if (tags.HasFlag(RoomTags.Research)) parts.Add("科研");
         if (tags.HasFlag(RoomTags.Security)) parts.Add("安保");
-        if (tags.HasFlag(RoomTags.Administration)) parts.Add("管理");
-        if (tags.HasFlag(RoomTags.Expedition)) parts.Add("应急中枢");
-        if (tags.HasFlag(RoomTags.Shaft)) parts.Add("竖井");
+        if (tags.HasFlag(RoomTags.Management)) parts.Add("管理");
+        if (tags.HasFlag(RoomTags.Cassie)) parts.Add("应急中枢");
+        if (tags.HasFlag(RoomTags.VerticalConnector)) parts.Add("竖井");
         if (tags.HasFlag(RoomTags.Gate)) parts.Add("防护闸");
         if (tags.HasFlag(RoomTags.Helipad)) parts.Add("停机坪");
         if (tags.HasFlag(RoomTags.Evacuation)) parts.Add("撤离");
         if (tags.HasFlag(RoomTags.Shelter)) parts.Add("避难");
         if (tags.HasFlag(RoomTags.Checkpoint)) parts.Add("检查点");
-        if (tags.HasFlag(RoomTags.NuclearResearch)) parts.Add("核弹科研");
+        if (tags.HasFlag(RoomTags.WarheadResearch)) parts.Add("核弹科研");
         if (tags.HasFlag(RoomTags.WarheadSilo)) parts.Add("核弹井");
         return parts.Count > 0 ? string.Join(" · ", parts) : "基础设施";
     }
@@ -1465,10 +1464,10 @@ public sealed class RoomInspectPanel
         }
         if (room.DefinitionId == ObservationStaffSystem.ObservationRoomDefinitionId)
             height += line * 4;
-        if (def.Tags.HasFlag(RoomTags.Expedition)) height += line * 2;
+        if (def.Tags.HasFlag(RoomTags.Cassie)) height += line * 2;
         if (VerticalConnectorSystem.IsPowerBus(def))
             height += line;
-        else if (def.Tags.HasFlag(RoomTags.Shaft) && room.LinkGroupId is not null)
+        else if (def.Tags.HasFlag(RoomTags.VerticalConnector) && room.LinkGroupId is not null)
             height += line;
         if (def.Tags.HasFlag(RoomTags.Shelter)) height += line;
 
@@ -1559,15 +1558,15 @@ public sealed class RoomInspectPanel
 
     private static string ContainmentLabel(ContainmentStatus status) => status switch
     {
-        ContainmentStatus.Stable => "稳定",
-        ContainmentStatus.Breaching => "突破",
+        ContainmentStatus.Secure => "稳定",
+        ContainmentStatus.Breach => "突破",
         _ => "空闲",
     };
 
     private static Color ContainmentColor(ContainmentStatus status) => status switch
     {
-        ContainmentStatus.Stable => UiTheme.AccentGreen,
-        ContainmentStatus.Breaching => UiTheme.AccentRed,
+        ContainmentStatus.Secure => UiTheme.AccentGreen,
+        ContainmentStatus.Breach => UiTheme.AccentRed,
         _ => UiTheme.TextMuted,
     };
 
@@ -1582,7 +1581,7 @@ public sealed class RoomInspectPanel
         var small = fonts.Small ?? fonts.Primary;
         tiny?.DrawText(sb, label, new Vector2(x, y), UiTheme.TextMuted);
         small?.DrawText(sb, value, new Vector2(x + UiScale.S(56), y - 1), valueColor ?? UiTheme.TextPrimary);
-        UiText.AdvanceLine(ref y, small, lineHeight: 16);
+        UiText.AdvanceLine(ref y, small, refPixels: 16);
     }
 
     private void DrawGeothermalMaintenanceStats(SpriteBatch sb, FontSet fonts, GameWorld world, PlacedStructure room, int x, ref float y)

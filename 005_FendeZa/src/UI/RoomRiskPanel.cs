@@ -38,7 +38,7 @@ public static class RoomRiskPanel
 
         // The query may return up to 20 entries but only the first 12 are drawn, so rows below
         // that cannot be clicked.
-        var ranked = RoomRiskRankingQuery.GetRanked(world, maxCount: 20);
+        var ranked = RoomRiskRankingQuery.GetRanked(world, topN: 20);
         if (ranked.Count == 0)
         {
             smallFont?.DrawText(sb, "无已分配 SCP 的收容单元。", new Vector2(body.X + padX, y), UiTheme.TextMuted);
@@ -62,7 +62,7 @@ public static class RoomRiskPanel
             };
 
             var badgeRect = new Rectangle(rowRect.X, rowRect.Y + UiScale.S(6), UiScale.S(36), UiScale.S(18));
-            ui.DrawPanel(sb, badgeRect, tierColor, active: false, withShadow: true);
+            ui.DrawPanel(sb, badgeRect, tierColor, shadow: true);
             smallFont?.DrawText(sb, TierLabel(entry.Tier),
                 new Vector2(badgeRect.X + UiScale.S(4), badgeRect.Y + UiScale.S(2)), Color.White);
 

@@ -80,7 +80,7 @@ public sealed class SaveConflictOverlay
 
         ui.Fill(sb, new Rectangle(0, 0, screenWidth, screenHeight), new Color(0, 0, 0, 180));
         var panel = GetPanelRect(screenWidth, screenHeight);
-        ui.DrawPanel(sb, panel, active: false, withShadow: true);
+        ui.DrawPanel(sb, panel, shadow: true);
 
         var titleFont = fonts?.Primary ?? fonts?.Small;
         var bodyFont = fonts?.Small ?? fonts?.Tiny;
@@ -108,13 +108,13 @@ public sealed class SaveConflictOverlay
         var x = panel.X + UiScale.S(20);
 
         var local = new Rectangle(x, btnY, btnW, btnH);
-        ui.DrawButton(sb, fonts, local, "使用本地", hit.Hover(local), active: false, enabled: true);
+        ui.DrawButton(sb, fonts, local, "使用本地", hit.Hover(local), false, enabled: true);
         x += btnW + gap;
         var remote = new Rectangle(x, btnY, btnW, btnH);
-        ui.DrawButton(sb, fonts, remote, "使用云端", hit.Hover(remote), active: false, enabled: true);
+        ui.DrawButton(sb, fonts, remote, "使用云端", hit.Hover(remote), false, enabled: true);
         x += btnW + gap;
         var newSlot = new Rectangle(x, btnY, btnW, btnH);
-        ui.DrawButton(sb, fonts, newSlot, "另存为新槽", hit.Hover(newSlot), active: false, enabled: true);
+        ui.DrawButton(sb, fonts, newSlot, "另存为新槽", hit.Hover(newSlot), false, enabled: true);
     }
 
     private static Rectangle GetPanelRect(int screenWidth, int screenHeight)

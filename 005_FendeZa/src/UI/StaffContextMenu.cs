@@ -56,7 +56,7 @@ public sealed class StaffContextMenu
     {
         if (!_isOpen) return;
         var rect = GetMenuRect();
-        _ui!.DrawPanel(sb, rect, UiTheme.BgCard, active: false, withShadow: true);
+        _ui!.DrawPanel(sb, rect, UiTheme.BgCard, shadow: true);
         var itemH = 32;
         for (int i = 0; i < Items.Length; i++)
         {

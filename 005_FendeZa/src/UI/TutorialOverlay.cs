@@ -407,7 +407,7 @@ public sealed class TutorialOverlay
 
     private Rectangle? ResolveStage(TutorialStepDef step, GameUi? gameUi, int screenWidth, int screenHeight, SidebarLayout layout)
     {
-        if (step.Highlight == TutorialHighlightTarget.None)
+        if (step.Highlight == TutorialHighlight.None)
         {
             return null;
         }
@@ -581,7 +581,7 @@ public sealed class TutorialOverlay
         }
 
         _enteredStep = step;
-        ApplyEnterAction(steps[step].OnEnter, actions);
+        ApplyEnterAction(steps[step].OnEnter ?? TutorialEnterAction.None, actions);
     }
 
     private static void ApplyEnterAction(TutorialEnterAction action, TutorialHostActions actions)
@@ -626,7 +626,7 @@ public sealed class TutorialOverlay
             TutorialTrack.EthicsAdvanced => "伦理进阶教程",
             _ => "新手教程"
         };
-        world.AddEvent(trackLabel, $"已跳过{trackLabel}。", GameEventSeverity.Info, GameEventCategory.Player);
+        world.AddEvent(trackLabel, $"已跳过{trackLabel}。", GameEventSeverity.Info, GameEventCategory.Unknown);
         // Skipping the basic track triggers the same chapter hook as finishing it, so story
         // progression does not depend on completing the tutorial.
         if (_activeTrack == TutorialTrack.Basic)
@@ -645,7 +645,7 @@ public sealed class TutorialOverlay
             TutorialTrack.EthicsAdvanced => "伦理进阶教程",
             _ => "新手教程"
         };
-        world.AddEvent(trackLabel, $"已完成{trackLabel}。", GameEventSeverity.Info, GameEventCategory.Player);
+        world.AddEvent(trackLabel, $"已完成{trackLabel}。", GameEventSeverity.Info, GameEventCategory.Unknown);
         if (_activeTrack == TutorialTrack.Basic)
         {
             Site465OriginChapterSystem.OnTutorialFinished(world);

@@ -81,10 +81,10 @@ public sealed class WarheadBannerWidget
         var rect = new Rectangle(x, y, animW, TotalHeight);
 
         var protocol = world.WarheadProtocol;
-        // Theme comes from the first warhead in launch order; FirstOrDefault gives None when that
-        // list is empty, so the first active warhead is used instead.
+        // Theme comes from the first warhead in launch order; when that list is empty the first
+        // active warhead is used instead.
         var primaryType = protocol.LaunchOrder.FirstOrDefault();
-        if (primaryType == WarheadType.None && protocol.ActiveWarheads.Count > 0)
+        if (protocol.LaunchOrder.Count == 0 && protocol.ActiveWarheads.Count > 0)
             primaryType = protocol.ActiveWarheads[0].Type;
 
         var theme = world.WarheadRegistry.Get(primaryType);
@@ -106,13 +106,13 @@ public sealed class WarheadBannerWidget
 
         // The gradient needs at least two warheads, and Count > 1 also keeps the division in
         // DrawSalvoGradient non-zero.
-        if (protocol.Mode == WarheadProtocolMode.Salvo && protocol.LaunchOrder.Count > 1)
+        if (protocol.Mode == WarheadProtocolMode.O5Salvo && protocol.LaunchOrder.Count > 1)
             DrawSalvoGradient(sb, main, world, protocol);
 
         var title = fonts.Primary ?? fonts.Small;
         var tiny = fonts.Tiny ?? fonts.Small;
 
-        string heading = protocol.Mode == WarheadProtocolMode.Salvo
+        string heading = protocol.Mode == WarheadProtocolMode.O5Salvo
             ? "O5 全面毁灭协议"
             : theme.DisplayName;
 

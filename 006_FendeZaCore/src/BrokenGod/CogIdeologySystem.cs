@@ -85,7 +85,7 @@ public static class CogIdeologySystem
         mail.CogChoiceTaken = true;
         mail.CogInfiltrationChoiceKind = choice;
 
-        if (choice == CogInfiltrationChoice.OpenCommittee)
+        if (choice == CogInfiltrationChoice.Investigate)
         { EthicsSystem.OpenCogInfiltrationAccountability(world); }
         else
         { world.BrokenGod.CogBias += 8f; } // 静观 → CogBias +8

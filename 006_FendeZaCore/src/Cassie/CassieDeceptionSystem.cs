@@ -142,7 +142,7 @@ public static class CassieDeceptionSystem
         };
         // The cooldown key "dec:activate" is 10080 minutes, matching the base deception cooldown.
         world.Cassie.Enqueue(fake, "dec:activate", 10080);
-        CassieCommandHistorySystem.RecordFromAnnouncement(world, fake, "Deception", wasInterrupted: true);
+        CassieCommandHistorySystem.RecordFromAnnouncement(world, fake, "Deception", wasDeceptive: true);
         CassieBroadcastAckSystem.OnAnnouncement(world, fake);
         world.AddEvent("C.A.S.S.I.E", "主管启动通讯欺骗协议：对外播放虚假封锁状态。",
             Events.GameEventSeverity.Info, Events.GameEventCategory.Unknown);
@@ -173,7 +173,7 @@ public static class CassieDeceptionSystem
             HoldSeconds = 8f,
         };
         world.Cassie.Enqueue(fake, "dec:contradiction", 1440);
-        CassieCommandHistorySystem.Record(world, "DEC-03", "Deception", "欺骗协议与真实封锁矛盾", "审计 −3", wasInterrupted: false);
+        CassieCommandHistorySystem.Record(world, "DEC-03", "Deception", "欺骗协议与真实封锁矛盾", "审计 −3", wasDeceptive: false);
     }
 
     /// <summary>
@@ -197,7 +197,7 @@ public static class CassieDeceptionSystem
                 GameMinute = world.GameMinute,
                 HoldSeconds = 4f,
             }, "dec:expire", 720);
-            CassieCommandHistorySystem.Record(world, "DEC-02", "Deception", "欺骗协议正常结束", null, wasInterrupted: false);
+            CassieCommandHistorySystem.Record(world, "DEC-02", "Deception", "欺骗协议正常结束", null, wasDeceptive: false);
         }
     }
 

@@ -260,7 +260,7 @@ public static class CassieDispatchResponse
         }
 
         float avgHunger = (float)world.Personnel.Average(p => p.Hunger);
-        int wounded = world.Personnel.Count(p => p.Injury != Injury.None);
+        int wounded = world.Personnel.Count(p => p.Injury != InjuryLevel.None);
         // Medics stand down only when average hunger is at least 35 and nobody is injured. Either
         // low hunger or a single injury keeps them on duty.
         if (avgHunger >= 35f && wounded == 0)

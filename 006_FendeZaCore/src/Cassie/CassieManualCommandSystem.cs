@@ -34,7 +34,7 @@ public static class CassieManualCommandSystem
             return new CassieCommandStatus(false, permissionReason ?? "权限不足", permissionReason);
 
         var subtitle = GetReadySubtitle(world, commandId) ?? def.Hint ?? "可执行";
-        return new CassieCommandStatus(true, subtitle);
+        return new CassieCommandStatus(true, subtitle, null);
     }
 
     public static bool TryExecute(GameWorld world, string commandId, out string? message)

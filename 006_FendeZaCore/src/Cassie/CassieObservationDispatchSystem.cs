@@ -123,16 +123,16 @@ public static class CassieObservationDispatchSystem
 
         foreach (var staff in world.Personnel)
         {
-            if (staff.Type != StaffType.Scientist)
+            if (staff.Type != PersonnelType.Scientist)
                 continue;
             if (staff.HasManualOrder)
                 continue;
             // Staff already on an urgent or observation directive are never pulled away.
             if (staff.CassieDirective is
-                CassieDirective.Lockdown or
-                CassieDirective.RescueEscort or
-                CassieDirective.Reinforcement or
-                CassieDirective.RetreatToSafeRoom or
+                CassieDirective.ShelterInPlace or
+                CassieDirective.MedicalSupport or
+                CassieDirective.InterceptScp or
+                CassieDirective.EvacuateToSurface or
                 CassieDirective.ObservationPost)
                 continue;
             if (staff.State is PersonnelState.Eating or PersonnelState.Medical)

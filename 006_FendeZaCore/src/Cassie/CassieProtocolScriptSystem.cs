@@ -190,8 +190,8 @@ public static class CassieProtocolScriptSystem
                 GameMinute = world.GameMinute,
                 HoldSeconds = 7.0f,
                 AutonomousAction = "协议脚本：封锁",
-            }, key: "scr:lockdown", minTicks: 120);
-            CassieResponseSystem.ShelterNonCombatPersonnel(world, director, force: true);
+            }, cooldownKey: "scr:lockdown", cooldownMinutes: 120);
+            CassieResponseSystem.ShelterNonCombatPersonnel(world, director, lockdown: true);
             return;
         }
 
@@ -210,7 +210,7 @@ public static class CassieProtocolScriptSystem
                 GameMinute = world.GameMinute,
                 HoldSeconds = 5.0f,
                 AutonomousAction = "协议脚本：解封",
-            }, key: "scr:unlock", minTicks: 30);
+            }, cooldownKey: "scr:unlock", cooldownMinutes: 30);
         }
     }
 
@@ -290,7 +290,7 @@ public static class CassieProtocolScriptSystem
             case CassieProtocolActionType.Shelter:
                 // Shelter has no per-tick flag: every matching Shelter rule calls it again and
                 // records one history entry each.
-                CassieResponseSystem.ShelterNonCombatPersonnel(world, director, force: true);
+                CassieResponseSystem.ShelterNonCombatPersonnel(world, director, lockdown: true);
                 Record(world, summary, actionLabel, executed: true);
                 break;
 
@@ -333,7 +333,7 @@ public static class CassieProtocolScriptSystem
             Priority = CassiePriority.Warning,
             GameMinute = world.GameMinute,
             HoldSeconds = 6.0f,
-        }, key: $"scr:sug:{rule.Id}", minTicks: 30);
+        }, cooldownKey: $"scr:sug:{rule.Id}", cooldownMinutes: 30);
     }
 
     private static void Record(GameWorld world, string summary, string actionLabel, bool executed)
@@ -455,6 +455,6 @@ public static class CassieProtocolScriptSystem
             Priority = CassiePriority.Attention,
             GameMinute = world.GameMinute,
             HoldSeconds = 6.0f,
-        }, key: "scr:unlock", minTicks: 0);
+        }, cooldownKey: "scr:unlock", cooldownMinutes: 0);
     }
 }

@@ -269,7 +269,7 @@ public static class CassieResponseSystem
                     foreach (var entity in looseScps)
                     {
                         var scope = CassieZoneScope.FromEntity(world, entity);
-                        if (scope.Zone == CassieZoneKind.Unknown)
+                        if (scope.Zone == SiteZone.Unassigned)
                             continue;
                         if (CassieZonePolicySystem.GetMode(world, scope)
                             == CassieZoneResponseMode.AdvisoryOnly)
@@ -370,7 +370,7 @@ public static class CassieResponseSystem
                 scope,
                 "安保拦截",
                 $"建议向 {scope.GetDisplayName()} 派遣安保拦截 {name}。",
-                autonomousAction: "SUG-ZONE-03");
+                code: "SUG-ZONE-03");
         }
 
         if (interceptTargets.Count == 0)

@@ -109,7 +109,7 @@ public static class CassieZonePolicySystem
             GameMinute = world.GameMinute,
             HoldSeconds = 6f,
             AutonomousAction = $"建议：{actionLabel}",
-        }, dedupeKey: $"sug:zone:{scope.Zone}:{scope.Wing}:{actionLabel}", mergeWindowSeconds: 30);
+        }, cooldownKey: $"sug:zone:{scope.Zone}:{scope.Wing}:{actionLabel}", cooldownMinutes: 30);
     }
 
     public static bool TryAdoptAdvisory(GameWorld world, Guid advisoryId, out string? message)

@@ -279,7 +279,7 @@ public static class CiArmedRaidSystem
         // Fixed-container and mobile specimens are exempt, so the push does nothing if the random
         // room holds one.
         if (definition is null ||
-            definition.EntityKind is ScpEntityKind.FixedContainerSpecimen or ScpEntityKind.MobileSpecimen)
+            definition.EntityKind is ScpEntityKind.Structure or ScpEntityKind.Entity)
             return;
 
         ScpBreachRouter.TriggerBreach(world, secureRoom, definition.Id,

@@ -133,7 +133,7 @@ public static class CiHelper
                 continue;
             }
 
-            if (scp.EntityKind is not (ScpEntityKind.Artifact or ScpEntityKind.Experimental))
+            if (scp.EntityKind is not (ScpEntityKind.Object or ScpEntityKind.Apparatus))
             {
                 continue;
             }
@@ -171,11 +171,11 @@ public static class CiHelper
             new CassieAnnouncement
             {
                 Code = code,
-                Headline = priority >= CassiePriority.Urgent ? "紧急通报。" : "注意。",
+                Headline = priority >= CassiePriority.Emergency ? "紧急通报。" : "注意。",
                 Message = message,
                 Priority = priority,
                 GameMinute = world.GameMinute,
-                HoldSeconds = priority >= CassiePriority.Urgent ? 8f : 5f
+                HoldSeconds = priority >= CassiePriority.Emergency ? 8f : 5f
             },
             code.ToLowerInvariant(),
             cooldownMinutes);

@@ -67,10 +67,10 @@ public static class CiTheftObjectiveSystem
         if (world.CiInsurgency.ActiveTheft != null)
             return;
 
-        // The candidate with the highest Priority is always the one chosen; ties keep the order
+        // The candidate with the highest Score is always the one chosen; ties keep the order
         // GetTheftCandidates returned.
         var candidates = CiCore.GetTheftCandidates(world)
-            .OrderByDescending(c => c.Priority)
+            .OrderByDescending(c => c.Score)
             .ToList();
         if (candidates.Count == 0)
             return;
@@ -156,10 +156,10 @@ public static class CiTheftObjectiveSystem
         // Stealing the target of an open containment mission fails that mission instead of
         // applying the rating, threat and ethics penalties.
         if (mission is { IsComplete: false, IsFailed: false } &&
-            mission.Type == MissionType.Containment &&
+            mission.Type == MissionType.ContainScp &&
             mission.TargetScpId == scpId)
         {
-            MissionSystem.FailMissionImmediate(world, mission, "O5 合同 SCP 失窃", contractPenalty: -30);
+            MissionSystem.FailMissionImmediate(world, mission, "O5 合同 SCP 失窃", auditDelta: -30);
         }
         else
         {

@@ -269,7 +269,7 @@ public static class ContainmentSopDocumentBuilder
             // A breached room is skipped unless it carries an object failure kind, so failed
             // secure objects still get an entry while ordinary breaches do not.
             if (room.ContainmentStatus == ContainmentStatus.Breach
-                && room.ObjectFailureKind == SecureObjectFailureKind.None)
+                && room.ObjectFailureKind == ObjectFailureKind.None)
                 continue;
             var scp = world.ScpRegistry.Get(room.AssignedScpId);
             // Rooms whose assigned id is missing from the registry are left out of every section.

@@ -122,8 +122,9 @@ public static class ScpEntityKindHelper
     /// </summary>
     public static ScpEntityKind InferEntityKind(ScpDefinition scp)
     {
-        // An explicit kind always wins; inference runs only when the value is still Unknown.
-        if (scp.EntityKind != ScpEntityKind.Unknown) return scp.EntityKind;
+        // Any other kind wins; Entity, the default, counts as unset, so an explicit Entity is
+        // inferred too.
+        if (scp.EntityKind != ScpEntityKind.Entity) return scp.EntityKind;
 
         if (scp.MovementKind == ScpMovementKind.NetworkBound) return ScpEntityKind.Apparatus;
         if (scp.MovementKind == ScpMovementKind.Stationary)

@@ -117,7 +117,7 @@ public static class FleshCultSystem
         world.FleshCult.Stage1Handled = true;
         world.FleshCult.Stage = FleshStage.Whispers;
 
-        if (choice == FleshWhisperChoice.Report)
+        if (choice == FleshWhisperChoice.Dismiss)
         {
             world.FleshCult.CultMeter += FleshBalance.WhispersMeterIncrease;
         }
@@ -257,7 +257,7 @@ public static class FleshCultSystem
         // in minutes, which is 10080 minutes.
         world.FleshCult.Resolved = true;
 
-        if (choice == FleshConvergenceChoice.FleshSynthesis)
+        if (choice == FleshConvergenceChoice.Embrace)
         {
             world.FleshCult.FleshSynthesisUnlocked = true;
             world.UnlockedTechs.Add("tech.applied.flesh.synthesis");

@@ -103,7 +103,7 @@ public static class MtfNightCombatSystem
     private static bool HasPoweredCorridorOnFloor(GameWorld world, SiteFloor floor)
     {
         return world.GetAllRoomsWithFloor().Any(p =>
-            p.floor == floor && p.room.Powered
-            && p.room.DefinitionId.Contains("corridor", StringComparison.OrdinalIgnoreCase));
+            p.Floor == floor && p.Room.Powered
+            && p.Room.DefinitionId.Contains("corridor", StringComparison.OrdinalIgnoreCase));
     }
 }

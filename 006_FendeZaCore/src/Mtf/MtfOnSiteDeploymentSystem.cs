@@ -453,22 +453,22 @@ public static class MtfOnSiteDeploymentSystem
     private static (float X, float Y, SiteFloor Floor) FindDeploymentPoint(GameWorld world)
     {
         var helipad = world.GetAllRoomsWithFloor()
-            .FirstOrDefault(p => p.Structure.DefinitionId == "room.surface.helipad");
-        // The lookup returns a tuple, so a missing room is detected by a null Structure rather
+            .FirstOrDefault(p => p.Room.DefinitionId == "room.surface.helipad");
+        // The lookup returns a tuple, so a missing room is detected by a null Room rather
         // than a null result.
-        if (helipad.Structure != null)
+        if (helipad.Room != null)
         {
             var map = world.Site.GetMap(helipad.Floor);
-            var pt = MapEntityHelper.RandomPointInRoom(map, helipad.Structure, new Random(42));
+            var pt = MapEntityHelper.RandomPointInRoom(map, helipad.Room, new Random(42));
             return (pt.X, pt.Y, helipad.Floor);
         }
 
         var gate = world.GetAllRoomsWithFloor()
-            .FirstOrDefault(p => p.Structure.DefinitionId == "room.gate.b");
-        if (gate.Structure != null)
+            .FirstOrDefault(p => p.Room.DefinitionId == "room.gate.b");
+        if (gate.Room != null)
         {
             var map = world.Site.GetMap(gate.Floor);
-            var pt = MapEntityHelper.RandomPointInRoom(map, gate.Structure, new Random(43));
+            var pt = MapEntityHelper.RandomPointInRoom(map, gate.Room, new Random(43));
             return (pt.X, pt.Y, gate.Floor);
         }
 

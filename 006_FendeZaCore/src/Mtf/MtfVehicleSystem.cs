@@ -16,8 +16,8 @@ public static class MtfVehicleSystem
     {
         if (!FendeZa.Core.RandomCrises.SurfaceWeatherCrisisSystem.IsHelipadOperational(world)) return false;
         return world.GetAllRoomsWithFloor().Any(p =>
-            p.Structure.Powered &&
-            (p.Structure.DefinitionId is "room.surface.helipad" or "room.gate.b"));
+            p.Room.Powered &&
+            (p.Room.DefinitionId is "room.surface.helipad" or "room.gate.b"));
     }
 
     public static bool IsEligibleForVehicle(GameWorld world, ScpDefinition scp, ScpMapEntity? entity)

@@ -58,6 +58,8 @@ public enum PersonnelState
     Resting = 3,
     Medical = 4,
     Patrolling = 5,
+    Dead = 6,
+    Distressed = 7,
 }
 
 public enum PersonnelType

@@ -17,7 +17,7 @@ public sealed class CloudSyncService
     private readonly Action? _onSyncComplete;
     private TimeSpan _periodicAccumulator;
 
-    public CloudSyncState State { get; private set; } = CloudSyncState.NotLoggedIn;
+    public CloudSyncState State { get; private set; } = CloudSyncState.Idle;
     public string? LastError { get; private set; }
     public DateTime LastSyncUtc { get; private set; } = DateTime.MinValue;
 

@@ -252,11 +252,11 @@ public static class EpidemicQuarantineSystem
             chance = RandomCrisisTriggerCoordinator.ScaleDailyChance(world, chance);
             if (rng.NextDouble() >= chance)
                 return;
-            // Only the combination of water crisis and poison counts as water escalation; any
-            // other roll counts as a bio breach.
+            // Only the combination of water crisis and poison counts as a CI poison outbreak; any
+            // other roll counts as an independent one.
             source = world.Logistics.WaterCrisisActive && world.CiInsurgency.ActivePoison != null
-                ? EpidemicSource.WaterCrisisEscalate
-                : EpidemicSource.BioContainmentBreach;
+                ? EpidemicSource.CiPoison
+                : EpidemicSource.Independent;
         }
 
         var origin = PickOriginRoom(world, source.Value);
@@ -434,9 +434,9 @@ public static class EpidemicQuarantineSystem
         foreach (var person in world.Personnel.Where(p => !p.Evacuated))
         {
             var pos = CassieZoneScope.FromWorldPoint(world, person.Floor, person.PosX, person.PosY);
-            // A WholeZone scope matches every wing of the zone.
+            // An All scope matches every wing of the zone.
             var inZone = scope.Value.Zone == pos.Zone &&
-                         (scope.Value.Wing == CassieWing.WholeZone || scope.Value.Wing == pos.Wing);
+                         (scope.Value.Wing == CassieWing.All || scope.Value.Wing == pos.Wing);
             var penalty = inZone ? MentalPenaltyInZone : MentalPenaltyOutside;
             person.MentalState = Math.Max(0f, person.MentalState - penalty);
         }

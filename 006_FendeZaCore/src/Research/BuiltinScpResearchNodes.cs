@@ -308,7 +308,7 @@ public static class BuiltinScpResearchNodes
                 LayoutRow = row,
                 ThreatTier = definition != null
                     ? ResearchThreatHelper.GetProjectTier(definition)
-                    : ResearchThreatTier.Efficiency,
+                    : ResearchThreatTier.Standard,
             });
 
             registry.Register(new TechDefinition
@@ -325,7 +325,7 @@ public static class BuiltinScpResearchNodes
                 LayoutRow = row,
                 ThreatTier = definition != null
                     ? ResearchThreatHelper.GetMaterialsTier(definition)
-                    : ResearchThreatTier.Efficiency,
+                    : ResearchThreatTier.Standard,
             });
 
             registry.Register(new TechDefinition
@@ -343,7 +343,7 @@ public static class BuiltinScpResearchNodes
                     && ResearchThreatHelper.RequiresEthicsForProcedure(definition),
                 ThreatTier = definition != null
                     ? ResearchThreatHelper.GetProcedureTier(definition)
-                    : ResearchThreatTier.Containment,
+                    : ResearchThreatTier.Elevated,
             });
         }
     }

@@ -101,13 +101,13 @@ public static class ResearchDependencyGraph
             bool unlocked = world.UnlockedTechs.Contains(preId);
             PrerequisiteStatus status;
             // Unlocked wins over redaction, so a finished classified prerequisite is never
-            // reported as Redacted.
+            // reported as Hidden.
             if (unlocked)
-                status = PrerequisiteStatus.Unlocked;
+                status = PrerequisiteStatus.Met;
             else if (ResearchDescriptionResolver.ShouldRedact(world, preNode))
-                status = PrerequisiteStatus.Redacted;
+                status = PrerequisiteStatus.Hidden;
             else
-                status = PrerequisiteStatus.Pending;
+                status = PrerequisiteStatus.Missing;
 
             entries.Add(new PrerequisiteEntry(
                 preId,

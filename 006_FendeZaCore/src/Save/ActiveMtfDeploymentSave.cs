@@ -11,7 +11,7 @@ public sealed class ActiveMtfDeploymentSave
     /// <summary>
     /// Defaults to Recall. Renaming that enum member changes what old saves map to.
     /// </summary>
-    public string MissionKind { get; set; } = nameof(ActiveMtfDeployment.MtfMissionKind.Recall);
+    public string MissionKind { get; set; } = nameof(Mtf.MtfMissionKind.Recall);
     /// <summary>
     /// Null when the deployment has no target room.
     /// </summary>
@@ -20,7 +20,7 @@ public sealed class ActiveMtfDeploymentSave
     /// <summary>
     /// A deployment restored without a phase starts in Staging.
     /// </summary>
-    public string Phase { get; set; } = nameof(ActiveMtfDeployment.MtfDeploymentPhase.Staging);
+    public string Phase { get; set; } = nameof(Mtf.MtfDeploymentPhase.Staging);
     public float HoldSeconds { get; set; }
     public bool IsRecallMission { get; set; }
     public long RescueDeadlineMinute { get; set; }

@@ -53,5 +53,5 @@ public sealed class CassieStateSave
     /// <summary>
     /// Stored as an enum member name and defaults to Primary.
     /// </summary>
-    public string NodeMode { get; set; } = nameof(Cassie.CommunicationsNodeMode.Primary);
+    public string NodeMode { get; set; } = nameof(Simulation.CassieNodeMode.Primary);
 }

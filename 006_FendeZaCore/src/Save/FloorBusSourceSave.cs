@@ -10,5 +10,5 @@ public sealed class FloorBusSourceSave
     /// Stored as the enum member name, so renaming that member changes what this default and the
     /// saved text refer to.
     /// </summary>
-    public string Source { get; set; } = nameof(Power.FloorBusSource.Auto);
+    public string Source { get; set; } = nameof(Simulation.FloorBusSource.Auto);
 }

@@ -6,7 +6,7 @@ namespace FendeZa.Core.Save;
 public sealed class GateDoorSave
 {
     public Guid InstanceId { get; set; }
-    public string Phase { get; set; } = nameof(Build.GateDoorPhase.Closed);
+    public string Phase { get; set; } = nameof(Simulation.GateDoorPhase.Closed);
     /// <summary>
     /// OpenProgress is kept as a float so a partly open door restores at the same point.
     /// </summary>

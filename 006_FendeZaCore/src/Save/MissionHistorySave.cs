@@ -8,7 +8,7 @@ public sealed class MissionHistorySave
     public string Id { get; set; } = "";
     public string Title { get; set; } = "";
     public string Type { get; set; } = "";
-    public string Flags { get; set; } = nameof(MissionFlags.None);
+    public string Flags { get; set; } = nameof(Simulation.MissionFlags.None);
     public bool Success { get; set; }
     public int GameDay { get; set; }
     /// <summary>

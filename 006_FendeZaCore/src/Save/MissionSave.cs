@@ -16,7 +16,7 @@ public sealed class MissionSave
     /// <summary>
     /// Defaults to the name of MissionFlags.None.
     /// </summary>
-    public string Flags { get; set; } = nameof(MissionFlags.None);
+    public string Flags { get; set; } = nameof(Simulation.MissionFlags.None);
     public int TargetValue { get; set; }
     public int Progress { get; set; }
     public int BalanceStreakDays { get; set; }

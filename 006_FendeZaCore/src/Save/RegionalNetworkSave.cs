@@ -19,8 +19,8 @@ public sealed class RegionalNetworkSave
     /// </summary>
     public decimal InboundLogisticsCost { get; set; }
     public int InboundEventsTriggered { get; set; }
-    public string PendingEventKind { get; set; } = nameof(RegionalNetwork.RegionalTransferEventKind.None);
-    public string PendingEventChoice { get; set; } = nameof(RegionalNetwork.RegionalTransferEventChoice.None);
+    public string PendingEventKind { get; set; } = nameof(RegionalNetwork.InboundTransferEventKind.None);
+    public string PendingEventChoice { get; set; } = nameof(RegionalNetwork.InboundEventChoice.None);
     public bool PendingEventChoiceTaken { get; set; }
     /// <summary>
     /// Day fields defaulting to -1 lie before any valid game day.
@@ -43,9 +43,9 @@ public sealed class RegionalNetworkSave
     /// The offered kind and the active kind are stored separately, so a new offer can exist while
     /// another loan runs.
     /// </summary>
-    public string LoanOfferKind { get; set; } = nameof(RegionalLoanOfferKind.None);
+    public string LoanOfferKind { get; set; } = nameof(RegionalNetwork.SisterSiteLoanExpertKind.None);
     public bool LoanOfferPending { get; set; }
-    public string ActiveLoanKind { get; set; } = nameof(RegionalLoanOfferKind.None);
+    public string ActiveLoanKind { get; set; } = nameof(RegionalNetwork.SisterSiteLoanExpertKind.None);
     public bool LoanActive { get; set; }
     public string? LoanSourceSite { get; set; }
     /// <summary>

@@ -330,7 +330,7 @@ public static partial class SaveManager
                             {
                                 var tier = Enum.TryParse<RecruitmentQualityTier>(cs.QualityTier, out var qt)
                                     ? qt
-                                    : RecruitmentQualityTier.Acceptable;
+                                    : RecruitmentQualityTier.C;
                                 world.HrDeep.RecruitmentPool.Add(new RecruitmentCandidate
                                 {
                                     Id = cs.Id,
@@ -338,10 +338,10 @@ public static partial class SaveManager
                                     Name = cs.Name,
                                     PreviewSecurityRank = Enum.TryParse<SecurityRank>(cs.PreviewSecurityRank, out var sr)
                                         ? sr
-                                        : SecurityRank.Standard,
+                                        : SecurityRank.L1,
                                     PreviewSpecialty = Enum.TryParse<ResearchSpecialty>(cs.PreviewSpecialty, out var rs)
                                         ? rs
-                                        : ResearchSpecialty.ClassD,
+                                        : ResearchSpecialty.General,
                                     QualityTier = tier,
                                     HireCost = cs.HireCost
                                 });
@@ -474,7 +474,7 @@ public static partial class SaveManager
                             world.Scp096WitnessChain.Add(new Scp096WitnessExposure
                             {
                                 PersonId = sw.PersonId,
-                                Source = Enum.TryParse<WitnessExposureSource>(sw.Source, out var ws) ? ws : WitnessExposureSource.Floor,
+                                Source = Enum.TryParse<WitnessExposureSource>(sw.Source, out var ws) ? ws : WitnessExposureSource.Direct,
                                 SinceMinute = sw.SinceMinute
                             });
                         }
@@ -638,7 +638,7 @@ public static partial class SaveManager
                                 WindowEndsAtMinute = dual.WindowEndsAtMinute,
                                 Reason = Enum.TryParse<DualAuthReason>(dual.Reason, out var dr)
                                     ? dr
-                                    : DualAuthReason.HazardContainment,
+                                    : DualAuthReason.ManualEntry,
                                 ScpId = dual.ScpId
                             });
                         }
@@ -703,7 +703,7 @@ public static partial class SaveManager
                                     GameMinute = exe.GameMinute,
                                     Method = Enum.TryParse<Scp682ExecutionMethod>(exe.Method, out var m682)
                                         ? m682
-                                        : Scp682ExecutionMethod.HighPowerCurrent,
+                                        : Scp682ExecutionMethod.Electrocution,
                                     Summary = exe.Summary
                                 });
                             }
@@ -808,7 +808,7 @@ public static partial class SaveManager
                                 PlaybackEndsMinute = p66.PlaybackEndsMinute,
                                 Reason = Enum.TryParse<Scp066PlaybackReason>(p66.Reason, out var r66)
                                     ? r66
-                                    : Scp066PlaybackReason.RadioMidnight,
+                                    : Scp066PlaybackReason.Test,
                                 EvacuationAlertSent = p66.EvacuationAlertSent,
                                 CriticalAlertSent = p66.CriticalAlertSent,
                                 PeakExposedCount = p66.PeakExposedCount,
@@ -872,7 +872,7 @@ public static partial class SaveManager
                                 StaffCasualties = ir.StaffCasualties,
                                 ResolutionMethod = Enum.IsDefined(typeof(BreachResolutionMethod), ir.ResolutionMethod)
                                     ? (BreachResolutionMethod)ir.ResolutionMethod
-                                    : BreachResolutionMethod.Hunt,
+                                    : BreachResolutionMethod.Unknown,
                                 FineAmount = ir.FineAmount,
                                 SectorKey = ir.SectorKey,
                                 IsClosed = ir.IsClosed,
@@ -1580,7 +1580,7 @@ public static partial class SaveManager
                             var structure = world.FindStructure(savedStructure.InstanceId);
                             if (structure is not null)
                             {
-                                if (structure.EvacGrade == EvacuationGrade.Unset)
+                                if (structure.EvacGrade == EvacuationGrade.None)
                                 {
                                     structure.EvacGrade =
                                         TopologyHelper.GetDefaultEvacGrade(savedStructure.DefinitionId);
@@ -1834,18 +1834,18 @@ public static partial class SaveManager
                                 Designation = squad.Designation,
                                 Kind = Enum.TryParse<FendeZa.Core.Mtf.MtfTaskForceKind>(squad.Kind, out var kind)
                                     ? kind
-                                    : FendeZa.Core.Mtf.MtfTaskForceKind.NineTailedFox,
+                                    : FendeZa.Core.Mtf.MtfTaskForceKind.Standard,
                                 SpecialTaskForceId = squad.SpecialTaskForceId,
                                 Status = Enum.TryParse<FendeZa.Core.Mtf.MtfSquadStatus>(squad.Status, out var status)
                                     ? status
-                                    : FendeZa.Core.Mtf.MtfSquadStatus.Ready,
+                                    : FendeZa.Core.Mtf.MtfSquadStatus.Idle,
                                 AvailableAfterMinute = squad.AvailableAfterMinute,
                                 RenameRollsRemaining = squad.RenameRollsRemaining,
                                 EquippedLoadout = savedVersion >= 61 &&
                                                   Enum.TryParse<FendeZa.Core.Mtf.MtfEquipmentLoadout>(
                                                       squad.EquippedLoadout, out var loadout)
                                     ? loadout
-                                    : FendeZa.Core.Mtf.MtfEquipmentLoadout.StandardIssue,
+                                    : FendeZa.Core.Mtf.MtfEquipmentLoadout.Breach,
                                 PendingReplacementSlots = savedVersion >= 61 ? squad.PendingReplacementSlots : 0,
                                 CommanderId = savedVersion < 62 ? null : squad.CommanderId,
                                 Fatigue = savedVersion >= 62 ? squad.Fatigue : 0f,
@@ -1902,7 +1902,7 @@ public static partial class SaveManager
                                 IsRecallMission = dep.IsRecallMission,
                                 MissionKind = Enum.TryParse<FendeZa.Core.Mtf.MtfMissionKind>(dep.MissionKind, out var mk)
                                     ? mk
-                                    : FendeZa.Core.Mtf.MtfMissionKind.Containment,
+                                    : FendeZa.Core.Mtf.MtfMissionKind.Recall,
                                 RescueDeadlineMinute = dep.RescueDeadlineMinute,
                                 TrappedPersonIds = dep.TrappedPersonIds.ToList(),
                                 CoordinatedBonus = savedVersion >= 61 ? dep.CoordinatedBonus : 0f,
@@ -1910,7 +1910,7 @@ public static partial class SaveManager
                                 Phase = savedVersion >= 62 && Enum.TryParse<FendeZa.Core.Mtf.MtfDeploymentPhase>(
                                     dep.Phase, out var phase)
                                     ? phase
-                                    : FendeZa.Core.Mtf.MtfDeploymentPhase.OnScene,
+                                    : FendeZa.Core.Mtf.MtfDeploymentPhase.Engagement,
                                 EntryDelayRemainingSeconds = savedVersion >= 62 ? dep.EntryDelayRemainingSeconds : 0f,
                                 DeploymentStartedMinute = savedVersion >= 62 ? dep.DeploymentStartedMinute : 0L,
                                 SustainedAmmoAccumulator = savedVersion >= 62 ? dep.SustainedAmmoAccumulator : 0f,
@@ -1985,7 +1985,7 @@ public static partial class SaveManager
                                 PurgeQueued = pc.PurgeQueued,
                                 Source = savedVersion >= 56 && Enum.IsDefined(typeof(PollutionSource), pc.Source)
                                     ? (PollutionSource)pc.Source
-                                    : PollutionSource.ScpField
+                                    : PollutionSource.BreachContamination
                             };
                         }
 
@@ -2189,17 +2189,17 @@ public static partial class SaveManager
                                                    Enum.TryParse<FendeZa.Core.BrokenGod.CogContactChoice>(
                                                        mail.CogContactChoiceKind, out var cogCk)
                                 ? cogCk
-                                : FendeZa.Core.BrokenGod.CogContactChoice.None,
+                                : FendeZa.Core.BrokenGod.CogContactChoice.Ignore,
                             CogInfiltrationChoiceKind = savedVersion >= 76 && !string.IsNullOrEmpty(mail.CogInfiltrationChoiceKind) &&
                                                         Enum.TryParse<FendeZa.Core.BrokenGod.CogInfiltrationChoice>(
                                                             mail.CogInfiltrationChoiceKind, out var cogInk)
                                 ? cogInk
-                                : FendeZa.Core.BrokenGod.CogInfiltrationChoice.None,
+                                : FendeZa.Core.BrokenGod.CogInfiltrationChoice.Investigate,
                             CogIdeologyChoiceKind = savedVersion >= 76 && !string.IsNullOrEmpty(mail.CogIdeologyChoiceKind) &&
                                                     Enum.TryParse<FendeZa.Core.BrokenGod.CogIdeologyChoice>(
                                                         mail.CogIdeologyChoiceKind, out var cogIk)
                                 ? cogIk
-                                : FendeZa.Core.BrokenGod.CogIdeologyChoice.None,
+                                : FendeZa.Core.BrokenGod.CogIdeologyChoice.Embrace,
                             IsFleshWhisperMail = savedVersion >= 76 && mail.IsFleshWhisperMail,
                             IsFleshCultContact = savedVersion >= 76 && mail.IsFleshCultContact,
                             IsFleshRitualProposal = savedVersion >= 76 && mail.IsFleshRitualProposal,
@@ -2209,22 +2209,22 @@ public static partial class SaveManager
                                                      Enum.TryParse<FendeZa.Core.FleshCult.FleshWhisperChoice>(
                                                          mail.FleshWhisperChoiceKind, out var ffk)
                                 ? ffk
-                                : FendeZa.Core.FleshCult.FleshWhisperChoice.None,
+                                : FendeZa.Core.FleshCult.FleshWhisperChoice.Dismiss,
                             FleshContactChoiceKind = savedVersion >= 76 && !string.IsNullOrEmpty(mail.FleshContactChoiceKind) &&
                                                      Enum.TryParse<FendeZa.Core.FleshCult.FleshContactChoice>(
                                                          mail.FleshContactChoiceKind, out var fcc)
                                 ? fcc
-                                : FendeZa.Core.FleshCult.FleshContactChoice.None,
+                                : FendeZa.Core.FleshCult.FleshContactChoice.Refuse,
                             FleshRitualChoiceKind = savedVersion >= 76 && !string.IsNullOrEmpty(mail.FleshRitualChoiceKind) &&
                                                     Enum.TryParse<FendeZa.Core.FleshCult.FleshRitualChoice>(
                                                         mail.FleshRitualChoiceKind, out var frk)
                                 ? frk
-                                : FendeZa.Core.FleshCult.FleshRitualChoice.None,
+                                : FendeZa.Core.FleshCult.FleshRitualChoice.Accept,
                             FleshConvergenceChoiceKind = savedVersion >= 76 && !string.IsNullOrEmpty(mail.FleshConvergenceChoiceKind) &&
                                                          Enum.TryParse<FendeZa.Core.FleshCult.FleshConvergenceChoice>(
                                                              mail.FleshConvergenceChoiceKind, out var fck)
                                 ? fck
-                                : FendeZa.Core.FleshCult.FleshConvergenceChoice.None,
+                                : FendeZa.Core.FleshCult.FleshConvergenceChoice.Embrace,
                             IsGocJointOpProposal = savedVersion >= 76 && mail.IsGocJointOpProposal,
                             GocJointOpTargetScpId = savedVersion >= 76 ? mail.GocJointOpTargetScpId : null,
                             GocJointOpChoiceTaken = savedVersion >= 76 && mail.GocJointOpChoiceTaken,
@@ -2232,7 +2232,7 @@ public static partial class SaveManager
                                                    Enum.TryParse<FendeZa.Core.Goc.GocJointOpChoice>(
                                                        mail.GocJointOpChoiceKind, out var gjk)
                                 ? gjk
-                                : FendeZa.Core.Goc.GocJointOpChoice.Accept,
+                                : FendeZa.Core.Goc.GocJointOpChoice.None,
                             IsAwcyInstallation = savedVersion >= 76 && mail.IsAwcyInstallation,
                             AwcyChoiceTaken = savedVersion >= 76 && mail.AwcyChoiceTaken,
                             AwcyChoiceKind = savedVersion >= 76 && !string.IsNullOrEmpty(mail.AwcyChoiceKind) &&
@@ -2298,7 +2298,7 @@ public static partial class SaveManager
                             Category = savedVersion >= 60 &&
                                        Enum.TryParse<FendeZa.Core.Events.GameEventCategory>(gameEvent.Category, out var cat)
                                 ? cat
-                                : FendeZa.Core.Events.GameEventCategory.SystemMessage,
+                                : FendeZa.Core.Events.GameEventCategory.Unknown,
                             GameMinute = gameEvent.GameMinute
                         });
                     }

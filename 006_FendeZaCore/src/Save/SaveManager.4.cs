@@ -311,10 +311,10 @@ public static partial class SaveManager
                 continue;
             }
 
-            // Only the first item of the refund tuple is used; the other two values are discarded.
+            // Only the first item of the refund tuple is used; the rate is discarded.
             // For example, two removed rooms refunded at 1,500 and 2,000 give a Balance gain of
             // 3,500 and one event that reads "2 处".
-            var (refundAmount, _, _) = DemolitionRefundSystem.CalculateRefund(s, world.RoomRegistry);
+            var (refundAmount, _) = DemolitionRefundSystem.CalculateRefund(s, world.RoomRegistry);
             var map = world.Site.GetMap(entry.Floor);
             map.Remove(s.InstanceId);
             refund += refundAmount;
@@ -452,12 +452,12 @@ public static partial class SaveManager
 
     private static EthicsCase DeserializeEthicsCase(EthicsCaseSave save)
     {
-        // Unknown case type, severity and resolution names fall back to HumanExperimentReview,
-        // Warning and Postponed. An unknown or null statement becomes null.
+        // Unknown case type, severity and resolution names fall back to DClassActivation,
+        // Warning and None. An unknown or null statement becomes null.
         return new EthicsCase
         {
             Id = save.Id,
-            Type = Enum.TryParse<EthicsCaseType>(save.Type, out var type) ? type : EthicsCaseType.HumanExperimentReview,
+            Type = Enum.TryParse<EthicsCaseType>(save.Type, out var type) ? type : EthicsCaseType.DClassActivation,
             Title = save.Title,
             Description = save.Description,
             DeadlineMinute = save.DeadlineMinute,
@@ -470,7 +470,7 @@ public static partial class SaveManager
             RequiresHearing = save.RequiresHearing,
             SelectedStatement = Enum.TryParse<EthicsHearingStatement>(save.SelectedStatement, out var stmt) ? stmt : null,
             IsResolved = save.IsResolved,
-            Resolution = Enum.TryParse<EthicsResolution>(save.Resolution, out var res) ? res : EthicsResolution.Postponed,
+            Resolution = Enum.TryParse<EthicsResolution>(save.Resolution, out var res) ? res : EthicsResolution.None,
             OpenedAtMinute = save.OpenedAtMinute,
         };
     }
@@ -611,7 +611,7 @@ public static partial class SaveManager
         foreach (var entity in world.ScpEntities.Where(e => e.IsLoose).ToList())
         {
             var def = world.ScpRegistry.Get(entity.ScpDefinitionId);
-            if (def == null || def.EntityKind == ScpEntityKind.Character)
+            if (def == null || def.EntityKind == ScpEntityKind.Entity)
             {
                 continue;
             }

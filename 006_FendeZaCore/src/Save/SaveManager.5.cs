@@ -116,7 +116,7 @@ public static partial class SaveManager
                 InjuryCount = save.ActivePoison.InjuryCount,
                 Category = Enum.TryParse<CiPoisonCategory>(save.ActivePoison.Category, out CiPoisonCategory pc)
                     ? pc
-                    : CiPoisonCategory.SitePersonnel
+                    : CiPoisonCategory.Food
             };
         }
     }
@@ -391,7 +391,7 @@ public static partial class SaveManager
         {
             TargetScpId = save.ShActiveTheft.TargetScpId,
             TargetRoomId = save.ShActiveTheft.TargetRoomId,
-            Phase = Enum.TryParse<ShTheftPhase>(save.ShActiveTheft.Phase, out ShTheftPhase phase) ? phase : ShTheftPhase.Acquisition,
+            Phase = Enum.TryParse<ShTheftPhase>(save.ShActiveTheft.Phase, out ShTheftPhase phase) ? phase : ShTheftPhase.PerimeterBreach,
             PhaseStartedMinute = save.ShActiveTheft.PhaseStartedMinute,
             PhaseEndsAtMinute = save.ShActiveTheft.PhaseEndsAtMinute,
             Resolved = save.ShActiveTheft.Resolved,
@@ -440,7 +440,7 @@ public static partial class SaveManager
         BrokenGodState cog = world.BrokenGod;
         // An unparsable stage resets the Broken God line to inactive, while the flags below are
         // still restored as saved.
-        cog.Stage = Enum.TryParse<CogStage>(save.CogStage, out CogStage cs) ? cs : CogStage.Stage0_Inactive;
+        cog.Stage = Enum.TryParse<CogStage>(save.CogStage, out CogStage cs) ? cs : CogStage.None;
         cog.ResolvedPath = Enum.TryParse<CogResolvedPath>(save.CogResolvedPath, out CogResolvedPath cp) ? cp : CogResolvedPath.None;
         cog.Resolved = save.CogResolved;
         cog.CogBias = save.CogBias;
@@ -455,7 +455,7 @@ public static partial class SaveManager
         FleshCultState flesh = world.FleshCult;
         // As with the Broken God line, an unknown stage or path falls back to inactive or None,
         // independent of the restored meter and flags.
-        flesh.Stage = Enum.TryParse<FleshStage>(save.FleshStage, out FleshStage fs) ? fs : FleshStage.Stage0_Inactive;
+        flesh.Stage = Enum.TryParse<FleshStage>(save.FleshStage, out FleshStage fs) ? fs : FleshStage.None;
         flesh.ResolvedPath = Enum.TryParse<FleshResolvedPath>(save.FleshResolvedPath, out FleshResolvedPath fp) ? fp : FleshResolvedPath.None;
         flesh.Resolved = save.FleshResolved;
         flesh.CultMeter = save.FleshCultMeter;

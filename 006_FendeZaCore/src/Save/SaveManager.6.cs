@@ -184,9 +184,9 @@ public static partial class SaveManager
 
         var epi = world.EpidemicQuarantine;
         epi.Active = save.EpidemicActive;
-        // An unrecognised or null source string falls back to Infection. Enum.TryParse also
+        // An unrecognised or null source string falls back to None. Enum.TryParse also
         // accepts numeric strings, so a stored "2" would parse as whatever member has that value.
-        epi.Source = Enum.TryParse<EpidemicSource>(save.EpidemicSource, out var es) ? es : EpidemicSource.Infection;
+        epi.Source = Enum.TryParse<EpidemicSource>(save.EpidemicSource, out var es) ? es : EpidemicSource.None;
         epi.ScopeKey = save.EpidemicScopeKey;
         epi.OriginRoomId = save.EpidemicOriginRoomId;
         epi.OriginFloor = save.EpidemicOriginFloor;
@@ -279,7 +279,7 @@ public static partial class SaveManager
             var v7s = world.PayrollStrike;
             v7s.Phase = Enum.TryParse<StrikePhase>(save.PayrollStrikePhase, out var sp)
                 ? sp
-                : StrikePhase.Normal;
+                : StrikePhase.None;
             v7s.WarningStreakDays = save.StrikeWarningStreakDays;
             v7s.WarningStartedDay = save.StrikeWarningStartedDay;
             v7s.ActiveStartedDay = save.StrikeActiveStartedDay;
@@ -322,11 +322,11 @@ public static partial class SaveManager
         if (gameSaveVersion >= 79)
         {
             var wx = world.SurfaceWeather;
-            // An unknown weather name falls back to ClearDay while the started, ends and cooldown
+            // An unknown weather name falls back to None while the started, ends and cooldown
             // days are still restored from the save.
             wx.Kind = Enum.TryParse<SurfaceWeatherKind>(save.SurfaceWeatherKind, out var skw)
                 ? skw
-                : SurfaceWeatherKind.ClearDay;
+                : SurfaceWeatherKind.None;
             wx.StartedDay = save.SurfaceWeatherStartedDay;
             wx.EndsAtDay = save.SurfaceWeatherEndsAtDay;
             wx.LastCooldownDay = save.SurfaceWeatherLastCooldownDay;
@@ -334,11 +334,11 @@ public static partial class SaveManager
 
             var rsa = world.RandomSecurityAudit;
             rsa.Active = save.SecurityAuditActive;
-            // An unknown check kind falls back to AccessControl, even when the audit is marked
+            // An unknown check kind falls back to None, even when the audit is marked
             // active.
             rsa.CheckKind = Enum.TryParse<SecurityAuditCheckKind>(save.SecurityAuditCheckKind, out var sac)
                 ? sac
-                : SecurityAuditCheckKind.AccessControl;
+                : SecurityAuditCheckKind.None;
             rsa.StartedMinute = save.SecurityAuditStartedMinute;
             rsa.DeadlineMinute = save.SecurityAuditDeadlineMinute;
             rsa.LastCooldownDay = save.SecurityAuditLastCooldownDay;
@@ -376,7 +376,7 @@ public static partial class SaveManager
             var tl = world.TimeLoopCrisis;
             tl.Phase = Enum.TryParse<TimeLoopCrisisPhase>(save.TimeLoopPhase, out var tp)
                 ? tp
-                : TimeLoopCrisisPhase.Idle;
+                : TimeLoopCrisisPhase.None;
             tl.HintMinute = save.TimeLoopHintMinute;
             tl.ActiveMinute = save.TimeLoopActiveMinute;
             tl.DeadlineMinute = save.TimeLoopDeadlineMinute;
@@ -387,10 +387,10 @@ public static partial class SaveManager
                 : TimeLoopResolutionChoice.None;
             tl.DuplicateEventLogged = save.TimeLoopDuplicateEventLogged;
             // The forecast flag is derived here rather than stored: any time loop that has left
-            // Idle means the hint has already been given, so marking it triggered keeps the hint
+            // None means the hint has already been given, so marking it triggered keeps the hint
             // from firing again after a load. If the phase string failed to parse, the phase falls
-            // back to Idle and the flag is left untouched.
-            if (tl.Phase != TimeLoopCrisisPhase.Idle)
+            // back to None and the flag is left untouched.
+            if (tl.Phase != TimeLoopCrisisPhase.None)
                 world.Scp152Forecast.TimeLoopHintTriggered = true;
         }
     }

@@ -40,11 +40,11 @@ public static partial class SaveManager
         world.Scp001ExFactory.MailStage = ex.MailStage;
         world.Scp001ExFactory.LastMailDay = ex.LastMailDay;
         world.Scp001ExFactory.ChoiceTaken = ex.ChoiceTaken;
-        // An unknown or renamed feeding mode string falls back to Off instead of failing the whole
+        // An unknown or renamed feeding mode string falls back to None instead of failing the whole
         // load.
         world.Scp001ExFactory.FeedingMode = Enum.TryParse<FactoryFeedingMode>(ex.FeedingMode, out var fm)
             ? fm
-            : FactoryFeedingMode.Off;
+            : FactoryFeedingMode.None;
         world.Scp001ExFactory.LastChoiceDay = ex.LastChoiceDay;
         world.Scp001ExFactory.NextProposalDay = ex.NextProposalDay;
         world.Scp001ExFactory.MonthlyEventCooldownDay = ex.MonthlyEventCooldownDay;

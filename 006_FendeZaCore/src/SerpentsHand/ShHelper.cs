@@ -35,7 +35,7 @@ public static class ShHelper
             var scp = world.ScpRegistry.Get(room.AssignedScpId);
             if (scp == null || scp.ObjectClass != "Safe")
                 continue;
-            if (scp.EntityKind is ScpEntityKind.SCP or ScpEntityKind.DangerousEvent)
+            if (scp.EntityKind is ScpEntityKind.Object or ScpEntityKind.Apparatus)
                 n++;
         }
         return n;
@@ -55,7 +55,7 @@ public static class ShHelper
             var scp = world.ScpRegistry.Get(room.AssignedScpId);
             if (scp == null || scp.ObjectClass != "Safe")
                 continue;
-            if (scp.EntityKind is not (ScpEntityKind.SCP or ScpEntityKind.DangerousEvent))
+            if (scp.EntityKind is not (ScpEntityKind.Object or ScpEntityKind.Apparatus))
                 continue;
             var roomDef = world.RoomRegistry.GetRoom(room.DefinitionId);
             int score = 0;

@@ -257,7 +257,7 @@ public static class ShTheftSystem
         var mission = world.ActiveMission;
         // Losing an unfinished O5-contracted target fails the mission and returns early, skipping
         // the audit, threat and ethics penalties below.
-        if (mission is { IsComplete: false, IsFailed: false } && mission.Type == MissionType.SecureContainSpecificScp &&
+        if (mission is { IsComplete: false, IsFailed: false } && mission.Type == MissionType.ContainScp &&
             mission.TargetScpId == scpId)
         {
             MissionSystem.FailMissionImmediate(world, mission, "O5 合同 SCP 失窃", -30);

@@ -1,5 +1,6 @@
 using FendeZa.Core;
 using FendeZa.Core.Cassie;
+using FendeZa.Core.Events;
 
 namespace FendeZa.Core.Simulation;
 

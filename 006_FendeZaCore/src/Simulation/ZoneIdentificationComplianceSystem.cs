@@ -1,4 +1,5 @@
 using FendeZa.Core.Build;
+using FendeZa.Core.Events;
 
 namespace FendeZa.Core.Simulation;
 

@@ -411,13 +411,13 @@ public readonly struct DesktopTopBarLayout
 
         var regions = new List<LayoutRegion>
         {
-            new("desktop.topBar", bar, LayoutRegionKind.Panel, Scalable: true),
-            new("desktop.title", titleBlock, LayoutRegionKind.Label, Scalable: true),
-            new("desktop.stats", statsBlock, LayoutRegionKind.Label, Scalable: true)
+            new("desktop.topBar", bar, LayoutRegionKind.Panel),
+            new("desktop.title", titleBlock, LayoutRegionKind.Label),
+            new("desktop.stats", statsBlock, LayoutRegionKind.Label)
         };
         for (var i = 0; i < timeScaleButtons.Length; i++)
             regions.Add(new LayoutRegion($"desktop.timescale.{i}", timeScaleButtons[i],
-                LayoutRegionKind.Chrome, Scalable: false));
+                LayoutRegionKind.Chrome));
 
         return new DesktopTopBarLayout
         {

@@ -178,7 +178,7 @@ public sealed class MobileBottomNav
         if (!MoreMenuOpen) return;
 
         var menuBounds = GetMoreMenuBounds(layout);
-        ui.DrawPanel(sb, menuBounds, UiTheme.BgPanel, accentBorder: true);
+        ui.DrawPanel(sb, menuBounds, UiTheme.BgPanel, accentLeft: true);
         ui.Fill(sb, new Rectangle(menuBounds.X + UiScale.S(16), menuBounds.Y + UiScale.S(6), menuBounds.Width - UiScale.S(32), UiScale.S(4)), UiTheme.TextMuted);
 
         var rows = GetMoreMenuRects(layout);
@@ -196,7 +196,7 @@ public sealed class MobileBottomNav
         var fill = active
             ? Color.Lerp(UiTheme.BgNavActive, UiTheme.AccentBlue, 0.18f)
             : hovered ? UiTheme.BgCardHover : UiTheme.BgNavTab;
-        ui.FillRounded(sb, rect, fill, fillEffect: true);
+        ui.FillRounded(sb, rect, fill, elevation: true);
         if (active)
         {
             ui.Fill(sb, new Rectangle(rect.X + UiScale.S(8), rect.Y + UiScale.S(3), rect.Width - UiScale.S(16), UiScale.S(3)), UiTheme.NavAccentLine);

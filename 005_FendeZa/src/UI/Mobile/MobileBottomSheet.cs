@@ -71,7 +71,7 @@ public sealed class MobileBottomSheet
     {
         if (!layout.SheetExpanded) return;
 
-        ui.DrawPanel(sb, layout.BottomSheet, UiTheme.BgSidebar, accentBorder: true);
+        ui.DrawPanel(sb, layout.BottomSheet, UiTheme.BgSidebar, accentLeft: true);
         ui.Fill(sb, new Rectangle(layout.BottomSheet.X, layout.BottomSheet.Y, layout.BottomSheet.Width, 1), UiTheme.BorderAccent);
 
         int handleW = UiScale.S(56);
@@ -81,7 +81,7 @@ public sealed class MobileBottomSheet
             layout.BottomSheet.Y + UiScale.S(8),
             handleW,
             handleH);
-        ui.FillRounded(sb, handle, UiTheme.TextMuted, fillEffect: true);
+        ui.FillRounded(sb, handle, UiTheme.TextMuted, elevation: true);
 
         string title = GetTabTitle(activeTab);
         var font = fonts.Small ?? fonts.Primary;

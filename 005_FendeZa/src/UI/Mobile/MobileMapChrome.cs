@@ -78,9 +78,9 @@ public sealed class MobileMapChrome
         }
         // 预算 < 150 时隐藏统计读数
 
-        ui.DrawButton(sb, fonts, layout.QuickSaveButton, "存档", hit.Hover(layout.QuickSaveButton),
-            accentColor: UiTheme.AccentGreen);
-        ui.DrawButton(sb, fonts, layout.ExitButton, "退出", hit.Hover(layout.ExitButton), accentColor: UiTheme.AccentRed);
+        ui.DrawButton(sb, fonts, layout.QuickSaveButton, "存档", hit.Hover(layout.QuickSaveButton), false,
+            accent: UiTheme.AccentGreen);
+        ui.DrawButton(sb, fonts, layout.ExitButton, "退出", hit.Hover(layout.ExitButton), false, accent: UiTheme.AccentRed);
     }
 
     public bool UpdateTopBarActions(MobileScreenLayout layout, UiHitTest hit, System.Action onQuickSave, System.Action onExit)
@@ -132,7 +132,7 @@ public sealed class MobileMapChrome
             // follow the SiteFloor enum order.
             bool active = (int)world.Site.ViewFloor == i;
             ui.DrawButton(sb, fonts, layout.FloorTabs[i], labels[i], hit.Hover(layout.FloorTabs[i]),
-                active: active, accentColor: active ? UiTheme.AccentBlue : UiTheme.BgNavTab);
+                pressed: active, accent: active ? UiTheme.AccentBlue : UiTheme.BgNavTab);
         }
 
         int onOtherFloor = world.Personnel.Count(p => p.Floor != world.Site.ViewFloor);
@@ -165,15 +165,15 @@ public sealed class MobileMapChrome
             // A tolerance compare, so a TimeScale set to about 2 still lights the 2x button
             // despite float rounding.
             bool active = System.Math.Abs(world.TimeScale - scales[i]) < 0.01f;
-            ui.DrawButton(sb, fonts, btn, $"{scales[i]:0}x", hit.Hover(btn), active: active, accentColor: active ? UiTheme.AccentBlue : UiTheme.BgNavTab);
+            ui.DrawButton(sb, fonts, btn, $"{scales[i]:0}x", hit.Hover(btn), pressed: active, accent: active ? UiTheme.AccentBlue : UiTheme.BgNavTab);
         }
 
         bool pausedNow = world.IsPaused;
         ui.DrawButton(sb, fonts, layout.PauseButton, pausedNow ? "▶" : "II", hit.Hover(layout.PauseButton),
-            active: pausedNow, accentColor: pausedNow ? UiTheme.AccentAmber : UiTheme.BgNavTab);
+            pressed: pausedNow, accent: pausedNow ? UiTheme.AccentAmber : UiTheme.BgNavTab);
 
         if (showRotate)
-            ui.DrawButton(sb, fonts, layout.RotateButton, "R", hit.Hover(layout.RotateButton), accentColor: UiTheme.BgNavTab);
+            ui.DrawButton(sb, fonts, layout.RotateButton, "R", hit.Hover(layout.RotateButton), false, accent: UiTheme.BgNavTab);
     }
 
     public void DrawLegend(UiRenderer ui, SpriteBatch sb, FontSet fonts, MobileScreenLayout layout,

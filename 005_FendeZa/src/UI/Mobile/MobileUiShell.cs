@@ -19,7 +19,7 @@ public sealed class MobileUiShell
     private readonly MobileMapChrome _mapChrome = new();
     private UiRenderer _ui = null!;
 
-    public MobileScreenLayout Layout { get; private set; } = null!;
+    public MobileScreenLayout Layout { get; private set; }
     public MobileBottomNav BottomNav => _bottomNav;
     public MobileMapChrome MapChrome => _mapChrome;
     public MobileBottomSheet BottomSheet => _bottomSheet;
@@ -119,7 +119,7 @@ public sealed class MobileUiShell
                     _bottomSheet.Open();
                     gameUi.NotifyTabOpened(tab, world);
                 },
-                onMoreToggle: () =>
+                onToggleSameTab: () =>
                 {
                     if (_bottomSheet.IsExpanded)
                         _bottomSheet.Close();
