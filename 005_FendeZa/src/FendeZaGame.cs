@@ -129,7 +129,7 @@ public sealed class FendeZaGame : Game
             {
                 try
                 {
-                    cloud?.TrySyncNow(CloudSyncService.SyncReason.GameExit);
+                    cloud?.TrySyncNow(CloudSyncService.SyncReason.Exit);
                 }
                 catch
                 {
@@ -325,7 +325,7 @@ public sealed class FendeZaGame : Game
         _tutorialActions = new TutorialHostActions
         {
             SwitchTab = tab => _ui.SetActiveTab(tab),
-            PrepareCorridorBuild = () => _buildController.SelectBuild("corridor.standard", recordToolbox: true),
+            PrepareCorridorBuild = () => _buildController.SelectBuild("corridor.standard", isCorridor: true),
         };
         _ui.SetTutorial(_tutorial, _tutorialActions);
         _mapInteraction.Initialize(_pixel!);
@@ -614,12 +614,12 @@ public sealed class FendeZaGame : Game
         {
             if (kb.IsKeyDown(Keys.Y) && _prevKeyboard.IsKeyUp(Keys.Y))
             {
-                _coopGate.CastVote(_coopHud.ActiveVote.VoteId, approve: true);
+                _coopGate.CastVote(_coopHud.ActiveVote.VoteId, yes: true);
             }
 
             if (kb.IsKeyDown(Keys.N) && _prevKeyboard.IsKeyUp(Keys.N))
             {
-                _coopGate.CastVote(_coopHud.ActiveVote.VoteId, approve: false);
+                _coopGate.CastVote(_coopHud.ActiveVote.VoteId, yes: false);
             }
         }
         if (_returnMenuConfirm.IsOpen)
@@ -1000,7 +1000,7 @@ public sealed class FendeZaGame : Game
             {
                 _lastAutoSavedDay = 0;
                 ReplayRingBuffer.ResetSession();
-                _world.StartNewGame(ReportSessionLoad, scp001CampaignEnabled: _pendingScp001Campaign,
+                _world.StartNewGame(ReportSessionLoad, scp001Campaign: _pendingScp001Campaign,
                     difficulty: _pendingDifficultyProfile);
             }
             else if (_sessionLoadKind == SessionLoadKind.MultiplayerJoin)
@@ -1256,7 +1256,7 @@ public sealed class FendeZaGame : Game
         // manual slot.
         var path = _world.Difficulty.IronmanEnabled ? SavePaths.Ironman(_gameRoot) : SavePaths.Manual(_gameRoot);
         SaveManager.Save(_world, path, _world.Difficulty.IronmanEnabled ? "Ironman" : "手动存档", _gameSettings.AutosaveRotationCount);
-        _cloudSync?.TrySyncNow(CloudSyncService.SyncReason.ManualSave);
+        _cloudSync?.TrySyncNow(CloudSyncService.SyncReason.Manual);
         _statsSync?.TrySyncNow();
     }
 
@@ -1491,7 +1491,7 @@ public sealed class FendeZaGame : Game
 
         if (mouse.LeftButton == ButtonState.Pressed)
         {
-            selection.UpdatePointer(mouse.Position, inMapViewport: true);
+            selection.UpdatePointer(mouse.Position, leftHeld: true);
         }
 
         if (mouse.LeftButton == ButtonState.Released && _prevMouse.LeftButton == ButtonState.Pressed)

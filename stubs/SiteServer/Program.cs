@@ -223,14 +223,10 @@ app.MapPut("/api/game/stats", (StatsBody body, HttpContext ctx) => Authed(ctx, s
 
 // ---- cloud saves ------------------------------------------------------------------------------
 
-static IResult? CheckWritable(int slot, long bytes)
-{
-    if (slot < 0)
-        return Err(404, "槽位不存在");
-    if (slot >= SiteStore.MaxSlots)
-        return Err(403, "该槽位超出当前档位配额，仅可下载或删除");
-    return bytes > SiteStore.MaxBytesPerSave ? Err(413, $"存档超过单档上限 ({SiteStore.MaxBytesPerSave} 字节)") : null;
-}
+static IResult? CheckWritable(int slot, long bytes) =>
+    slot < 0 ? Err(404, "槽位不存在")
+    : slot >= SiteStore.MaxSlots ? Err(403, "该槽位超出当前档位配额，仅可下载或删除")
+    : bytes > SiteStore.MaxBytesPerSave ? Err(413, $"存档超过单档上限 ({SiteStore.MaxBytesPerSave} 字节)") : null;
 
 app.MapGet("/api/game/cloud/slots", (HttpContext ctx) => Authed(ctx, s =>
 {
@@ -300,6 +296,7 @@ app.MapPost("/api/game/cloud/slots/{slot:int}/conflict-check", (int slot, Confli
     });
 }));
 
+// The code is only handed out: the site page that redeems it is not part of the stand-in.
 app.MapPost("/api/game/cloud/slots/{slot:int}/share", (int slot, ShareBody body, HttpContext ctx) => Authed(ctx, s =>
 {
     if (s.User.Slots.GetValueOrDefault(slot)?.Current is null)
@@ -395,9 +392,12 @@ app.MapGet("/api/launcher/bind/status", (string? machineId, HttpContext ctx) =>
     lock (store.Gate)
     {
         var caller = store.FindSession(ctx);
-        if (machineId is null || !store.LauncherBindings.TryGetValue(machineId, out var b))
-            return Results.Json(new { bound = false, userId = (string?)null, boundAt = (string?)null, ownedByCurrentUser = (bool?)null });
-        return Results.Json(new { bound = true, userId = b.UserId, boundAt = b.BoundUtc.ToString("O"), ownedByCurrentUser = caller is null ? (bool?)null : caller.User.Id == b.UserId });
+        var bound = machineId is not null && store.LauncherBindings.TryGetValue(machineId, out var b) ? b : ((string UserId, DateTime BoundUtc)?)null;
+        return Results.Json(new
+        {
+            bound = bound is not null, userId = bound?.UserId, boundAt = bound?.BoundUtc.ToString("O"),
+            ownedByCurrentUser = caller is null || bound is null ? (bool?)null : caller.User.Id == bound.Value.UserId,
+        });
     }
 });
 

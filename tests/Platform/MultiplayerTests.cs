@@ -75,6 +75,6 @@ public class MultiplayerTests
     {
         var dir = Directory.CreateDirectory(Path.Combine(root, "Mods", id)).FullName;
         File.WriteAllText(Path.Combine(dir, "mod.json"),
-            $$"""{"id":"{{id}}","name":"{{id}}","version":"{{version}}","multiplayer":{"deployment":"Both","supportedGameModes":["*"]}}""");
+            $$$"""{"id":"{{{id}}}","name":"{{{id}}}","version":"{{{version}}}","multiplayer":{"deployment":"Both","supportedGameModes":["*"]}}""");
     }
 }

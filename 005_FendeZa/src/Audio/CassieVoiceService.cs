@@ -83,12 +83,12 @@ public sealed class CassieVoiceService : IDisposable
         var text = CassieMessageCatalog.GetPreviewLine(settings.CassieVoiceLocale);
         if (settings.CassieSyntheticVoiceEnabled && IsSherpaAvailable)
         {
-            _queue.Enqueue((CassieVoiceTier.Routine, text));
+            _queue.Enqueue((CassieVoiceTier.Info, text));
             EnsureWorker();
             return;
         }
 
-        PlayTierStinger(CassieVoiceTier.Routine, settings);
+        PlayTierStinger(CassieVoiceTier.Info, settings);
     }
 
     public void Enqueue(CassieAnnouncement announcement, GameSettings settings)

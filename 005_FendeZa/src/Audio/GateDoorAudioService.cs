@@ -129,7 +129,7 @@ public sealed class GateDoorAudioService : IDisposable
 
         using var effect = kind switch
         {
-            GateDoorAudioCueKind.Open => ProceduralSound.CreateGateOpenHeavy(gateWeight),
+            GateDoorAudioCueKind.OpenStart => ProceduralSound.CreateGateOpenHeavy(gateWeight),
             _ => ProceduralSound.CreateGateCloseHeavy(gateWeight)
         };
 

@@ -82,10 +82,10 @@ public sealed class BuildController
         if (roomDef != null)
         {
             var sectorCheck = BuildAvailability.CheckMaxPerSite(world, roomDef);
-            if (!sectorCheck.Passed)
+            if (!sectorCheck.Ok)
             {
                 canPlace = false;
-                error = sectorCheck.Error;
+                error = sectorCheck.Reason;
             }
 
             // Each later check runs only while canPlace is still true, so the first failing rule
@@ -106,7 +106,7 @@ public sealed class BuildController
             if (canPlace)
             {
                 var powerCheck = PowerPlacementHelper.Check(world, roomDef, world.Site.ViewFloor, gridX, gridY, w, h);
-                if (!powerCheck.Passed)
+                if (!powerCheck.Ok)
                 {
                     canPlace = false;
                     error = powerCheck.Error;

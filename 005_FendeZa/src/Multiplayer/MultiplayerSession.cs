@@ -25,7 +25,7 @@ public sealed class MultiplayerSession : INetEventListener, IDisposable
     public MultiplayerSessionState State { get; } = new();
 
     /// <summary>本机合作经营阵营。</summary>
-    public CoopRole LocalCoopRole { get; private set; } = CoopRole.Observer;
+    public CoopRole LocalCoopRole { get; private set; } = CoopRole.FendeZa;
 
     /// <summary>最近已应用的世界快照 V2。</summary>
     public WorldSnapshotV2? LatestSnapshotV2 { get; private set; }

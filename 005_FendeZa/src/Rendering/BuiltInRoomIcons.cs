@@ -28,7 +28,7 @@ public sealed class BuiltInRoomIcons
 
         // Power infrastructure icons differ by room id, so they are cached by id rather than by
         // tag.
-        if (def.Tags.HasFlag(RoomTags.PowerInfrastructure))
+        if (def.Tags.HasFlag(RoomTags.PowerSource))
         {
             var texture = BakePowerIcon(def.Id);
             _byRoomId[def.Id] = texture;
@@ -48,23 +48,23 @@ public sealed class BuiltInRoomIcons
     }
 
     /// <summary>
-    /// When several flags are set, the first match in this order wins. For example, Medical|Data
+    /// When several flags are set, the first match in this order wins. For example, Medical|Research
     /// resolves to Medical.
     /// </summary>
     private static RoomTags GetPrimaryTag(RoomTags tags)
     {
         if (tags.HasFlag(RoomTags.Medical)) return RoomTags.Medical;
-        if (tags.HasFlag(RoomTags.Data)) return RoomTags.Data;
-        if (tags.HasFlag(RoomTags.Maintenance)) return RoomTags.Maintenance;
-        if (tags.HasFlag(RoomTags.Hydroponics)) return RoomTags.Hydroponics;
-        if (tags.HasFlag(RoomTags.Command)) return RoomTags.Command;
+        if (tags.HasFlag(RoomTags.Research)) return RoomTags.Research;
+        if (tags.HasFlag(RoomTags.Production)) return RoomTags.Production;
+        if (tags.HasFlag(RoomTags.Food)) return RoomTags.Food;
+        if (tags.HasFlag(RoomTags.Management)) return RoomTags.Management;
         if (tags.HasFlag(RoomTags.Containment)) return RoomTags.Containment;
-        if (tags.HasFlag(RoomTags.Power)) return RoomTags.Power;
-        // Building, Commerce and StarGate have no case in BakeIcon, so they get the default
+        if (tags.HasFlag(RoomTags.PowerRelay)) return RoomTags.PowerRelay;
+        // ConstructionShed, Storage and Gate have no case in BakeIcon, so they get the default
         // square, each cached under its own tag.
-        if (tags.HasFlag(RoomTags.Building)) return RoomTags.Building;
-        if (tags.HasFlag(RoomTags.Commerce)) return RoomTags.Commerce;
-        if (tags.HasFlag(RoomTags.StarGate)) return RoomTags.StarGate;
+        if (tags.HasFlag(RoomTags.ConstructionShed)) return RoomTags.ConstructionShed;
+        if (tags.HasFlag(RoomTags.Storage)) return RoomTags.Storage;
+        if (tags.HasFlag(RoomTags.Gate)) return RoomTags.Gate;
         return RoomTags.None;
     }
 
@@ -125,23 +125,23 @@ public sealed class BuiltInRoomIcons
             case RoomTags.Medical:
                 DrawDiamond(data, 16, 16, 12, Color.White);
                 break;
-            case RoomTags.PowerInfrastructure:
+            case RoomTags.PowerSource:
                 DrawRect(data, 10, 8, 12, 16, Color.White);
                 DrawRect(data, 14, 4, 4, 8, Color.White);
                 break;
-            case RoomTags.Data:
+            case RoomTags.Research:
                 DrawCircle(data, 16, 16, 10, Color.White);
                 DrawRect(data, 15, 10, 2, 12, Color.White);
                 break;
-            case RoomTags.Maintenance:
+            case RoomTags.Production:
                 DrawRect(data, 14, 10, 4, 12, Color.White);
                 DrawRect(data, 10, 14, 12, 4, Color.White);
                 break;
-            case RoomTags.Hydroponics:
+            case RoomTags.Food:
                 DrawRect(data, 8, 10, 16, 14, Color.White);
                 DrawRect(data, 12, 6, 8, 4, Color.White);
                 break;
-            case RoomTags.Command:
+            case RoomTags.Management:
                 DrawCircle(data, 16, 18, 8, Color.White);
                 DrawRect(data, 14, 6, 4, 6, Color.White);
                 break;
@@ -149,7 +149,7 @@ public sealed class BuiltInRoomIcons
                 DrawRect(data, 8, 14, 16, 10, Color.White);
                 DrawTriangleRoof(data);
                 break;
-            case RoomTags.Power:
+            case RoomTags.PowerRelay:
                 DrawCircle(data, 16, 16, 11, Color.White);
                 DrawRect(data, 8, 15, 16, 2, Color.White);
                 break;

@@ -151,7 +151,7 @@ public sealed class CctvFeedRenderer
             int personPy = originY + (int)((person.PosY / cell - minY) * cell * scale);
             int dot = Math.Max(2, UiScale.S(3));
             Fill(sb, new Rectangle(personPx, personPy, dot, dot),
-                person.Type == Core.Personnel.PersonnelType.ClassD ? UiTheme.AccentPurple : UiTheme.AccentBlue);
+                person.Type == Core.Personnel.PersonnelType.DClass ? UiTheme.AccentPurple : UiTheme.AccentBlue);
         }
 
         // Only a contained entity assigned to this room is shown, and only the first match.

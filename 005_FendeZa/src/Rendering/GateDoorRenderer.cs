@@ -88,7 +88,7 @@ public sealed class GateDoorRenderer(Texture2D pixel)
             Fill(sb, new Rectangle(cx, cy, 8, 2), UiTheme.AccentRed);
             Fill(sb, new Rectangle(cx, cy, 2, 8), UiTheme.AccentRed);
         }
-        else if (powered && state.IsAnimating)
+        else if (powered && state.Phase is GateDoorPhase.Opening or GateDoorPhase.Closing)
         {
             var cx = x + cell / 2;
             // The slit's alpha follows the pulse, ranging from about 54 to 180.

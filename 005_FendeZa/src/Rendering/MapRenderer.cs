@@ -21,7 +21,7 @@ public sealed class MapRenderer
     private readonly CheckpointDoorRenderer _checkpointDoors;
     private float _animTimer;
 
-    public MapRenderer(GraphicsDevice device, SpriteFont font)
+    public MapRenderer(GraphicsDevice device)
     {
         // A single white pixel shared with the overlay and door renderers. Fill scales it to any
         // rectangle, and the colour argument tints it.
@@ -213,7 +213,7 @@ public sealed class MapRenderer
             // Corridors whose definition blocks movement are drawn as powerlines. An unknown
             // definition counts as a plain corridor.
             bool powerline = def?.BlocksMovement ?? false;
-            bool composite = def?.Tags.HasFlag(RoomTags.CompositeDevice) == true;
+            bool composite = def?.Tags.HasFlag(RoomTags.CompositeCorridor) == true;
             var fill = powerline
                 ? MapVisualStyle.CorridorFillPowerline
                 : composite ? MapVisualStyle.CorridorFillComposite : MapVisualStyle.CorridorFill;
@@ -238,7 +238,7 @@ public sealed class MapRenderer
             var placed = world.Map.GetStructureAt(cx, cy);
             var def = placed is not null ? world.RoomRegistry.GetCorridor(placed.DefinitionId) : null;
             bool powerline = def?.BlocksMovement ?? false;
-            bool composite = def?.Tags.HasFlag(RoomTags.CompositeDevice) == true;
+            bool composite = def?.Tags.HasFlag(RoomTags.CompositeCorridor) == true;
             var line = powerline
                 ? MapVisualStyle.CorridorPowerlineLine
                 : composite ? MapVisualStyle.CorridorUtilityLine : MapVisualStyle.CorridorLine;
@@ -308,19 +308,19 @@ public sealed class MapRenderer
             Color? overlay = null;
             // Tags are checked in this order and only the first match tints the cell. A lift's
             // tint is stronger when it is normally closed.
-            if (def.Tags.HasFlag(RoomTags.VerticalGateAShaft))
+            if (def.Tags.HasFlag(RoomTags.BioSealedCorridor))
             {
                 overlay = new Color(47, 133, 90, 55);
             }
-            else if (def.Tags.HasFlag(RoomTags.VerticalGateBShaft))
+            else if (def.Tags.HasFlag(RoomTags.AcousticDampening))
             {
                 overlay = new Color(85, 60, 154, 55);
             }
-            else if (def.Tags.HasFlag(RoomTags.SccpServerBridge))
+            else if (def.Tags.HasFlag(RoomTags.EvacuationBackup))
             {
                 overlay = new Color(56, 161, 105, 45);
             }
-            else if (def.Tags.HasFlag(RoomTags.TransportLift))
+            else if (def.Tags.HasFlag(RoomTags.ThrottleValve))
             {
                 overlay = new Color(116, 66, 16, placed.ThrottleNormallyClosed ? 70 : 40);
             }
@@ -383,7 +383,7 @@ public sealed class MapRenderer
             // Cells with pending work draw brighter (90 versus 50). The source picks orange for
             // containment-failure pollution and purple for everything else.
             int alpha = kv.Value.HasPendingWork ? 90 : 50;
-            var color = kv.Value.Source == PollutionSource.AbnormalContainmentFailure
+            var color = kv.Value.Source == PollutionSource.BreachContamination
                 ? new Color(180, 90, 40, alpha)
                 : new Color(128, 60, 180, alpha);
             Fill(sb, new Rectangle(x * cell, y * cell, cell, cell), color);
@@ -601,19 +601,19 @@ public sealed class MapRenderer
             var border = MapVisualStyle.GetRoomBorderColor(def);
             // The tag checks run in this order, so a room with several of these tags takes the
             // first matching colour over the style default.
-            if (def is not null && def.Tags.HasFlag(RoomTags.ServerRoom))
+            if (def is not null && def.Tags.HasFlag(RoomTags.Cassie))
             {
                 border = new Color(180, 50, 50);
             }
-            else if (def is not null && def.Tags.HasFlag(RoomTags.SignalExchange))
+            else if (def is not null && def.Tags.HasFlag(RoomTags.Checkpoint))
             {
                 border = new Color(113, 128, 150);
             }
-            else if (def is not null && def.Tags.HasFlag(RoomTags.PowerBus))
+            else if (def is not null && def.Tags.HasFlag(RoomTags.VerticalPowerLink))
             {
                 border = new Color(40, 120, 70);
             }
-            else if (def is not null && def.Tags.HasFlag(RoomTags.LockdownRelay))
+            else if (def is not null && def.Tags.HasFlag(RoomTags.Shelter))
             {
                 border = new Color(50, 100, 180);
             }
@@ -630,7 +630,7 @@ public sealed class MapRenderer
             int pw = s.Width * cell;
             int ph = s.Height * cell;
             bool selected = selectedRoomId == s.InstanceId;
-            bool tempIso = def?.Tags.HasFlag(RoomTags.EmergencyIsolation) == true;
+            bool tempIso = def?.Tags.HasFlag(RoomTags.TemporaryContainment) == true;
             // Under-construction fill takes precedence over the power state.
             var fill = s.IsUnderConstruction
                 ? new Color(120, 113, 88, 90)
@@ -644,7 +644,7 @@ public sealed class MapRenderer
                 labels.AddTopLeft($"⚡{linked}/3", px + 2, py + 2,
                     linked >= 3 ? UiTheme.AccentGreen : linked >= 2 ? UiTheme.AccentAmber : UiTheme.TextMuted);
             }
-            else if (def is not null && def.Tags.HasFlag(RoomTags.AccessShaft) && s.LinkGroupId is { } shaftId)
+            else if (def is not null && def.Tags.HasFlag(RoomTags.VerticalConnector) && s.LinkGroupId is { } shaftId)
             {
                 int linked = VerticalConnectorSystem.CountLinkedFloors(world, shaftId);
                 labels.AddTopLeft($"{linked}/3", px + 2, py + 2,
@@ -702,13 +702,13 @@ public sealed class MapRenderer
                 DrawBorder(sb, new Rectangle(px - 4, py - 4, pw + 8, ph + 8), UiTheme.AccentBlue * 0.25f, 1);
             }
 
-            // Signal-exchange rooms get a fixed label in place of their definition name. Rooms
+            // Checkpoint rooms get a fixed label in place of their definition name. Rooms
             // without a definition get no label.
-            if (def is not null && !def.Tags.HasFlag(RoomTags.SignalExchange))
+            if (def is not null && !def.Tags.HasFlag(RoomTags.Checkpoint))
             {
                 labels.AddCenteredInBounds(def.Name, new Rectangle(px, py, pw, ph), UiTheme.TextMuted);
             }
-            else if (def is not null && def.Tags.HasFlag(RoomTags.SignalExchange))
+            else if (def is not null && def.Tags.HasFlag(RoomTags.Checkpoint))
             {
                 labels.AddCenteredInBounds("检查点", new Rectangle(px, py, pw, ph), UiTheme.TextMuted * 0.85f);
             }
@@ -888,23 +888,23 @@ public sealed class MapRenderer
 
     private static Color GetStaffColor(PersonnelType type) => type switch
     {
-        PersonnelType.ClassDPersonnel => new Color(245, 245, 245),
-        PersonnelType.Researcher => new Color(140, 140, 145),
-        PersonnelType.CustodianSecurity => new Color(139, 90, 43),
-        PersonnelType.MobileSecurity => new Color(255, 153, 0),
-        PersonnelType.Chaplain => new Color(100, 200, 220),
+        PersonnelType.Scientist => new Color(245, 245, 245),
+        PersonnelType.Security => new Color(140, 140, 145),
+        PersonnelType.Engineer => new Color(139, 90, 43),
+        PersonnelType.DClass => new Color(255, 153, 0),
+        PersonnelType.Medic => new Color(100, 200, 220),
         _ => Color.White
     };
 
     private void DrawScpMarker(SpriteBatch sb, MapLabelCollector labels, MarkerTextureCache? markers, ScpMapEntity scp, ScpDefinition? def, string name, bool selected)
     {
-        // Only loose entities of the anomaly kind, or with no definition, get loose styling.
-        bool loose = scp.IsLoose && (def?.EntityKind == ScpEntityKind.Anomaly || def == null);
-        bool burrowing = scp.MovementPhase == ScpMovementPhase.Burrowing;
-        bool fleeing = scp.MovementPhase == ScpMovementPhase.Fleeing;
-        bool concealing = scp.MovementPhase == ScpMovementPhase.Concealed;
+        // Only loose entities of the Entity kind, or with no definition, get loose styling.
+        bool loose = scp.IsLoose && (def?.EntityKind == ScpEntityKind.Entity || def == null);
+        bool burrowing = scp.MovementPhase == ScpMovementPhase.Frozen;
+        bool fleeing = scp.MovementPhase == ScpMovementPhase.Enraged;
+        bool concealing = scp.MovementPhase == ScpMovementPhase.Lurking;
         bool blinkFlash =
-            def?.MovementKind == ScpMovementKind.PhaseBlink && scp.TeleportCooldown > 0.55f;
+            def?.MovementKind == ScpMovementKind.ObservationTeleport && scp.TeleportCooldown > 0.55f;
 
         int baseSize = loose ? 16 : 14;
         // Loose markers pulse between 0.7 and 1.0 scale. For example, a base size of 16 ranges

@@ -52,7 +52,7 @@ public sealed class MapStatusOverlay
                 DrawPowerOffBadge(sb, rect);
             }
 
-            if (s.ContainmentStatus == ContainmentStatus.Sealed)
+            if (s.ContainmentStatus == ContainmentStatus.Breach)
             {
                 // Pulse ranges 0.45 ± 0.55, i.e. -0.10 to 1.0; the lerp and alpha can dip slightly
                 // below their base values.

@@ -42,17 +42,17 @@ public static class MapVisualStyle
         Color SCPContainment(int roomDefContainmentLevel) => roomDefContainmentLevel < 3 ? new Color(153, 0, 0) : new Color(102, 0, 0);
         // Tags are tested in a fixed priority; a room with several tags takes the colour of the
         // first match, so reordering changes colours.
-        if (def.Tags.HasFlag(RoomTags.IsScpContainment)) return SCPContainment(def.ContainmentLevel);
-        if (def.Tags.HasFlag(RoomTags.IsHub)) return new Color(106, 168, 79);
-        if (def.Tags.HasFlag(RoomTags.IsLight)) return new Color(74, 134, 232);
-        if (def.Tags.HasFlag(RoomTags.IsPowerSource)) return GetPowerSourceBorderColor(def.Id);
-        if (def.Tags.HasFlag(RoomTags.IsMaterial)) return new Color(0, 153, 0);
-        if (def.Tags.HasFlag(RoomTags.IsConstruction)) return new Color(102, 102, 102);
-        if (def.Tags.HasFlag(RoomTags.IsAssetStorage)) return new Color(56, 178, 172);
-        if (def.Tags.HasFlag(RoomTags.IsPower)) return new Color(0, 0, 102);
-        if (def.Tags.HasFlag(RoomTags.IsMedical)) return new Color(142, 124, 195);
-        if (def.Tags.HasFlag(RoomTags.IsContainment)) return new Color(26, 188, 156);
-        if (def.Tags.HasFlag(RoomTags.IsFoundation)) return new Color(211, 84, 0);
+        if (def.Tags.HasFlag(RoomTags.Containment)) return SCPContainment(def.ContainmentLevel);
+        if (def.Tags.HasFlag(RoomTags.Management)) return new Color(106, 168, 79);
+        if (def.Tags.HasFlag(RoomTags.Research)) return new Color(74, 134, 232);
+        if (def.Tags.HasFlag(RoomTags.PowerSource)) return GetPowerSourceBorderColor(def.Id);
+        if (def.Tags.HasFlag(RoomTags.Production)) return new Color(0, 153, 0);
+        if (def.Tags.HasFlag(RoomTags.ConstructionShed)) return new Color(102, 102, 102);
+        if (def.Tags.HasFlag(RoomTags.Storage)) return new Color(56, 178, 172);
+        if (def.Tags.HasFlag(RoomTags.PowerRelay)) return new Color(0, 0, 102);
+        if (def.Tags.HasFlag(RoomTags.Medical)) return new Color(142, 124, 195);
+        if (def.Tags.HasFlag(RoomTags.TemporaryContainment)) return new Color(26, 188, 156);
+        if (def.Tags.HasFlag(RoomTags.Security)) return new Color(211, 84, 0);
         // The catalog hex colour only applies when no tag above matched.
         return ParseHex(def.ColorHex);
     }

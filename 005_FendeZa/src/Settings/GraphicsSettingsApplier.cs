@@ -12,7 +12,7 @@ public static class GraphicsSettingsApplier
     public static (int Width, int Height) ResolveBackBufferSize(GameSettings settings)
     {
         // Borderless mode ignores the stored Width and Height and uses the desktop's current mode.
-        if (settings.DisplayMode == Core.Simulation.DisplayMode.BorderlessFullscreen)
+        if (settings.DisplayMode == DisplayMode.BorderlessFullscreen)
         {
             var mode = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode;
             return (mode.Width, mode.Height);
@@ -32,20 +32,20 @@ public static class GraphicsSettingsApplier
         }
 
         var window = game.Window;
-        var borderless = settings.DisplayMode == Core.Simulation.DisplayMode.BorderlessFullscreen;
+        var borderless = settings.DisplayMode == DisplayMode.BorderlessFullscreen;
         // Set before ApplyChanges so the window is created without a frame at the new size.
         if (window != null)
             window.IsBorderless = borderless;
 
         switch (settings.DisplayMode)
         {
-            case Core.Simulation.DisplayMode.Windowed:
+            case DisplayMode.Windowed:
                 graphics.PreferredBackBufferWidth = settings.Width;
                 graphics.PreferredBackBufferHeight = settings.Height;
                 graphics.IsFullScreen = false;
                 graphics.HardwareModeSwitch = false;
                 break;
-            case Core.Simulation.DisplayMode.BorderlessFullscreen:
+            case DisplayMode.BorderlessFullscreen:
             {
                 var (bw, bh) = ResolveBackBufferSize(settings);
                 graphics.PreferredBackBufferWidth = bw;
@@ -56,7 +56,7 @@ public static class GraphicsSettingsApplier
                 graphics.HardwareModeSwitch = false;
                 break;
             }
-            case Core.Simulation.DisplayMode.Fullscreen:
+            case DisplayMode.Fullscreen:
                 graphics.PreferredBackBufferWidth = settings.Width;
                 graphics.PreferredBackBufferHeight = settings.Height;
                 graphics.IsFullScreen = true;
@@ -92,9 +92,9 @@ public static class GraphicsSettingsApplier
         var aa = settings.AntiAlias;
         // On mobile a 4x request is lowered to 2x. Only on/off reaches PreferMultiSampling here,
         // so this has no effect on the output yet.
-        if (Platform.GamePlatform.IsMobile && aa == Core.Simulation.AntiAliasMode.MSAA4x)
-            aa = Core.Simulation.AntiAliasMode.MSAA2x;
-        graphics.PreferMultiSampling = aa != Core.Simulation.AntiAliasMode.Off;
+        if (Platform.GamePlatform.IsMobile && aa == AntiAliasMode.MSAA4x)
+            aa = AntiAliasMode.MSAA2x;
+        graphics.PreferMultiSampling = aa != AntiAliasMode.Off;
     }
 
     private static void ApplyMobile(Game game, GraphicsDeviceManager graphics, GameSettings settings)

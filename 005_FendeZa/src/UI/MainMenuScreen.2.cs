@@ -29,9 +29,8 @@ namespace FendeZa.UI
                 var provider = new FendeZa.Platform.Account.RemoteCloudSaveProvider(
                     Account, _gameRoot, _gameSettings?.CloudEncryptionEnabled ?? true);
                 FendeZa.Core.Platform.CloudSaveProviderRegistry.Register(provider);
-                // Pending local changes are pushed before the background refresh pulls, so a
-                // refresh cannot overwrite unsent saves.
-                provider.ScheduleBackgroundRefresh(pushPendingFirst: true);
+                // The cloud slot list is refreshed off the UI thread.
+                provider.ScheduleBackgroundRefresh();
                 // Fire-and-forget: the profile refresh is not awaited, and its failures do not
                 // stop the provider from being registered.
                 _ = Account.RefreshProfileAsync();
@@ -54,7 +53,7 @@ namespace FendeZa.UI
             var backBtn = new Rectangle(panel.X + UiScale.S(16), panel.Bottom - UiScale.S(44), UiScale.S(100), UiScale.S(32));
             if (_hit.Click(backBtn))
             {
-                _accountExtendedView = AccountViewExtended.Sessions;
+                _accountExtendedView = AccountViewExtended.None;
                 _accountView = AccountView.Panel;
                 return MainMenuAction.None;
             }
@@ -88,7 +87,7 @@ namespace FendeZa.UI
             var backBtn = new Rectangle(panel.X + UiScale.S(16), panel.Bottom - UiScale.S(44), UiScale.S(100), UiScale.S(32));
             if (_hit.Click(backBtn))
             {
-                _accountExtendedView = AccountViewExtended.Sessions;
+                _accountExtendedView = AccountViewExtended.None;
                 _platformView = PlatformView.CloudSaves;
             }
 
@@ -201,7 +200,7 @@ namespace FendeZa.UI
             {
                 var backBtn = new Rectangle(fullPanel.X + UiScale.S(16), fullPanel.Bottom - UiScale.S(44), UiScale.S(100), UiScale.S(32));
                 if (_hit.Click(backBtn))
-                    _accountExtendedView = AccountViewExtended.Sessions;
+                    _accountExtendedView = AccountViewExtended.None;
 
                 var versions = _cloudVersions;
                 var vy = fullPanel.Y + UiScale.S(56);
@@ -223,7 +222,7 @@ namespace FendeZa.UI
                             // immediately.
                             RefreshCloudSlots();
                             ShowToast("已恢复至所选版本。");
-                            _accountExtendedView = AccountViewExtended.Sessions;
+                            _accountExtendedView = AccountViewExtended.None;
                         }
                         else
                             ShowToast("恢复失败。");

@@ -226,7 +226,7 @@ public sealed partial class MainMenuScreen
 
         // Only the first three bindings are listed, so the line stays on one row of the panel.
         var hotkeys = _gameSettings.KeyBindings.DescribeBindings().Take(3)
-            .Select(b => $"{b.Action}={b.Key}").ToList();
+            .Select(b => $"{b.Action}={b.Keys}").ToList();
         (fonts.Tiny ?? fonts.Small)?.DrawText(sb, "快捷键: " + string.Join(" · ", hotkeys),
             new Vector2(layout.PanelRect.X + UiScale.S(20), layout.PanelRect.Bottom - UiScale.S(78)), UiTheme.TextMuted);
         _ui.DrawButton(sb, fonts, layout.BackRect, "返回", _hit.Hover(layout.BackRect), false, enabled: true, accent: UiTheme.TextMuted);

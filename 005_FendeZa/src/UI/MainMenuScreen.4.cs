@@ -94,7 +94,7 @@ public sealed partial class MainMenuScreen
         [
             DifficultyPreset.Standard,
             DifficultyPreset.Archivist,
-            DifficultyPreset.Keter,
+            DifficultyPreset.KeterDirector,
             DifficultyPreset.Custom
         ];
         var idx = Array.IndexOf(order, PendingDifficultyProfile.Preset);
@@ -187,7 +187,7 @@ public sealed partial class MainMenuScreen
                 UiTheme.AccentBlue);
         }
 
-        if (PendingDifficultyProfile.Preset == DifficultyPreset.Keter)
+        if (PendingDifficultyProfile.Preset == DifficultyPreset.KeterDirector)
             f?.DrawText(sb, "Keter 主管：威胁基线 +2 · 拨款 −15%", new Vector2(layout.Panel.X + UiScale.S(16), layout.Panel.Bottom - UiScale.S(72)), UiTheme.AccentAmber);
         else if (PendingDifficultyProfile.Preset == DifficultyPreset.Archivist)
             f?.DrawText(sb, "档案员：更多叙事 · combat 压力下调", new Vector2(layout.Panel.X + UiScale.S(16), layout.Panel.Bottom - UiScale.S(72)), UiTheme.AccentBlue);
@@ -387,7 +387,7 @@ public sealed partial class MainMenuScreen
         _mpError = null;
         try
         {
-            var mode = MpModeFilters[_mpModeFilterIndex].ModeId;
+            var mode = MpModeFilters[_mpModeFilterIndex].Value;
             var list = await _mpClient.GetServersAsync(mode, _mpRegionFilter);
             // A null list from the server is treated as empty. The readiness cache is cleared
             // before rebuilding so entries for servers no longer listed do not linger.
@@ -457,7 +457,7 @@ public sealed partial class MainMenuScreen
         {
             CanJoin = false,
             CanSpectate = false,
-            BlockReason = JoinBlockReason.LoginRequired,
+            BlockReason = JoinBlockReason.NotLoggedIn,
             Message = "请先登录"
         };
 
@@ -534,7 +534,7 @@ public sealed partial class MainMenuScreen
         var targets = servers.Select(s => new LatencyProbeTarget(s.ServerId, s.Host, s.Port)).ToList();
         try
         {
-            var results = await LatencyProbeService.ProbeBatchAsync(targets, ct: ct);
+            var results = await LatencyProbeService.ProbeBatchAsync(targets, cancellationToken: ct);
             // A cancelled probe may still finish; its results are dropped so they cannot overwrite
             // latencies from a newer probe.
             if (ct.IsCancellationRequested) return;

@@ -235,7 +235,7 @@ namespace FendeZa.UI
                 // changes re-query the server list, while sort and joinable-only are applied
                 // locally.
                 _mpRegionFilterIndex = (_mpRegionFilterIndex + 1) % MpRegionFilters.Length;
-                _mpRegionFilter = MpRegionFilters[_mpRegionFilterIndex].Region;
+                _mpRegionFilter = MpRegionFilters[_mpRegionFilterIndex].Value;
                 RefreshMultiplayerListAsync();
                 return true;
             }
@@ -540,8 +540,7 @@ namespace FendeZa.UI
                 }
 
                 _mpStatus = asSpectator ? "连接观战…" : "连接服务器…";
-                // The mod-list hash is passed as the game version, so the server compares mod sets
-                // through that field.
+                // The mod-list hash goes with the join message, so the server can compare mod sets.
                 string modHash = ClientModListHash.ComputeFromGameRoot(_gameRoot!);
                 // Any previous session is disposed before the new one replaces it.
                 _mpSession?.Dispose();
@@ -550,9 +549,9 @@ namespace FendeZa.UI
                     server,
                     account.CurrentSession?.Token ?? "",
                     account.CurrentSession?.DisplayName ?? "Player",
-                    gameVersion: modHash,
-                    preferSpectator: asSpectator,
-                    coopPreferredRole: string.Equals(server.GameModeId, "coop", StringComparison.OrdinalIgnoreCase)
+                    modListHash: modHash,
+                    asSpectator: asSpectator,
+                    requestedRole: string.Equals(server.GameModeId, "coop", StringComparison.OrdinalIgnoreCase)
                         ? (Platform.Multiplayer.Coop.CoopRole?)_mpSelectedRole
                         : null);
 
@@ -609,14 +608,14 @@ namespace FendeZa.UI
         /// <summary>
         /// Menu input should be blocked while any of these overlays is open.
         /// </summary>
-        public bool IsPlatformOverlayOpen => _saveConflict.IsOpen || _platformView != PlatformView.Root || IsAccountOverlayOpen;
+        public bool IsPlatformOverlayOpen => _saveConflict.IsOpen || _platformView != PlatformView.None || IsAccountOverlayOpen;
 
         public void RefreshCloudSlots()
         {
             var provider = CloudSaveProviderRegistry.Current;
             if (provider is Platform.Account.RemoteCloudSaveProvider remote)
             {
-                remote.RefreshCache(silent: true);
+                remote.RefreshCache(force: false);
                 _cloudQuota = remote.Quota;
             }
             else

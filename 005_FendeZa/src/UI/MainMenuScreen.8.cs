@@ -41,7 +41,7 @@ public sealed partial class MainMenuScreen
     private bool _mpSessionValidated = true;
 
     // Co-Op host role selection
-    private CoopRole _mpSelectedRole = CoopRole.operatorA;
+    private CoopRole _mpSelectedRole = CoopRole.FendeZa;
 
     /// <summary>
     /// Each slot pairs its metadata with a snapshot read at the same time, so the two stay

@@ -16,7 +16,7 @@ public sealed partial class MainMenuScreen {
         InSession
     }
 
-    private enum AccountViewExtended { Sessions, ShareCodeResult, CloudVersions }
+    private enum AccountViewExtended { None, Sessions, ShareCodeResult, CloudVersions }
 
     private enum PlatformView { None, SaveLibrary, ImportExport, Replays, CloudSaves }
 

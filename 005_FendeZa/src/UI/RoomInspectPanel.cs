@@ -1019,7 +1019,7 @@ public sealed class RoomInspectPanel
                 phase == GateDoorPhase.Open ? UiTheme.AccentGreen
                 : phase == GateDoorPhase.Sealed ? UiTheme.AccentRed
                 : UiTheme.TextSecondary);
-            // A breached gate disables both buttons. Close is disabled only when the gate is
+            // A sealed gate disables both buttons. Close is disabled only when the gate is
             // already closed.
             DrawDoorButtons(sb, fonts, hit, rect, room, scrollY,
                 canOpen: phase != GateDoorPhase.Sealed,

@@ -16,6 +16,13 @@ public sealed class StaffContextMenu
         ("解雇", true),
     };
 
+    /// <summary>Item indices returned by <see cref="HitTest"/>, in the order of Items.</summary>
+    public enum MenuAction
+    {
+        Move = 0,
+        Dismiss = 1,
+    }
+
     private Point _screenPos;
     private Guid _targetStaffId;
     private bool _isOpen;

@@ -23,13 +23,15 @@ public sealed class ModAssemblyLoadContext : AssemblyLoadContext
         if (path != null)
             return LoadFromAssemblyPath(path);
 
-        // Core and mod SDK assemblies are loaded from the host directory.
-        if (assemblyName.Name is "FendeZa.Core" or "FendeZa.ModSDK")
+        // Core, the mod SDK and Harmony are loaded from the host directory into the default
+        // context, so a mod's IMod is the game's IMod and all mods share one Harmony (which cannot
+        // run from a collectible context).
+        if (assemblyName.Name is "FendeZa.Core" or "FendeZa.ModSDK" or "FendeZa.ModSDK.Harmony" or "0Harmony")
         {
             var coreName = assemblyName.Name + ".dll";
             var hostCore = Path.Combine(AppContext.BaseDirectory, coreName);
             if (File.Exists(hostCore))
-                return LoadFromAssemblyPath(hostCore);
+                return Default.LoadFromAssemblyPath(hostCore);
         }
 
         return null;

@@ -125,7 +125,7 @@ public static class SaveLibrary
     public static IReadOnlyList<(SaveSlotMeta Meta, SaveSlotInfo Info)> Search(
         string gameRoot,
         string? query,
-        string? tagFilter)
+        string? tagFilter = null)
     {
         var all = ListSlots(gameRoot);
         if (string.IsNullOrWhiteSpace(query) && string.IsNullOrWhiteSpace(tagFilter))
