@@ -9,6 +9,8 @@ using SherpaOnnx;
 using FendeZa.Core.Cassie;
 using FendeZa.Settings;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("FendeZa.Tests")]
+
 namespace FendeZa.Audio;
 
 /// <summary>CASSIE 公告：Sherpa-ONNX 离线合成（无网络）。</summary>
@@ -25,6 +27,12 @@ public sealed class CassieVoiceService : IDisposable
     private string? _initError;
     private string? _voicesRoot;
     private GameSettings? _settings;
+
+    /// <summary>
+    /// Raised on the worker thread with each synthesized line's samples and sample rate, before
+    /// they are played (lets tests see the synthesis without a sound device).
+    /// </summary>
+    internal event Action<float[], int>? Synthesized;
 
     public bool IsSherpaAvailable => _tts is not null;
     public string? InitError => _initError;
@@ -160,6 +168,7 @@ public sealed class CassieVoiceService : IDisposable
             try
             {
                 var audio = _tts.Generate(item.Text, 1f, 0);
+                Synthesized?.Invoke(audio.Samples, audio.SampleRate);
                 PlayPcm(audio.Samples, audio.SampleRate, item.Tier);
                 audio.Dispose();
             }

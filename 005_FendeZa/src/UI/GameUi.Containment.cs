@@ -176,8 +176,6 @@ public sealed partial class GameUi
             UiTheme.TextSecondary);
         y += UiScale.S(18);
 
-        var gameMenu = world.GameMenu;
-
         var roaming = ScpBreachQuery.GetRoamingEntities(world).ToList();
         if (roaming.Count > 0)
         {
@@ -335,12 +333,11 @@ public sealed partial class GameUi
             y += UiScale.S(44);
         }
 
-        // Catalog order is object class descending by its enum integer, then threat level
+        // Catalog order is object class name descending (ordinal), then threat level
         // descending, then name ascending. This keeps the listing stable from frame to frame,
         // which row hit-testing relies on.
         foreach (var scp in world.ScpRegistry.All.Values
-                     .Where(scp => GameMenuFilter.ShowScpInCatalog(gameMenu, scp.Id))
-                     .OrderByDescending(scp => (int)scp.ObjectClass)
+                     .OrderByDescending(scp => scp.ObjectClass, StringComparer.Ordinal)
                      .ThenByDescending(scp => scp.ThreatLevel)
                      .ThenBy(scp => scp.Name))
         {

@@ -1,0 +1,82 @@
+using FendeZa.Core.Simulation;
+using FendeZa.Modding;
+using FendeZa.Platform;
+
+namespace FendeZa.Tests;
+
+/// <summary>Mod hooks and Harmony patches are process-wide, so these tests run apart from the others.</summary>
+[CollectionDefinition(nameof(ModSdkTests), DisableParallelization = true)]
+public sealed class ModSdkCollection;
+
+/// <summary>
+/// Installs the example mods under examples/ as a player would (the built dll and its mod.json in
+/// Mods/&lt;folder&gt;/ under the game root) and loads them through the game's ModLoader.
+/// </summary>
+[Collection(nameof(ModSdkTests))]
+public class ModSdkTests
+{
+    private static GameWorld NewWorld()
+    {
+        var world = new GameWorld();
+        world.Bootstrap();
+        world.StartNewGame();
+        return world;
+    }
+
+    private static ModLoader LoadExample(GameWorld world, string project, string folder)
+    {
+        var root = Directory.CreateTempSubdirectory().FullName;
+        // Like the desktop platform, it loads mods from their entry assembly, not built-in copies.
+        GamePlatform.Initialize(new MobilePlatformServices(root));
+        var dir = Directory.CreateDirectory(Path.Combine(root, "Mods", folder)).FullName;
+        var examples = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!Directory.Exists(Path.Combine(examples.FullName, "examples")))
+            examples = examples.Parent!;
+        File.Copy(Path.Combine(AppContext.BaseDirectory, project + ".dll"), Path.Combine(dir, project + ".dll"));
+        File.Copy(Path.Combine(examples.FullName, "examples", project, "mod.json"), Path.Combine(dir, "mod.json"));
+
+        var loader = new ModLoader(root);
+        loader.Discover();
+        loader.LoadEnabledMods(world);
+        Assert.DoesNotContain(world.EventLog, e => e.Title == "模组加载失败");
+        return loader;
+    }
+
+    [Fact]
+    public void HooksMod_RegistersItsBehaviorOnLoad_AndSimulationHooksReachIt()
+    {
+        var world = NewWorld();
+        var loader = LoadExample(world, "ExampleHooksMod", "example.hooks");
+
+        var loaded = Assert.Single(loader.LoadedMods);
+        Assert.Equal("example.hooks", loaded.Mod.Id);
+        // OnLoad registered the behavior through the ModContext the loader gave it.
+        Assert.Equal("Scp173Behavior", world.ScpBehaviors.Get("scp-173")?.GetType().Name);
+
+        // The next engine tick lands on the month boundary, where EconomySystem raises the hook.
+        world.GameMinute = 30 * 1440 - SimulationEngine.MinutesPerTick;
+        new SimulationEngine().Update(world, 1f);
+        Assert.Contains(world.EventLog, e => e.Title == "示例模组" && e.Message.StartsWith("月度结算已完成"));
+
+        var cell = world.GetAllRooms().First(r => r.DefinitionId == "room.containment.heavy");
+        Assert.True(ContainmentSystem.TryAssignScp(world, cell.InstanceId, "scp-173").Success);
+        ScpBreachRouter.TriggerBreach(world, cell, "scp-173", "SCP-173 突破收容！");
+        Assert.Contains(world.EventLog, e => e.Title == "示例模组" && e.Message.StartsWith("SCP-173"));
+
+        loader.UnloadAll(world);
+        Assert.Null(world.ScpBehaviors.Get("scp-173"));
+    }
+
+    [Fact]
+    public void HarmonyMod_PatchesGameMethodOnLoad_AndRemovesPatchOnUnload()
+    {
+        var world = NewWorld();
+        var vanilla = IncomeBreakdownSystem.GetBreakdown(world).WeeklyGrant;
+
+        var loader = LoadExample(world, "ExampleHarmonyMod", "example.harmony");
+        Assert.Equal(vanilla * 1.1m, IncomeBreakdownSystem.GetBreakdown(world).WeeklyGrant);
+
+        loader.UnloadAll(world);
+        Assert.Equal(vanilla, IncomeBreakdownSystem.GetBreakdown(world).WeeklyGrant);
+    }
+}
