@@ -1,0 +1,33 @@
+using FendeZa.Core.Build;
+using FendeZa.Core.Save;
+using FendeZa.Core.Simulation;
+
+namespace FendeZa.Tests;
+
+public class SaveTests
+{
+    [Fact]
+    public void Save_WrittenAndLoadedBack_GivesTheSameWorld()
+    {
+        var world = new GameWorld();
+        world.Bootstrap();
+        world.StartNewGame();
+        var engine = new SimulationEngine();
+        for (var frame = 0; frame < 2 * 1440 / SimulationEngine.MinutesPerTick; frame++)
+            engine.Update(world, 1f);
+        var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "slot1.json");
+
+        SaveManager.Save(world, path, label: "测试");
+        var loaded = new GameWorld();
+        loaded.Bootstrap();
+        SaveManager.Load(loaded, path);
+
+        Assert.Equal(world.GameMinute, loaded.GameMinute);
+        Assert.Equal(world.Balance, loaded.Balance);
+        Assert.Equal(world.Personnel.Select(p => p.Id).Order(), loaded.Personnel.Select(p => p.Id).Order());
+        Assert.Equal(
+            world.Site.AllStructures().Select(s => (s.Structure.InstanceId, s.Floor, s.Structure.GridX, s.Structure.GridY)).OrderBy(s => s.InstanceId),
+            loaded.Site.AllStructures().Select(s => (s.Structure.InstanceId, s.Floor, s.Structure.GridX, s.Structure.GridY)).OrderBy(s => s.InstanceId));
+        Assert.Equal(world.Site.GetZoneMap(SiteFloor.Middle).GetZone(30, 20), loaded.Site.GetZoneMap(SiteFloor.Middle).GetZone(30, 20));
+    }
+}

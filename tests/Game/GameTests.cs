@@ -1,0 +1,152 @@
+using System.Diagnostics;
+using FendeZa.Audio;
+using FendeZa.Core.Cassie;
+using FendeZa.Core.Simulation;
+using FendeZa.Input;
+using FendeZa.Platform;
+using FendeZa.Settings;
+using Microsoft.Xna.Framework.Input;
+
+namespace FendeZa.Tests;
+
+/// <summary>The game's own classes that need no window: CASSIE voice, settings, build controller.</summary>
+public class GameTests
+{
+    static GameTests() => GamePlatform.Initialize(new DesktopLikePlatform());
+
+    private static string NewTempRoot()
+    {
+        var root = Path.Combine(Path.GetTempPath(), "fendeza-tests-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(root);
+        return root;
+    }
+
+    [Fact]
+    public void CassieAnnouncement_IsQueuedAndSynthesizedToSamples()
+    {
+        // The README's start step lays out voices/<locale>/ for the TTS stand-in.
+        var root = NewTempRoot();
+        var script = FindUp("stubs/SherpaOnnx/make-voices.sh");
+        using (var make = Process.Start("sh", [script, root]))
+        {
+            make.WaitForExit();
+            Assert.Equal(0, make.ExitCode);
+        }
+
+        var settings = new GameSettings { CassieSyntheticVoiceEnabled = true, CassieVoiceLocale = "zh" };
+        using var voice = new CassieVoiceService();
+        voice.Configure(root, settings);
+        Assert.True(voice.IsSherpaAvailable, voice.InitError);
+        Assert.True(voice.IsLocaleModelReady("en"));
+
+        var spoken = new TaskCompletionSource<(float[] Samples, int Rate)>();
+        voice.Synthesized += (samples, rate) => spoken.TrySetResult((samples, rate));
+        voice.Enqueue(new CassieAnnouncement
+        {
+            Code = "TEST", Headline = "收容失效", Message = "注意。全站封锁协议已启动。",
+            Priority = CassiePriority.Warning,
+        }, settings);
+
+        Assert.True(spoken.Task.Wait(TimeSpan.FromSeconds(20)), "no line was synthesized");
+        var (samples, rate) = spoken.Task.Result;
+        Assert.Equal(22050, rate);
+        Assert.True(samples.Length > rate / 2, $"only {samples.Length} samples");
+        Assert.Contains(samples, s => Math.Abs(s) > 0.05f);
+    }
+
+    [Fact]
+    public void CassieVoice_WithoutVoicesFolder_IsUnavailable()
+    {
+        using var voice = new CassieVoiceService();
+        voice.Configure(NewTempRoot(), new GameSettings { CassieSyntheticVoiceEnabled = true });
+
+        Assert.False(voice.IsSherpaAvailable);
+        Assert.Equal("未找到 voices 目录", voice.InitError);
+    }
+
+    [Fact]
+    public void KeyBinding_IsReadBackFromSavedSettings()
+    {
+        var root = NewTempRoot();
+        var settings = GameSettings.CreateDefault();
+        settings.KeyBindings.Pause = "P";
+        settings.KeyBindings.RotateBuild = "NoSuchKey";
+        GameSettingsStore.Save(root, settings);
+
+        var bindings = GameSettingsStore.Load(root).KeyBindings;
+        Assert.Equal("P", bindings.Pause);
+        Assert.Equal("F3", bindings.MonitoringWall);
+
+        var up = new KeyboardState();
+        var down = new KeyboardState(Keys.P, Keys.R);
+        Assert.True(bindings.IsPressed(down, up, bindings.Pause));
+        // Held from the last frame: not a new press.
+        Assert.False(bindings.IsPressed(down, down, bindings.Pause));
+        // An unparseable binding never fires.
+        Assert.False(bindings.IsPressed(down, up, bindings.RotateBuild));
+    }
+
+    [Fact]
+    public void CorruptSettingsFile_LoadsDefaultBindings()
+    {
+        var root = NewTempRoot();
+        File.WriteAllText(GameSettingsStore.GetPath(root), "{ not json");
+
+        Assert.Equal("Space", GameSettingsStore.Load(root).KeyBindings.Pause);
+    }
+
+    [Fact]
+    public void BuildController_PlacesARoomThroughTheMap_AndRefusesTheSameCells()
+    {
+        var world = new GameWorld();
+        world.Bootstrap();
+        world.StartNewGame();
+        var build = new BuildController();
+
+        build.SelectBuild("corridor.standard", isCorridor: true);
+        Assert.Equal((null, null), build.TryPlace(world, 44, 21));
+        build.SelectBuild("room.housing.dorm", isCorridor: false);
+        Assert.True(build.GetPreview(world, 44, 22)!.CanPlace);
+
+        var balance = world.Balance;
+        var (error, _) = build.TryPlace(world, 44, 22);
+        Assert.Null(error);
+        Assert.Equal("room.housing.dorm", world.Map.GetStructureAt(45, 23)?.DefinitionId);
+        Assert.True(world.Balance < balance);
+
+        Assert.False(build.GetPreview(world, 44, 22)!.CanPlace);
+        Assert.NotNull(build.TryPlace(world, 44, 22).Error);
+
+        Assert.True(build.TryDemolish(world, 45, 23, out var refund));
+        Assert.True(refund > 0);
+        Assert.Null(world.Map.GetStructureAt(45, 23));
+    }
+
+    private static string FindUp(string relativePath)
+    {
+        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir is not null; dir = dir.Parent)
+        {
+            var candidate = Path.Combine(dir.FullName, relativePath);
+            if (File.Exists(candidate))
+                return candidate;
+        }
+
+        throw new FileNotFoundException(relativePath);
+    }
+
+    /// <summary>Desktop answers for the few platform questions settings ask.</summary>
+    private sealed class DesktopLikePlatform : IPlatformServices
+    {
+        public bool IsMobile => false;
+        public bool SupportsExternalMods => true;
+        public bool UseStaticMods => false;
+        public bool SkipAutoUpdate => true;
+        public string GameDataRoot => Path.GetTempPath();
+        public Task RunStartupSequenceAsync(Action<string> reportStatus, CancellationToken cancellationToken = default) => Task.CompletedTask;
+        public (int X, int Y, int Right, int Bottom) GetSafeAreaInsets() => (0, 0, 0, 0);
+        public (int Width, int Height)? TryGetDisplaySize() => null;
+        public void OpenUrl(string url) { }
+        public PlatformAlertResult ShowAlert(string message, string title, bool yesNo = false) => default;
+        public byte[]? TryLoadBundledFont(string fileName) => null;
+    }
+}
