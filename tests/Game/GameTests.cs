@@ -22,7 +22,7 @@ public class GameTests
     }
 
     [Fact]
-    public void CassieAnnouncement_IsQueuedAndSynthesizedToSamples()
+    public async Task CassieAnnouncement_IsQueuedAndSynthesizedToSamples()
     {
         // The README's start step lays out voices/<locale>/ for the TTS stand-in.
         var root = NewTempRoot();
@@ -47,8 +47,7 @@ public class GameTests
             Priority = CassiePriority.Warning,
         }, settings);
 
-        Assert.True(spoken.Task.Wait(TimeSpan.FromSeconds(20)), "no line was synthesized");
-        var (samples, rate) = spoken.Task.Result;
+        var (samples, rate) = await spoken.Task.WaitAsync(TimeSpan.FromSeconds(20));
         Assert.Equal(22050, rate);
         Assert.True(samples.Length > rate / 2, $"only {samples.Length} samples");
         Assert.Contains(samples, s => Math.Abs(s) > 0.05f);
@@ -104,9 +103,9 @@ public class GameTests
         var build = new BuildController();
 
         build.SelectBuild("corridor.standard", isCorridor: true);
-        Assert.Equal((null, null), build.TryPlace(world, 44, 21));
+        Assert.Null(build.TryPlace(world, 44, 21).Error);
         build.SelectBuild("room.housing.dorm", isCorridor: false);
-        Assert.True(build.GetPreview(world, 44, 22)!.CanPlace);
+        Assert.True(build.GetPreview(world, 44, 22)!.IsValid);
 
         var balance = world.Balance;
         var (error, _) = build.TryPlace(world, 44, 22);
@@ -114,7 +113,7 @@ public class GameTests
         Assert.Equal("room.housing.dorm", world.Map.GetStructureAt(45, 23)?.DefinitionId);
         Assert.True(world.Balance < balance);
 
-        Assert.False(build.GetPreview(world, 44, 22)!.CanPlace);
+        Assert.False(build.GetPreview(world, 44, 22)!.IsValid);
         Assert.NotNull(build.TryPlace(world, 44, 22).Error);
 
         Assert.True(build.TryDemolish(world, 45, 23, out var refund));

@@ -1,0 +1,27 @@
+#!/usr/bin/env bash
+# Builds the launcher (007_FendeZa) and starts the game on Linux: links a CJK font where
+# FontHelper looks, lays out the voices for the SherpaOnnx stand-in, points the game at a site
+# when one is given, opens OpenAL's null device, and uses xvfb-run when there is no display.
+# Usage: ./run-game.sh [SITE_URL]   e.g. ./run-game.sh http://127.0.0.1:5080
+set -euo pipefail
+cd "$(dirname "$0")"
+config=${CONFIGURATION:-Debug}
+out="007_FendeZa/bin/$config/net10.0"
+
+dotnet build 007_FendeZa/FendeZaLauncher.csproj -c "$config" -nologo -v q
+mkdir -p "$out/assets/fonts"
+ln -sfn /usr/share/fonts/truetype/droid/DroidSansFallbackFull.ttf "$out/assets/fonts/simhei.ttf"
+stubs/SherpaOnnx/make-voices.sh "$out"
+if [ -n "${1:-}" ]; then
+    mkdir -p "$out/meta"
+    printf '{"siteBaseUrl": "%s", "gameAuthSecret": "YOUR_GAME_AUTH_SECRET", "clientPlatform": "windows"}\n' \
+        "$1" > "$out/meta/site_config.json"
+fi
+
+export ALSOFT_DRIVERS=null
+game="$out/站点主管-收容协议 启动游戏"
+if [ -n "${DISPLAY:-}" ]; then
+    exec "$game"
+else
+    exec xvfb-run -a -s "-screen 0 1920x1080x24" "$game"
+fi
