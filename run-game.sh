@@ -1,5 +1,6 @@
 #!/usr/bin/env bash
-# Builds the launcher (007_FendeZa) and starts the game on Linux: links a CJK font where
+# Builds the launcher (007_FendeZa) and starts the game on Linux: links a CJK font with Latin
+# letters and digits (Debian's fonts-arphic-gbsn00lp; the game loads one font only) where
 # FontHelper looks, lays out the voices for the SherpaOnnx stand-in, points the game at a site
 # when one is given, opens OpenAL's null device, and uses xvfb-run when there is no display.
 # Usage: ./run-game.sh [SITE_URL]   e.g. ./run-game.sh http://127.0.0.1:5080
@@ -10,7 +11,7 @@ out="007_FendeZa/bin/$config/net10.0"
 
 dotnet build 007_FendeZa/FendeZaLauncher.csproj -c "$config" -nologo -v q
 mkdir -p "$out/assets/fonts"
-ln -sfn /usr/share/fonts/truetype/droid/DroidSansFallbackFull.ttf "$out/assets/fonts/simhei.ttf"
+ln -sfn /usr/share/fonts/truetype/arphic-gbsn00lp/gbsn00lp.ttf "$out/assets/fonts/simhei.ttf"
 stubs/SherpaOnnx/make-voices.sh "$out"
 if [ -n "${1:-}" ]; then
     mkdir -p "$out/meta"

@@ -42,11 +42,11 @@ public readonly struct MainMenuMainLayout
         var labelH = System.Math.Max(UiScale.S(32), UiText.ButtonHeight(buttonFont, 32));
         var cx = screenWidth / 2;
 
-        // Four buttons are always present; Continue and Multiplayer each add one. The label row is
-        // counted apart in innerH.
-        var buttonCount = 4 + (hasContinue ? 1 : 0) + (includeMultiplayer ? 1 : 0);
-        // Example at scale 1 with the base heights and all six buttons: 32 + 12 + 6*44 + 5*12 =
-        // 368.
+        // Five buttons are always present (Single, Daily, Load, Settings, Quit); Continue and
+        // Multiplayer each add one. The label row is counted apart in innerH.
+        var buttonCount = 5 + (hasContinue ? 1 : 0) + (includeMultiplayer ? 1 : 0);
+        // Example at scale 1 with the base heights and all seven buttons: 32 + 12 + 7*44 + 6*12 =
+        // 424.
         var innerH = labelH + btnGap + buttonCount * btnH + (buttonCount - 1) * btnGap;
         var panelOuterW = panelW + UiScale.S(48);
         var panelPad = UiScale.S(20);
