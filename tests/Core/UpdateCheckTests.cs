@@ -1,0 +1,57 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using FendeZa.Core;
+using FendeZa.Core.Updates;
+
+namespace FendeZa.Tests;
+
+public class UpdateCheckTests
+{
+    [Fact]
+    public async Task UpdateCheck_ComparesManifestVersion_AndUnreachableSiteLetsTheGameStart()
+    {
+        var port = FreePort();
+        var configPath = Path.Combine(AppContext.BaseDirectory, "meta", "site_config.json");
+        Directory.CreateDirectory(Path.GetDirectoryName(configPath)!);
+        File.WriteAllText(configPath, $$"""{"siteBaseUrl": "http://127.0.0.1:{{port}}"}""");
+        try
+        {
+            Assert.IsType<UpdateCheckResult.OfflineOrUnavailable>(await UpdateChecker.FetchLatestAsync(GameMetadata.Version));
+
+            using var site = new HttpListener();
+            site.Prefixes.Add($"http://127.0.0.1:{port}/");
+            site.Start();
+            var newer = Serve(site, """{"version":"99.0.0","downloadUrl":"http://127.0.0.1/p.zip","sha256":"ab"}""");
+            var required = Assert.IsType<UpdateCheckResult.UpdateRequired>(await UpdateChecker.FetchLatestAsync(GameMetadata.Version));
+            Assert.Equal("99.0.0", required.Manifest.Version);
+            Assert.Equal("/api/game/update/latest", await newer);
+
+            _ = Serve(site, $$"""{"version":"{{GameMetadata.Version}}"}""");
+            Assert.IsType<UpdateCheckResult.UpToDate>(await UpdateChecker.FetchLatestAsync(GameMetadata.Version));
+        }
+        finally
+        {
+            File.Delete(configPath);
+        }
+    }
+
+    private static async Task<string> Serve(HttpListener site, string json)
+    {
+        var context = await site.GetContextAsync();
+        var body = Encoding.UTF8.GetBytes(json);
+        context.Response.ContentType = "application/json";
+        await context.Response.OutputStream.WriteAsync(body);
+        context.Response.Close();
+        return context.Request.Url!.AbsolutePath;
+    }
+
+    private static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+}
