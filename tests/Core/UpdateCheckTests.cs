@@ -3,6 +3,9 @@ using System.Net.Sockets;
 using System.Text;
 using FendeZa.Core;
 using FendeZa.Core.Updates;
+using FendeZa.Desktop;
+using FendeZa.Platform;
+using FendeZa.Updates;
 
 namespace FendeZa.Tests;
 
@@ -33,6 +36,46 @@ public class UpdateCheckTests
         finally
         {
             File.Delete(configPath);
+        }
+    }
+
+    [Fact]
+    public async Task NewerVersion_StartsTheUpdaterBesideTheLauncher_ThroughMonoOffWindows()
+    {
+        var port = FreePort();
+        var gameDir = AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
+        var configPath = Path.Combine(gameDir, "meta", "site_config.json");
+        var updaterPath = Path.Combine(gameDir, "Updater不要点我.exe");
+        // A mono first on PATH that writes down its arguments.
+        var bin = Directory.CreateTempSubdirectory().FullName;
+        var argsPath = Path.Combine(bin, "args.txt");
+        File.WriteAllText(Path.Combine(bin, "mono"), $"#!/bin/sh\nprintf '%s\\n' \"$@\" > '{argsPath}.tmp' && mv '{argsPath}.tmp' '{argsPath}'\n");
+        File.SetUnixFileMode(Path.Combine(bin, "mono"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
+        var path = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + path);
+        Directory.CreateDirectory(Path.GetDirectoryName(configPath)!);
+        File.WriteAllText(configPath, $$"""{"siteBaseUrl": "http://127.0.0.1:{{port}}"}""");
+        File.WriteAllText(updaterPath, "");
+        try
+        {
+            using var site = new HttpListener();
+            site.Prefixes.Add($"http://127.0.0.1:{port}/");
+            site.Start();
+            _ = Serve(site, """{"version":"99.0.0","downloadUrl":"http://127.0.0.1/p.zip","sha256":"ab"}""");
+            GamePlatform.Initialize(new DesktopPlatformServices());
+
+            Assert.False(await UpdateBootstrap.EnsureUpToDateOrLaunchUpdaterAsync());
+            Assert.True(SpinWait.SpinUntil(() => File.Exists(argsPath), 10000));
+            Assert.Equal(
+                [updaterPath, "--game-dir", gameDir, "--download-url", "http://127.0.0.1/p.zip", "--sha256", "ab",
+                 "--target-version", "99.0.0", "--restart", "站点主管-收容协议 启动游戏.exe"],
+                File.ReadAllLines(argsPath));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+            File.Delete(configPath);
+            File.Delete(updaterPath);
         }
     }
 

@@ -66,6 +66,14 @@ public static class UpdateBootstrap
             UseShellExecute = true,
         };
 
+        // The updater is a .NET Framework program; off Windows it runs through Mono, with the same
+        // arguments.
+        if (!OperatingSystem.IsWindows())
+        {
+            psi.Arguments = $"\"{updaterPath}\" {psi.Arguments}";
+            psi.FileName = "mono";
+        }
+
         Process.Start(psi);
         return false;
     }
