@@ -1,5 +1,7 @@
 using FendeZa.Core.Build;
+using FendeZa.Core.ChaosInsurgency;
 using FendeZa.Core.Save;
+using FendeZa.Core.SerpentsHand;
 using FendeZa.Core.Simulation;
 
 namespace FendeZa.Tests;
@@ -29,5 +31,31 @@ public class SaveTests
             world.Site.AllStructures().Select(s => (s.Structure.InstanceId, s.Floor, s.Structure.GridX, s.Structure.GridY)).OrderBy(s => s.InstanceId),
             loaded.Site.AllStructures().Select(s => (s.Structure.InstanceId, s.Floor, s.Structure.GridX, s.Structure.GridY)).OrderBy(s => s.InstanceId));
         Assert.Equal(world.Site.GetZoneMap(SiteFloor.Middle).GetZone(30, 20), loaded.Site.GetZoneMap(SiteFloor.Middle).GetZone(30, 20));
+    }
+
+    [Fact]
+    public void Save_WithUnreadablePoisonCategoryAndTheftPhase_RestoresTheirFallbacks()
+    {
+        var world = new GameWorld();
+        world.Bootstrap();
+        world.StartNewGame();
+        world.CiInsurgency.ActivePoison = new CiSupplyPoisonState { Category = CiPoisonCategory.Water, ResolveDeadlineMinute = long.MaxValue };
+        world.SerpentsHand.ActiveTheft = new ShTheftState { TargetScpId = "scp-999", Phase = ShTheftPhase.Exfiltration };
+        var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "slot1.json");
+        SaveManager.Save(world, path);
+        var json = SaveFileWriter.ReadGameSave(path)
+            .Replace("\"category\": \"Water\"", "\"category\": \"Sewage\"")
+            .Replace("\"phase\": \"Exfiltration\"", "\"phase\": \"Grab\"");
+
+        var loaded = new GameWorld();
+        loaded.Bootstrap();
+        SaveManager.LoadFromJson(loaded, json);
+        Assert.Equal(ShTheftPhase.UnitAccess, loaded.SerpentsHand.ActiveTheft!.Phase);
+        // A poisoning whose supply is unknown takes no stock on its next day.
+        Assert.Equal(CiPoisonCategory.SitePersonnel, loaded.CiInsurgency.ActivePoison!.Category);
+        var food = loaded.FoodRations;
+        loaded.GameMinute = (loaded.GameMinute / 1440 + 1) * 1440;
+        CiSupplyPoisonSystem.Update(loaded, 1);
+        Assert.Equal(food, loaded.FoodRations);
     }
 }

@@ -1,4 +1,5 @@
 using FendeZa.Core.Simulation;
+using FendeZa.Core.Warhead;
 
 namespace FendeZa.Tests;
 
@@ -43,5 +44,20 @@ public class SimulationTests
         world.IsPaused = false;
         engine.Update(world, 1f);
         Assert.Equal(startMinute + SimulationEngine.MinutesPerTick, world.GameMinute);
+    }
+
+    [Fact]
+    public void WarheadLaunch_RefusedAfterAuthorization_IsLogged_ButARefusedRequestIsNot()
+    {
+        var (world, _) = NewGame();
+        var events = world.EventLog.Count;
+        Assert.False(WarheadLaunchAuthSystem.TryBeginPendingSingle(world, WarheadType.Alpha, "cmd", null, out _));
+        Assert.Equal(events, world.EventLog.Count);
+
+        world.WarheadLaunchAuth.PendingKind = WarheadLaunchPendingKind.Single;
+        world.WarheadLaunchAuth.DirectorConfirmed = true;
+        world.WarheadLaunchAuth.CassieCoSigned = true;
+        Assert.False(WarheadLaunchAuthSystem.TryExecuteAuthorizedLaunch(world, out var reason));
+        Assert.Contains(world.EventLog, e => e.Message.Contains(reason!));
     }
 }

@@ -9,6 +9,11 @@ public enum CiPoisonCategory
     Food = 0,
     Medical = 1,
     Water = 2,
+    /// <summary>
+    /// Aimed at the staff rather than a stock: only the illness roll, no supply lost. Never rolled
+    /// at random; a saved category that cannot be read restores as this.
+    /// </summary>
+    SitePersonnel = 3,
 }
 
 /// <summary>CRD-12 fake-command categories (CI-04 §6h).</summary>

@@ -152,6 +152,9 @@ public static class CiSupplyPoisonSystem
                 world.Logistics.WaterCrisisActive = true;
                 TrySpreadIllness(world, poison, 0.20f);
                 break;
+            case CiPoisonCategory.SitePersonnel:
+                TrySpreadIllness(world, poison, 0.30f);
+                break;
         }
 
         // Pressure creeps up by 1 per day, capped at 100, only while nobody is investigating.

@@ -116,7 +116,7 @@ public static partial class SaveManager
                 InjuryCount = save.ActivePoison.InjuryCount,
                 Category = Enum.TryParse<CiPoisonCategory>(save.ActivePoison.Category, out CiPoisonCategory pc)
                     ? pc
-                    : CiPoisonCategory.Food
+                    : CiPoisonCategory.SitePersonnel
             };
         }
     }
@@ -391,7 +391,8 @@ public static partial class SaveManager
         {
             TargetScpId = save.ShActiveTheft.TargetScpId,
             TargetRoomId = save.ShActiveTheft.TargetRoomId,
-            Phase = Enum.TryParse<ShTheftPhase>(save.ShActiveTheft.Phase, out ShTheftPhase phase) ? phase : ShTheftPhase.PerimeterBreach,
+            // An unreadable phase resumes at the acquisition step, the access to the target unit.
+            Phase = Enum.TryParse<ShTheftPhase>(save.ShActiveTheft.Phase, out ShTheftPhase phase) ? phase : ShTheftPhase.UnitAccess,
             PhaseStartedMinute = save.ShActiveTheft.PhaseStartedMinute,
             PhaseEndsAtMinute = save.ShActiveTheft.PhaseEndsAtMinute,
             Resolved = save.ShActiveTheft.Resolved,

@@ -40,9 +40,10 @@ public static class WarheadLaunchAuthSystem
         out string? message)
     {
         message = null;
-        // The check runs again at launch time, because conditions can change while authorization
-        // is pending.
-        if (!WarheadProtocolSystem.CanTriggerManual(world, type, out message)) return false;
+        // logEvent is false here so that only registering a request logs nothing. The check runs
+        // again with logging at launch time, because conditions can change while authorization is
+        // pending.
+        if (!WarheadProtocolSystem.CanTriggerManual(world, type, out message, logEvent: false)) return false;
         var def = world.WarheadRegistry.Get(type);
         if (WarheadSectorSystem.RequiresSectorTarget(def.DetonationScope) && string.IsNullOrEmpty(targetSectorKey))
         {
@@ -243,8 +244,9 @@ public static class WarheadLaunchAuthSystem
         out string? message)
     {
         message = null;
-        // Checked again at launch time; the request was reset just before, so it does not block.
-        if (!WarheadProtocolSystem.CanTriggerManual(world, type, out message))
+        // Logging is enabled here, so a rejection at launch time is recorded. The request was reset
+        // just before, so it does not block.
+        if (!WarheadProtocolSystem.CanTriggerManual(world, type, out message, logEvent: true))
             return false;
         // The audit penalty is applied before the silo lookup, so it is still charged when no
         // powered silo is found.

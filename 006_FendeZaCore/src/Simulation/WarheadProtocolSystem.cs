@@ -44,7 +44,15 @@ public static class WarheadProtocolSystem
             FinalizeProtocol(world);
     }
 
-    public static bool CanTriggerManual(GameWorld world, WarheadType type, out string? reason, bool ignoreAuthPending = false)
+    public static bool CanTriggerManual(GameWorld world, WarheadType type, out string? reason, bool ignoreAuthPending = false, bool logEvent = false)
+    {
+        if (CheckManual(world, type, out reason, ignoreAuthPending)) return true;
+        // With logEvent a refusal is also recorded in the event log, naming its reason.
+        if (logEvent) world.AddEvent("核弹协议", $"手动启动被拒：{reason}", GameEventSeverity.Warning);
+        return false;
+    }
+
+    private static bool CheckManual(GameWorld world, WarheadType type, out string? reason, bool ignoreAuthPending)
     {
         reason = null;
         if (world.Outcome != GameOutcome.Playing) { reason = "游戏已结束。"; return false; }
