@@ -294,19 +294,23 @@ public sealed partial class GameUi {
         }
 
         cy += UiScale.S(24);
-        // This reserves space for all eight history rows at 28 per entry, which matches the draw
-        // pass's two 14-unit lines per entry. It does not shrink when fewer entries are shown.
-        cy += 8 * UiScale.S(28);
-        // This reserves 52 when the acknowledgement block is unlocked (4 + 14 + 14 + up to 14,
-        // plus the 8 before the pressure line) and 18 when it is locked. This is a fixed estimate,
-        // not the drawn height.
-        cy += CassieBroadcastAckSystem.IsAckPanelUnlocked(world) ? UiScale.S(52) : UiScale.S(18);
+        // The history rows take two 14-unit lines per shown entry (at most eight), or the 16-unit
+        // empty line, as the draw pass advances.
+        int historyCount = CassieCommandHistorySystem.GetFiltered(
+            world,
+            _cassieHistoryFilter == "全部" ? null : _cassieHistoryFilter).Count();
+        cy += historyCount == 0 ? UiScale.S(16) : Math.Min(8, historyCount) * 2 * UiScale.S(14);
+        // The acknowledgement block: 4, then 18 when locked, or 14 plus 14 for an unresolved wave.
+        var ackWave = world.CassieBroadcastAck.ActiveWave;
+        cy += UiScale.S(4) + (!CassieBroadcastAckSystem.IsAckPanelUnlocked(world) ? UiScale.S(18)
+            : UiScale.S(14) + (ackWave != null && !ackWave.Resolved ? UiScale.S(14) : 0));
 
-        // This is a fixed 64-unit allowance for the infiltration line, its bar and the situation
-        // header and alerts. The draw pass sizes that section by alert count and expansion state,
-        // so the two can diverge.
-        cy += UiScale.S(64);
+        // The 8 gap, the infiltration line and bar, the situation header and its shown alerts.
+        int alertCount = CollectCassieSituationAlerts(world).Count;
+        cy += UiScale.S(8) + 2 * UiScale.S(14) + UiScale.S(26)
+            + (_cassieSituationExpanded ? alertCount : Math.Min(2, alertCount)) * UiScale.S(14);
         if (_gameSettings != null && _cassieVoiceService != null) {
+            cy += UiScale.S(16);
             var localeBtn = new Rectangle(body.X + 12, cy, UiScale.S(56), UiBtnH);
             var previewBtn = new Rectangle(body.X + 72, cy, UiScale.S(72), UiBtnH);
             if (IsVisible(body, localeBtn) && _hit.Click(localeBtn)) {
