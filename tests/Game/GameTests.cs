@@ -3,13 +3,17 @@ using FendeZa.Audio;
 using FendeZa.Core.Cassie;
 using FendeZa.Core.Simulation;
 using FendeZa.Input;
+using FendeZa.Modding;
 using FendeZa.Platform;
 using FendeZa.Settings;
+using FendeZa.UI;
+using FendeZa.UI.Desktop;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 
 namespace FendeZa.Tests;
 
-/// <summary>The game's own classes that need no window: CASSIE voice, settings, build controller.</summary>
+/// <summary>The game's own classes that need no window: CASSIE voice, settings, build controller, the build list's clicks.</summary>
 public class GameTests
 {
     static GameTests() => GamePlatform.Initialize(new DesktopLikePlatform());
@@ -119,6 +123,41 @@ public class GameTests
         Assert.True(build.TryDemolish(world, 45, 23, out var refund));
         Assert.True(refund > 0);
         Assert.Null(world.Map.GetStructureAt(45, 23));
+    }
+
+    [Fact]
+    public void BuildList_ClickSelectsOnlyTheRowDrawnUnderIt()
+    {
+        var world = new GameWorld();
+        world.Bootstrap();
+        world.StartNewGame();
+        var build = new BuildController();
+        var ui = new GameUi();
+        ui.SetActiveTab(DepartmentTab.Build);
+        var loader = new ModLoader(NewTempRoot());
+        var shell = new DesktopUiShell();
+        shell.RebuildLayout(1920, 1080);
+        var body = shell.Layout.LeftTopContentBody;
+        void Click(int x, int y)
+        {
+            var up = new MouseState(x, y, 0, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+            var down = new MouseState(x, y, 0, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+            foreach (var (now, before) in new[] { (down, up), (up, down), (up, up) })
+                ui.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1 / 60.0)), new FontSet(), 1920, 1080, now, before,
+                    world, build, loader, Rectangle.Empty, Matrix.Identity, () => { }, () => { }, () => { });
+        }
+
+        // 行政办公 (second chip row) lists the C.A.S.S.I.E 中枢 first: the start site has its only one.
+        Click(body.X + 20, body.Y + 49);
+        Click(body.X + 100, body.Y + 160);
+        Assert.False(build.IsBuildMode);
+        Assert.Equal("全站仅可建造 1 个C.A.S.S.I.E 中枢。", ui.StatusMessage);
+
+        // 取消 sits over the lower part of the fourth row, which lies below the list area.
+        build.SelectBuild("room.management.hr", isCorridor: false);
+        Click(body.X + 240, body.Bottom - 27);
+        Assert.False(build.IsBuildMode);
+        Assert.Equal("已取消建造。", ui.StatusMessage);
     }
 
     private static string FindUp(string relativePath)

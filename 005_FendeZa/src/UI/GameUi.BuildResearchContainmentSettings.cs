@@ -89,7 +89,10 @@ public sealed partial class GameUi
                 continue;
             }
 
-            if (_hit.Click(rowRect))
+            y += UiScale.S(52);
+            // A row takes clicks only on its part inside the list area, not under the buttons
+            // below it.
+            if (_hit.Click(Rectangle.Intersect(rowRect, listArea)))
             {
                 var item = items[i];
                 if (item.DisabledReason != null)
@@ -108,8 +111,6 @@ public sealed partial class GameUi
                 build.SelectBuild(item.Id, item.IsCorridor);
                 SetStatus($"已选择: {item.Name}", 4f);
             }
-
-            y += UiScale.S(52);
         }
     }
 
