@@ -246,7 +246,7 @@ app.MapPut("/api/game/cloud/slots/{slot:int}", (int slot, UploadBody body, HttpC
         return Err(400, "缺少存档内容");
     if (CheckWritable(slot, Encoding.UTF8.GetByteCount(body.Content)) is { } refused)
         return refused;
-    SiteStore.Store(s.User, slot, SiteStore.BuildVersion(body.Content, body));
+    SiteStore.Store(s.User, slot, SiteStore.BuildVersion(s.User, body.Content, body));
     return Results.Json(new { slot = SiteStore.SlotDto(slot, s.User.Slots[slot]) });
 }));
 
@@ -275,8 +275,8 @@ app.MapPost("/api/game/cloud/slots/{slot:int}/versions/{versionId}/restore", (in
     return Results.Json(new { ok = true, slot = SiteStore.SlotDto(slot, cloud) });
 }));
 
-// Same content: none. Otherwise the later save time wins; equal times with different content are
-// "diverged".
+// Same content (the game's hash of its save text equals ContentHash): none. Otherwise the later
+// save time wins; equal times with different content are "diverged".
 app.MapPost("/api/game/cloud/slots/{slot:int}/conflict-check", (int slot, ConflictBody body, HttpContext ctx) => Authed(ctx, s =>
 {
     if (s.User.Slots.GetValueOrDefault(slot)?.Current is not { } remote)
@@ -346,7 +346,7 @@ app.MapPost("/api/game/cloud/slots/{slot:int}/upload/{uploadId}/complete", (int 
     if (bytes.Length != upload.TotalSize)
         return Err(400, $"收到 {bytes.Length} 字节，与 totalSize {upload.TotalSize} 不符");
     store.Uploads.Remove(uploadId);
-    SiteStore.Store(s.User, slot, SiteStore.BuildVersion(Encoding.UTF8.GetString(bytes), body));
+    SiteStore.Store(s.User, slot, SiteStore.BuildVersion(s.User, Encoding.UTF8.GetString(bytes), body));
     return Results.Json(new { slot = SiteStore.SlotDto(slot, s.User.Slots[slot]) });
 }));
 

@@ -38,7 +38,14 @@ public sealed record SaveVersion(string Content, bool IsEncrypted, DateTime Save
     string? SaveLabel, string? DisplayName, List<string> ModList, string? ClientPlatform, string? GameVersion, string? ThumbnailBase64)
 {
     public string Id { get; } = Guid.NewGuid().ToString("N")[..12];
-    public string ContentHash => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(Content))).ToLowerInvariant();
+
+    /// <summary>
+    /// SHA-256 of the save text as the game hashes it (SaveFileWriter.ComputeSha256); of an encrypted
+    /// upload, of the text inside.
+    /// </summary>
+    public string ContentHash { get; init; } = Sha256(Content);
+
+    public static string Sha256(string text) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text))).ToLowerInvariant();
 }
 
 public sealed class CloudSlot
@@ -175,7 +182,7 @@ public sealed class SiteStore
     /// Builds a stored save from an upload. The client sends a meta block with encrypted content;
     /// for plain content the summary is read from the save JSON itself, as SaveMetadataReader does.
     /// </summary>
-    public static SaveVersion BuildVersion(string content, UploadExtrasBody extras)
+    public static SaveVersion BuildVersion(UserAccount user, string content, UploadExtrasBody extras)
     {
         JsonDocument? doc = null;
         try
@@ -199,7 +206,8 @@ public sealed class SiteStore
         var savedAt = TryParseUtc(meta?.SavedAtUtc, out var metaTime) ? metaTime : DateTime.UtcNow;
         if (meta is not null || encrypted)
             return new SaveVersion(content, encrypted, savedAt, meta?.GameDay ?? 0, meta?.AuditRating ?? 0, meta?.ScpCount ?? 0, meta?.SaveLabel,
-                extras.DisplayName, meta?.ModList ?? new List<string>(), extras.ClientPlatform, extras.GameVersion, extras.ThumbnailBase64);
+                extras.DisplayName, meta?.ModList ?? new List<string>(), extras.ClientPlatform, extras.GameVersion, extras.ThumbnailBase64)
+                { ContentHash = SaveVersion.Sha256(encrypted ? Decrypt(user, root) ?? content : content) };
 
         var day = Has("gameMinute", JsonValueKind.Number, out var gm) && gm.TryGetInt64(out var minute) ? (int)(minute / 1440L) + 1 : 1;
         var audit = Has("siteAuditRating", JsonValueKind.Number, out var a) && a.TryGetInt32(out var ar) ? ar : 0;
@@ -220,6 +228,29 @@ public sealed class SiteStore
             }
         return new SaveVersion(content, false, savedAt, day, audit, scps, label, extras.DisplayName, mods,
             extras.ClientPlatform, extras.GameVersion, extras.ThumbnailBase64);
+    }
+
+    /// <summary>
+    /// The save text inside an encrypted upload, opened as CloudSaveCrypto.Decrypt does with the key
+    /// the game seals it with: PBKDF2-SHA256 of the account's password over user id + CloudKeySalt
+    /// (100,000 rounds, 32 bytes), AES-GCM. Null when it does not open.
+    /// </summary>
+    private static string? Decrypt(UserAccount user, JsonElement envelope)
+    {
+        try
+        {
+            byte[] Field(string name) => Convert.FromBase64String(envelope.GetProperty(name).GetString() ?? "");
+            var key = Rfc2898DeriveBytes.Pbkdf2(user.Password, Encoding.UTF8.GetBytes(user.Id + user.CloudKeySalt), 100_000, HashAlgorithmName.SHA256, 32);
+            var cipher = Field("cipher");
+            var plain = new byte[cipher.Length];
+            using var aes = new AesGcm(key, 16);
+            aes.Decrypt(Field("nonce"), cipher, Field("tag"), plain);
+            return Encoding.UTF8.GetString(plain);
+        }
+        catch (Exception e) when (e is KeyNotFoundException or InvalidOperationException or FormatException or ArgumentException or CryptographicException)
+        {
+            return null;
+        }
     }
 
     /// <summary>Stores a new save in a slot; the previous one moves to the history, capped at MaxVersions.</summary>
