@@ -1,5 +1,7 @@
 // Stand-in for the Steamworks API's SteamUserStats and Steamworks.Data.Achievement: achievements
-// and stats are kept in memory; StoreStats moves pending changes to the stored set.
+// and stats are kept in memory; StoreStats moves pending changes to the stored set. As the Steam
+// overlay would show them, a new achievement and each store of changed stats write one line to
+// standard error.
 using Steamworks.Data;
 
 namespace Steamworks
@@ -44,6 +46,8 @@ namespace Steamworks
         public static bool StoreStats()
         {
             SteamClient.EnsureValid();
+            if (Pending.Count > 0)
+                Console.Error.WriteLine($"Steam: stats stored: {string.Join(", ", Pending.Select(p => $"{p.Key}={p.Value}"))}");
             foreach (var (name, value) in Pending)
                 Stored[name] = value;
             Pending.Clear();
@@ -65,7 +69,10 @@ namespace Steamworks.Data
         public bool Trigger(bool apply = true)
         {
             SteamClient.EnsureValid();
-            return SteamUserStats.Achieved.Add(_name);
+            if (!SteamUserStats.Achieved.Add(_name))
+                return false;
+            Console.Error.WriteLine($"Steam: achievement unlocked: {_name}");
+            return true;
         }
     }
 }
