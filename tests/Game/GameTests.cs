@@ -1,10 +1,13 @@
 using System.Diagnostics;
 using FendeZa.Audio;
+using FendeZa.Core;
 using FendeZa.Core.Cassie;
 using FendeZa.Core.Simulation;
 using FendeZa.Input;
 using FendeZa.Platform;
 using FendeZa.Settings;
+using FendeZa.UI;
+using FendeZa.UI.Markdown;
 using Microsoft.Xna.Framework.Input;
 
 namespace FendeZa.Tests;
@@ -119,6 +122,15 @@ public class GameTests
         Assert.True(build.TryDemolish(world, 45, 23, out var refund));
         Assert.True(refund > 0);
         Assert.Null(world.Map.GetStructureAt(45, 23));
+    }
+
+    [Fact]
+    public void ShippedChangelog_HasAPageForTheGamesVersion()
+    {
+        // The launcher's build copies CHANGELOG.md beside it, and so beside these tests.
+        Assert.True(ChangelogLoader.TryRead(out var markdown, out var path), path);
+        var sections = MarkdownParser.SplitVersionSections(MarkdownParser.ParseBlocks(markdown));
+        Assert.Contains(sections, s => s.Title == $"[{GameMetadata.Version}]" && s.Blocks.Any(b => b.Kind == MarkdownBlockKind.Bullet));
     }
 
     private static string FindUp(string relativePath)
