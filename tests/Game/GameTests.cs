@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using FendeZa.Audio;
+using FendeZa.Core;
 using FendeZa.Core.Cassie;
 using FendeZa.Core.Simulation;
 using FendeZa.Input;
@@ -8,6 +9,7 @@ using FendeZa.Platform;
 using FendeZa.Settings;
 using FendeZa.UI;
 using FendeZa.UI.Desktop;
+using FendeZa.UI.Markdown;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 
@@ -158,6 +160,15 @@ public class GameTests
         Click(body.X + 240, body.Bottom - 27);
         Assert.False(build.IsBuildMode);
         Assert.Equal("已取消建造。", ui.StatusMessage);
+    }
+
+    [Fact]
+    public void ShippedChangelog_HasAPageForTheGamesVersion()
+    {
+        // The launcher's build copies CHANGELOG.md beside it, and so beside these tests.
+        Assert.True(ChangelogLoader.TryRead(out var markdown, out var path), path);
+        var sections = MarkdownParser.SplitVersionSections(MarkdownParser.ParseBlocks(markdown));
+        Assert.Contains(sections, s => s.Title == $"[{GameMetadata.Version}]" && s.Blocks.Any(b => b.Kind == MarkdownBlockKind.Bullet));
     }
 
     private static string FindUp(string relativePath)
