@@ -46,7 +46,7 @@ public class UpdateCheckTests
         return context.Request.Url!.AbsolutePath;
     }
 
-    private static int FreePort()
+    internal static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();

@@ -1,10 +1,15 @@
 using System.Diagnostics;
+using System.Net;
 using FendeZa.Audio;
 using FendeZa.Core.Cassie;
+using FendeZa.Core.Save;
 using FendeZa.Core.Simulation;
 using FendeZa.Input;
 using FendeZa.Platform;
+using FendeZa.Platform.Account;
 using FendeZa.Settings;
+using FendeZa.UI;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 
 namespace FendeZa.Tests;
@@ -120,6 +125,59 @@ public class GameTests
         Assert.True(refund > 0);
         Assert.Null(world.Map.GetStructureAt(45, 23));
     }
+
+    [Fact]
+    public void LoadPanel_WithFourSaves_BackGoesBack()
+    {
+        var root = NewTempRoot();
+        var world = new GameWorld();
+        world.Bootstrap();
+        world.StartNewGame();
+        SaveManager.Save(world, SavePaths.Manual(root));
+        SaveManager.Save(world, SavePaths.Quicksave(root));
+        // The autosave also writes 自动备份 #001, the fourth row.
+        SaveManager.Save(world, SavePaths.Autosave(root));
+        var menu = new MainMenuScreen();
+        menu.RefreshSlots(root);
+
+        Assert.Equal(MainMenuAction.OpenLoadMenu, Click(menu, MainMenuMainLayout.Compute(ScreenWidth, ScreenHeight, true, true).Load.Center));
+        // 返回 sits 20 in from the left of the centred 520 x 380 panel, 16 + 28 up from its bottom.
+        Assert.Equal(MainMenuAction.Back, Click(menu, new Point(460, 530)));
+    }
+
+    [Fact]
+    public async Task AccountFields_BackspaceErasesAndTabMovesToPassword()
+    {
+        var root = NewTempRoot();
+        var port = UpdateCheckTests.FreePort();
+        Directory.CreateDirectory(Path.Combine(root, "meta"));
+        File.WriteAllText(Path.Combine(root, "meta", "site_config.json"), $$"""{"siteBaseUrl": "http://127.0.0.1:{{port}}"}""");
+        using var site = new HttpListener();
+        site.Prefixes.Add($"http://127.0.0.1:{port}/");
+        site.Start();
+        var menu = new MainMenuScreen();
+        menu.ConfigureAccount(new FoundationAccountService(root));
+        Click(menu, MainMenuMainLayout.Compute(ScreenWidth, ScreenHeight, false, true).Footer.Account.Center);
+
+        foreach (var character in "alicex\b\tsecret")
+            menu.HandleTextInput(character);
+        // 用户名密码登录 sits 180 below the top of the centred 480 x 380 account panel.
+        Click(menu, new Point(640, 370));
+
+        var login = (await site.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(10))).Request;
+        Assert.Equal("/api/user/login", login.Url!.AbsolutePath);
+        var body = await new StreamReader(login.InputStream).ReadToEndAsync();
+        Assert.Contains("\"username\":\"alice\"", body);
+        Assert.Contains("\"password\":\"secret\"", body);
+    }
+
+    private const int ScreenWidth = 1280;
+    private const int ScreenHeight = 720;
+
+    /// <summary>One menu frame in which the left button goes down at the point, as FendeZaGame updates it.</summary>
+    private static MainMenuAction Click(MainMenuScreen menu, Point at) => menu.Update(new GameTime(), default, default,
+        new MouseState(at.X, at.Y, 0, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released),
+        default, ScreenWidth, ScreenHeight);
 
     private static string FindUp(string relativePath)
     {

@@ -464,7 +464,7 @@ namespace FendeZa.UI
             var backRect = layout.BackRect;
             var listY = layout.ListStartY;
 
-            foreach (var slot in _slots)
+            foreach (var slot in _slots.Take(layout.RowCount))
             {
                 var rowRect = new Rectangle(layout.PanelX + UiScale.S(16), listY, layout.PanelW - UiScale.S(32), layout.RowH);
                 // Empty slots are not clickable, but the row position still advances so rows keep

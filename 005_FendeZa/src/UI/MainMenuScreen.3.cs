@@ -342,7 +342,7 @@ public sealed partial class MainMenuScreen
 
         var y = layout.ListStartY;
         var font = fonts.Tiny ?? fonts.Small ?? fonts.Primary;
-        foreach (var slot in _slots)
+        foreach (var slot in _slots.Take(layout.RowCount))
         {
             var row = new Rectangle(panelX + UiScale.S(16), y, panelW - UiScale.S(32), layout.RowH);
             // Hover and press highlights apply only to slots that hold a save. Empty slots stay
@@ -389,12 +389,13 @@ public sealed partial class MainMenuScreen
         var panelX = (screenWidth - panelW) / 2;
         // This uses the same top clamp as the settings panel. At a scale of 1 the list starts 56
         // below the panel top, and each row takes 80 (72 + 8), so the third row ends 56 + 3 * 80 -
-        // 8 = 288 down. The rows are drawn for every slot without clipping to the panel.
+        // 8 = 288 down. Only the rows that fit above the back button are listed: three at any
+        // scale.
         var panelY = Math.Max(UiScale.S(108), (screenHeight - panelH) / 2 + UiScale.S(12));
         var listStartY = panelY + UiScale.S(56);
         var btnH = UiText.ButtonHeight(null, 28);
         var backRect = new Rectangle(panelX + UiScale.S(20), panelY + panelH - UiScale.S(16) - btnH, UiScale.S(120), btnH);
-        return new LoadPanelLayout(panelX, panelY, panelW, panelH, rowH, gap, listStartY, backRect);
+        return new LoadPanelLayout(panelX, panelY, panelW, panelH, rowH, gap, listStartY, backRect, (backRect.Y - listStartY) / (rowH + gap));
     }
 
     public bool PendingDailyChallenge { get; private set; }

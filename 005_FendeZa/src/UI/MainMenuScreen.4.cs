@@ -336,6 +336,7 @@ public sealed partial class MainMenuScreen
             {
                 _platformView = PlatformView.CloudSaves;
                 if (_gameRoot is not null) RefreshPlatformData(_gameRoot);
+                RefreshCloudSlots();
             }
         }
         else if (_hit.Click(layout.ImportExport))

@@ -273,6 +273,7 @@ public sealed partial class MainMenuScreen
             if (CloudSaveProviderRegistry.Current?.TryDownload(_selectedCloudSlot.ToString(), localPath) == true)
             {
                 RefreshSlots(_gameRoot);
+                RefreshCloudSlots();
                 ShowToast($"已从云槽 {_selectedCloudSlot + 1} 下载。");
             }
             else
@@ -343,6 +344,7 @@ public sealed partial class MainMenuScreen
         var header = fonts.Primary ?? fonts.Small;
         var body = fonts.Small ?? fonts.Tiny;
         header?.DrawText(sb, "存档库", new Vector2(panel.X + UiScale.S(16), panel.Y + UiScale.S(12)), UiTheme.TextPrimary);
+        _ui.DrawButton(sb, fonts, new Rectangle(panel.Right - UiScale.S(116), panel.Y + UiScale.S(12), UiScale.S(100), UiScale.S(32)), "新建存档槽", false, false);
         var y = panel.Y + UiScale.S(56);
         foreach (var (meta, info) in SaveLibrary.Search(_gameRoot ?? "", _librarySearch).Take(8))
         {
@@ -398,7 +400,10 @@ public sealed partial class MainMenuScreen
             {
                 body.DrawText(sb, $"帧 {_replayFrameIndex + 1}/{frames.Count} · 第 {frame.GameDay} 日 · 房间 {frame.Rooms.Count} · 失控 {frame.LooseEntities.Count}", new Vector2(panel.X + UiScale.S(20), panel.Bottom - UiScale.S(104)), UiTheme.TextAccent);
             }
+            _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(16), panel.Bottom - UiScale.S(80), UiScale.S(80), UiScale.S(28)), "上一帧", false, false);
+            _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(104), panel.Bottom - UiScale.S(80), UiScale.S(80), UiScale.S(28)), "下一帧", false, false);
         }
+        _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(16), panel.Bottom - UiScale.S(44), UiScale.S(100), UiScale.S(32)), "返回", false, false);
     }
 
     /// <summary>

@@ -137,7 +137,8 @@ public sealed partial class MainMenuScreen
         int RowH,
         int Gap,
         int ListStartY,
-        Rectangle BackRect);
+        Rectangle BackRect,
+        int RowCount);
 
     private sealed partial record NewGameOptionsLayout;
 }

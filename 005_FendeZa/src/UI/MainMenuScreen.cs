@@ -532,7 +532,12 @@ public sealed partial class MainMenuScreen
                     _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Y + UiScale.S(180), panel.Width - UiScale.S(40), UiScale.S(40)), "用户名密码登录", false, false);
                     _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Y + UiScale.S(232), panel.Width - UiScale.S(40), UiScale.S(40)), "官网一键登录", false, false);
                     _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Y + UiScale.S(340), panel.Width - UiScale.S(40), UiScale.S(32)), "发送魔法链接", false, false);
-                    bodyFont?.DrawText(sb, "提示：Tab 切换 账号/密码/邮箱 输入框", new Vector2(panel.X + UiScale.S(20), panel.Y + UiScale.S(280)), UiTheme.TextMuted);
+                    if (SteamAccountLinker.IsSteamRuntimeAvailable())
+                    {
+                        _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Y + UiScale.S(276), panel.Width - UiScale.S(40), UiScale.S(32)), "Steam 登录", false, false);
+                    }
+
+                    bodyFont?.DrawText(sb, "提示：Tab 切换 账号/密码/邮箱 输入框", new Vector2(panel.X + UiScale.S(20), panel.Y + UiScale.S(144)), UiTheme.TextMuted);
                 }
 
                 _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(16), panel.Bottom - UiScale.S(44), UiScale.S(100), UiScale.S(32)), "返回", false, false);
@@ -549,7 +554,15 @@ public sealed partial class MainMenuScreen
             return;
         }
 
-        if (_accountInputTarget == 0)
+        if (character == '\b')
+        {
+            HandleAccountBackspace();
+        }
+        else if (character == '\t')
+        {
+            _accountInputTarget = (_accountInputTarget + 1) % 3;
+        }
+        else if (_accountInputTarget == 0)
         {
             // Control characters are dropped here because backspace arrives through
             // HandleAccountBackspace. The username is capped at 32 characters, password and email
