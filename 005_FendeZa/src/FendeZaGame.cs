@@ -1146,6 +1146,7 @@ public sealed class FendeZaGame : Game
         _multiplayerBridge = null;
         _coopGate = null;
         _ui.CoopGate = null;
+        _coopHud.ShowDisconnectOverlay = false;
         _multiplayerSession?.Dispose();
         _multiplayerSession = null;
         _multiplayerServer = null;
