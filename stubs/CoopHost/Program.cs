@@ -177,22 +177,23 @@ void Join(NetPeer peer, JsonElement join)
 
 void Apply(NetPeer peer, SnapshotPlayerState player, string action, JsonElement payload)
 {
-    Console.WriteLine($"{player.DisplayName}: {action}");
     if (action == CoopCommandTypes.PauseRequest)
     {
         world.IsPaused = !world.IsPaused;
-        Console.WriteLine(world.IsPaused ? "paused" : "resumed");
+        Console.WriteLine($"{player.DisplayName}: {action}, {(world.IsPaused ? "paused" : "resumed")}");
         return;
     }
 
     if (action == CoopCommandTypes.VoteCast
         && votes.TryCast(payload.GetProperty("voteId").GetString() ?? "", player.PlayerId, payload.GetProperty("yes").GetBoolean(), out var vote))
     {
-        if (votes.TryResolve(vote!.VoteId, Voters()) is { } result)
+        Console.WriteLine($"{player.DisplayName}: {action} on 「{vote!.Topic}」, yes {vote.YesCount}/{vote.RequiredYes}, no {vote.NoCount}");
+        if (votes.TryResolve(vote.VoteId, Voters()) is { } result)
             Broadcast(CoopEvent(CoopEventTypes.VoteResult, result.Passed == true ? "表决通过" : "表决未通过", result.Topic, JsonSerializer.Serialize(result)));
         return;
     }
 
+    Console.WriteLine($"{player.DisplayName}: {action}, rejected");
     Send(peer, CoopEvent(CoopEventTypes.CommandRejected, "无法执行", $"开服器无法执行「{action}」", null));
 }
 
