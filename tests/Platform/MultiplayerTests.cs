@@ -1,3 +1,9 @@
+using System.Net;
+using System.Text;
+using System.Text.Json;
+using FendeZa.Core.Save;
+using FendeZa.Core.Simulation;
+using FendeZa.Multiplayer;
 using FendeZa.Platform.Multiplayer;
 using FendeZa.Platform.Multiplayer.Coop;
 using FendeZa.Platform.Multiplayer.Net;
@@ -67,6 +73,55 @@ public class MultiplayerTests
         Assert.False(CoopPermissions.CanPerform(CoopRole.ResearchLead, CoopActionKind.Warhead));
         Assert.True(CoopPermissions.CanPerform(CoopRole.ResearchLead, CoopActionKind.Research));
         Assert.True(CoopPermissions.CanPerform(CoopRole.PowerLead, CoopActionKind.Pause));
+    }
+
+    [Fact]
+    public async Task CoopJoin_LoadsTheHostsWorld_AndThePauseKeyCommandReachesTheHost()
+    {
+        var hostWorld = new GameWorld();
+        hostWorld.Bootstrap();
+        hostWorld.StartNewGame();
+        hostWorld.Balance = 123456m;
+        var received = new List<string>();
+        var listener = new LiteNetLib.EventBasedNetListener();
+        var host = new LiteNetLib.NetManager(listener) { UnsyncedEvents = true };
+        listener.ConnectionRequestEvent += request => request.AcceptIfKey("fendeza");
+        listener.NetworkReceiveEvent += (peer, reader, _, _) =>
+        {
+            var message = JsonDocument.Parse(Encoding.UTF8.GetString(reader.GetRemainingBytes())).RootElement;
+            var type = message.GetProperty("type").GetString();
+            lock (received) received.Add(message.TryGetProperty("action", out var action) ? $"{type}:{action.GetString()}" : type!);
+            if (type != "join")
+                return;
+            var save = SaveManager.SerializeToGzipBytes(hostWorld);
+            var parts = WorldStateSync.SplitChunks(save);
+            Send(peer, new { type = "join_ok", playerId = "p1", coopRole = (int)CoopRole.FendeZa });
+            Send(peer, new { type = "world_sync_begin", syncId = "s1", totalParts = parts.Count, sha256 = WorldStateSync.ComputeSha256Hex(save) });
+            for (var i = 0; i < parts.Count; i++)
+                Send(peer, new { type = "world_sync_part", syncId = "s1", index = i, data = Convert.ToBase64String(parts[i]) });
+        };
+        Assert.True(host.Start(IPAddress.Loopback, IPAddress.IPv6Loopback, 0));
+        using var session = new MultiplayerSession();
+        try
+        {
+            var server = new ServerListEntry { ServerId = "s", Host = "127.0.0.1", Port = host.LocalPort, GameModeId = "coop", MaxPlayers = 4 };
+            Assert.True(await session.ConnectAndJoinAsync(server, "token", "alice", ""), session.RejectReason);
+
+            var world = new GameWorld();
+            world.Bootstrap();
+            SaveManager.LoadFromGzipBytes(world, session.SyncedWorldPayload);
+            Assert.Equal(123456m, world.Balance);
+            // The pause key in a co-op game goes through the gate, as FendeZaGame sends it.
+            new CoopActionGate(session, () => "p1").SubmitCommand("pause_request", payload: null);
+            Assert.True(SpinWait.SpinUntil(() => { lock (received) return received.Contains("coop_command:pause_request"); }, 5000));
+        }
+        finally
+        {
+            host.Stop();
+        }
+
+        static void Send(LiteNetLib.NetPeer peer, object message) =>
+            peer.Send(Encoding.UTF8.GetBytes(JsonSerializer.Serialize(message)), LiteNetLib.DeliveryMethod.ReliableOrdered);
     }
 
     private static EnabledModEntry Mod(string id, string version) => new() { Id = id, Version = version, Deployment = "Both" };
