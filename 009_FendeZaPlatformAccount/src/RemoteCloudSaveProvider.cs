@@ -74,9 +74,10 @@ public sealed class RemoteCloudSaveProvider : ICloudSaveProvider
     }
 
     /// <summary>
-    /// 后台刷新云端列表，不阻塞调用线程。
+    /// 后台刷新云端列表，不阻塞调用线程。With pushPendingFirst, a local manual save newer than its
+    /// cloud slot is uploaded before the list is pulled.
     /// </summary>
-    public void ScheduleBackgroundRefresh(bool force = true)
+    public void ScheduleBackgroundRefresh(bool force = true, bool pushPendingFirst = false)
     {
         // Logged out, the refresh makes no network call and only fills placeholder slots, so it
         // runs inline instead of on the thread pool.
@@ -97,6 +98,8 @@ public sealed class RemoteCloudSaveProvider : ICloudSaveProvider
         {
             try
             {
+                if (pushPendingFirst)
+                    PushPendingLocalSave();
                 RefreshCache(force);
             }
             catch
@@ -108,6 +111,18 @@ public sealed class RemoteCloudSaveProvider : ICloudSaveProvider
                 Interlocked.Exchange(ref _backgroundRefreshInFlight, 0);
             }
         });
+    }
+
+    /// <summary>
+    /// A pending save is the manual save of the active slot when the server finds it newer than the
+    /// slot's cloud copy; any other conflict kind leaves the cloud copy alone.
+    /// </summary>
+    private void PushPendingLocalSave()
+    {
+        var slotKey = ActiveCloudSlotStore.GetActiveSlotId(_gameRoot);
+        var localPath = SavePaths.Manual(_gameRoot);
+        if (DetectConflict(slotKey, localPath).Kind == CloudSaveConflictKind.LocalNewer)
+            TryUpload(slotKey, localPath);
     }
 
     /// <summary>

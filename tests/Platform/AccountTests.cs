@@ -1,4 +1,8 @@
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
+using System.Text;
+using FendeZa.Core.Save;
 using FendeZa.Platform.Account;
 
 namespace FendeZa.Tests;
@@ -30,6 +34,62 @@ public class AccountTests
 
         store.Save(Session(DateTime.UtcNow.AddMinutes(-1)));
         Assert.Null(store.Load());
+    }
+
+    /// <summary>
+    /// The main menu's refresh (pushPendingFirst) asks the site about the manual save first: a
+    /// newer cloud copy is left alone, a newer local save is uploaded before the slot list is pulled.
+    /// </summary>
+    [Fact]
+    public async Task BackgroundRefresh_PushesOnlyANewerLocalSave_BeforeItPulls()
+    {
+        var root = Directory.CreateTempSubdirectory().FullName;
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        using var site = new HttpListener();
+        site.Prefixes.Add($"http://127.0.0.1:{port}/");
+        site.Start();
+        Directory.CreateDirectory(Path.Combine(root, "meta"));
+        File.WriteAllText(Path.Combine(root, "meta", "site_config.json"), $$"""{"siteBaseUrl": "http://127.0.0.1:{{port}}"}""");
+        new AccountSessionStore(root).Save(Session(DateTime.UtcNow.AddHours(1)));
+        Directory.CreateDirectory(SavePaths.GetSavesDirectory(root));
+        SaveFileWriter.WriteGameSave(SavePaths.Manual(root), """{"version":1,"gameMinute":2880}""");
+        // A provider runs one background refresh at a time, so each step uses its own.
+        void Refresh() => new RemoteCloudSaveProvider(new FoundationAccountService(root), root, encryptionEnabled: false)
+            .ScheduleBackgroundRefresh(pushPendingFirst: true);
+        var requests = new List<string>();
+        var conflictKind = "remoteNewer";
+        _ = Task.Run(async () =>
+        {
+            while (site.IsListening)
+            {
+                var context = await site.GetContextAsync();
+                var request = $"{context.Request.HttpMethod} {context.Request.Url!.AbsolutePath}";
+                lock (requests) requests.Add(request);
+                var body = Encoding.UTF8.GetBytes(request.EndsWith("conflict-check") ? $$"""{"kind":"{{conflictKind}}"}""" : "{}");
+                await context.Response.OutputStream.WriteAsync(body);
+                context.Response.Close();
+            }
+        });
+
+        Refresh();
+        await WaitFor(() => requests.Contains("GET /api/game/cloud/slots"));
+        await Task.Delay(1000); // an upload, were one made, would come within this
+        Assert.Equal(["POST /api/game/cloud/slots/0/conflict-check", "GET /api/game/cloud/slots"], requests);
+
+        lock (requests) requests.Clear();
+        conflictKind = "localNewer";
+        Refresh();
+        await WaitFor(() => requests.Contains("PUT /api/game/cloud/slots/0"));
+        Assert.Equal("POST /api/game/cloud/slots/0/conflict-check", requests[0]);
+    }
+
+    private static async Task WaitFor(Func<bool> condition)
+    {
+        for (var i = 0; i < 100 && !condition(); i++)
+            await Task.Delay(100);
     }
 
     private static AccountSession Session(DateTime expires) => new()

@@ -29,8 +29,9 @@ namespace FendeZa.UI
                 var provider = new FendeZa.Platform.Account.RemoteCloudSaveProvider(
                     Account, _gameRoot, _gameSettings?.CloudEncryptionEnabled ?? true);
                 FendeZa.Core.Platform.CloudSaveProviderRegistry.Register(provider);
-                // The cloud slot list is refreshed off the UI thread.
-                provider.ScheduleBackgroundRefresh();
+                // Pending local changes are pushed before the background refresh pulls, so a
+                // refresh cannot overwrite unsent saves.
+                provider.ScheduleBackgroundRefresh(pushPendingFirst: true);
                 // Fire-and-forget: the profile refresh is not awaited, and its failures do not
                 // stop the provider from being registered.
                 _ = Account.RefreshProfileAsync();
