@@ -44,4 +44,16 @@ public class SimulationTests
         engine.Update(world, 1f);
         Assert.Equal(startMinute + SimulationEngine.MinutesPerTick, world.GameMinute);
     }
+
+    [Fact]
+    public void ContainmentCatalog_ListsOnlyScpsTheSiteKnows_AReportedOneJoins()
+    {
+        var (world, _) = NewGame();
+        bool Listed(string scpId) => GameMenuFilter.ShowScpInCatalog(world.GameMenu, scpId);
+
+        Assert.True(Listed("scp-999"));
+        var unknown = world.ScpRegistry.All.Keys.First(scpId => !Listed(scpId));
+        ScpReportSystem.ReportScp(world, unknown, world.GameMinute, silent: true);
+        Assert.True(Listed(unknown));
+    }
 }

@@ -481,12 +481,12 @@ public sealed partial class GameUi
             y += UiScale.S(44);
         }
 
-        // Sorted by threat, highest first, then by class and name, so rows keep a stable order
-        // between frames.
+        // Sorted as DrawContainment draws the catalog (class severity, then threat, highest first,
+        // then name), so each click lands on the row drawn there.
         var listed = world.ScpRegistry.All.Values
             .Where(s => IsScpListedInContainment(world, s.Id))
-            .OrderByDescending(s => s.ThreatLevel)
-            .ThenBy(s => s.ObjectClass)
+            .OrderByDescending(s => Array.IndexOf(ObjectClassSeverity, s.ObjectClass))
+            .ThenByDescending(s => s.ThreatLevel)
             .ThenBy(s => s.Name)
             .ToList();
 

@@ -9,6 +9,9 @@ namespace FendeZa.UI;
 
 public sealed partial class GameUi
 {
+    /// <summary>Object classes from least to most severe, as ScpDefinition.ObjectClass names them.</summary>
+    private static readonly string[] ObjectClassSeverity = ["Safe", "Euclid", "Keter", "Thaumiel"];
+
     /// <summary>
     /// Draws the containment tab top to bottom with one running y cursor that starts shifted up by
     /// _scrollOffset. Every row and panel advances y by the same amount whether it was drawn or
@@ -176,6 +179,8 @@ public sealed partial class GameUi
             UiTheme.TextSecondary);
         y += UiScale.S(18);
 
+        var gameMenu = world.GameMenu;
+
         var roaming = ScpBreachQuery.GetRoamingEntities(world).ToList();
         if (roaming.Count > 0)
         {
@@ -333,11 +338,12 @@ public sealed partial class GameUi
             y += UiScale.S(44);
         }
 
-        // Catalog order is object class name descending (ordinal), then threat level
-        // descending, then name ascending. This keeps the listing stable from frame to frame,
-        // which row hit-testing relies on.
+        // Catalog order is object class descending by severity (ObjectClassSeverity; a class not
+        // listed there sorts below Safe), then threat level descending, then name ascending. This
+        // keeps the listing stable from frame to frame, which row hit-testing relies on.
         foreach (var scp in world.ScpRegistry.All.Values
-                     .OrderByDescending(scp => scp.ObjectClass, StringComparer.Ordinal)
+                     .Where(scp => GameMenuFilter.ShowScpInCatalog(gameMenu, scp.Id))
+                     .OrderByDescending(scp => Array.IndexOf(ObjectClassSeverity, scp.ObjectClass))
                      .ThenByDescending(scp => scp.ThreatLevel)
                      .ThenBy(scp => scp.Name))
         {

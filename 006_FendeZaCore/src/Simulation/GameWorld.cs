@@ -443,6 +443,9 @@ public sealed class GameWorld
     public bool IsScpContained(string scpId) =>
         GetAllRooms().Any(r => r.AssignedScpId == scpId);
 
+    /// <summary>The menus' view of this world, for GameMenuFilter.</summary>
+    public GameMenu GameMenu => new(this);
+
     /// <summary>注册内建定义；仅首次调用生效。</summary>
     public void Bootstrap()
     {
