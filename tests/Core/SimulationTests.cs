@@ -60,4 +60,16 @@ public class SimulationTests
         Assert.False(WarheadLaunchAuthSystem.TryExecuteAuthorizedLaunch(world, out var reason));
         Assert.Contains(world.EventLog, e => e.Message.Contains(reason!));
     }
+
+    [Fact]
+    public void ContainmentCatalog_ListsOnlyScpsTheSiteKnows_AReportedOneJoins()
+    {
+        var (world, _) = NewGame();
+        bool Listed(string scpId) => GameMenuFilter.ShowScpInCatalog(world.GameMenu, scpId);
+
+        Assert.True(Listed("scp-999"));
+        var unknown = world.ScpRegistry.All.Keys.First(scpId => !Listed(scpId));
+        ScpReportSystem.ReportScp(world, unknown, world.GameMinute, silent: true);
+        Assert.True(Listed(unknown));
+    }
 }

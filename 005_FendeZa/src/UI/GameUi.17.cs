@@ -233,15 +233,8 @@ public sealed partial class GameUi
             world.IsScpReported(id) && !world.IsScpContained(id) && !world.PendingScpIds.Contains(id));
 
     /// <summary>SCP 是否在收容页留有位置（房间、实体、待转移或上报流程中）。</summary>
-    private static bool IsScpListedInContainment(GameWorld world, string scpId)
-    {
-        if (world.GetAllRooms().Any(r => r.AssignedScpId == scpId)) return true;
-        if (world.ScpEntities.Any(e => e.ScpDefinitionId == scpId)) return true;
-        if (world.PendingScpIds.Contains(scpId)) return true;
-        // Rooms, entities and pending transfers are checked before the report system, so any of
-        // them keeps the SCP listed even if the report is withdrawn.
-        return ScpReportSystem.IsReported(world, scpId);
-    }
+    private static bool IsScpListedInContainment(GameWorld world, string scpId) =>
+        GameMenuFilter.ShowScpInCatalog(world.GameMenu, scpId);
 
     #endregion
 
