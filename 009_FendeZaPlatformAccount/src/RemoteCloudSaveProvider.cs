@@ -200,6 +200,8 @@ public sealed class RemoteCloudSaveProvider : ICloudSaveProvider
             {
                 if (_chunked.TryUpload(slotKey, payload, extras))
                 {
+                    // The cloud copy is cached as the single-request path caches it.
+                    File.WriteAllText(GetCachePath(slotIndex), plaintext);
                     RefreshCache(true);
                     return true;
                 }

@@ -44,35 +44,13 @@ public class AccountTests
     public async Task BackgroundRefresh_PushesOnlyANewerLocalSave_BeforeItPulls()
     {
         var root = Directory.CreateTempSubdirectory().FullName;
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        using var site = new HttpListener();
-        site.Prefixes.Add($"http://127.0.0.1:{port}/");
-        site.Start();
-        Directory.CreateDirectory(Path.Combine(root, "meta"));
-        File.WriteAllText(Path.Combine(root, "meta", "site_config.json"), $$"""{"siteBaseUrl": "http://127.0.0.1:{{port}}"}""");
-        new AccountSessionStore(root).Save(Session(DateTime.UtcNow.AddHours(1)));
         Directory.CreateDirectory(SavePaths.GetSavesDirectory(root));
         SaveFileWriter.WriteGameSave(SavePaths.Manual(root), """{"version":1,"gameMinute":2880}""");
+        var conflictKind = "remoteNewer";
+        using var site = SignedInWithSite(root, request => request.EndsWith("conflict-check") ? $$"""{"kind":"{{conflictKind}}"}""" : "{}", out var requests);
         // A provider runs one background refresh at a time, so each step uses its own.
         void Refresh() => new RemoteCloudSaveProvider(new FoundationAccountService(root), root, encryptionEnabled: false)
             .ScheduleBackgroundRefresh(pushPendingFirst: true);
-        var requests = new List<string>();
-        var conflictKind = "remoteNewer";
-        _ = Task.Run(async () =>
-        {
-            while (site.IsListening)
-            {
-                var context = await site.GetContextAsync();
-                var request = $"{context.Request.HttpMethod} {context.Request.Url!.AbsolutePath}";
-                lock (requests) requests.Add(request);
-                var body = Encoding.UTF8.GetBytes(request.EndsWith("conflict-check") ? $$"""{"kind":"{{conflictKind}}"}""" : "{}");
-                await context.Response.OutputStream.WriteAsync(body);
-                context.Response.Close();
-            }
-        });
 
         Refresh();
         await WaitFor(() => requests.Contains("GET /api/game/cloud/slots"));
@@ -84,6 +62,53 @@ public class AccountTests
         Refresh();
         await WaitFor(() => requests.Contains("PUT /api/game/cloud/slots/0"));
         Assert.Equal("POST /api/game/cloud/slots/0/conflict-check", requests[0]);
+    }
+
+    /// <summary>
+    /// A save over the 512 KB threshold goes up in parts; its cloud copy is cached as a small one's
+    /// is, which the startup conflict dialog reads.
+    /// </summary>
+    [Fact]
+    public void LargeSaveUploadedInParts_IsCachedAsTheCloudCopy()
+    {
+        var root = Directory.CreateTempSubdirectory().FullName;
+        Directory.CreateDirectory(SavePaths.GetSavesDirectory(root));
+        SaveFileWriter.WriteGameSave(SavePaths.Manual(root), $$"""{"version":1,"saveLabel":"{{new string('x', 600_000)}}"}""");
+        using var site = SignedInWithSite(root, request => request.EndsWith("upload/init") ? """{"uploadId":"u1","partSize":524288}""" : "{}", out var requests);
+
+        var provider = new RemoteCloudSaveProvider(new FoundationAccountService(root), root, encryptionEnabled: false);
+        Assert.True(provider.TryUpload("0", SavePaths.Manual(root)));
+
+        Assert.Contains("POST /api/game/cloud/slots/0/upload/u1/complete", requests);
+        Assert.Equal(SaveFileWriter.ReadGameSave(SavePaths.Manual(root)), File.ReadAllText(Path.Combine(root, "CloudCache", "slot_0.json")));
+    }
+
+    /// <summary>A signed-in game root whose site is a loopback listener that answers each request.</summary>
+    private static HttpListener SignedInWithSite(string root, Func<string, string> answer, out List<string> requests)
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        var site = new HttpListener();
+        site.Prefixes.Add($"http://127.0.0.1:{port}/");
+        site.Start();
+        Directory.CreateDirectory(Path.Combine(root, "meta"));
+        File.WriteAllText(Path.Combine(root, "meta", "site_config.json"), $$"""{"siteBaseUrl": "http://127.0.0.1:{{port}}"}""");
+        new AccountSessionStore(root).Save(Session(DateTime.UtcNow.AddHours(1)));
+        var seen = requests = [];
+        _ = Task.Run(async () =>
+        {
+            while (site.IsListening)
+            {
+                var context = await site.GetContextAsync();
+                var request = $"{context.Request.HttpMethod} {context.Request.Url!.AbsolutePath}";
+                lock (seen) seen.Add(request);
+                await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(answer(request)));
+                context.Response.Close();
+            }
+        });
+        return site;
     }
 
     private static async Task WaitFor(Func<bool> condition)
