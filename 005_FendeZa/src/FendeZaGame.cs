@@ -989,11 +989,14 @@ public sealed class FendeZaGame : Game
         {
             ReportSessionLoad("正在加载模组…", 0.04f);
             // Mods are loaded into the world only once for the whole process. Later sessions reuse
-            // them, and changes come only through the ModDev reload path.
+            // them, and changes come only through the ModDev reload path. The events the load
+            // adds (such as 模组加载失败) are added again once the session below has set the log.
+            var modLoadEvents = new List<GameEvent>();
             if (!_modsLoaded)
             {
                 _modLoader!.LoadEnabledMods(_world, _gameSettings.UiLocale);
                 _modsLoaded = true;
+                modLoadEvents.AddRange(_world.EventLog);
             }
 
             if (_sessionLoadKind == SessionLoadKind.NewGame)
@@ -1019,6 +1022,9 @@ public sealed class FendeZaGame : Game
             {
                 SaveManager.Load(_world, _sessionLoadPath!, ReportSessionLoad);
             }
+
+            foreach (var gameEvent in Enumerable.Reverse(modLoadEvents))
+                _world.AddEvent(gameEvent.Title, gameEvent.Message, gameEvent.Severity);
         }
         catch (Exception ex)
         {

@@ -10,7 +10,8 @@ public sealed class ModSdkCollection;
 
 /// <summary>
 /// Installs the example mods under examples/ as a player would (the built dll and its mod.json in
-/// Mods/&lt;folder&gt;/ under the game root) and loads them through the game's ModLoader.
+/// Mods/&lt;folder&gt;/ under the game root) and loads them through the game's ModLoader into a
+/// bootstrapped world before its new game starts, as the game's session load does.
 /// </summary>
 [Collection(nameof(ModSdkTests))]
 public class ModSdkTests
@@ -19,7 +20,6 @@ public class ModSdkTests
     {
         var world = new GameWorld();
         world.Bootstrap();
-        world.StartNewGame();
         return world;
     }
 
@@ -39,6 +39,8 @@ public class ModSdkTests
         loader.Discover();
         loader.LoadEnabledMods(world);
         Assert.DoesNotContain(world.EventLog, e => e.Title == "模组加载失败");
+        // Then the new game starts, in the order of FendeZaGame's session load.
+        world.StartNewGame();
         return loader;
     }
 
@@ -50,6 +52,8 @@ public class ModSdkTests
 
         var loaded = Assert.Single(loader.LoadedMods);
         Assert.Equal("example.hooks", loaded.Mod.Id);
+        // The new game's save records the mod.
+        Assert.Equal("example.hooks", Assert.Single(world.LoadedModSnapshots).Id);
         // OnLoad registered the behavior through the ModContext the loader gave it.
         Assert.Equal("Scp173Behavior", world.ScpBehaviors.Get("scp-173")?.GetType().Name);
 
@@ -71,12 +75,10 @@ public class ModSdkTests
     public void HarmonyMod_PatchesGameMethodOnLoad_AndRemovesPatchOnUnload()
     {
         var world = NewWorld();
-        var vanilla = IncomeBreakdownSystem.GetBreakdown(world).WeeklyGrant;
-
         var loader = LoadExample(world, "ExampleHarmonyMod", "example.harmony");
-        Assert.Equal(vanilla * 1.1m, IncomeBreakdownSystem.GetBreakdown(world).WeeklyGrant);
+        var patched = IncomeBreakdownSystem.GetBreakdown(world).WeeklyGrant;
 
         loader.UnloadAll(world);
-        Assert.Equal(vanilla, IncomeBreakdownSystem.GetBreakdown(world).WeeklyGrant);
+        Assert.Equal(IncomeBreakdownSystem.GetBreakdown(world).WeeklyGrant * 1.1m, patched);
     }
 }

@@ -542,13 +542,9 @@ public sealed class GameWorld
         UnlockedTechs.Clear();
         ScpResearchProgress.Clear();
         ScpResearchReportLevel.Clear();
-        ChaosInsurgencyModActive = false;
-        LoadedModIds.Clear();
-        LoadedModSnapshots.Clear();
         SaveModSnapshot.Clear();
         ModScriptFlags.Clear();
         BehaviorGraphStates.Clear();
-        EventPackageRegistry.Clear();
         EventPackageStates.Clear();
         EventScriptCooldownUntil.Clear();
         EventScriptLastDay.Clear();
@@ -559,16 +555,8 @@ public sealed class GameWorld
         GocLockedScpIds.Clear();
         // 0 lets the report system schedule the first SCP report from the start of the game.
         ScpNextReportAfterMinute = 0;
-        // Clears mod-loaded content. Bootstrap does not refill this registry, so only content
-        // loaded after this point will be present.
-        EventRegistry.Clear();
-        ModAssets.Clear();
-        ScpBehaviors.Clear();
-        // Bootstrap registers behaviours only once, so the built-in behaviours are registered
-        // again right after the clear. Without this, a second new game would start with no SCP
-        // behaviours at all.
-        BuiltinScpBehaviors.RegisterAll(ScpBehaviors);
-        Modding.ModHookRegistry.Clear();
+        // The loaded mods' content (events, packages, assets, SCP behaviours, hooks, the loaded
+        // mod list) stays: mods are loaded into the process once, before the new game starts.
         ActiveResearchProgress.Clear();
         ResearchPoints = 0;
         EthicsApprovedResearchIds.Clear();
