@@ -482,14 +482,8 @@ public sealed partial class GameUi
             y += UiScale.S(44);
         }
 
-        // Sorted as DrawContainment draws the catalog (class severity, then threat, highest first,
-        // then name), so each click lands on the row drawn there.
-        var listed = world.ScpRegistry.All.Values
-            .Where(s => IsScpListedInContainment(world, s.Id))
-            .OrderByDescending(s => Array.IndexOf(ObjectClassSeverity, s.ObjectClass))
-            .ThenByDescending(s => s.ThreatLevel)
-            .ThenBy(s => s.Name)
-            .ToList();
+        // The catalog in DrawContainment's order, so each click lands on the row drawn there.
+        var listed = GetContainmentCatalog(world).ToList();
 
         foreach (var scp in listed)
         {

@@ -13,6 +13,19 @@ public sealed partial class GameUi
     private static readonly string[] ObjectClassSeverity = ["Safe", "Euclid", "Keter", "Thaumiel"];
 
     /// <summary>
+    /// The catalog rows as DrawContainment draws them and UpdateContainment hit-tests them: the
+    /// listed SCPs by object class descending by severity (a class not in ObjectClassSeverity sorts
+    /// below Safe), then threat level descending, then name ascending. The order is stable from
+    /// frame to frame, which row hit-testing relies on.
+    /// </summary>
+    private static IEnumerable<ScpDefinition> GetContainmentCatalog(GameWorld world) =>
+        world.ScpRegistry.All.Values
+            .Where(scp => IsScpListedInContainment(world, scp.Id))
+            .OrderByDescending(scp => Array.IndexOf(ObjectClassSeverity, scp.ObjectClass))
+            .ThenByDescending(scp => scp.ThreatLevel)
+            .ThenBy(scp => scp.Name);
+
+    /// <summary>
     /// Draws the containment tab top to bottom with one running y cursor that starts shifted up by
     /// _scrollOffset. Every row and panel advances y by the same amount whether it was drawn or
     /// clipped, so content placement never depends on what is currently visible.
@@ -179,8 +192,6 @@ public sealed partial class GameUi
             UiTheme.TextSecondary);
         y += UiScale.S(18);
 
-        var gameMenu = world.GameMenu;
-
         var roaming = ScpBreachQuery.GetRoamingEntities(world).ToList();
         if (roaming.Count > 0)
         {
@@ -338,14 +349,7 @@ public sealed partial class GameUi
             y += UiScale.S(44);
         }
 
-        // Catalog order is object class descending by severity (ObjectClassSeverity; a class not
-        // listed there sorts below Safe), then threat level descending, then name ascending. This
-        // keeps the listing stable from frame to frame, which row hit-testing relies on.
-        foreach (var scp in world.ScpRegistry.All.Values
-                     .Where(scp => GameMenuFilter.ShowScpInCatalog(gameMenu, scp.Id))
-                     .OrderByDescending(scp => Array.IndexOf(ObjectClassSeverity, scp.ObjectClass))
-                     .ThenByDescending(scp => scp.ThreatLevel)
-                     .ThenBy(scp => scp.Name))
+        foreach (var scp in GetContainmentCatalog(world))
         {
             var row = new Rectangle(body.X, y, w, UiScale.S(40));
             if (!IsVisible(body, row))

@@ -444,7 +444,8 @@ public sealed class GameWorld
         GetAllRooms().Any(r => r.AssignedScpId == scpId);
 
     /// <summary>The menus' view of this world, for GameMenuFilter.</summary>
-    public GameMenu GameMenu => new(this);
+    public GameMenu GameMenu => _gameMenu ??= new(this);
+    private GameMenu? _gameMenu;
 
     /// <summary>注册内建定义；仅首次调用生效。</summary>
     public void Bootstrap()
