@@ -139,18 +139,8 @@ public class GameTests
         var build = new BuildController();
         var ui = new GameUi();
         ui.SetActiveTab(DepartmentTab.Build);
-        var loader = new ModLoader(NewTempRoot());
-        var shell = new DesktopUiShell();
-        shell.RebuildLayout(1920, 1080);
-        var body = shell.Layout.LeftTopContentBody;
-        void Click(int x, int y)
-        {
-            var up = new MouseState(x, y, 0, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
-            var down = new MouseState(x, y, 0, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
-            foreach (var (now, before) in new[] { (down, up), (up, down), (up, up) })
-                ui.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1 / 60.0)), new FontSet(), 1920, 1080, now, before,
-                    world, build, loader, Rectangle.Empty, Matrix.Identity, () => { }, () => { }, () => { });
-        }
+        var body = LeftPanelBody();
+        void Click(int x, int y) => ClickGameUi(ui, world, build, x, y);
 
         // 行政办公 (second chip row) lists the C.A.S.S.I.E 中枢 first: the start site has its only one.
         Click(body.X + 20, body.Y + 49);
@@ -166,6 +156,28 @@ public class GameTests
     }
 
     [Fact]
+    public void ContainmentTab_ClickNearARowsTopHitsTheRowDrawnThere()
+    {
+        var world = new GameWorld();
+        world.Bootstrap();
+        world.StartNewGame();
+        var build = new BuildController();
+        var ui = new GameUi();
+        ui.SetActiveTab(DepartmentTab.Containment);
+        var body = LeftPanelBody();
+
+        // The start site's SCP-999, the only catalog row, is drawn under 导出 SOP 摘要 (4 + 36) and SCP 目录 (18).
+        ClickGameUi(ui, world, build, body.X + 100, body.Y + 58 + 5);
+        Assert.Equal("已选择 SCP-999", ui.StatusMessage);
+
+        // Selected, its card (128 high with no font loaded, then 8) comes first and the catalog row under
+        // it; then 8 and 收容室 (18) head the containment rooms: its own cell, then the empty heavy cell.
+        var roomsTop = body.Y + 40 + 128 + 8 + 18 + 44 + 8 + 18;
+        ClickGameUi(ui, world, build, body.X + 100, roomsTop + 44 + 5);
+        Assert.Equal("该 SCP 已收容于其他单元。", ui.StatusMessage);
+    }
+
+    [Fact]
     public void ShippedChangelog_HasAPageForTheGamesVersion()
     {
         // The launcher's build copies CHANGELOG.md beside it, and so beside these tests.
@@ -175,7 +187,7 @@ public class GameTests
     }
 
     [Fact]
-    public void LoadPanel_WithFourSaves_BackGoesBack()
+    public void LoadPanel_ListsEverySave_AndBackGoesBack()
     {
         var root = NewTempRoot();
         var world = new GameWorld();
@@ -183,14 +195,24 @@ public class GameTests
         world.StartNewGame();
         SaveManager.Save(world, SavePaths.Manual(root));
         SaveManager.Save(world, SavePaths.Quicksave(root));
-        // The autosave also writes 自动备份 #001, the fourth row.
+        // Each autosave is also rotated into 自动备份 #001, #002: the fourth and fifth rows.
+        SaveManager.Save(world, SavePaths.Autosave(root));
         SaveManager.Save(world, SavePaths.Autosave(root));
         var menu = new MainMenuScreen();
         menu.RefreshSlots(root);
+        var paths = SaveManager.ListSlots(root).Select(slot => slot.Path).ToList();
 
         Assert.Equal(MainMenuAction.OpenLoadMenu, Click(menu, MainMenuMainLayout.Compute(ScreenWidth, ScreenHeight, true, true).Load.Center));
-        // 返回 sits 20 in from the left of the centred 520 x 380 panel, 16 + 28 up from its bottom.
-        Assert.Equal(MainMenuAction.Back, Click(menu, new Point(460, 530)));
+        // The centred 520-wide panel, 380 high for three rows and 80 more for each further one, here
+        // 540 from its top clamp at 108: the rows from 56 below its top, 80 apart.
+        for (var row = 0; row < 5; row++)
+        {
+            Assert.Equal(MainMenuAction.LoadSlot, Click(menu, new Point(640, 108 + 56 + 80 * row + 36)));
+            Assert.Equal(paths[row], menu.PendingLoadPath);
+        }
+
+        // 返回 sits 20 in from the panel's left, 16 + 28 up from its bottom.
+        Assert.Equal(MainMenuAction.Back, Click(menu, new Point(460, 108 + 540 - 30)));
     }
 
     [Fact]
@@ -217,6 +239,55 @@ public class GameTests
         var body = await new StreamReader(login.InputStream).ReadToEndAsync();
         Assert.Contains("\"username\":\"alice\"", body);
         Assert.Contains("\"password\":\"secret\"", body);
+    }
+
+    private static Rectangle LeftPanelBody()
+    {
+        var shell = new DesktopUiShell();
+        shell.RebuildLayout(1920, 1080);
+        return shell.Layout.LeftTopContentBody;
+    }
+
+    /// <summary>A held click at (x, y) on the 1920 x 1080 game screen, over the frames in which GameUi sees it.</summary>
+    private static void ClickGameUi(GameUi ui, GameWorld world, BuildController build, int x, int y)
+    {
+        var up = new MouseState(x, y, 0, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+        var down = new MouseState(x, y, 0, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+        foreach (var (now, before) in new[] { (down, up), (up, down), (up, up) })
+            ui.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1 / 60.0)), new FontSet(), 1920, 1080, now, before,
+                world, build, new ModLoader(NewTempRoot()), Rectangle.Empty, Matrix.Identity, () => { }, () => { }, () => { });
+    }
+
+    /// <summary>
+    /// A password sign-in in the menu keeps the password as the cloud passphrase, so the session that
+    /// a restarted game restores (it has no password) opens a save that was uploaded encrypted.
+    /// </summary>
+    [Fact]
+    public async Task CloudSave_UploadedEncrypted_DownloadsAfterARestart()
+    {
+        var root = NewTempRoot();
+        var plaintext = """{"version":1,"gameMinute":2880}""";
+        // What an encrypted upload from alice (user u1, the site's salt) with password secret sends.
+        var uploaded = CloudSaveCrypto.Encrypt(plaintext, CloudSaveCrypto.DeriveKey("u1", "salt", "secret"));
+        using var site = AccountTests.WithSite(root, request => request switch
+        {
+            "POST /api/user/login" => $$"""{"id":"u1","username":"alice","sessionToken":"tok","expiresAt":"{{DateTime.UtcNow.AddHours(1):O}}"}""",
+            "GET /api/game/cloud-key-salt" => """{"cloudKeySalt":"salt"}""",
+            "GET /api/game/cloud/slots/0/download" => System.Text.Json.JsonSerializer.Serialize(new { content = uploaded }),
+            _ => "{}",
+        }, out _);
+        var menu = new MainMenuScreen();
+        menu.ConfigureAccount(new FoundationAccountService(root));
+        menu.ConfigureSettings(root, GameSettings.CreateDefault(), () => { });
+        Click(menu, MainMenuMainLayout.Compute(ScreenWidth, ScreenHeight, false, true).Footer.Account.Center);
+        foreach (var character in "alice\tsecret")
+            menu.HandleTextInput(character);
+        Click(menu, new Point(640, 370));
+        await AccountTests.WaitFor(() => new AccountSessionStore(root).Load() != null);
+
+        var restarted = new RemoteCloudSaveProvider(new FoundationAccountService(root), root, encryptionEnabled: true);
+        Assert.True(restarted.TryDownload("0", SavePaths.Manual(root)));
+        Assert.Equal(plaintext, SaveFileWriter.ReadGameSave(SavePaths.Manual(root)));
     }
 
     private const int ScreenWidth = 1280;

@@ -86,6 +86,14 @@ public class AccountTests
     /// <summary>A signed-in game root whose site is a loopback listener that answers each request.</summary>
     private static HttpListener SignedInWithSite(string root, Func<string, string> answer, out List<string> requests)
     {
+        var site = WithSite(root, answer, out requests);
+        new AccountSessionStore(root).Save(Session(DateTime.UtcNow.AddHours(1)));
+        return site;
+    }
+
+    /// <summary>A game root whose site is a loopback listener that answers each "METHOD /path" request.</summary>
+    internal static HttpListener WithSite(string root, Func<string, string> answer, out List<string> requests)
+    {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         var port = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -95,7 +103,6 @@ public class AccountTests
         site.Start();
         Directory.CreateDirectory(Path.Combine(root, "meta"));
         File.WriteAllText(Path.Combine(root, "meta", "site_config.json"), $$"""{"siteBaseUrl": "http://127.0.0.1:{{port}}"}""");
-        new AccountSessionStore(root).Save(Session(DateTime.UtcNow.AddHours(1)));
         var seen = requests = [];
         _ = Task.Run(async () =>
         {
@@ -111,7 +118,7 @@ public class AccountTests
         return site;
     }
 
-    private static async Task WaitFor(Func<bool> condition)
+    internal static async Task WaitFor(Func<bool> condition)
     {
         for (var i = 0; i < 100 && !condition(); i++)
             await Task.Delay(100);

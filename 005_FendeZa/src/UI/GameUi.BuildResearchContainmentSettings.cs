@@ -249,7 +249,7 @@ public sealed partial class GameUi
     {
         // These offsets mirror the drawing pass: every section adds the same heights here,
         // including for rows that are not visible.
-        int y = body.Y + 4 - _scrollOffset;
+        int y = body.Y + UiScale.S(4) - _scrollOffset;
         int w = body.Width;
 
         var sopRect = new Rectangle(body.X + 12, y, w - 24, UiScale.S(28));
@@ -293,6 +293,9 @@ public sealed partial class GameUi
                 bool isLooseSelected = world.ScpEntities.Any(e => e.IsLoose && e.ScpDefinitionId == _selectedScpId);
                 bool hasFailure = world.GetAllRooms().Any(r =>
                     r.AssignedScpId == _selectedScpId && r.ObjectFailureKind != ObjectFailureKind.None);
+                // The card is measured with DrawContainment's presence flags, so it takes the same height.
+                bool entityPresent = world.ScpEntities.Any(e => e.ScpDefinitionId == _selectedScpId);
+                bool roomPresent = world.GetAllRooms().Any(r => r.AssignedScpId == _selectedScpId);
 
                 // Kept at least 1 so text measurement never gets a zero or negative width on a
                 // very narrow panel.
@@ -305,8 +308,8 @@ public sealed partial class GameUi
                     def,
                     reservedW,
                     world,
-                    isLooseSelected || hasFailure,
-                    isLooseEntity: isLooseSelected);
+                    entityPresent || roomPresent,
+                    isLooseEntity: entityPresent);
 
                 // A loose SCP takes precedence over a failure in its room, so only one action set
                 // appears at the bottom of the block.
@@ -446,8 +449,6 @@ public sealed partial class GameUi
             y += UiScale.S(8);
         }
 
-        y += UiScale.S(18);
-
         var reportedIds = GetNewlyReportedScpIds(world).ToList();
         if (reportedIds.Count > 0)
         {
@@ -467,13 +468,12 @@ public sealed partial class GameUi
             y += UiScale.S(8);
         }
 
-        // Only pending SCPs whose capture research is unlocked get a row. Clicking one also
-        // selects a matching build.
-        var unlockedIds = world.PendingScpIds.Where(id => ResearchVisibility.IsScpCaptureUnlocked(world, id)).ToList();
-        foreach (var pendingId in unlockedIds)
+        // Every pending SCP that DrawContainment lists takes a row; only those whose capture
+        // research is unlocked can be clicked. Clicking one also selects a matching build.
+        foreach (var pendingId in world.PendingScpIds.Where(id => world.ScpRegistry.Get(id) != null).ToList())
         {
             var pendingRect = new Rectangle(body.X, y, w, UiScale.S(40));
-            if (IsVisible(body, pendingRect) && _hit.Click(pendingRect))
+            if (IsVisible(body, pendingRect) && ResearchVisibility.IsScpCaptureUnlocked(world, pendingId) && _hit.Click(pendingRect))
             {
                 SelectContainmentScp(pendingId);
                 SelectBuildForScp(world, build, pendingId);
@@ -497,7 +497,11 @@ public sealed partial class GameUi
             y += UiScale.S(44);
         }
 
-        y += UiScale.S(8) + UiScale.S(18);
+        y += UiScale.S(8);
+        // The transfer panel that DrawContainment shows above the rooms.
+        if (world.ActiveScpTransfer is { } transfer && world.ScpRegistry.Get(transfer.ScpId) != null)
+            y += UiScale.S(40);
+        y += UiScale.S(18);
 
         foreach (var room in world.GetAllRooms())
         {

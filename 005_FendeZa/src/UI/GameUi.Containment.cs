@@ -26,6 +26,20 @@ public sealed partial class GameUi
             .ThenBy(scp => scp.Name);
 
     /// <summary>
+    /// Draws at y the action button that UpdateContainment hit-tests under a selected roaming or
+    /// failed row, and returns the height it takes there: none when the row is not selected.
+    /// </summary>
+    private int DrawSelectedRowAction(SpriteBatch sb, FontSet fonts, Rectangle body, int y, string? scpId, string label, bool busy, Color accent)
+    {
+        if (_selectedScpId != scpId)
+            return 0;
+        var button = new Rectangle(body.X + UiScale.S(12), y, body.Width - UiScale.S(24), UiScale.S(28));
+        if (IsVisible(body, button))
+            _ui.DrawButton(sb, fonts, button, label, _hit.Hover(button), busy, enabled: true, accent: accent);
+        return UiScale.S(32);
+    }
+
+    /// <summary>
     /// Draws the containment tab top to bottom with one running y cursor that starts shifted up by
     /// _scrollOffset. Every row and panel advances y by the same amount whether it was drawn or
     /// clipped, so content placement never depends on what is currently visible.
@@ -207,6 +221,9 @@ public sealed partial class GameUi
                 // GetLooseDays returning 2 displays day 3.
                 int looseElapsed = BreachEscalationSystem.GetLooseDays(world, entity);
                 var row = new Rectangle(body.X, y, w, UiScale.S(40));
+                // A selected row has its button under it, below the row's 44.
+                y += DrawSelectedRowAction(sb, fonts, body, y + UiScale.S(44), entity.ScpDefinitionId, "执行收容规程",
+                    world.ActiveRecontainment?.ScpDefinitionId == entity.ScpDefinitionId, UiTheme.AccentRed);
                 // Clipped rows still advance 44: a 40-tall row plus 4 of spacing. This matches
                 // drawn rows so positions below stay stable while scrolling.
                 if (!IsVisible(body, row))
@@ -241,6 +258,8 @@ public sealed partial class GameUi
                 // The row label still falls back to the raw id, or "?" if there is none.
                 var scp = world.ScpRegistry.Get(room.AssignedScpId ?? "");
                 var row = new Rectangle(body.X, y, w, UiScale.S(40));
+                y += DrawSelectedRowAction(sb, fonts, body, y + UiScale.S(44), room.AssignedScpId, "封存/复位",
+                    world.ActiveObjectRecovery?.ScpDefinitionId == room.AssignedScpId, UiTheme.AccentAmber);
                 if (!IsVisible(body, row))
                 {
                     y += UiScale.S(44);

@@ -461,11 +461,11 @@ namespace FendeZa.UI
 
         private MainMenuAction UpdateLoad(int screenWidth, int screenHeight)
         {
-            var layout = GetLoadPanelLayout(screenWidth, screenHeight);
+            var layout = GetLoadPanelLayout(screenWidth, screenHeight, _slots.Count);
             var backRect = layout.BackRect;
             var listY = layout.ListStartY;
 
-            foreach (var slot in _slots.Take(layout.RowCount))
+            foreach (var slot in _slots)
             {
                 var rowRect = new Rectangle(layout.PanelX + UiScale.S(16), listY, layout.PanelW - UiScale.S(32), layout.RowH);
                 // Empty slots are not clickable, but the row position still advances so rows keep

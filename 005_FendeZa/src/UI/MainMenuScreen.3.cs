@@ -333,7 +333,7 @@ public sealed partial class MainMenuScreen
 
     private void DrawLoadPanel(SpriteBatch sb, FontSet fonts, int screenWidth, int screenHeight)
     {
-        var layout = GetLoadPanelLayout(screenWidth, screenHeight);
+        var layout = GetLoadPanelLayout(screenWidth, screenHeight, _slots.Count);
         var panelX = layout.PanelX;
         var panelW = layout.PanelW;
         var panelRect = new Rectangle(panelX, layout.PanelY, panelW, layout.PanelH);
@@ -342,7 +342,7 @@ public sealed partial class MainMenuScreen
 
         var y = layout.ListStartY;
         var font = fonts.Tiny ?? fonts.Small ?? fonts.Primary;
-        foreach (var slot in _slots.Take(layout.RowCount))
+        foreach (var slot in _slots)
         {
             var row = new Rectangle(panelX + UiScale.S(16), y, panelW - UiScale.S(32), layout.RowH);
             // Hover and press highlights apply only to slots that hold a save. Empty slots stay
@@ -380,22 +380,23 @@ public sealed partial class MainMenuScreen
         _ui.DrawButton(sb, fonts, layout.BackRect, "返回", _hit.Hover(layout.BackRect), false, enabled: true, accent: UiTheme.TextMuted);
     }
 
-    private static LoadPanelLayout GetLoadPanelLayout(int screenWidth, int screenHeight)
+    private static LoadPanelLayout GetLoadPanelLayout(int screenWidth, int screenHeight, int rowCount)
     {
         var panelW = UiScale.S(520);
-        var panelH = UiScale.S(380);
         var rowH = UiScale.S(72);
         var gap = UiScale.S(8);
+        // The panel holds three rows and grows by a row for each slot beyond them, so the back
+        // button stays below the last row.
+        var panelH = UiScale.S(380) + Math.Max(0, rowCount - 3) * (rowH + gap);
         var panelX = (screenWidth - panelW) / 2;
         // This uses the same top clamp as the settings panel. At a scale of 1 the list starts 56
         // below the panel top, and each row takes 80 (72 + 8), so the third row ends 56 + 3 * 80 -
-        // 8 = 288 down. Only the rows that fit above the back button are listed: three at any
-        // scale.
+        // 8 = 288 down. The rows are drawn for every slot, inside the panel as it grows.
         var panelY = Math.Max(UiScale.S(108), (screenHeight - panelH) / 2 + UiScale.S(12));
         var listStartY = panelY + UiScale.S(56);
         var btnH = UiText.ButtonHeight(null, 28);
         var backRect = new Rectangle(panelX + UiScale.S(20), panelY + panelH - UiScale.S(16) - btnH, UiScale.S(120), btnH);
-        return new LoadPanelLayout(panelX, panelY, panelW, panelH, rowH, gap, listStartY, backRect, (backRect.Y - listStartY) / (rowH + gap));
+        return new LoadPanelLayout(panelX, panelY, panelW, panelH, rowH, gap, listStartY, backRect);
     }
 
     public bool PendingDailyChallenge { get; private set; }

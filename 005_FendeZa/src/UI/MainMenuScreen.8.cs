@@ -137,8 +137,7 @@ public sealed partial class MainMenuScreen
         int RowH,
         int Gap,
         int ListStartY,
-        Rectangle BackRect,
-        int RowCount);
+        Rectangle BackRect);
 
     private sealed partial record NewGameOptionsLayout;
 }

@@ -342,6 +342,15 @@ public sealed partial class MainMenuScreen
             return;
         }
 
+        // With cloud encryption on, the password is also kept as the passphrase, which a session
+        // restored after a restart (it has no password) encrypts and decrypts cloud saves with.
+        if (_gameRoot != null && (_gameSettings?.CloudEncryptionEnabled ?? true))
+        {
+            var encryption = CloudEncryptionStore.Load(_gameRoot);
+            encryption.SetPassphrase(_accountPassword);
+            CloudEncryptionStore.Save(_gameRoot, encryption);
+        }
+
         // The password is cleared only after a successful login; on failure it is kept so the user
         // can retry without retyping.
         _accountPassword = "";
