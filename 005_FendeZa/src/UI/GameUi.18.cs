@@ -44,6 +44,10 @@ public sealed partial class GameUi
     private Rectangle _monitoringWallBtnRect = Rectangle.Empty;
     private Rectangle _riotSuppressRect = Rectangle.Empty;
     private Rectangle _sopExportBtnRect = Rectangle.Empty;
+    // The selected SCP card's buttons where DrawContainment last drew them (empty when not drawn):
+    // 执行收容规程 or 封存/复位, and 部署临时封锁圈. UpdateContainment hit-tests these.
+    private Rectangle _scpProcedureBtnRect = Rectangle.Empty;
+    private Rectangle _scpCordonBtnRect = Rectangle.Empty;
     private Rectangle _altTestToggleRect = Rectangle.Empty;
     private readonly IncidentTimelineOverlay _incidentTimeline = new();
     private readonly AlertRulePopupOverlay _alertPopup = new();

@@ -315,12 +315,8 @@ public sealed partial class GameUi
                 // appears at the bottom of the block.
                 if (isLooseSelected)
                 {
-                    // The breach button is placed on the last row of the measured procedure block:
-                    // the block starts at the panel top (body.Y + 4 - scroll) and the button sits
-                    // 36 scaled px above its bottom. This must match how the drawing code lays out
-                    // that block, or the click target drifts off the drawn button.
-                    int breachBtnY = body.Y + 4 - _scrollOffset + procH - UiScale.S(36);
-                    var breachBtn = new Rectangle(body.X + 12, breachBtnY, reservedW, UiScale.S(28));
+                    // The card's buttons are hit-tested where DrawContainment last drew them.
+                    var breachBtn = _scpProcedureBtnRect;
                     if (IsVisible(body, breachBtn) && _hit.Click(breachBtn))
                     {
                         // A second click on the SCP already under active recontainment does
@@ -332,16 +328,7 @@ public sealed partial class GameUi
                         }
                     }
 
-                    int isoBtnY = breachBtnY + UiScale.S(34);
-                    // When a permanent threat bonus is present, an extra 18 px line appears above
-                    // the isolation button, so the hit rect moves down by the same amount. The
-                    // 0.01 threshold ignores near-zero float residue.
-                    if (ScpRecontainFailureSystem.GetPermanentThreatBonus(world, def.Id) > 0.01f)
-                    {
-                        isoBtnY += UiScale.S(18);
-                    }
-
-                    var isolateBtn = new Rectangle(body.X + 12, isoBtnY, reservedW, UiScale.S(28));
+                    var isolateBtn = _scpCordonBtnRect;
                     if (IsVisible(body, isolateBtn) && _hit.Click(isolateBtn))
                     {
                         // FirstOrDefault on a tuple sequence returns (null, default) when nothing
@@ -360,8 +347,7 @@ public sealed partial class GameUi
                 }
                 else if (hasFailure)
                 {
-                    int recoverBtnY = body.Y + 4 - _scrollOffset + procH - UiScale.S(36);
-                    var recoverBtn = new Rectangle(body.X + 12, recoverBtnY, reservedW, UiScale.S(28));
+                    var recoverBtn = _scpProcedureBtnRect;
                     if (IsVisible(body, recoverBtn) && _hit.Click(recoverBtn))
                     {
                         // Same guard for object recovery: it will not restart a recovery already

@@ -51,6 +51,7 @@ public sealed partial class GameUi
         // space in the layout.
         int y = body.Y + UiScale.S(4) - _scrollOffset;
         int w = body.Width;
+        _scpProcedureBtnRect = _scpCordonBtnRect = Rectangle.Empty;
 
         var sopExport = new Rectangle(body.X + UiScale.S(12), y, w - UiScale.S(24), UiScale.S(28));
         // The rectangle is stored before the visibility check, so the stored bounds follow
@@ -164,6 +165,7 @@ public sealed partial class GameUi
                 {
                     inner += UiScale.S(6);
                     var dismantle = new Rectangle(body.X + UiScale.S(12), inner, innerWidth, UiScale.S(28));
+                    _scpProcedureBtnRect = dismantle;
                     // Busy is true only when the active recontainment targets this exact anomaly.
                     // Recontainment of a different anomaly leaves this button in its normal state.
                     bool busy = world.ActiveRecontainment?.ScpDefinitionId == selected.Id;
@@ -182,6 +184,7 @@ public sealed partial class GameUi
                     }
 
                     var tempCell = new Rectangle(body.X + UiScale.S(12), inner, innerWidth, UiScale.S(28));
+                    _scpCordonBtnRect = tempCell;
                     _ui.DrawButton(sb, fonts, tempCell, "部署临时封锁圈", _hit.Hover(tempCell),
                         false, enabled: true, accent: UiTheme.AccentBlue);
                 }
@@ -189,6 +192,7 @@ public sealed partial class GameUi
                 {
                     inner += UiScale.S(6);
                     var remove = new Rectangle(body.X + UiScale.S(12), inner, innerWidth, UiScale.S(28));
+                    _scpProcedureBtnRect = remove;
                     bool busy = world.ActiveObjectRecovery?.ScpDefinitionId == selected.Id;
                     _ui.DrawButton(sb, fonts, remove, busy ? "封存/复位进行中…" : "封存/复位",
                         _hit.Hover(remove), busy, enabled: true, accent: UiTheme.AccentAmber);
