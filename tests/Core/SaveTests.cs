@@ -33,6 +33,28 @@ public class SaveTests
         Assert.Equal(world.Site.GetZoneMap(SiteFloor.Middle).GetZone(30, 20), loaded.Site.GetZoneMap(SiteFloor.Middle).GetZone(30, 20));
     }
 
+    /// <summary>A breach whose waste overflows storage and a D-class test outside a test chamber pollute cells that a save keeps.</summary>
+    [Fact]
+    public void Save_WithPollutionFromWasteOverflowAndDClassTests_KeepsItsSources()
+    {
+        var world = new GameWorld();
+        world.Bootstrap();
+        world.StartNewGame();
+        var cell = world.GetAllRooms().First(r => r.AssignedScpId == "scp-999");
+        world.Logistics.HazardousWasteStockpile = 1000;
+        HazardousWasteSystem.OnBreach(world, "scp-999", cell.InstanceId);
+        DClassTestIsolationSystem.ApplyNonCompliantPenalty(world, "scp-999", world.ScpRegistry.Get("scp-999")!);
+        var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "slot1.json");
+
+        SaveManager.Save(world, path);
+        var loaded = new GameWorld();
+        loaded.Bootstrap();
+        SaveManager.Load(loaded, path);
+        var sources = loaded.PollutedCells.Values.Select(c => c.Source).ToList();
+        Assert.Contains(PollutionSource.HazardousWaste, sources);
+        Assert.Contains(PollutionSource.DClassTest, sources);
+    }
+
     [Fact]
     public void Save_WithUnreadablePoisonCategoryAndTheftPhase_RestoresTheirFallbacks()
     {

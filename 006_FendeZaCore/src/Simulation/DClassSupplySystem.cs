@@ -462,7 +462,8 @@ public static class DClassTestIsolationSystem
             {
                 Intensity = 1,
                 WorkRequiredMinutes = LightPurgeMinutes,
-                WorkDoneMinutes = 0
+                WorkDoneMinutes = 0,
+                Source = PollutionSource.DClassTest
             };
         }
     }

@@ -129,7 +129,8 @@ public static class HazardousWasteSystem
                 Intensity = 1,
                 WorkRequiredMinutes = 360,
                 WorkDoneMinutes = 0,
-                PurgeQueued = true
+                PurgeQueued = true,
+                Source = PollutionSource.HazardousWaste
             };
         }
 
