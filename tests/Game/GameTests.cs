@@ -248,6 +248,9 @@ public class GameTests
         return shell.Layout.LeftTopContentBody;
     }
 
+    /// <summary>A mod loader over an empty folder, which GameUi.Update takes.</summary>
+    private static readonly ModLoader NoMods = new(NewTempRoot());
+
     /// <summary>A held click at (x, y) on the 1920 x 1080 game screen, over the frames in which GameUi sees it.</summary>
     private static void ClickGameUi(GameUi ui, GameWorld world, BuildController build, int x, int y)
     {
@@ -255,7 +258,7 @@ public class GameTests
         var down = new MouseState(x, y, 0, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
         foreach (var (now, before) in new[] { (down, up), (up, down), (up, up) })
             ui.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1 / 60.0)), new FontSet(), 1920, 1080, now, before,
-                world, build, new ModLoader(NewTempRoot()), Rectangle.Empty, Matrix.Identity, () => { }, () => { }, () => { });
+                world, build, NoMods, Rectangle.Empty, Matrix.Identity, () => { }, () => { }, () => { });
     }
 
     /// <summary>
