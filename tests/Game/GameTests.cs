@@ -177,6 +177,38 @@ public class GameTests
         Assert.Equal("该 SCP 已收容于其他单元。", ui.StatusMessage);
     }
 
+    /// <summary>
+    /// A roaming breach frees SCP-999's room; 部署临时封锁圈 finds it from the loose entity and deploys
+    /// around it with two guards there.
+    /// </summary>
+    [Fact]
+    public void ContainmentTab_CordonAroundARoamingScpsRoom_Deploys()
+    {
+        var world = new GameWorld();
+        world.Bootstrap();
+        world.StartNewGame();
+        var build = new BuildController();
+        var ui = new GameUi();
+        ui.SetActiveTab(DepartmentTab.Containment);
+        var body = LeftPanelBody();
+        ClickGameUi(ui, world, build, body.X + 100, body.Y + 58 + 5);
+        var room = world.GetAllRooms().First(r => r.AssignedScpId == "scp-999");
+        ScpBreachRouter.TriggerBreach(world, room, "scp-999", "测试");
+        Assert.Null(room.AssignedScpId);
+        var center = FendeZa.Core.World.MapEntityHelper.RoomCenter(world.Site.GetMap(world.GetStructureFloor(room.InstanceId)), room);
+        foreach (var guard in world.Personnel.Where(p => p.Type == FendeZa.Core.Personnel.PersonnelType.Security).Take(2))
+            (guard.PosX, guard.PosY, guard.Floor) = (center.X, center.Y, world.GetStructureFloor(room.InstanceId));
+
+        // The button's rectangle, inside the card under 导出 SOP 摘要, is where DrawContainment (which
+        // needs a graphics device) last drew it.
+        var cordon = new Rectangle(body.X + 12, body.Y + 100, 200, 28);
+        typeof(GameUi).GetField("_scpCordonBtnRect", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.SetValue(ui, cordon);
+        ClickGameUi(ui, world, build, cordon.Center.X, cordon.Center.Y);
+
+        Assert.Equal("临时封锁圈部署已开始。", ui.StatusMessage);
+        Assert.Single(world.ActiveIsolationZones);
+    }
+
     [Fact]
     public void ShippedChangelog_HasAPageForTheGamesVersion()
     {
@@ -291,6 +323,33 @@ public class GameTests
         var restarted = new RemoteCloudSaveProvider(new FoundationAccountService(root), root, encryptionEnabled: true);
         Assert.True(restarted.TryDownload("0", SavePaths.Manual(root)));
         Assert.Equal(plaintext, SaveFileWriter.ReadGameSave(SavePaths.Manual(root)));
+    }
+
+    /// <summary>
+    /// A signed-in start with no local save and no cached cloud copy, whose active slot holds a save,
+    /// opens 云存档冲突 as FendeZaGame does; 使用云端 downloads the cloud save to the manual save path.
+    /// </summary>
+    [Fact]
+    public void StartupConflict_WithNoLocalSave_OpensAndUseRemoteDownloads()
+    {
+        var root = NewTempRoot();
+        var cloud = """{"version":1,"gameMinute":2880}""";
+        using var site = AccountTests.SignedInWithSite(root, request => request switch
+        {
+            "GET /api/game/cloud/slots" => """{"slots":[{"slotIndex":0,"occupied":true}]}""",
+            "GET /api/game/cloud/slots/0/download" => System.Text.Json.JsonSerializer.Serialize(new { content = cloud }),
+            _ => "{}",
+        }, out _);
+        FendeZa.Core.Platform.CloudSaveProviderRegistry.Register(new RemoteCloudSaveProvider(new FoundationAccountService(root), root, encryptionEnabled: false));
+        var menu = new MainMenuScreen();
+
+        menu.SaveConflict.Open(FendeZa.Core.Platform.CloudSaveSyncHelper.TryDetectStartupConflict(root)!);
+        // 使用云端: the second 140-wide button, 20 + 150 in from the centred 640 x 360 panel's left, 52 up from its bottom.
+        Click(menu, new Point(320 + 170 + 70, 180 + 360 - 52 + 18));
+        menu.ResolveConflict(menu.SaveConflict.PendingChoice, root);
+
+        Assert.False(menu.SaveConflict.IsOpen);
+        Assert.Equal(cloud, SaveFileWriter.ReadGameSave(SavePaths.Manual(root)));
     }
 
     private const int ScreenWidth = 1280;

@@ -84,7 +84,7 @@ public class AccountTests
     }
 
     /// <summary>A signed-in game root whose site is a loopback listener that answers each request.</summary>
-    private static HttpListener SignedInWithSite(string root, Func<string, string> answer, out List<string> requests)
+    internal static HttpListener SignedInWithSite(string root, Func<string, string> answer, out List<string> requests)
     {
         var site = WithSite(root, answer, out requests);
         new AccountSessionStore(root).Save(Session(DateTime.UtcNow.AddHours(1)));

@@ -332,8 +332,10 @@ public sealed partial class GameUi
                     if (IsVisible(body, isolateBtn) && _hit.Click(isolateBtn))
                     {
                         // FirstOrDefault on a tuple sequence returns (null, default) when nothing
-                        // matches, so original is null when no room holds this SCP.
-                        var (original, _) = world.GetAllRoomsWithFloor().FirstOrDefault(p => p.Item1.AssignedScpId == _selectedScpId);
+                        // matches, so original is null when no room holds this SCP. A roaming
+                        // breach frees the room; the loose entity keeps it as ContainmentRoomId.
+                        var looseRoomId = world.ScpEntities.FirstOrDefault(e => e.IsLoose && e.ScpDefinitionId == _selectedScpId)?.ContainmentRoomId;
+                        var (original, _) = world.GetAllRoomsWithFloor().FirstOrDefault(p => p.Item1.AssignedScpId == _selectedScpId || p.Item1.InstanceId == looseRoomId);
                         if (original == null)
                         {
                             SetStatus("无法定位失控异常原收容单元。", 4f);

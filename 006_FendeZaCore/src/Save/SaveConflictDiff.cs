@@ -43,10 +43,14 @@ public static class SaveConflictDiffBuilder
         return report;
     }
 
+    /// <summary>
+    /// A missing file (no local save yet, or no cached cloud copy) reads as an empty summary, so a
+    /// remote-only conflict still opens its dialog.
+    /// </summary>
     public static SaveConflictReport BuildFromPaths(string localPath, string remotePath)
     {
-        var local = SaveMetadataReader.ReadFromPath(localPath);
-        var remote = SaveMetadataReader.ReadFromPath(remotePath);
+        var local = File.Exists(localPath) ? SaveMetadataReader.ReadFromPath(localPath) : new SaveMetadataSummary();
+        var remote = File.Exists(remotePath) ? SaveMetadataReader.ReadFromPath(remotePath) : new SaveMetadataSummary();
         return Build(local, remote);
     }
 
