@@ -158,17 +158,7 @@ public class GameTests
     [Fact]
     public void ContainmentTab_ClickNearARowsTopHitsTheRowDrawnThere()
     {
-        var world = new GameWorld();
-        world.Bootstrap();
-        world.StartNewGame();
-        var build = new BuildController();
-        var ui = new GameUi();
-        ui.SetActiveTab(DepartmentTab.Containment);
-        var body = LeftPanelBody();
-
-        // The start site's SCP-999, the only catalog row, is drawn under 导出 SOP 摘要 (4 + 36) and SCP 目录 (18).
-        ClickGameUi(ui, world, build, body.X + 100, body.Y + 58 + 5);
-        Assert.Equal("已选择 SCP-999", ui.StatusMessage);
+        var (world, build, ui, body) = ContainmentTabWithScp999Selected();
 
         // Selected, its card (128 high with no font loaded, then 8) comes first and the catalog row under
         // it; then 8 and 收容室 (18) head the containment rooms: its own cell, then the empty heavy cell.
@@ -184,20 +174,14 @@ public class GameTests
     [Fact]
     public void ContainmentTab_CordonAroundARoamingScpsRoom_Deploys()
     {
-        var world = new GameWorld();
-        world.Bootstrap();
-        world.StartNewGame();
-        var build = new BuildController();
-        var ui = new GameUi();
-        ui.SetActiveTab(DepartmentTab.Containment);
-        var body = LeftPanelBody();
-        ClickGameUi(ui, world, build, body.X + 100, body.Y + 58 + 5);
+        var (world, build, ui, body) = ContainmentTabWithScp999Selected();
         var room = world.GetAllRooms().First(r => r.AssignedScpId == "scp-999");
         ScpBreachRouter.TriggerBreach(world, room, "scp-999", "测试");
         Assert.Null(room.AssignedScpId);
-        var center = FendeZa.Core.World.MapEntityHelper.RoomCenter(world.Site.GetMap(world.GetStructureFloor(room.InstanceId)), room);
+        var floor = world.GetStructureFloor(room.InstanceId);
+        var center = FendeZa.Core.World.MapEntityHelper.RoomCenter(world.Site.GetMap(floor), room);
         foreach (var guard in world.Personnel.Where(p => p.Type == FendeZa.Core.Personnel.PersonnelType.Security).Take(2))
-            (guard.PosX, guard.PosY, guard.Floor) = (center.X, center.Y, world.GetStructureFloor(room.InstanceId));
+            (guard.PosX, guard.PosY, guard.Floor) = (center.X, center.Y, floor);
 
         // The button's rectangle, inside the card under 导出 SOP 摘要, is where DrawContainment (which
         // needs a graphics device) last drew it.
@@ -271,6 +255,23 @@ public class GameTests
         var body = await new StreamReader(login.InputStream).ReadToEndAsync();
         Assert.Contains("\"username\":\"alice\"", body);
         Assert.Contains("\"password\":\"secret\"", body);
+    }
+
+    /// <summary>A new game's 收容 tab with the start site's SCP-999 selected by a click on its row.</summary>
+    private static (GameWorld World, BuildController Build, GameUi Ui, Rectangle Body) ContainmentTabWithScp999Selected()
+    {
+        var world = new GameWorld();
+        world.Bootstrap();
+        world.StartNewGame();
+        var build = new BuildController();
+        var ui = new GameUi();
+        ui.SetActiveTab(DepartmentTab.Containment);
+        var body = LeftPanelBody();
+
+        // The start site's SCP-999, the only catalog row, is drawn under 导出 SOP 摘要 (4 + 36) and SCP 目录 (18).
+        ClickGameUi(ui, world, build, body.X + 100, body.Y + 58 + 5);
+        Assert.Equal("已选择 SCP-999", ui.StatusMessage);
+        return (world, build, ui, body);
     }
 
     private static Rectangle LeftPanelBody()
