@@ -179,7 +179,7 @@ public sealed class AtmosphereAudioService : IDisposable
     private void UpdateCrossfadeTargets()
     {
         foreach (ZoneAmbientKind kind in Enum.GetValues<ZoneAmbientKind>())
-            _loopCrossfade[kind] = kind == _activeKind ? 1f : 0f;
+            _loopCrossfade.TryAdd(kind, 0f);
     }
 
     private void AdvanceCrossfade(float delta)
