@@ -1247,6 +1247,10 @@ public sealed class FendeZaGame : Game
         DailyChallengeSystem.RecordResult(_gameRoot, _world);
         _returnMenuConfirm.Close();
         _atmosphereAudio?.Stop();
+        // A co-op session also leaves the menu's multiplayer view, as a disconnect does.
+        if (_multiplayerSession is not null)
+            _mainMenu.LeaveMultiplayerAndReturn();
+        TeardownMultiplayerSession();
         _phase = GamePhase.MainMenu;
         _world.IsPaused = false;
         _mainMenu.RefreshSlots(_gameRoot);
