@@ -135,7 +135,7 @@ public sealed class BuildController
         }
         else if (!canPlace)
         {
-            error = "无法放置于此";
+            error ??= "无法放置于此";
         }
         else if (!IsCorridorMode)
         {
