@@ -138,10 +138,10 @@ public sealed class ModLoader
         var state = LoadState();
         var enabled = DiscoveredMods.Where(m => IsEnabled(m, state)).ToList();
         // Mods with no stored LoadOrder get 0.
-        var loadOrders = enabled.ToDictionary(m => m.Id, m => state.Mods.FirstOrDefault(s => s.Id == m.Id)?.LoadOrder ?? 0, StringComparer.Ordinal);
+        var loadOrders = enabled.GroupBy(m => m.Id, StringComparer.Ordinal).ToDictionary(g => g.Key, g => state.Mods.FirstOrDefault(s => s.Id == g.Key)?.LoadOrder ?? 0, StringComparer.Ordinal);
         LastConflictReport = ModConflictChecker.Check(enabled, _contentIndices);
 
-        var ordered = ModLoadOrderResolver.Resolve(enabled, loadOrders, LastConflictReport);
+        var ordered = ModLoadOrderResolver.Resolve(enabled.DistinctBy(m => m.Id, StringComparer.Ordinal).ToList(), loadOrders, LastConflictReport);
         // The tracker gets the same report used for blocking, so registrations made during OnLoad
         // see the current conflicts.
         _tracker.ActiveReport = LastConflictReport;
@@ -201,9 +201,9 @@ public sealed class ModLoader
     {
         var state = LoadState();
         var enabled = DiscoveredMods.Where(m => IsEnabled(m, state)).ToList();
-        var loadOrders = enabled.ToDictionary(m => m.Id, m => state.Mods.FirstOrDefault(s => s.Id == m.Id)?.LoadOrder ?? 0, StringComparer.Ordinal);
+        var loadOrders = enabled.GroupBy(m => m.Id, StringComparer.Ordinal).ToDictionary(g => g.Key, g => state.Mods.FirstOrDefault(s => s.Id == g.Key)?.LoadOrder ?? 0, StringComparer.Ordinal);
         var preview = new ModConflictReport();
-        return ModLoadOrderResolver.Resolve(enabled, loadOrders, preview);
+        return ModLoadOrderResolver.Resolve(enabled.DistinctBy(m => m.Id, StringComparer.Ordinal).ToList(), loadOrders, preview);
     }
 
     private LoadedMod LoadMod(ModManifest manifest, GameWorld world, string uiLocale)
