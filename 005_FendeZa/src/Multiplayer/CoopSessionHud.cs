@@ -78,9 +78,10 @@ public sealed class CoopSessionHud
 
         if (ActiveVote != null)
         {
-            // The vote box is drawn 72 units above the panel top, which is only 24 units from the
-            // screen edge, so part of the box lands off-screen above.
-            var rect = new Rectangle(left, top - UiScale.S(72), panelWidth, UiScale.S(64));
+            // The vote box is drawn 8 units below the panel, or below the lock banner when one is
+            // shown.
+            var voteTop = top + panelHeight + UiScale.S(string.IsNullOrWhiteSpace(LockBanner) ? 8 : 40);
+            var rect = new Rectangle(left, voteTop, panelWidth, UiScale.S(64));
             ui.Fill(sb, rect, UiTheme.AccentRed * 0.35f);
             fonts.Body?.DrawText(sb, ActiveVote.Topic, new Vector2(left + UiScale.S(10), rect.Y + UiScale.S(8)), UiTheme.TextPrimary);
             fonts.Small?.DrawText(sb, $"赞成 {ActiveVote.YesCount}/{ActiveVote.RequiredYes} · Y/N 投票",
