@@ -165,10 +165,8 @@ public sealed class MultiplayerSession : INetEventListener, IDisposable
     private void AbortPendingConnect()
     {
         _joinOk = false;
-        // FirstPeer is read again after each Disconnect, so the loop ends once the manager holds
-        // no peers.
-        for (var peer = _net.FirstPeer; peer is not null; peer = _net.FirstPeer)
-            peer.Disconnect();
+        // Every peer the manager holds, including a pending connect, is disconnected in one call.
+        _net.DisconnectAll();
         _peer = null;
     }
 
