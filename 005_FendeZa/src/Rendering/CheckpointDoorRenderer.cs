@@ -118,9 +118,9 @@ public sealed class CheckpointDoorRenderer
             fill = new Color(95, 102, 115);
         }
 
-        // Offset is largest when closed (progress 0) and zero when fully open. With a 20-pixel
+        // Offset is zero when closed (progress 0) and largest when fully open. With a 20-pixel
         // leaf at progress 0.5 it shifts 5 pixels.
-        int slide = (int)((1f - progress) * Math.Max(segment.Width, segment.Height) * 0.55f);
+        int slide = (int)(progress * Math.Max(segment.Width, segment.Height) * 0.55f);
         var draw = segment;
         if (slideHorizontal)
         {
