@@ -60,7 +60,7 @@ public sealed class GateDoorRenderer(Texture2D pixel)
         const int thickness = 4;
         // With cell = 32 and open = 0.5, shrink = (0.5 * 26) = 13. A fully open door at 32 leaves
         // a 26 - 26 = 0 high panel, so nothing is drawn.
-        var shrink = (int)((1f - open) * (cell - thickness - 2));
+        var shrink = (int)(open * (cell - thickness - 2));
 
         // North and East move the panel's origin as well as shrinking it, so it collapses toward
         // the far side. South and West shrink from the near side.
