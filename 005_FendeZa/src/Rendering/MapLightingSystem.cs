@@ -65,7 +65,7 @@ public sealed class MapLightingSystem : IDisposable
         // Example: ambient 0.35 gives 255 * 0.35 = 89 per channel.
         var roomTint = (byte)(255 * ambient);
         sb.Draw(_pixel,
-            new Rectangle(0, 0, sb.GraphicsDevice.Viewport.Width, sb.GraphicsDevice.Viewport.Height),
+            new Rectangle(0, 0, world.Map.Width * cellSize, world.Map.Height * cellSize),
             new Color(roomTint, roomTint, roomTint));
 
         foreach (var s in world.Map.Structures)

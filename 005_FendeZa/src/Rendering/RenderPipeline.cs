@@ -18,6 +18,16 @@ public sealed class RenderPipeline : IRenderScissorScope, IDisposable
     };
 
     /// <summary>
+    /// Map pass rasterizer: no culling, with the scissor test enabled so map sprites stay inside
+    /// the map viewport.
+    /// </summary>
+    private static readonly RasterizerState MapRasterizer = new()
+    {
+        CullMode = CullMode.None,
+        ScissorTestEnable = true,
+    };
+
+    /// <summary>
     /// Output is source colour times destination colour. Drawing the light buffer over the scene
     /// darkens it, so white leaves the scene unchanged and black gives black.
     /// </summary>
@@ -37,6 +47,7 @@ public sealed class RenderPipeline : IRenderScissorScope, IDisposable
     private readonly Texture2D _pixel;
     private bool _mapPassActive;
     private bool _uiPassActive;
+    private Matrix _lightTransform = Matrix.Identity;
 
     private readonly RenderQueue _mapQueue = new();
     private readonly RenderQueue _uiQueue = new();
@@ -154,6 +165,7 @@ public sealed class RenderPipeline : IRenderScissorScope, IDisposable
         // to black in the fallback composite.
         _device.Clear(Color.Black);
 
+        _lightTransform = mapTransform;
         BeginLightPass();
         _lighting.Draw(_spriteBatch, ctx.World, ctx.VisualSettings,
             ctx.World.Map.CellSize);
@@ -260,7 +272,7 @@ public sealed class RenderPipeline : IRenderScissorScope, IDisposable
         _spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend,
             samplerState: SamplerState.PointClamp,
             depthStencilState: DepthStencilState.None,
-            rasterizerState: RasterizerState.CullNone,
+            rasterizerState: MapRasterizer,
             effect: null,
             transformMatrix: transform);
     }
@@ -279,7 +291,8 @@ public sealed class RenderPipeline : IRenderScissorScope, IDisposable
     private void BeginLightPass()
     {
         _spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive,
-            samplerState: SamplerState.LinearClamp);
+            samplerState: SamplerState.LinearClamp,
+            transformMatrix: _lightTransform);
     }
 
     private void EndLightPass()
