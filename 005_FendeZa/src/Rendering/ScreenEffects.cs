@@ -147,7 +147,7 @@ public sealed class ScreenEffects
         // used.
         if (_vignette is not null)
         {
-            var tint = new Color(color.R, color.G, color.B, alpha);
+            var tint = color * (alpha / 255f);
             sb.Draw(_vignette, area, tint);
             return;
         }
@@ -200,7 +200,7 @@ public sealed class ScreenEffects
                 // Quadratic ramp: at dist 0.625 t is 0.5, giving alpha 63; only the far corners
                 // near 255.
                 var alpha = (int)(255f * t * t);
-                data[y * size + x] = new Color(255, 255, 255, alpha);
+                data[y * size + x] = new Color(alpha, alpha, alpha, alpha);
             }
         }
 
