@@ -79,11 +79,11 @@ public static class ZonePatternRenderer
                 // be drawn.
                 for (var offset = -rect.Height; offset < rect.Width; offset += step)
                 {
-                    var startX = rect.X + offset;
-                    var startY = rect.Y;
+                    var startX = rect.X + Math.Max(0, offset);
+                    var startY = rect.Y + Math.Max(0, -offset);
                     // Diagonal is dotted: one pixel every step along it, clipped to the shorter of
                     // remaining width and height.
-                    var length = Math.Min(rect.Width - offset, rect.Height);
+                    var length = Math.Min(rect.Width - Math.Max(0, offset), rect.Height - Math.Max(0, -offset));
                     if (length > 0)
                     {
                         for (var i = 0; i < length; i += step)
