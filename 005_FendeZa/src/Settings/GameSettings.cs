@@ -285,9 +285,14 @@ public sealed class GameSettings
             index += modes.Length;
         }
 
+        // Mobile never keeps 4x MSAA, so a step that lands on it moves one further in the same direction.
+        if (GamePlatform.IsMobile && delta != 0 && modes[index] == AntiAliasMode.MSAA4x)
+        {
+            index = ((index + Math.Sign(delta)) % modes.Length + modes.Length) % modes.Length;
+        }
+
         AntiAlias = modes[index];
-        // Mobile never keeps 4x MSAA, so cycling onto it gives 2x. This means 2x appears twice in
-        // the mobile cycle.
+        // A zero step that leaves 4x in place on mobile still gives 2x.
         if (GamePlatform.IsMobile && AntiAlias == AntiAliasMode.MSAA4x)
         {
             AntiAlias = AntiAliasMode.MSAA2x;
