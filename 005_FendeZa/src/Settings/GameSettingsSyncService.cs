@@ -1,3 +1,4 @@
+using System.Globalization;
 using FendeZa.Core.Simulation;
 using FendeZa.Platform.Account;
 
@@ -62,7 +63,8 @@ public sealed class GameSettingsSyncService
         if (!ok || record?.SettingsJson == null || record.UpdatedAtUtc == null)
             return false;
 
-        if (!DateTime.TryParse(record.UpdatedAtUtc, out var remoteUpdated))
+        if (!DateTime.TryParse(record.UpdatedAtUtc, CultureInfo.InvariantCulture,
+                DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out var remoteUpdated))
             return false;
         // With no recorded local change (MinValue), any parseable remote timestamp wins.
         if (remoteUpdated <= _localSettingsUpdatedUtc)
@@ -98,7 +100,8 @@ public sealed class GameSettingsSyncService
         var (ok, record, conflict) = _client.PutAsync(json, updatedAt).GetAwaiter().GetResult();
         if (conflict && record?.SettingsJson != null)
         {
-            if (record.UpdatedAtUtc != null && DateTime.TryParse(record.UpdatedAtUtc, out var remote))
+            if (record.UpdatedAtUtc != null && DateTime.TryParse(record.UpdatedAtUtc, CultureInfo.InvariantCulture,
+                    DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out var remote))
             {
                 // On a conflict the remote copy is adopted only if it is newer; otherwise both
                 // sides are left unchanged.
@@ -116,7 +119,8 @@ public sealed class GameSettingsSyncService
 
         if (!ok || record?.UpdatedAtUtc == null)
             return false;
-        if (DateTime.TryParse(record.UpdatedAtUtc, out var remoteUtc))
+        if (DateTime.TryParse(record.UpdatedAtUtc, CultureInfo.InvariantCulture,
+                DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out var remoteUtc))
         {
             // Take the server's stamp so the next pull sees no newer copy and does not re-apply
             // our own push.
