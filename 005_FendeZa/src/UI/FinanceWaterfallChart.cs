@@ -25,7 +25,7 @@ public static class FinanceWaterfallChart
             return;
         }
 
-        var maxAbs = steps.Max(s => Math.Abs(s.Amount));
+        var maxAbs = steps.Max(s => Math.Max(Math.Abs(s.Amount), Math.Abs(s.RunningTotal)));
         // An all-zero month would divide by zero when scaling, so maxAbs falls back to 1.
         if (maxAbs <= 0) maxAbs = 1;
 
