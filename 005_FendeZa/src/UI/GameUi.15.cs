@@ -118,10 +118,13 @@ public sealed partial class GameUi
         foreach (var squad in world.MtfSquads)
         {
             var row = new Rectangle(body.X, y, body.Width, UiScale.S(88));
-            // A hidden squad card still advances y by its full 92 units (88 card plus 4 gap), but
-            // its expanded controls are skipped even when selected, so the cursor comes out
-            // shorter than if the card were on screen.
-            if (!IsVisible(body, row)) { y += UiScale.S(92); continue; }
+            // A hidden squad card still advances y by its full 92 units (88 card plus 4 gap), and
+            // when selected its expanded controls still advance the cursor as if on screen.
+            if (!IsVisible(body, row))
+            {
+                if (_selectedMtfSquadId != squad.Id) { y += UiScale.S(92); continue; }
+                goto cardDone;
+            }
             _ui.DrawCard(sb, row, _selectedMtfSquadId == squad.Id || _hit.Hover(row));
 
             var insignia = MtfInsigniaRegistry.GetDisplayName(squad.InsigniaId);
@@ -154,6 +157,7 @@ public sealed partial class GameUi
                 tiny?.DrawText(sb, $"缺编替补 ×{squad.PendingReplacementSlots}",
                     new Vector2(body.X + 12, y + UiScale.S(48)), UiTheme.AccentRed);
 
+            cardDone:
             y += UiScale.S(92);
 
             if (_selectedMtfSquadId == squad.Id)
