@@ -20,6 +20,8 @@ namespace FendeZa.UI;
 /// </summary>
 public sealed partial class GameUi
 {
+    private KeyboardState _prevKeyboard;
+
     public void Update(
         Microsoft.Xna.Framework.GameTime time,
         FontSet fonts,
@@ -112,13 +114,15 @@ public sealed partial class GameUi
         if (_memeticReader.IsOpen)
         {
             var rKeyboard = Keyboard.GetState();
-            var rKeyboardPrev = Keyboard.GetState();
+            var rKeyboardPrev = _prevKeyboard;
+            _prevKeyboard = rKeyboard;
             _memeticReader.Update(_hit, rKeyboard, rKeyboardPrev, mouse, prevMouse, screenWidth, screenHeight);
             return;
         }
 
         var keyboard = Keyboard.GetState();
-        var keyboardPrev = Keyboard.GetState();
+        var keyboardPrev = _prevKeyboard;
+        _prevKeyboard = keyboard;
         if (_incidentTimeline.IsOpen)
         {
             _incidentTimeline.Update(_hit, keyboard, keyboardPrev);
@@ -424,13 +428,15 @@ public sealed partial class GameUi
         if (_memeticReader.IsOpen)
         {
             var kb = Keyboard.GetState();
-            var kbPrev = Keyboard.GetState();
+            var kbPrev = _prevKeyboard;
+            _prevKeyboard = kb;
             _memeticReader.Update(_hit, kb, kbPrev, mouse, prevMouse, screenWidth, screenHeight);
             return;
         }
 
         var keyboard = Keyboard.GetState();
-        var keyboardPrev = Keyboard.GetState();
+        var keyboardPrev = _prevKeyboard;
+        _prevKeyboard = keyboard;
         if (_incidentTimeline.IsOpen)
         {
             _incidentTimeline.Update(_hit, keyboard, keyboardPrev);
