@@ -339,9 +339,9 @@ namespace FendeZa.UI
                 y += UiScale.S(52);
             }
 
-            // The mail button's rectangle is set only while the director-confirmed auth panel is
-            // drawn, so it can still hold an earlier frame's position. IsAwaitingCoSign keeps a
-            // stale rectangle from submitting codes outside that state.
+            // The mail button's rectangle is cleared each frame and set only while the
+            // director-confirmed auth panel is drawn. IsAwaitingCoSign keeps the button from
+            // submitting codes outside that state.
             if (_hit.Click(_warheadMailAuthButtonRect)
                 && WarheadLaunchAuthSystem.IsAwaitingCoSign(world))
             {
@@ -355,6 +355,7 @@ namespace FendeZa.UI
         private void DrawWarheadAuthPanel(SpriteBatch sb, FontSet fonts, Rectangle body,
             GameWorld world, ref int y)
         {
+            _warheadMailAuthButtonRect = Rectangle.Empty;
             // Target mode takes the place of the auth panel and returns early, so the two are
             // never drawn together.
             if (_warheadTargetMode)
