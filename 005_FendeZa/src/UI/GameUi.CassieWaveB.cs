@@ -152,11 +152,12 @@ namespace FendeZa.UI
         private int UpdateCassieWaveBPanel(Rectangle body, GameWorld world, int y)
         {
             int panelH = GetCassieWaveBPanelHeight(world);
-            // Skips the header row, which is 6 + 22 scaled pixels in the draw pass.
-            int yy = y + UiScale.S(28);
+            // Skips the header row, which is 6 + 22 scaled pixels in the draw pass, and the fatigue
+            // rows, which are 14 + 18.
+            int yy = y + UiScale.S(28) + UiScale.S(32);
             if (_gameSettings != null)
             {
-                yy += UiScale.S(56);
+                yy += UiScale.S(16) + UiScale.S(14);
                 var btnInfo = new Rectangle(body.X + 12, yy, UiScale.S(64), UiBtnH);
                 var btnWarn = new Rectangle(body.X + 80, yy, UiScale.S(64), UiBtnH);
                 var btnCrit = new Rectangle(body.X + 148, yy, UiScale.S(64), UiBtnH);
