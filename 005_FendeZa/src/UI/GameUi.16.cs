@@ -278,6 +278,15 @@ public sealed partial class GameUi
         int y = body.Y + 4 - (applyScroll ? _scrollOffset : 0);
         int ih = UiScale.S(58);
         y += ih + UiScale.S(8) + ih + UiScale.S(16);
+        // Crisis and drill panels in the site status section push the content below them down.
+        if (BankruptcyReorganizationSystem.CanAccept(world) || BankruptcyReorganizationSystem.CanDecline(world)) y += UiScale.S(72) + UiScale.S(8);
+        if (MissionDowngradeSystem.CanAccept(world) || MissionDowngradeSystem.CanDecline(world)) y += UiScale.S(72) + UiScale.S(8);
+        if (MissionNegotiationSystem.CanAccept(world) || MissionNegotiationSystem.CanDecline(world)) y += UiScale.S(72) + UiScale.S(8);
+        if (FendeZa.Core.RandomCrises.PayrollStrikeSystem.CanResolve(world)) y += UiScale.S(72) + UiScale.S(8);
+        if (FendeZa.Core.RandomCrises.RandomSecurityAuditSystem.CanSubmitReport(world)) y += UiScale.S(56) + UiScale.S(8);
+        if (world.BreachDrill.InProgress || world.BreachDrill.HasReadiness(world.GameMinute) || BreachSimulationDrillSystem.CanSchedule(world)
+            || (!string.IsNullOrEmpty(BreachSimulationDrillSystem.GetUnavailableReason(world)) && ScpBreachQuery.CountRoamingEntities(world) == 0))
+            y += UiScale.S(88) + UiScale.S(8);
         if (world.RenewalContract.IsActive && !world.RenewalContract.FinalRewardGranted)
             y += GetBriefingRenewalBlockHeight() + UiScale.S(8);
         // The mission block's height comes from fixed UiScale sums, while DrawBriefingMissionBlock

@@ -14,6 +14,8 @@ namespace FendeZa.UI;
 /// </summary>
 public sealed partial class GameUi
 {
+    private int _briefingSiteStatusEndY;
+
     private void DrawBriefingSiteStatus(SpriteBatch sb, FontSet fonts, Rectangle body, GameWorld world)
     {
         // Scroll offset shifts all content up, so rows can start above body.Y; callers use
@@ -162,17 +164,18 @@ public sealed partial class GameUi
         DrawVerticalLinkPanel(sb, fonts, body, world, ref y);
         DrawZoneStatusPanel(sb, fonts, body, world, ref y);
         DrawCassieStatusPanel(sb, fonts, body, world, ref y);
+        _briefingSiteStatusEndY = y;
     }
 
     /// <summary>v9.48-44：简报页可滚动内容区（状态、事件列表、按钮）。</summary>
     private void DrawBriefingFull(SpriteBatch sb, FontSet fonts, Rectangle body, GameWorld world)
     {
-        // Site status is drawn first with its own local y, which is not returned here.
+        // Site status is drawn first with its own local y, which it stores when it finishes.
         DrawBriefingSiteStatus(sb, fonts, body, world);
         int y = body.Y + 4 - _scrollOffset;
         int rowH = UiScale.S(58);
-        // This recomputes the offset past the two stat card rows: 58 + 8 + 58 + 16, each scaled.
-        y += rowH + UiScale.S(8) + rowH + UiScale.S(16);
+        // Continue below everything the site status section drew.
+        y = _briefingSiteStatusEndY;
 
         // The renewal block is shown only while the contract is active and its final reward has
         // not been granted. The returned height plus 8 advances y.
@@ -307,6 +310,8 @@ public sealed partial class GameUi
             new Vector2(body.X, y), UiTheme.TextSecondary);
         y += UiScale.S(20);
         // Rows are 36 high on a 40 pitch, leaving a 4-unit gap.
+        string? hoverTip = null;
+        Vector2 hoverTipPos = Vector2.Zero;
         foreach (string nodeId in RegionalMapSystem.GetAllNodeIds())
         {
             RegionalNodeStatus status = RegionalMapSystem.GetNodeStatus(world, nodeId);
@@ -326,12 +331,13 @@ public sealed partial class GameUi
             {
                 // The tooltip is drawn just below the hovered row, at row.Bottom + 2, and does not
                 // advance y.
-                string tip = RegionalMapSystem.GetNodeTooltip(world, nodeId);
-                (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, tip, new Vector2(body.X + UiScale.S(8), row.Bottom + UiScale.S(2)),
-                    UiTheme.TextMuted);
+                hoverTip = RegionalMapSystem.GetNodeTooltip(world, nodeId);
+                hoverTipPos = new Vector2(body.X + UiScale.S(8), row.Bottom + UiScale.S(2));
             }
             y += UiScale.S(40);
         }
+        if (hoverTip != null)
+            (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, hoverTip, hoverTipPos, UiTheme.TextMuted);
 
         // Each status line is drawn and y advanced only when its label is non-empty, so a null or
         // empty label leaves no blank row.
