@@ -33,7 +33,11 @@ public sealed partial class GameUi
         if (world.PerimeterDefense.Active) rows++;
         if (SiteWideFaceCoverOrderSystem.IsActive(world)) rows++;
         if (roaming.Count >= 2) rows++;
-        if (world.AbstractCivilianCasualties > 0) rows++;
+        if (world.AbstractCivilianCasualties > 0 || GocObserverSystem.IsActive(world)) rows++;
+        if (world.GlobalAnomalyIndex >= 30f) rows++;
+        if (GocSatelliteScanSystem.IsScanActive(world)) rows++;
+        if (world.GocStrikeCountdown.Active) rows++;
+        if (GocInformationSharingSystem.IsActive(world)) rows++;
         if (world.MemeticBreach.IsActive) rows++;
         if (world.ActiveIsolationZones.Count > 0) rows++;
         if (world.BreachDrill.InProgress || world.BreachDrill.HasReadiness(world.GameMinute)) rows++;
