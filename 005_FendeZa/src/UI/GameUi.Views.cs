@@ -97,7 +97,7 @@ public partial class GameUi
 
         DrawInformationControlSettings(sb, fonts, world, layout);
 
-        _ui.DrawPanel(sb, new Rectangle(body.X, layout.HintsPanelY, body.Width, UiScale.S(160)), null, false, true);
+        _ui.DrawPanel(sb, new Rectangle(body.X, layout.HintsPanelY, body.Width, UiScale.S(232)), null, false, true);
         string[] hints =
         {
             "空格 — 暂停 / 继续",
@@ -202,9 +202,9 @@ public partial class GameUi
         // The extra S(8) separates the last toggle from the hints panel.
         y += rowH + UiScale.S(8);
         var hintsPanelY = y;
-        // Must match the S(160) hints panel height in DrawSettings, or the scroll range ends above
+        // Must match the S(232) hints panel height in DrawSettings, or the scroll range ends above
         // or below the panel.
-        var contentBottom = hintsPanelY + UiScale.S(160);
+        var contentBottom = hintsPanelY + UiScale.S(232);
         return new SettingsLayout(
             saveRect, loadRect, speedLabelY, speed1Rect, speed2Rect, speed3Rect,
             laborRect, screenFxRect, cognitiveFxRect, mapLegendRect,
