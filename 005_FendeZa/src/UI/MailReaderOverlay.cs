@@ -689,7 +689,19 @@ public sealed class MailReaderOverlay
         (mail?.IsSiteTransferProposal == true) ||
         (mail?.IsGocSupervisionProposal == true) ||
         (mail?.IsO5CouncilVoteProposal == true) ||
-        (mail?.IsSiteSubDesignationProposal == true);
+        (mail?.IsSiteSubDesignationProposal == true) ||
+        (mail?.IsEpidemicQuarantine == true) ||
+        (mail?.IsDreamMemeticOutbreak == true) ||
+        (mail?.IsConvoyAmbushCrisis == true) ||
+        (mail?.IsRealityRiftCrisis == true) ||
+        (mail?.IsTimeLoopCrisis == true) ||
+        (mail?.IsSisterSiteInboundProposal == true) ||
+        (mail?.IsSisterSiteInboundEvent == true) ||
+        (mail?.IsSiteMergeProposal == true) ||
+        (mail?.IsSisterSiteLoanProposal == true) ||
+        (mail?.IsJointBreachProposal == true) ||
+        (mail?.IsBackupEvacuationProposal == true) ||
+        (mail?.IsFactoryFeedingChoice == true);
 
     /// <summary>
     /// This only picks the subject colour. A mail stays highlighted until its matching choice flag
@@ -972,18 +984,20 @@ public sealed class MailReaderOverlay
         }
 
         var y = btnY;
+        var x = panel.X + pad;
 
-        // Buttons are placed left to right by their index in the list. A button that would pass
+        // Buttons are placed left to right in list order. A button that would pass
         // the right padding moves to the next row at the left edge.
         void Add(string label, MailReaderAction action)
         {
-            var btn = new Rectangle(panel.X + pad + _extraChoiceButtons.Count * (btnW + UiScale.S(8)), y, btnW, btnH);
+            var btn = new Rectangle(x, y, btnW, btnH);
             if (btn.Right > panel.Right - pad)
             {
                 y += btnH + UiScale.S(8);
                 btn = new Rectangle(panel.X + pad, y, btnW, btnH);
             }
 
+            x = btn.Right + UiScale.S(8);
             _extraChoiceButtons.Add((btn, action, label));
         }
 
@@ -1194,10 +1208,11 @@ public sealed class MailReaderOverlay
             return;
         }
 
+        var x = panel.X + pad;
         foreach (var choice in _mail.ModMailChoices)
         {
             var btn = new Rectangle(
-                panel.X + pad + _modMailChoiceButtons.Count * (btnW + UiScale.S(8)),
+                x,
                 y,
                 btnW,
                 btnH);
@@ -1207,6 +1222,7 @@ public sealed class MailReaderOverlay
                 btn = new Rectangle(panel.X + pad, y, btnW, btnH);
             }
 
+            x = btn.Right + UiScale.S(8);
             _modMailChoiceButtons.Add((btn, choice.Id, choice.Label));
         }
 
