@@ -205,13 +205,12 @@ namespace FendeZa.UI
 
                 var versions = _cloudVersions;
                 var vy = fullPanel.Y + UiScale.S(56);
-                // When no remote provider exists, five rows are used, the same count the draw loop
+                // Five rows are used, the same count the draw loop
                 // shows.
-                foreach (var v in versions.Take(GetRemoteCloud()?.MaxVersions ?? 5))
+                foreach (var v in versions.Take(5))
                 {
                     var row = new Rectangle(fullPanel.X + UiScale.S(16), vy, fullPanel.Width - UiScale.S(32), UiScale.S(36));
-                    // Each row re-reads the provider at click time rather than reusing the one
-                    // from the Take limit above.
+                    // Each row re-reads the provider at click time.
                     if (_hit.Click(row))
                     {
                         var provider = GetRemoteCloud();
