@@ -426,7 +426,7 @@ namespace FendeZa.UI
             int hudW = UiScale.S(420);
             int hudX = screenWidth - hudW - UiScale.S(24);
             int rowY = UiScale.S(24) + UiScale.S(_mpSession.State.IsHostAdmin ? 56 : 44);
-            rowY += UiScale.S(112);
+            rowY += UiScale.S(22) + UiScale.S(22) + UiScale.S(28) + UiScale.S(18);
             // Only the first 8 players are walked, the same cap the HUD draws, so row indices stay
             // aligned.
             foreach (var player in _mpSession.State.Players.Take(8))
