@@ -92,8 +92,8 @@ public sealed partial class MainMenuScreen
             return MainMenuAction.Back;
         }
 
-        var importBtn = new Rectangle(panel.X + UiScale.S(20), panel.Y + UiScale.S(80), panel.Width - UiScale.S(40), UiScale.S(40));
-        var exportBtn = new Rectangle(panel.X + UiScale.S(20), panel.Y + UiScale.S(132), panel.Width - UiScale.S(40), UiScale.S(40));
+        var importBtn = new Rectangle(panel.X + UiScale.S(20), panel.Y + UiScale.S(96), panel.Width - UiScale.S(40), UiScale.S(40));
+        var exportBtn = new Rectangle(panel.X + UiScale.S(20), panel.Y + UiScale.S(148), panel.Width - UiScale.S(40), UiScale.S(40));
 
         if (_hit.Click(importBtn) && _gameRoot is not null)
         {
