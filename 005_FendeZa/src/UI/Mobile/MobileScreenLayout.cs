@@ -60,8 +60,10 @@ public readonly struct MobileScreenLayout
         if (sheetExpanded)
         {
             // The sheet height is the ratio of the space above the nav, kept between 180 px and
-            // 85% of that space. For example, with 800 px of space and a 0.5 ratio it is 400 px.
-            int sheetH = System.Math.Clamp((int)(navBudget * sheetHeightRatio), UiScale.S(180), (int)(navBudget * 0.85f));
+            // 85% of that space, the 85% cap winning when it is smaller. For example, with 800 px
+            // of space and a 0.5 ratio it is 400 px.
+            int sheetMaxH = (int)(navBudget * 0.85f);
+            int sheetH = System.Math.Clamp((int)(navBudget * sheetHeightRatio), System.Math.Min(UiScale.S(180), sheetMaxH), sheetMaxH);
             sheetY = content.Bottom - BottomNavHeight - sheetH;
             sheet = new Rectangle(content.X, sheetY, content.Width, sheetH);
             sheetHeader = new Rectangle(sheet.X, sheet.Y, sheet.Width, SheetHeaderHeight);
