@@ -54,6 +54,8 @@ public sealed class ResearchDependencyOverlay
         var statusY = panel.Bottom - UiScale.S(68);
         (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, "前置条件", new Vector2(panel.X + UiScale.S(12), statusY), UiTheme.TextSecondary);
         statusY += UiScale.S(16);
+        var reason = ResearchDependencyGraph.GetBlockingReason(world, tech);
+        var listLimit = panel.Bottom - UiScale.S(string.IsNullOrEmpty(reason) ? 8 : 32);
         foreach (var line in ResearchDependencyGraph.GetPrerequisiteEntries(world, tech))
         {
             var status = line.Status switch
@@ -65,13 +67,13 @@ public sealed class ResearchDependencyOverlay
             var color = line.Status == PrerequisiteStatus.Met ? UiTheme.AccentGreen : UiTheme.AccentAmber;
             (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, $"{status} {line.DisplayName}", new Vector2(panel.X + UiScale.S(16), statusY), color);
             statusY += UiScale.S(14);
-            // The list stops once the next line would fall within 8 units of the panel bottom, so
-            // long lists are cut short, not clipped mid-line.
-            if (statusY > panel.Bottom - UiScale.S(8))
+            // The list stops once the next line would fall within 8 units of the panel bottom, or
+            // reach the blocking-reason line when one is shown, so long lists are cut short, not
+            // clipped mid-line.
+            if (statusY > listLimit)
                 break;
         }
 
-        var reason = ResearchDependencyGraph.GetBlockingReason(world, tech);
         if (!string.IsNullOrEmpty(reason))
         {
             (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, reason, new Vector2(panel.X + UiScale.S(12), panel.Bottom - UiScale.S(18)), UiTheme.AccentRed);
