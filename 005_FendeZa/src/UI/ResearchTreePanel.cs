@@ -257,11 +257,11 @@ public sealed class ResearchTreePanel
             switchCategory(prereq.Category);
             _category = prereq.Category;
             ResetScroll();
-            // A huge body rect is passed because the real panel size is not known here; it makes
-            // the header take no room from the canvas, so the clamp allows the full content scroll
+            // A minimal body rect is passed because the real panel size is not known here; it leaves
+            // a 1 px canvas, so the clamp allows the full content scroll
             // and the next ClampScroll with the real body corrects it.
             FocusChain(
-                new Rectangle(0, 0, int.MaxValue, int.MaxValue),
+                new Rectangle(0, 0, 1, GetHeaderHeight(world) + 1),
                 world,
                 prereqId);
             return true;
