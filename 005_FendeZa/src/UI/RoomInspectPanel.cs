@@ -174,7 +174,7 @@ public sealed class RoomInspectPanel
         var topoInspected = world.FindStructure(roomId);
         if (_hasTopologyButton && topoInspected is not null)
         {
-            var btnR = new Rectangle(_topologyBtnRect.X, _topologyBtnRect.Y - scrollY, _topologyBtnRect.Width, _topologyBtnRect.Height);
+            var btnR = new Rectangle(_topologyBtnRect.X, _topologyBtnRect.Y, _topologyBtnRect.Width, _topologyBtnRect.Height);
             if (hit.Click(btnR))
             {
                 switch (_topologyBtnAction)
@@ -213,7 +213,7 @@ public sealed class RoomInspectPanel
         // 中层站点扩建
         if (_hasSiteExpandButton)
         {
-            var br = new Rectangle(_siteExpandBtnRect.X, _siteExpandBtnRect.Y - scrollY, _siteExpandBtnRect.Width, _siteExpandBtnRect.Height);
+            var br = new Rectangle(_siteExpandBtnRect.X, _siteExpandBtnRect.Y, _siteExpandBtnRect.Width, _siteExpandBtnRect.Height);
             if (hit.Click(br))
             {
                 if (SiteExpansionSystem.TryStartExpansion(world))
@@ -232,7 +232,7 @@ public sealed class RoomInspectPanel
         var inspectedUp = world.FindStructure(roomId);
         if (_hasUpgradeButton && inspectedUp is not null)
         {
-            var br = new Rectangle(_upgradeBtnRect.X, _upgradeBtnRect.Y - scrollY, _upgradeBtnRect.Width, _upgradeBtnRect.Height);
+            var br = new Rectangle(_upgradeBtnRect.X, _upgradeBtnRect.Y, _upgradeBtnRect.Width, _upgradeBtnRect.Height);
             if (hit.Click(br))
             {
                 if (UpgradeSystem.TryStartUpgrade(world, roomId))
@@ -250,7 +250,7 @@ public sealed class RoomInspectPanel
         var inspectedNuke = world.FindStructure(roomId);
         if (_hasNuclearScheduleButton && inspectedNuke is not null)
         {
-            var br = new Rectangle(_nuclearScheduleBtnRect.X, _nuclearScheduleBtnRect.Y - scrollY, _nuclearScheduleBtnRect.Width, _nuclearScheduleBtnRect.Height);
+            var br = new Rectangle(_nuclearScheduleBtnRect.X, _nuclearScheduleBtnRect.Y, _nuclearScheduleBtnRect.Width, _nuclearScheduleBtnRect.Height);
             if (hit.Click(br))
             {
                 // A message from the maintenance system takes priority. The fixed strings are used
@@ -265,7 +265,7 @@ public sealed class RoomInspectPanel
         var inspectedWh = world.FindStructure(roomId);
         if (_hasWarheadScheduleButton && inspectedWh is not null)
         {
-            var br = new Rectangle(_warheadScheduleBtnRect.X, _warheadScheduleBtnRect.Y - scrollY, _warheadScheduleBtnRect.Width, _warheadScheduleBtnRect.Height);
+            var br = new Rectangle(_warheadScheduleBtnRect.X, _warheadScheduleBtnRect.Y, _warheadScheduleBtnRect.Width, _warheadScheduleBtnRect.Height);
             if (hit.Click(br))
             {
                 if (WarheadSiloMaintenanceSystem.TryScheduleMaintenance(world, roomId, out var msg))
@@ -278,7 +278,7 @@ public sealed class RoomInspectPanel
         var inspectedRelocate = world.FindStructure(roomId);
         if (_hasRelocateButton && inspectedRelocate is not null)
         {
-            var br = new Rectangle(_relocateBtnRect.X, _relocateBtnRect.Y - scrollY, _relocateBtnRect.Width, _relocateBtnRect.Height);
+            var br = new Rectangle(_relocateBtnRect.X, _relocateBtnRect.Y, _relocateBtnRect.Width, _relocateBtnRect.Height);
             if (hit.Click(br))
             {
                 var (ok, reason) = ContainmentSystem.TryRelocateToTemporary(world, roomId);
@@ -290,7 +290,7 @@ public sealed class RoomInspectPanel
         var inspectedTempReloc = world.FindStructure(roomId);
         if (_hasTempRelocateButton && inspectedTempReloc is not null)
         {
-            var br = new Rectangle(_tempRelocateBtnRect.X, _tempRelocateBtnRect.Y - scrollY, _tempRelocateBtnRect.Width, _tempRelocateBtnRect.Height);
+            var br = new Rectangle(_tempRelocateBtnRect.X, _tempRelocateBtnRect.Y, _tempRelocateBtnRect.Width, _tempRelocateBtnRect.Height);
             if (hit.Click(br))
             {
                 var (ok, reason) = ContainmentSystem.TryRelocateFromTempToDedicated(world, roomId);
@@ -309,8 +309,8 @@ public sealed class RoomInspectPanel
 
         bool isGate = roomDef.Tags.HasFlag(RoomTags.Gate);
         bool isCheckpoint = roomDef.Tags.HasFlag(RoomTags.Checkpoint);
-        var open = new Rectangle(_openBtnRect.X, _openBtnRect.Y - scrollY, _openBtnRect.Width, _openBtnRect.Height);
-        var close = new Rectangle(_closeBtnRect.X, _closeBtnRect.Y - scrollY, _closeBtnRect.Width, _closeBtnRect.Height);
+        var open = new Rectangle(_openBtnRect.X, _openBtnRect.Y, _openBtnRect.Width, _openBtnRect.Height);
+        var close = new Rectangle(_closeBtnRect.X, _closeBtnRect.Y, _closeBtnRect.Width, _closeBtnRect.Height);
 
         // The kind recorded at draw time must still match the room's current tags. If the
         // definition no longer has the Gate or Checkpoint tag, the click is ignored rather than
@@ -336,6 +336,9 @@ public sealed class RoomInspectPanel
         // again when it draws. A section that stops drawing therefore loses its click target on
         // the next Update.
         _hasDoorButtons = false;
+        _hasTopologyButton = false;
+        _hasSiteExpandButton = false;
+        _hasTempRelocateButton = false;
         _hasUpgradeButton = false;
         _hasNuclearScheduleButton = false;
         _hasWarheadScheduleButton = false;
@@ -379,6 +382,9 @@ public sealed class RoomInspectPanel
     public void DrawDocked(SpriteBatch sb, FontSet fonts, UiHitTest hit, GameWorld world, Rectangle body, int scrollY)
     {
         _hasDoorButtons = false;
+        _hasTopologyButton = false;
+        _hasSiteExpandButton = false;
+        _hasTempRelocateButton = false;
         _hasUpgradeButton = false;
         _hasNuclearScheduleButton = false;
         _hasWarheadScheduleButton = false;
@@ -563,7 +569,7 @@ public sealed class RoomInspectPanel
             // The button sits at the current y, and y then moves on 36 px: a 28 px button plus an
             // 8 px gap. MeasureCorridorContentHeight adds the same 36 for the repair button.
             int throttleBtnY = (int)y;
-            _topologyBtnRect = new Rectangle(rect.X + UiScale.S(12), throttleBtnY - scrollY, rect.Width - UiScale.S(24), UiScale.S(28));
+            _topologyBtnRect = new Rectangle(rect.X + UiScale.S(12), throttleBtnY, rect.Width - UiScale.S(24), UiScale.S(28));
             _ui!.DrawButton(sb, fonts, _topologyBtnRect,
                 room.ThrottleNormallyClosed ? "切换为常开" : "切换为常闭", false, false, true, UiTheme.BgNavTab);
             _hasTopologyButton = true;
@@ -610,7 +616,7 @@ public sealed class RoomInspectPanel
                 || !segment.RepairQueued))
         {
             int repairY = (int)y;
-            _topologyBtnRect = new Rectangle(rect.X + UiScale.S(12), repairY - scrollY, rect.Width - UiScale.S(24), UiScale.S(28));
+            _topologyBtnRect = new Rectangle(rect.X + UiScale.S(12), repairY, rect.Width - UiScale.S(24), UiScale.S(28));
             _ui!.DrawButton(sb, fonts, _topologyBtnRect, "排队更换电缆", false, false, true, UiTheme.BgNavTab);
             _hasTopologyButton = true;
             _topologyBtnAction = "powerline_repair";
@@ -665,7 +671,7 @@ public sealed class RoomInspectPanel
         (fonts.Small ?? fonts.Primary)?.DrawText(sb, percent, new Vector2(x + textW - UiScale.S(40), y - 1), UiTheme.AccentAmber);
         y += UiText.LineHeight(fonts.Tiny ?? fonts.Primary, 14) + UiScale.S(2);
 
-        _ui!.DrawProgressBar(sb, new Rectangle(x, (int)y - scrollY, textW, UiScale.S(8)), ratio, UiTheme.AccentAmber);
+        _ui!.DrawProgressBar(sb, new Rectangle(x, (int)y, textW, UiScale.S(8)), ratio, UiTheme.AccentAmber);
         y += UiScale.S(8) + UiScale.S(6);
 
         var remaining = ConstructionSystem.GetRemainingWorkMinutes(room);
@@ -678,7 +684,7 @@ public sealed class RoomInspectPanel
 
         (fonts.Small ?? fonts.Primary)?.DrawText(sb,
             $"剩余工时 {ConstructionSystem.FormatDuration(remaining)} · 在场工程师 {engineers}",
-            new Vector2(x, y - scrollY), UiTheme.AccentAmber);
+            new Vector2(x, y), UiTheme.AccentAmber);
         y += UiText.LineHeight(fonts.Small ?? fonts.Primary, 14) + UiScale.S(4);
         // With no engineer on site the estimate is replaced by a red paused notice. Both branches
         // take one tiny line, so the measured height stays the same either way.
@@ -686,14 +692,14 @@ public sealed class RoomInspectPanel
         {
             (fonts.Tiny ?? fonts.Primary)?.DrawText(sb,
                 $"预计 {ConstructionSystem.FormatDuration(estimate)} 后完工",
-                new Vector2(x, y - scrollY), UiTheme.TextMuted);
+                new Vector2(x, y), UiTheme.TextMuted);
             y += UiText.LineHeight(fonts.Tiny ?? fonts.Primary, 14);
         }
         else
         {
             (fonts.Tiny ?? fonts.Primary)?.DrawText(sb,
                 "无工程师在场作业，施工已暂停",
-                new Vector2(x, y - scrollY), UiTheme.AccentRed);
+                new Vector2(x, y), UiTheme.AccentRed);
             y += UiText.LineHeight(fonts.Tiny ?? fonts.Primary, 14);
         }
     }
@@ -958,7 +964,7 @@ public sealed class RoomInspectPanel
                 if (room.EvacGrade != EvacuationGrade.None)
                     DrawStatLine(sb, fonts, tx, ref y, "疏散级", room.EvacGrade.ToString(), UiTheme.AccentGreen);
                 int evacBtnY = (int)y;
-                _topologyBtnRect = new Rectangle(rect.X + UiScale.S(12), evacBtnY - scrollY, rect.Width - UiScale.S(24), UiScale.S(28));
+                _topologyBtnRect = new Rectangle(rect.X + UiScale.S(12), evacBtnY, rect.Width - UiScale.S(24), UiScale.S(28));
                 _ui!.DrawButton(sb, fonts, _topologyBtnRect, "切换疏散等级 (Primary/Secondary)", false, false, true, UiTheme.BgNavTab);
                 _hasTopologyButton = true;
                 _topologyBtnAction = "evac";
@@ -996,7 +1002,7 @@ public sealed class RoomInspectPanel
             // The purge button is shown whenever the cell is polluted, even when no entry matches
             // the pollution key and the stat line above is skipped.
             int purgeBtnY = (int)y;
-            _topologyBtnRect = new Rectangle(rect.X + UiScale.S(12), purgeBtnY - scrollY, rect.Width - UiScale.S(24), UiScale.S(28));
+            _topologyBtnRect = new Rectangle(rect.X + UiScale.S(12), purgeBtnY, rect.Width - UiScale.S(24), UiScale.S(28));
             _ui!.DrawButton(sb, fonts, _topologyBtnRect, "排队污染净化", false, false, true, UiTheme.BgNavTab);
             _hasTopologyButton = true;
             _topologyBtnAction = "purge";
@@ -1069,7 +1075,7 @@ public sealed class RoomInspectPanel
             return;
 
         y += UiScale.S(4);
-        (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, "中层扩建", new Vector2(rect.X + UiScale.S(12), y - scrollY),
+        (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, "中层扩建", new Vector2(rect.X + UiScale.S(12), y),
             UiTheme.TextSecondary);
         y += UiText.LineHeight(fonts.Tiny ?? fonts.Primary, 14);
 
@@ -1084,7 +1090,7 @@ public sealed class RoomInspectPanel
             int remaining = SiteExpansionSystem.GetRemainingMinutes(world);
             (fonts.Small ?? fonts.Primary)?.DrawText(sb,
                 $"扩建中 → {targetW}×{targetH} · 剩余 {UpgradeSystem.FormatDuration(remaining)}",
-                new Vector2(rect.X + UiScale.S(12), y - scrollY), UiTheme.AccentAmber);
+                new Vector2(rect.X + UiScale.S(12), y), UiTheme.AccentAmber);
             return;
         }
 
@@ -1092,17 +1098,17 @@ public sealed class RoomInspectPanel
         if (nextTier is not { } tier)
         {
             (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, $"当前中层 {curW}×{curH} · 已达上限",
-                new Vector2(rect.X + UiScale.S(12), y - scrollY), UiTheme.TextMuted);
+                new Vector2(rect.X + UiScale.S(12), y), UiTheme.TextMuted);
             return;
         }
 
         (fonts.Tiny ?? fonts.Primary)?.DrawText(sb,
             $"当前 {curW}×{curH} → {tier.TargetWidth}×{tier.TargetHeight} · ¥{tier.Cost:N0}",
-            new Vector2(rect.X + UiScale.S(12), y - scrollY), UiTheme.TextMuted);
+            new Vector2(rect.X + UiScale.S(12), y), UiTheme.TextMuted);
         y += UiText.LineHeight(fonts.Tiny ?? fonts.Primary, 14) + UiScale.S(4);
 
         int expandBtnY = (int)y;
-        _siteExpandBtnRect = new Rectangle(rect.X + UiScale.S(12), expandBtnY - scrollY, rect.Width - UiScale.S(24), UiScale.S(28));
+        _siteExpandBtnRect = new Rectangle(rect.X + UiScale.S(12), expandBtnY, rect.Width - UiScale.S(24), UiScale.S(28));
         // The reason from CanStartExpansion is dropped here. The click handler asks again and
         // shows it in the status bar.
         var (canStart, _) = SiteExpansionSystem.CanStartExpansion(world);
@@ -1123,7 +1129,7 @@ public sealed class RoomInspectPanel
 
         y += UiScale.S(6);
         int relocateY = (int)y;
-        _relocateBtnRect = new Rectangle(rect.X + UiScale.S(12), relocateY - scrollY, rect.Width - UiScale.S(24), UiScale.S(28));
+        _relocateBtnRect = new Rectangle(rect.X + UiScale.S(12), relocateY, rect.Width - UiScale.S(24), UiScale.S(28));
 
         var scp = world.ScpRegistry.Get(room.AssignedScpId);
         // When the SCP is missing from the registry, two guards are required.
@@ -1139,7 +1145,7 @@ public sealed class RoomInspectPanel
         {
             (fonts.Tiny ?? fonts.Primary)?.DrawText(sb,
                 $"需本层 {required} 名空闲安保（当前 {available}）",
-                new Vector2(rect.X + UiScale.S(12), y - scrollY + UiScale.S(2)), UiTheme.AccentAmber);
+                new Vector2(rect.X + UiScale.S(12), y + UiScale.S(2)), UiTheme.AccentAmber);
             y += UiText.LineHeight(fonts.Tiny ?? fonts.Primary, 14);
         }
     }
@@ -1155,7 +1161,7 @@ public sealed class RoomInspectPanel
 
         y += UiScale.S(6);
         int relocateY = (int)y;
-        _tempRelocateBtnRect = new Rectangle(rect.X + UiScale.S(12), relocateY - scrollY, rect.Width - UiScale.S(24), UiScale.S(28));
+        _tempRelocateBtnRect = new Rectangle(rect.X + UiScale.S(12), relocateY, rect.Width - UiScale.S(24), UiScale.S(28));
 
         var scp = world.ScpRegistry.Get(room.AssignedScpId);
         int required = scp is not null ? ScpTransferBalance.GetRequiredSecurity(scp) : 2;
@@ -1179,7 +1185,7 @@ public sealed class RoomInspectPanel
                 : "同层无空闲专用收容间";
             (fonts.Tiny ?? fonts.Primary)?.DrawText(sb,
                 reason,
-                new Vector2(rect.X + UiScale.S(12), y - scrollY + UiScale.S(2)), UiTheme.AccentAmber);
+                new Vector2(rect.X + UiScale.S(12), y + UiScale.S(2)), UiTheme.AccentAmber);
             y += UiText.LineHeight(fonts.Tiny ?? fonts.Primary, 14);
         }
     }
@@ -1240,7 +1246,7 @@ public sealed class RoomInspectPanel
             var (upTargetW, upTargetH) = UpgradeSystem.GetTargetSize(room, nextTier);
             (fonts.Small ?? fonts.Primary)?.DrawText(sb,
                 $"扩建中 → {upTargetW}×{upTargetH} · 剩余工时 {UpgradeSystem.FormatDuration(remaining)} · 工程师 {engineers}",
-                new Vector2(rect.X + UiScale.S(12), y - scrollY), UiTheme.AccentAmber);
+                new Vector2(rect.X + UiScale.S(12), y), UiTheme.AccentAmber);
             y += UiText.LineHeight(fonts.Small ?? fonts.Primary, 14) + UiScale.S(4);
             int barPad = UiScale.S(12);
             var barRect = rect.X + barPad;
@@ -1264,7 +1270,7 @@ public sealed class RoomInspectPanel
         y += UiText.LineHeight(fonts.Tiny ?? fonts.Primary, 14) + UiScale.S(4);
 
         int upgradeBtnY = (int)y;
-        _upgradeBtnRect = new Rectangle(rect.X + UiScale.S(12), upgradeBtnY - scrollY, rect.Width - UiScale.S(24), UiScale.S(28));
+        _upgradeBtnRect = new Rectangle(rect.X + UiScale.S(12), upgradeBtnY, rect.Width - UiScale.S(24), UiScale.S(28));
         // The first check ignores the balance, and this one includes it. Both must pass, so a
         // shortage of either space or funds shows the same disabled label.
         var (spaceOk, _) = UpgradeSystem.CanUpgrade(world, room);
@@ -1287,11 +1293,11 @@ public sealed class RoomInspectPanel
         if (string.IsNullOrWhiteSpace(description))
             return;
 
-        (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, "概述", new Vector2(x, y - scrollY), UiTheme.TextAccent);
+        (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, "概述", new Vector2(x, y), UiTheme.TextAccent);
         UiText.AdvanceLine(ref y, fonts.Tiny ?? fonts.Primary, refPixels: 14);
         foreach (var line in UiText.WrapToLines(fonts.Tiny ?? fonts.Primary, description, textW, int.MaxValue))
         {
-            (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, line, new Vector2(x, y - scrollY), UiTheme.TextMuted);
+            (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, line, new Vector2(x, y), UiTheme.TextMuted);
             y += UiText.LineHeight(fonts.Tiny ?? fonts.Primary, 16);
         }
 
@@ -1658,7 +1664,7 @@ public sealed class RoomInspectPanel
 
         y += UiScale.S(4);
         int schedBtnY = (int)y;
-        _nuclearScheduleBtnRect = new Rectangle(rect.X + UiScale.S(12), schedBtnY - scrollY, rect.Width - UiScale.S(24), UiScale.S(28));
+        _nuclearScheduleBtnRect = new Rectangle(rect.X + UiScale.S(12), schedBtnY, rect.Width - UiScale.S(24), UiScale.S(28));
         long minutesUntilDue = state.NextDueMinute - world.GameMinute;
         // 10080 minutes is 7 × 1440, so scheduling needs at least seven days' notice. Closer to
         // the due date, the button is drawn but disabled.
@@ -1712,7 +1718,7 @@ public sealed class RoomInspectPanel
 
         y += UiScale.S(4);
         int btnY = (int)y;
-        _warheadScheduleBtnRect = new Rectangle(rect.X + UiScale.S(12), btnY - scrollY, rect.Width - UiScale.S(24), UiScale.S(28));
+        _warheadScheduleBtnRect = new Rectangle(rect.X + UiScale.S(12), btnY, rect.Width - UiScale.S(24), UiScale.S(28));
         long minutesUntilDue = state.NextDueMinute - world.GameMinute;
         // Deactivated warheads skip the seven-day window. The click flag is set only when the
         // button is active, unlike the nuclear section.
