@@ -28,6 +28,7 @@ public sealed class TutorialOverlay
     private Rectangle _cachedNext;
     private Rectangle _cachedSkip;
     private Rectangle? _cachedStage;
+    private SidebarLayout _cachedLayout;
 
     public void Initialize(Texture2D pixel)
     {
@@ -108,6 +109,7 @@ public sealed class TutorialOverlay
         var ui = BuildLayout(step, fonts, screenWidth, screenHeight, gameUi, steps.Count, stepIndex);
         // The layout is cached before handling clicks so that FilterMouse on the next frame tests
         // against what was just laid out.
+        _cachedLayout = layout;
         CacheLayout(ui, ResolveStage(step, gameUi, screenWidth, screenHeight, layout));
 
         // Skip is checked first and returns at once, so one click cannot both skip and advance.
@@ -137,6 +139,7 @@ public sealed class TutorialOverlay
         var steps = TutorialCatalog.GetSteps(_activeTrack);
         var stepIndex = TutorialCatalog.GetTrackStep(world, _activeTrack);
         var step = steps[stepIndex];
+        _cachedLayout = layout;
         var stage = ResolveStage(step, gameUi, screenWidth, screenHeight, layout);
         var ui = BuildLayout(step, fonts, screenWidth, screenHeight, gameUi, steps.Count, stepIndex);
         CacheLayout(ui, stage);
@@ -456,7 +459,7 @@ public sealed class TutorialOverlay
         var steps = TutorialCatalog.GetSteps(_activeTrack);
         var stepIndex = TutorialCatalog.GetTrackStep(world, _activeTrack);
         var step = steps[stepIndex];
-        _cachedStage = ResolveStage(step, gameUi, screenWidth, screenHeight, default);
+        _cachedStage = ResolveStage(step, gameUi, screenWidth, screenHeight, _cachedLayout);
         if (_cachedPanel.Width <= 0)
         {
             _cachedPanel = Rectangle.Empty;
