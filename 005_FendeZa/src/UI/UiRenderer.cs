@@ -715,7 +715,7 @@ public sealed class UiRenderer
 
         // Corners are cut from the full-size mask; a smaller radius takes the part nearest the
         // mask edge.
-        int s = _sharedRadius;
+        int s = _sharedRadius * 2;
 
 
 
@@ -755,15 +755,15 @@ public sealed class UiRenderer
 
         // Four corners from mask (crisp AA)
 
-        DrawMaskCorner(sb, mask, s, rect.X, rect.Y, color, 0, 0);
+        DrawMaskCorner(sb, mask, radius, rect.X, rect.Y, color, 0, 0);
 
         // Right and bottom corners start at s - radius in the mask, so a reduced radius still
         // takes the outer curve, ending at the mask's far edge.
-        DrawMaskCorner(sb, mask, s, rect.Right - radius, rect.Y, color, s - radius, 0);
+        DrawMaskCorner(sb, mask, radius, rect.Right - radius, rect.Y, color, s - radius, 0);
 
-        DrawMaskCorner(sb, mask, s, rect.X, rect.Bottom - radius, color, 0, s - radius);
+        DrawMaskCorner(sb, mask, radius, rect.X, rect.Bottom - radius, color, 0, s - radius);
 
-        DrawMaskCorner(sb, mask, s, rect.Right - radius, rect.Bottom - radius, color, s - radius, s - radius);
+        DrawMaskCorner(sb, mask, radius, rect.Right - radius, rect.Bottom - radius, color, s - radius, s - radius);
 
     }
 
@@ -773,8 +773,8 @@ public sealed class UiRenderer
 
     {
 
-        // Source runs from the offset to the mask edge, so it is always radius by radius.
-        var src = new Rectangle(srcX, srcY, maskSize - srcX, maskSize - srcY);
+        // Source is a maskSize square starting at the offset; callers pass the corner radius.
+        var src = new Rectangle(srcX, srcY, maskSize, maskSize);
 
         var dest = new Rectangle(destX, destY, src.Width, src.Height);
 
