@@ -204,6 +204,8 @@ public static class AwcyNuisanceSystem
             .ToList();
         if (candidates.Count == 0) return null;
         var rng = new Random((int)world.GameMinute);
+        // The first sample of this seed was the trigger roll; skip it so the pick is not tied to it.
+        rng.NextDouble();
         return candidates[rng.Next(candidates.Count)];
     }
 
