@@ -142,6 +142,7 @@ public sealed class RoomRegistry
         DefaultWidth = 1,
         DefaultHeight = 1,
         Cost = c.Cost,
+        BuildDurationMinutes = c.BuildDurationMinutes,
         Tags = c.Tags,
         UnlockTechId = c.UnlockTechId,
         ColorHex = c.ColorHex,
