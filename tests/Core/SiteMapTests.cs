@@ -18,12 +18,13 @@ public class SiteMapTests
     {
         var map = NewGame().Site.GetMap(SiteFloor.Middle);
 
-        // The stairwell stands on the column-30 corridor: the cell shows the room, not a corridor.
-        var stair = map.GetStructureAt(30, 18);
+        // The stairwell stands on the column-30 corridor, at (30,14) as on the other floors: the
+        // cell shows the room, not a corridor.
+        var stair = map.GetStructureAt(30, 14);
         Assert.Equal("room.vertical.stairwell", stair?.DefinitionId);
-        Assert.False(map.IsCorridorAt(30, 18));
-        Assert.True(map.IsCorridorAt(30, 17));
-        Assert.Contains((30, 17), map.GetCorridorCells());
+        Assert.False(map.IsCorridorAt(30, 14));
+        Assert.True(map.IsCorridorAt(30, 13));
+        Assert.Contains((30, 13), map.GetCorridorCells());
         Assert.Same(stair, map.GetStructureById(stair!.InstanceId));
         Assert.Contains(stair, map.GetRooms());
         // The zone layout makes (28,15) a junction, so its corridor cells became a checkpoint.

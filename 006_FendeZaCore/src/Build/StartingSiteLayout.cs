@@ -8,7 +8,7 @@ public static class StartingSiteLayout
     public const int AnchorX = 30;
     public const int AnchorY = 20;
 
-    /// <summary>Stairwell position of the vertical shaft.</summary>
+    /// <summary>Stairwell column of the vertical shaft; the stairwell sits at (ShaftX, 14) on every floor.</summary>
     private const int ShaftX = 30;
     private const int ShaftY = 18;
 
@@ -94,7 +94,7 @@ public static class StartingSiteLayout
         // 食堂 (14,28)：走廊 (14,23) 贯穿宿舍(14,24)与食堂(14,28)
         PlaceRoom(world, SiteFloor.Middle, "room.food.canteen", 14, 28, 3, 2);
         PlaceRoom(world, SiteFloor.Middle, "room.security.post", 35, 24, 2, 1);
-        PlaceRoom(world, SiteFloor.Middle, "room.vertical.stairwell", ShaftX, ShaftY, 1, 1);
+        PlaceRoom(world, SiteFloor.Middle, "room.vertical.stairwell", ShaftX, 14, 1, 1);
         // The bus cell (26,20) lies on the row-20 corridor. PlacePowerBus clears that corridor
         // cell before placing the room.
         PlacePowerBus(world, SiteFloor.Middle, PowerBusX, PowerBusY);
