@@ -420,10 +420,12 @@ public sealed class CassieDirector
             return;
         }
 
-        // History is not recorded on this empty-queue path.
+        // History is also recorded on this empty-queue path.
         if (_queue.Count == 0)
         {
             _queue.Enqueue(announcement);
+            if (_historyWorld != null)
+                CassieCommandHistorySystem.RecordFromAnnouncement(_historyWorld, announcement, "Announcement");
             return;
         }
 
