@@ -35,17 +35,23 @@ public static class CassieDispatchResponse
         }
 
         int unpoweredContainment = CassieDirector.CountUnpoweredContainment(world);
-        // Either a power deficit or at least one unpowered containment room is enough to allow a
-        // manual dispatch.
+        // Either a power deficit or at least one unpowered containment room passes this check.
         if (!(world.PowerConsumed > world.PowerGenerated || unpoweredContainment > 0))
         {
             reason = "无电力危机或失电收容。";
             return false;
         }
 
-        // Counts every engineer, including those with manual orders, while the automatic dispatch
-        // skips them. This check can pass even when no engineer is actually free.
-        if (!world.Personnel.Any(p => p.Type == PersonnelType.Engineer))
+        // The dispatch path only sends engineers while load shedding is active or containment is
+        // unpowered.
+        if (!world.Cassie.ResponseState.LoadSheddingActive && unpoweredContainment == 0)
+        {
+            reason = "未启动减载且无失电收容。";
+            return false;
+        }
+
+        // Counts only engineers without manual orders, matching the automatic dispatch.
+        if (!world.Personnel.Any(p => p.Type == PersonnelType.Engineer && !p.HasManualOrder))
         {
             reason = "无在编工程师。";
             return false;
