@@ -124,9 +124,7 @@ public static class CassieIsolationResponse
                     $"检测到 {o.Scope.GetDisplayName()} 事故，建议启动走廊隔离。", "SUG-ZONE-02");
 
             SealForOrigins(world, director, autoOrigins, announce: true);
-            // Zones whose scope no longer matches any loose entity's scope are dropped. Zones that
-            // exist only because of a breach room, or that came from a containment-room origin
-            // with a different scope, are removed here too.
+            // Zones whose scope no longer matches any current isolation origin are dropped.
             ReleaseStaleZones(world, director, looseScps);
         }
         else if (hadSealed)
@@ -384,15 +382,19 @@ public static class CassieIsolationResponse
 
     private static void ReleaseStaleZones(GameWorld world, CassieDirector director, List<ScpMapEntity> looseScps)
     {
-        var activeScopes = looseScps
-            .Select(e => CassieZoneScope.FromEntity(world, e))
+        var breachRooms = world.GetAllRooms().Where(r => r.ContainmentStatus == ContainmentStatus.Breach).ToList();
+        var activeScopes = CollectIsolationOrigins(world, looseScps, breachRooms)
+            .Select(o => o.Scope)
             .ToHashSet();
 
         var state = director.ResponseState;
         var before = state.IsolationZones.Count;
         state.IsolationZones.RemoveAll(z => !activeScopes.Contains(z.Scope));
         if (state.IsolationZones.Count < before)
+        {
             state.SyncLegacyIsolationFields();
+            EntityPositionSystem.InvalidateRoutesAfterTopologyChange(world);
+        }
     }
 
     private static void ReleaseIsolation(GameWorld world, CassieDirector director)
