@@ -125,6 +125,14 @@ public static class CassieProtocolScriptSystem
         if (!HasCustomRules(world))
             return;
 
+        // ApplyScriptLockdown owns the lockdown actions, so they are marked handled before the rules run.
+        if (HasRulesForCategory(world, ProtocolActionCategory.Lockdown))
+        {
+            _lockdownHandled.Add(CassieProtocolActionType.Lockdown);
+            _lockdownHandled.Add(CassieProtocolActionType.ReleaseLockdown);
+            _lockdownHandled.Add(CassieProtocolActionType.SuggestOnly);
+        }
+
         // Rules run in SortOrder, so when several rules match, the lower SortOrder one claims the
         // per-tick flag first.
         foreach (var rule in world.CassieProtocol.Rules
@@ -150,8 +158,8 @@ public static class CassieProtocolScriptSystem
         if (!HasRulesForCategory(world, ProtocolActionCategory.Lockdown))
             return;
 
-        // Marking all three lockdown actions handled stops ExecuteRule from also acting on them
-        // later in the same tick, since this path has already decided.
+        // All three lockdown actions stay marked handled for the rest of the tick, since this path
+        // decides; ExecuteBeforeResponses already marked them before the rules ran.
         _lockdownHandled.Add(CassieProtocolActionType.Lockdown);
         _lockdownHandled.Add(CassieProtocolActionType.ReleaseLockdown);
         _lockdownHandled.Add(CassieProtocolActionType.SuggestOnly);
@@ -235,8 +243,8 @@ public static class CassieProtocolScriptSystem
         {
             case CassieProtocolActionType.Lockdown:
                 // Lockdown and ReleaseLockdown share one set with SuggestOnly. Each action is
-                // keyed separately, but ApplyScriptLockdown pre-marks all three when it runs
-                // first.
+                // keyed separately, but ExecuteBeforeResponses pre-marks all three for
+                // ApplyScriptLockdown whenever a lockdown-category rule is enabled.
                 if (!_lockdownHandled.Contains(rule.Action))
                 {
                     if (!director.IsLockdownActive && CassieResponseSystem.CanManualLockdown(world, out _))
