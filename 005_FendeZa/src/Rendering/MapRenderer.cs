@@ -586,6 +586,9 @@ public sealed class MapRenderer
 
         foreach (var (x, y) in world.Cassie.ResponseState.SealedCorridorCells)
         {
+            // The set also mirrors zone cells from other floors; only cells sealed on this floor are drawn.
+            if (!world.Cassie.ResponseState.IsCorridorSealed((int)world.Site.ViewFloor, x, y))
+                continue;
             var r = new Rectangle(x * cell, y * cell, cell, cell);
             DrawBorder(sb, r, UiTheme.AccentRed, 2);
         }

@@ -95,9 +95,9 @@ public sealed class CassieResponseState
                 return true;
         }
 
-        // The legacy cell set only applies on IsolationFloor. It is checked after the zones, so
-        // both the old and new save formats are honoured.
-        if (floor == IsolationFloor && SealedCorridorCells.Contains((x, y)))
+        // The legacy cell set only applies on IsolationFloor and only when no zones exist, because
+        // it otherwise mirrors zone cells from every floor. Both save formats are honoured.
+        if (IsolationZones.Count == 0 && floor == IsolationFloor && SealedCorridorCells.Contains((x, y)))
             return true;
 
         return false;
@@ -131,8 +131,8 @@ public sealed class CassieResponseState
             return;
         }
 
-        // Cells from zones on other floors are also added to this set, but IsCorridorSealed only
-        // reads it for the primary zone's floor.
+        // Cells from zones on other floors are also added to this set, so IsCorridorSealed does
+        // not read it while zones exist.
         var primary = IsolationZones[0];
         IsolationOriginRoomId = primary.OriginRoomId;
         IsolationFloor = (int)primary.Floor;
