@@ -194,7 +194,8 @@ public static class CiArmedRaidSystem
         // Gate contention ends only through TickGateContention, so a victory is never declared
         // here for that phase. A coordinated breach that already ended above leaves this local
         // raid at zero HP, but ClearRaid has run, so ending it again would repeat the rewards.
-        if (raid.RaidHp <= 0f && raid.Phase != CiRaidPhase.GateContention)
+        if (raid.RaidHp <= 0f && raid.Phase != CiRaidPhase.GateContention &&
+            world.CiInsurgency.ActiveRaid == raid)
             EndRaidVictory(world, raid);
     }
 
