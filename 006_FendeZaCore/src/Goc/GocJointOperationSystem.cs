@@ -233,9 +233,15 @@ public static class GocJointOperationSystem
             return true;
         }
 
-        // Falls back to the pending target, then to an empty id; an empty id still passes
-        // CanAuthorize, which does not compare it against the roaming target.
+        // Falls back to the pending target, then to an empty id; the id is compared against the
+        // roaming target here, since CanAuthorize does not compare it.
         var scpId = mail.GocJointOpTargetScpId ?? world.GocJointOperation.PendingTargetScpId ?? "";
+        var target = GetSingleBreachTarget(world);
+        if (target != null && target.ScpDefinitionId != scpId)
+        {
+            reason = "提案目标已不再是当前 breach。";
+            return false;
+        }
         return TryAuthorize(world, scpId, out reason);
     }
 
