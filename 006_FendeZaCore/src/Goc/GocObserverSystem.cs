@@ -246,9 +246,9 @@ public static class GocObserverSystem
 
         state.Active = false;
         state.LastLiftMinute = world.GameMinute;
-        // Sets a 21-day cooldown on automatic and triggered redeploys; GOC locks and ForceDeploy
+        // Sets at least a 21-day cooldown on automatic and triggered redeploys; GOC locks and ForceDeploy
         // ignore it.
-        state.CooldownUntilDay = world.GameDay + 21;
+        state.CooldownUntilDay = Math.Max(state.CooldownUntilDay, world.GameDay + 21);
         state.DeployReason = GocObserverDeployReason.None;
         state.DeployedMinute = -1;
 
