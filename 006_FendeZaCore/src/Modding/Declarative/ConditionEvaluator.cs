@@ -67,7 +67,7 @@ public static class ConditionEvaluator
         {
             "minGameDay" => world.GameDay >= Convert.ToInt32(value),
             "maxGameDay" => world.GameDay <= Convert.ToInt32(value),
-            "chancePerTick" => ctx.Rng.NextDouble() < Convert.ToDouble(value) * 3,
+            "chancePerTick" => ctx.Rng.NextDouble() < Convert.ToDouble(value),
             "auditRating" => CompareNumeric(world.SiteAuditRating, value),
             "siteThreat" => CompareNumeric(world.SiteThreatLevel, value),
             "supplies" => CompareNumeric(world.Supplies, value),
