@@ -97,8 +97,13 @@ public static class MtfCommanderSystem
             .OrderByDescending(p => p.MtfReadiness)
             .ToList();
 
+        if (candidates.Count == 0)
+        {
+            return false;
+        }
+
         // If the current commander is not found, idx is -1 and the cycle starts at the top
-        // candidate. An empty candidate list would make the modulo divide by zero.
+        // candidate. An empty candidate list returns false above, before the modulo.
         var idx = candidates.FindIndex(p => p.Id == squad.CommanderId);
         var next = (idx + 1) % candidates.Count;
         var pick = candidates[next];
