@@ -119,9 +119,9 @@ public static class NarrativeCatalog
         var flavor = style switch
         {
             DirectorStyleAxis.Ethical =>
-                "请严格遵循基金会收容规程与伦理审查要求执行本合同。",
+                $"请严格遵循基金会收容规程与伦理审查要求执行本合同。\n目标：{description}",
             DirectorStyleAxis.Aggressive =>
-                "须在指定期限内完成目标，延误将视为站点安保能力不足。",
+                $"须在指定期限内完成目标，延误将视为站点安保能力不足。\n目标：{description}",
             DirectorStyleAxis.Bureaucratic =>
                 $"KPI 指标：{description}\n验收标准：进度 100% · 期限 {days} 日 · 审计档案同步。",
             _ =>
