@@ -6,6 +6,7 @@ namespace FendeZa.Core.Platform;
 public sealed class GameStatsLocalStore
 {
     private static readonly JsonSerializerOptions Options = new() { WriteIndented = true };
+    private static readonly DateTime ProcessStartUtc = DateTime.UtcNow;
 
     public int TotalPlayTimeSec { get; set; }
     public int TotalContainedScps { get; set; }
@@ -32,8 +33,13 @@ public sealed class GameStatsLocalStore
 
         try
         {
-            return JsonSerializer.Deserialize<GameStatsLocalStore>(File.ReadAllText(path), Options)
+            var loaded = JsonSerializer.Deserialize<GameStatsLocalStore>(File.ReadAllText(path), Options)
                    ?? new GameStatsLocalStore();
+            // A start stored by an earlier run is moved up to this run's start, so time the game
+            // was closed is not counted.
+            if (loaded.SessionStartUtc < ProcessStartUtc)
+                loaded.SessionStartUtc = ProcessStartUtc;
+            return loaded;
         }
         catch
         {
