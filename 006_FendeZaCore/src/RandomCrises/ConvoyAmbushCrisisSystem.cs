@@ -119,6 +119,12 @@ public static class ConvoyAmbushCrisisSystem
             return false;
         }
 
+        if (world.ConvoyAmbushCrisis.ChoiceTaken || mail.GameMinute != world.ConvoyAmbushCrisis.StartedMinute)
+        {
+            reason = "该处置已失效。";
+            return false;
+        }
+
         // Escort is refused up front when the balance is short; ApplyChoiceEffects checks again
         // because the timeout path skips this method.
         if (choice == ConvoyAmbushChoice.MtfEscort &&
