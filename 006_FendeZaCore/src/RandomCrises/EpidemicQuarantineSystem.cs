@@ -78,7 +78,7 @@ public static class EpidemicQuarantineSystem
             return "";
         // Whole days remaining, rounded down and never negative; 2000 minutes left shows 1.
         var daysLeft = Math.Max(0, (int)((e.EndsAtMinute - world.GameMinute) / MinutesPerDay));
-        var scope = string.IsNullOrEmpty(e.ScopeKey) ? "未知区" : e.ScopeKey;
+        var scope = ParseScope(world, e.ScopeKey)?.GetDisplayName() ?? "未知区";
         if (!e.ChoiceTaken)
             return $"疫情隔离 · {scope} · 待 O5 处置 · 剩余 {daysLeft} 日";
         return $"疫情隔离 · {scope} · 剩余 {daysLeft} 日 · {GetChoiceLabel(e.Choice)}";
