@@ -388,6 +388,18 @@ public static class RealityRiftCrisisSystem
             return false;
         }
 
+        if (mail.GameMinute != world.RealityRift.StartedMinute)
+        {
+            reason = "无活跃现实裂缝。";
+            return false;
+        }
+
+        if (world.RealityRift.ChoiceTaken)
+        {
+            reason = "已作出答复。";
+            return false;
+        }
+
         // Only the O5 option checks funds. It is charged in ApplyChoice without any further check.
         if (choice == RealityRiftChoice.O5Stabilizer
             && world.Balance < 30000m)
@@ -520,8 +532,10 @@ public static class RealityRiftCrisisSystem
 
     private static void ResolveCrisis(GameWorld world, string message)
     {
-        // Reset also clears LastCooldownDay back to -1.
+        // Reset clears LastCooldownDay, so it is restored afterwards to keep the cooldown.
+        var lastCooldownDay = world.RealityRift.LastCooldownDay;
         world.RealityRift.Reset();
+        world.RealityRift.LastCooldownDay = lastCooldownDay;
         world.AddEvent("现实裂缝", message, GameEventSeverity.Info);
         CassieAlertHelper.Broadcast(
             world,
