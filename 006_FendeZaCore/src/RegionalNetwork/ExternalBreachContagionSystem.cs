@@ -132,6 +132,7 @@ public static class ExternalBreachContagionSystem
         // Clamped at 0 in case other systems have already lowered SiteThreatBonus.
         world.SiteThreatBonus = Math.Max(0, world.SiteThreatBonus - net.JointBreachThreatBonus);
         net.JointBreachActive = false;
+        net.JointBreachMailPending = false;
         net.JointBreachThreatBonus = 0;
         net.JointBreachSourceSite = null;
         world.AddEvent("联合 breach", "外站威胁传导窗口结束。", GameEventSeverity.Info);
