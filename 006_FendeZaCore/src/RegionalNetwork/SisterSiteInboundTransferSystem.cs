@@ -124,6 +124,11 @@ public static class SisterSiteInboundTransferSystem
             return false;
         }
 
+        if (world.RegionalNetwork.InboundPhase != InboundTransferPhase.ProposalPending)
+        {
+            return false;
+        }
+
         mail.SisterSiteInboundChoiceTaken = true;
         mail.SisterSiteInboundAccepted = false;
         ResetInbound(world);
