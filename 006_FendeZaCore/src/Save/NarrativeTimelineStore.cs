@@ -78,8 +78,8 @@ public static class NarrativeTimelineStore
             return new NarrativeTimelineFile();
         }
 
-        // A corrupt or unreadable file is replaced by an empty timeline, and its old entries are
-        // lost at the next save.
+        // A corrupt or unreadable file reads as an empty timeline; AppendEntry leaves such a file
+        // untouched.
         try
         {
             var json = File.ReadAllText(path);
@@ -108,7 +108,20 @@ public static class NarrativeTimelineStore
     /// </summary>
     public static void AppendEntry(string gameRoot, NarrativeTimelineEntry entry)
     {
-        var file = Load(gameRoot);
+        var path = GetTimelinePath(gameRoot);
+        NarrativeTimelineFile file;
+        try
+        {
+            file = File.Exists(path)
+                ? JsonSerializer.Deserialize<NarrativeTimelineFile>(File.ReadAllText(path), Options) ?? new NarrativeTimelineFile()
+                : new NarrativeTimelineFile();
+        }
+        catch
+        {
+            // An unreadable file is left as it is rather than saved over; the entry is not written.
+            return;
+        }
+
         file.Entries.Add(entry);
         Save(gameRoot, file);
     }
