@@ -1201,10 +1201,6 @@ public static partial class SaveManager
                     {
                         RestoreRegionalNetwork(world, save.RegionalNetwork);
                     }
-                    else if (save.Version < 85 && world.Outcome == GameOutcome.Won)
-                    {
-                        NarrativeMilestoneSystem.MigrateLegacyVictory(world);
-                    }
 
                     world.ResearchPoints = save.ResearchPoints;
                     // An outcome name that cannot be parsed loads as Playing.
@@ -1244,6 +1240,13 @@ public static partial class SaveManager
                     world.TimeScale = save.Version >= 14
                         ? Math.Clamp(save.TimeScale, 1f, 3f)
                         : 1f;
+                    // Runs after the saved outcome and pause state are applied, since it reads and
+                    // resets them.
+                    if (save.Version < 85)
+                    {
+                        NarrativeMilestoneSystem.MigrateLegacyVictory(world);
+                    }
+
                     if (save.Version >= 12)
                     {
                         world.TutorialFinished = save.TutorialFinished;
