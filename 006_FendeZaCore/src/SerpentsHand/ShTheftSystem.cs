@@ -31,7 +31,11 @@ public static class ShTheftSystem
         // At most one phase change per tick. The UnitAccess and Exfiltration checks then read the
         // phase that was just set.
         if (world.GameMinute >= theft.PhaseEndsAtMinute)
+        {
             AdvancePhase(world, theft);
+            if (theft.Resolved)
+                return;
+        }
 
         if (theft.Phase == ShTheftPhase.UnitAccess)
             TryOpenAccessWindow(world, theft);
