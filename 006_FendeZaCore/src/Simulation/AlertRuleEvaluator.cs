@@ -18,9 +18,9 @@ public static class AlertRuleEvaluator
         if (!rulesEnabled || world.AlertRules.Count == 0)
             return null;
 
-        // The interval is skipped until the first run, when the minute is still -1; after that,
-        // checks run at most every 5 game minutes.
-        if (world.GameMinute - _lastEvaluateMinute < EvaluateIntervalMinutes && _lastEvaluateMinute >= 0)
+        // The interval is skipped until the first run, when the minute is still -1, or when the game
+        // minute is earlier than the last check (a new or loaded world); otherwise checks run at most every 5 game minutes.
+        if (world.GameMinute >= _lastEvaluateMinute && world.GameMinute - _lastEvaluateMinute < EvaluateIntervalMinutes && _lastEvaluateMinute >= 0)
             return null;
 
         // The cast to int truncates the long game minute; values past int range would wrap.

@@ -26,7 +26,7 @@ public static class EthicsAnonymousTipSystem
         // An open tip case blocks new rolls and does not consume the interval.
         if (EthicsSystem.HasPendingCaseOfType(world, EthicsCaseType.AnonymousTip))
             return;
-        if (world.GameDay - _lastCheckDay < CheckIntervalDays)
+        if (world.GameDay >= _lastCheckDay && world.GameDay - _lastCheckDay < CheckIntervalDays)
             return;
 
         // The interval is consumed whether or not the roll succeeds.

@@ -21,8 +21,8 @@ public static class ResearchAccidentSystem
     /// </summary>
     private const long CooldownMinutes = 10080; // 7 天
     /// <summary>
-    /// Static and shared across worlds; -1 means unset, so Reset must be called when a new game or
-    /// save starts, or the first check waits on the old game's clock.
+    /// Static and shared across worlds; -1 means unset. A world whose clock is behind the last
+    /// check (a new game or an earlier save) checks at once instead of waiting on the old clock.
     /// </summary>
     private static long _lastCheckGameMinute = -1;
 
@@ -53,7 +53,7 @@ public static class ResearchAccidentSystem
         if (_lastCheckGameMinute < 0)
             _lastCheckGameMinute = world.GameMinute;
 
-        if (world.GameMinute - _lastCheckGameMinute < TickIntervalMinutes)
+        if (world.GameMinute >= _lastCheckGameMinute && world.GameMinute - _lastCheckGameMinute < TickIntervalMinutes)
             return;
         _lastCheckGameMinute = world.GameMinute;
 
