@@ -242,7 +242,7 @@ public static class BlackStartSystem
                 || VerticalConnectorSystem.IsPowerBus(def),
             BlackStartPhase.AdminRestore => world.Site.GetZoneMap(floor).GetRoomZone(room) == SiteZone.Administrative
                 || IsRelayOrSource(def),
-            BlackStartPhase.LczRestore => world.Site.GetZoneMap(floor).GetRoomZone(room) is SiteZone.LightContainment or SiteZone.HeavyContainment
+            BlackStartPhase.LczRestore => world.Site.GetZoneMap(floor).GetRoomZone(room) is SiteZone.Administrative or SiteZone.LightContainment
                 || IsRelayOrSource(def),
             BlackStartPhase.HczRestore => true,
             _ => false
@@ -266,7 +266,7 @@ public static class BlackStartSystem
         {
             BlackStartPhase.RelayRestore => IsRelayOrSource(def),
             BlackStartPhase.AdminRestore => zone == SiteZone.Administrative || IsRelayOrSource(def),
-            BlackStartPhase.LczRestore => zone is SiteZone.LightContainment or SiteZone.HeavyContainment || IsRelayOrSource(def),
+            BlackStartPhase.LczRestore => zone is SiteZone.Administrative or SiteZone.LightContainment || IsRelayOrSource(def),
             BlackStartPhase.HczRestore => true,
             _ => true
         };
