@@ -60,13 +60,13 @@ public static class BreachChaosSystem
         if (world.BreachDrill.HasReadiness(world.GameMinute)) return totalSecurity;
         if (!AnyEntityInChaos(world)) return totalSecurity;
 
-        // Min picks the earliest LooseSinceMinute; entities with a non-positive start are skipped,
+        // Max picks the latest LooseSinceMinute; entities with a non-positive start are skipped,
         // and if none remain the current minute is used, so the cap holds.
         long mostRecentLooseMinute = world.ScpEntities
             .Where(e => e.IsLoose && e.LooseSinceMinute > 0)
             .Select(e => e.LooseSinceMinute)
             .DefaultIfEmpty(world.GameMinute)
-            .Min();
+            .Max();
 
         if (world.GameMinute - mostRecentLooseMinute >= PartialDispatchMinutes)
             return totalSecurity;
