@@ -77,6 +77,9 @@ public static class BreachHuntCoordinationSystem
         Guid primaryTargetId,
         HashSet<Guid> assigned)
     {
+        if (!ScpMovementSystem.ShouldHunt(scp, entity)) return null;
+        float huntRange = (scp.MovementKind is ScpMovementKind.UniquePattern or ScpMovementKind.RouteCorridorObserver) ? 320f : 99999f;
+
         var primary = world.Personnel.FirstOrDefault(p => p.Id == primaryTargetId);
         if (primary == null) return null;
 
@@ -84,7 +87,8 @@ public static class BreachHuntCoordinationSystem
         return world.Personnel
             .Where(p => p.Floor == entity.Floor && p.Type != PersonnelType.Medic && !assigned.Contains(p.Id)
                         && p.Health > 0 && !p.Evacuated
-                        && SectorHelper.Distance(primary.PosX, primary.PosY, p.PosX, p.PosY) <= 200f)
+                        && SectorHelper.Distance(primary.PosX, primary.PosY, p.PosX, p.PosY) <= 200f
+                        && SectorHelper.Distance(entity.PosX, entity.PosY, p.PosX, p.PosY) <= huntRange)
             .OrderBy(p => SectorHelper.Distance(entity.PosX, entity.PosY, p.PosX, p.PosY))
             .Select(p => (Guid?)p.Id)
             .FirstOrDefault();
