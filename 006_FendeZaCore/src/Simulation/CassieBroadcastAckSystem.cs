@@ -103,7 +103,10 @@ public static class CassieBroadcastAckSystem
         {
             if (entry.Acknowledged)
             {
-                ackedCount++;
+                if (entry.Overdue)
+                    overdueCount++;
+                else
+                    ackedCount++;
                 continue;
             }
 
