@@ -27,7 +27,7 @@ public static class CassieWarheadResponse
             return;
         // Throttle: a check runs at most once per five game minutes, e.g. last check at 100 means
         // minutes 101 to 104 return early and 105 runs.
-        if (world.GameMinute - _lastAutoCheckMinute < 5)
+        if (world.GameMinute >= _lastAutoCheckMinute && world.GameMinute - _lastAutoCheckMinute < 5)
             return;
         // Recorded before any warhead decision, so a check that ends without firing still consumes
         // the five-minute window.
