@@ -27,6 +27,7 @@ public static class ConstructionSystem
     /// </summary>
     private const int StallCheckIntervalMinutes = 48 * 60; // 每 2 日一次
     private const int RetryDelayMinutes = 24 * 60;
+    private static readonly Dictionary<Guid, float> WorkCarry = new();
 
     /// <summary>
     /// A missing definition, or a duration of zero or less, falls back to 12 hours, so the result
@@ -120,11 +121,11 @@ public static class ConstructionSystem
             if (activeEngineersForSpeed <= 0f)
                 continue; // 无人施工，进度停滞
 
-            // Truncating to int drops fractional progress on every tick. For example, 0.5 weight ×
-            // 1 minute × 1.0 adds 0, so very small weights or steps can stall progress even with
-            // engineers present.
-            pending.Structure.WorkDoneMinutes +=
-                (int)(activeEngineersForSpeed
+            // Fractional progress is carried over between ticks, so very small weights or steps
+            // still accumulate into whole minutes while engineers are present.
+            WorkCarry.TryGetValue(pending.Structure.InstanceId, out var carry);
+            var work = carry +
+                (activeEngineersForSpeed
                       * deltaMinutes
                       * ShiftScheduleSystem.GetConstructionSpeedMultiplier(world)
                       * SisterSitePersonnelLoanSystem.GetConstructionSpeedMultiplier(world)
@@ -136,12 +137,16 @@ public static class ConstructionSystem
                       * RandomSecurityAuditSystem.GetOperationEfficiencyMultiplier(world)
                       * CassieLockdownFatigueSystem.GetEfficiencyMultiplier(world)
                       * GetSiteConstructionMultiplier(world, pending.Structure));
+            var wholeMinutes = (int)work;
+            WorkCarry[pending.Structure.InstanceId] = (float)(work - wholeMinutes);
+            pending.Structure.WorkDoneMinutes += wholeMinutes;
 
             if (pending.Structure.WorkDoneMinutes >= pending.Structure.WorkRequiredMinutes)
             {
                 // Capping at the required value keeps GetProgressRatio at 1 and the remaining work
                 // at 0 for upgrades that stay pending.
                 pending.Structure.WorkDoneMinutes = pending.Structure.WorkRequiredMinutes;
+                WorkCarry.Remove(pending.Structure.InstanceId);
                 if (pending.Structure.ConstructionKind == ConstructionKind.NewBuild)
                     CompleteNewBuild(world, pending.Structure);
                 else if (pending.Structure.ConstructionKind == ConstructionKind.Upgrade)
@@ -287,8 +292,7 @@ public static class ConstructionSystem
             GameEventSeverity.Info,
             GameEventCategory.Unknown);
 
-        // Corridors never enter this block, so the corridor.powerline check inside it is never
-        // reached.
+        // Corridors never enter this block.
         if (!structure.IsCorridor && room != null)
         {
             var structureWidth = structure.Width;
@@ -330,11 +334,12 @@ public static class ConstructionSystem
 
             if (structure.DefinitionId == "room.power.geothermal")
                 world.PowerNetwork.GeothermalEfficiency[structure.InstanceId] = 1f;
-            if (structure.IsCorridor && structure.DefinitionId == "corridor.powerline")
-                PowerlineAgingSystem.RegisterSegment(world, structure.InstanceId);
             if (structure.DefinitionId == "room.power.diesel")
                 world.PowerNetwork.InitializeDieselReserve(world);
         }
+
+        if (structure.IsCorridor && structure.DefinitionId == "corridor.powerline")
+            PowerlineAgingSystem.RegisterSegment(world, structure.InstanceId);
 
         // Power and projected income are recomputed last, after every registration above, so the
         // new structure is included in both.
