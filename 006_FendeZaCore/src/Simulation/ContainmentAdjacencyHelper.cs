@@ -63,6 +63,7 @@ public static class ContainmentAdjacencyHelper
         var registry = world.RoomRegistry;
         var seen = new HashSet<(int X, int Y)>();
         var queue = new Queue<(int X, int Y)>();
+        var depth = new Dictionary<(int X, int Y), int>();
 
         // Seeds the search with corridor cells that touch both rooms. If no corridor cell touches
         // both, the result is false.
@@ -73,7 +74,10 @@ public static class ContainmentAdjacencyHelper
             if (TopologyHelper.IsBioSealedCorridorAt(map, registry, seed.X, seed.Y))
                 return true;
             if (seen.Add(seed))
+            {
+                depth[seed] = 0;
                 queue.Enqueue(seed);
+            }
         }
 
         while (queue.Count > 0)
@@ -88,8 +92,11 @@ public static class ContainmentAdjacencyHelper
                 if (!seen.Add(n) || !map.IsCorridorAt(n.X, n.Y) ||
                     PowerLineHelper.IsNonTraversableCorridor(map, registry, n.X, n.Y))
                     continue;
-                if (Math.Abs(n.X - cx) + Math.Abs(n.Y - cy) <= 3)
+                if (depth[(cx, cy)] + 1 <= 3)
+                {
+                    depth[n] = depth[(cx, cy)] + 1;
                     queue.Enqueue(n);
+                }
             }
         }
 
