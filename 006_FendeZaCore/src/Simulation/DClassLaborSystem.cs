@@ -60,8 +60,8 @@ public static class DClassLaborSystem
         int housed = StaffQuotaSystem.GetHousedCount(world, dClassOnly: true);
         int gateBBonus = GateSystem.GetGateBDClassBonus(world);
         // Tops the housed count up to 3 plus the Gate B bonus; e.g. bonus 2 with 1 housed adds 4.
-        // This is not limited to the spare capacity.
-        int toAdd = Math.Max(0, 3 + gateBBonus - housed);
+        // This is limited to the spare capacity.
+        int toAdd = Math.Max(0, Math.Min(capacity - housed, 3 + gateBBonus - housed));
         if (toAdd == 0 || capacity <= housed) return;
         if (!EthicsSystem.CanAddDClass(world))
         {
