@@ -276,11 +276,11 @@ public static class DClassSurvivorAnomalySystem
                 world.AddEvent("次级异常", $"{name} 测试幸存者出现可控异常反应，邻近编内人员 mental 下降。", GameEventSeverity.Warning);
                 break;
             case 1:
-                // The threat bonus lasts 3 days. A second trigger before it expires raises the
-                // bonus again but only extends the end day, and Update removes just 1 when that
-                // day comes.
+                // The threat bonus lasts 3 days. A second trigger before it expires only extends
+                // the end day, and Update removes the single bonus when that day comes.
+                if (world.DClassTest.SurvivorAnomalyThreatUntilDay <= 0)
+                    world.SiteThreatBonus += 1;
                 world.DClassTest.SurvivorAnomalyThreatUntilDay = world.GameDay + ThreatBonusDays;
-                world.SiteThreatBonus += 1;
                 world.AddEvent("次级异常", $"{name} 测试幸存者引发局部现实扰动，站点威胁基线临时上升。", GameEventSeverity.Warning);
                 break;
             default:
