@@ -183,7 +183,7 @@ public static class DualAuthAccessSystem
         {
             RoomId = room.InstanceId,
             FirstSecurityId = secOnSite[0].Id,
-            WindowEndsAtMinute = world.GameMinute + Math.Max(1, windowSec / ExtendedWindowSeconds),
+            WindowEndsAtMinute = world.GameMinute + windowSec,
             Reason = reason,
             ScpId = scpId ?? room.AssignedScpId
         });
