@@ -286,16 +286,15 @@ public static class EntityPositionSystem
 
             if (staff.CassieDirective == CassieDirective.RepairPower)
             {
-                // Note the inverted test compared with intercept: the route is refreshed every
-                // tick until arrival, not just on arrival.
-                if (!HasReachedStaffTarget(staff) || IsStaffRouteStalled(staff))
+                // Unlike intercept, the route is refreshed only when it stalls before arrival.
+                if (!HasReachedStaffTarget(staff) && IsStaffRouteStalled(staff))
                     RefreshStaffRoute(world, staff);
                 continue;
             }
 
             if (staff.CassieDirective == CassieDirective.MedicalSupport)
             {
-                if (!HasReachedStaffTarget(staff) || IsStaffRouteStalled(staff))
+                if (!HasReachedStaffTarget(staff) && IsStaffRouteStalled(staff))
                     RefreshStaffRoute(world, staff);
                 continue;
             }
