@@ -1633,6 +1633,20 @@ public static class EthicsSystem {
             EthicsResolution.AcceptCensure,
             EthicsResolution.Dispute,
         },
+        EthicsCaseType.CogInfiltrationAccountability => new[] {
+            EthicsResolution.SubmitReport,
+            EthicsResolution.ReviseProcedure,
+            EthicsResolution.AcceptCensure,
+        },
+        EthicsCaseType.FleshCultInquiry => new[] {
+            EthicsResolution.SubmitReport,
+            EthicsResolution.AcceptCensure,
+        },
+        EthicsCaseType.GocJointOpLethalForceReview => new[] {
+            EthicsResolution.SubmitReport,
+            EthicsResolution.ReviseProcedure,
+            EthicsResolution.AcceptCensure,
+        },
         _ => Array.Empty<EthicsResolution>(),
     };
 
