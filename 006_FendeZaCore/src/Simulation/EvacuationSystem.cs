@@ -14,6 +14,10 @@ public static class EvacuationSystem
     public static void End(GameWorld world)
     {
         world.FacilityProtocol.EvacuationActive = false;
+        // Only people evacuated by the protocol come back; other removals also set the flag.
+        foreach (var person in world.Personnel)
+            if (world.FacilityProtocol.EvacuatedStaffIds.Contains(person.Id))
+                person.Evacuated = false;
         world.FacilityProtocol.EvacuatedStaffIds.Clear();
     }
 
