@@ -599,6 +599,15 @@ public sealed class GameWorld
         EthicsInvestigationUntilMinute = 0;
         DClassEthicsApproved = false;
         DClassApprovalPending = false;
+        EthicsApprovedDClassCap = 12;
+        EthicsDClassCapHearingTier = 0;
+        DClassReplenishFrozenUntilMinute = 0;
+        LastEthicsDisciplineMailDay = -1;
+        EthicsPublicDisciplineCount = 0;
+        EthicsCommitteeFactionBias = default;
+        EthicsCommitteeBiasUntilMinute = 0;
+        EthicsSchismResolved = false;
+        EthicsResearchSupervisionTechHash = 0;
         Supplies = 50;
         CleanWater = 50;
         FoodRations = 80;
