@@ -30,8 +30,10 @@ public static class InsuranceClaimsSystem
             world.Finance.ClaimsBacklogSinceDay = world.GameDay;
 
         int backlogDays = world.GameDay - world.Finance.ClaimsBacklogSinceDay;
-        // Fires when pending claims exceed 200,000 or have waited 60 days or more.
-        if (world.Finance.PendingClaimsTotal > BacklogThreshold || backlogDays >= BacklogAuditDays)
+        // Fires when pending claims exceed 200,000 or have waited 60 days or more, but not while
+        // the clock is moved ahead.
+        if (backlogDays >= 0
+            && (world.Finance.PendingClaimsTotal > BacklogThreshold || backlogDays >= BacklogAuditDays))
         {
             AuditSystem.AdjustRating(world, -5, "理赔积压未结");
             EthicsSystem.OpenCasualtyReport(world, "多名编内人员");
