@@ -122,6 +122,7 @@ public sealed class LogisticsState
         LastBlackMarketMinute = -1L;
         LastScp914OutputMinute = -1L;
         Scp914OutputSuspended = false;
+        Scp500InventoryCompromised = false;
         Scp178GogglesStock = 8;
         Scp178GogglesCapacity = 16;
         MtfSupplyDiscount = 0f;
