@@ -367,9 +367,9 @@ public static class ManualRecontainmentSystem
         FendeZa.Core.Modding.ModHookRegistry.InvokeBreachResolved(
             world, scp.Id, room.InstanceId, BreachResolutionMethod.ManualRecontain);
 
-        // Runs after everything else, returning all security staff to patrol. The operation field
-        // is not cleared here; the next Update ends it as "no longer exists" once the entity is no
-        // longer loose.
+        // Runs after everything else, clearing the operation field and returning all security
+        // staff to patrol.
+        world.ActiveRecontainment = null;
         ClearRecontainDirectives(world);
     }
 
