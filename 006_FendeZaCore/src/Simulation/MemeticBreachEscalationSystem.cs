@@ -87,7 +87,11 @@ public static class MemeticBreachEscalationSystem
 
         const int tickIntervalMinutes = 15;
         if (world.GameMinute - state.LastTickMinute < tickIntervalMinutes)
+        {
+            if (state.Stage >= 1)
+                ApplyContinuousMentalDrain(world, scp, deltaMinutes);
             return;
+        }
 
         // Catches up on every whole 15-minute tick missed in a long step, e.g. 40 minutes elapsed
         // gives 2 stage advances, and the 10-minute remainder is dropped because LastTickMinute
