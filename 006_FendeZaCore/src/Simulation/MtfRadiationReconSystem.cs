@@ -194,9 +194,8 @@ public static class MtfRadiationReconSystem
                 break;
             case RadiationReconOutcome.Inconclusive:
                 var retries = world.RadiationRecon.SectorRetryCount.GetValueOrDefault(sectorKey);
-                // An inconclusive sector is re-queued at most once, and only when at least 30% of
-                // its fallout cells are purged.
-                if (retries < MaxRetriesPerSector && canRetryAfterPurge(world, sectorKey))
+                // An inconclusive sector is re-queued at most once.
+                if (retries < MaxRetriesPerSector)
                 {
                     world.RadiationRecon.SectorRetryCount[sectorKey] = retries + 1;
                     world.RadiationRecon.PendingSectorKeys.Add(sectorKey);
