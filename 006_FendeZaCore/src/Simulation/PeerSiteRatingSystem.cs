@@ -48,9 +48,9 @@ public static class PeerSiteRatingSystem
         // result rather than shifting the tier.
         world.Finance.PeerIncomeMultiplier *= GocGlobalAnomalyIndexSystem.GetPeerIncomeMultiplier(world);
 
-        // The player's own score is never greater than itself, so the minus one subtracts one
-        // extra; the clamp keeps the figure between 0 and the number of peer sites.
-        var beaten = peerScores.Count(s => playerScore > s) - 1;
+        // The player's own score is never greater than itself, so it is not counted; the clamp
+        // keeps the figure between 0 and the number of peer sites.
+        var beaten = peerScores.Count(s => playerScore > s);
         beaten = Math.Max(0, Math.Min(PeerSites.Length, beaten));
         world.Finance.PeerRatingSummary = $"对标 {PeerSites.Length} 站 · 超越 {beaten} 站 · KPI {playerScore:0}";
 
