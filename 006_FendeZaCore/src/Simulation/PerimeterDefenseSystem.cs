@@ -61,11 +61,9 @@ public static class PerimeterDefenseSystem
                 continue;
             var tx = gateA.GridX + dc;
             var ty = gateA.GridY + dr;
-            // Any offset cell inside the gate footprint returns true regardless of entity
-            // position, since (0,0) always lies inside; so with a gate present and non-empty
-            // footprint this check passes whenever the radius check failed.
-            if (tx >= gateA.GridX && tx < gateA.GridX + gateA.Width &&
-                ty >= gateA.GridY && ty < gateA.GridY + gateA.Height)
+            // An entity whose own cell lies inside the gate footprint also counts as in the band.
+            if (gx >= gateA.GridX && gx < gateA.GridX + gateA.Width &&
+                gy >= gateA.GridY && gy < gateA.GridY + gateA.Height)
                 return true;
             if (gx == tx && gy == ty)
                 return true;
