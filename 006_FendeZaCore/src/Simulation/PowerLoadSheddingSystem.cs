@@ -53,6 +53,7 @@ public static class PowerLoadSheddingSystem
         if (forceHcz)
         {
             ApplyHczForcedShedding(world, network);
+            RecalculateTotals(world);
         }
 
         if (!loadSheddingActive && !deficit)
