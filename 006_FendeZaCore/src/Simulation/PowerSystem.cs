@@ -155,9 +155,13 @@ public static class PowerSystem
                             foreach (var otherRoom in GetAdjacentRooms(map, nx, ny))
                             {
                                 // Add returning false means the room was already queued, so each
-                                // room is processed at most once.
-                                if (visited.Add(otherRoom.InstanceId))
+                                // room is processed at most once. Unfinished rooms and EMP-disabled
+                                // relays do not join, as in the flood below.
+                                if (!otherRoom.IsUnderConstruction
+                                    && !EmpAftermathSystem.IsRelayDisabled(world, otherRoom.InstanceId)
+                                    && visited.Add(otherRoom.InstanceId))
                                 {
+                                    state.PoweredRooms.Add(otherRoom.InstanceId);
                                     queue.Enqueue(otherRoom.InstanceId);
                                 }
                             }
@@ -372,7 +376,9 @@ public static class PowerSystem
             if (!poweredRooms.Contains(structure.InstanceId))
             {
                 var def = registry.GetRoom(structure.DefinitionId);
-                if (def is null || !def.Tags.HasFlag(FendeZa.Core.Build.RoomTags.PowerRelay))
+                if (def is null || !def.Tags.HasFlag(FendeZa.Core.Build.RoomTags.PowerRelay)
+                    || structure.IsUnderConstruction
+                    || EmpAftermathSystem.IsRelayDisabled(world, structure.InstanceId))
                     continue;
             }
 
