@@ -97,7 +97,7 @@ public static class Scp001ExFactorySystem
 
         // Checked after the mail block, so the choice mail goes out on the same day as the third
         // story mail.
-        if (s.MailStage >= 3 && !s.ChoiceMailSent)
+        if (s.MailStage >= 3 && !s.ChoiceMailSent && !s.ChoiceTaken)
         {
             s.ChoiceMailSent = true;
             world.Mails.Add(new MailMessage
