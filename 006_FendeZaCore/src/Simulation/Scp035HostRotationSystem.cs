@@ -64,13 +64,13 @@ public static class Scp035HostRotationSystem
             UpdateHealthCheck(world, room, state);
 
             // Example with due day 20: day 23 gives overdue 3 and one spread; days 27, 29, 31…
-            // spread again; days 21, 22, 24–26 and odd days from 28 on do not.
+            // spread again; days 21, 22, 24–26 and even days from 28 on do not.
             if (world.GameDay >= state.RotationDueDay)
             {
                 state.OverdueDays = world.GameDay - state.RotationDueDay;
                 if (state.OverdueDays == 3)
                     ApplyMentalSpread(world, room, state, rng);
-                else if (state.OverdueDays >= 7 && state.OverdueDays % 2 == 0)
+                else if (state.OverdueDays >= 7 && (state.OverdueDays - 7) % 2 == 0)
                     ApplyMentalSpread(world, room, state, rng);
             }
             else
