@@ -173,5 +173,5 @@ public static class Scp049HordeSystem
     }
 
     private static bool CanConvert(StaffMember person) =>
-        (person.Type == PersonnelType.DClass || person.Health <= 0) && !person.Evacuated;
+        person.Type == PersonnelType.DClass && person.Health > 0 && !person.Evacuated;
 }
