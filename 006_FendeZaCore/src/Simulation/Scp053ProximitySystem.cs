@@ -27,6 +27,8 @@ public static class Scp053ProximitySystem
         if (room053.ContainmentStatus != ContainmentStatus.Secure)
             return;
 
+        // Taken before TickExposure, which clears the count when the day rolls over on this tick.
+        var visitorMinutesBeforeTick = world.Scp053.VisitorMinutesToday;
         TickExposure(world, room053, deltaMinutes);
 
         // Everything below runs once per game day, only on the tick where GameMinute is a multiple
@@ -48,7 +50,7 @@ public static class Scp053ProximitySystem
         if (rng.NextDouble() < 0.25 / protocolMul)
             TryAdultHostility(world, room053, rng);
 
-        if (world.Scp053.VisitorMinutesToday > ExposureThresholdMinutes &&
+        if (visitorMinutesBeforeTick > ExposureThresholdMinutes &&
             !ContainmentMeasureHelper.AreAllMeasuresActive(world, room053, Scp053Id))
         {
             AuditSystem.AdjustRating(world, -3, "SCP-053 单人访视超时");
