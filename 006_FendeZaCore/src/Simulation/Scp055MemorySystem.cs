@@ -42,6 +42,7 @@ public static class Scp055MemorySystem
 
         // Catches up every whole day that has passed, so a large delta can drop several points at
         // once.
+        var elapsedDays = (int)((world.GameMinute - world.Scp055Memory.LastDecayMinute) / DecayIntervalMinutes);
         while (world.GameMinute - world.Scp055Memory.LastDecayMinute >= DecayIntervalMinutes)
         {
             world.Scp055Memory.LastDecayMinute += DecayIntervalMinutes;
@@ -51,7 +52,7 @@ public static class Scp055MemorySystem
 
         if (HasObservationAdjacent(world, room) &&
             world.GameDay > world.Scp055Memory.LastReviewAlertMinute / DecayIntervalMinutes &&
-            (int)((world.GameMinute - world.Scp055Memory.LastDecayMinute) / DecayIntervalMinutes) > 0 &&
+            elapsedDays > 0 &&
             world.Scp055Memory.Clearness < 3)
         {
             world.Scp055Memory.Clearness = Math.Min(3, world.Scp055Memory.Clearness + 1);
