@@ -77,9 +77,8 @@ public static class Scp066SafeDistanceSystem
         CleanupExpired(world);
         TrySpontaneousPlayback(world, rng);
 
-        // Damage and exposure run only on whole-hour minutes, so HighExposureMinutes counts hourly
-        // samples rather than real minutes.
-        if (world.GameMinute % 60 != 0L) return;
+        // Exposure is sampled every tick so HighExposureMinutes counts minutes; damage is applied
+        // only on whole-hour minutes inside ProcessPlaybackMinute.
 
         foreach (var room in world.GetAllRooms())
         {
@@ -88,7 +87,7 @@ public static class Scp066SafeDistanceSystem
             if (!room.Powered) continue;
             var state = GetActive(world, room);
             if (state == null) continue;
-            ProcessPlaybackMinute(world, room, state);
+            ProcessPlaybackMinute(world, room, state, deltaMinutes);
         }
     }
 
@@ -154,7 +153,7 @@ public static class Scp066SafeDistanceSystem
         return mult;
     }
 
-    private static void ProcessPlaybackMinute(GameWorld world, PlacedStructure room, Scp066PlaybackState state)
+    private static void ProcessPlaybackMinute(GameWorld world, PlacedStructure room, Scp066PlaybackState state, int deltaMinutes)
     {
         var floor = world.GetStructureFloor(room.InstanceId);
         var map = world.Site.GetMap(floor)!;
@@ -163,6 +162,7 @@ public static class Scp066SafeDistanceSystem
 
         // This loop measures to the room center on the same floor, but the exposure count below
         // uses RoomProximityHelper across all floors, so the two counts can differ.
+        if (world.GameMinute % 60 == 0L)
         foreach (var person in world.Personnel.Where(p => !p.Evacuated && p.Floor == floor))
         {
             var dist = Distance(person.PosX, person.PosY, center.X, center.Y);
@@ -190,7 +190,7 @@ public static class Scp066SafeDistanceSystem
         // consecutive high samples.
         if (exposed >= HighExposureThreshold)
         {
-            state.HighExposureMinutes++;
+            state.HighExposureMinutes += deltaMinutes;
         }
         else
         {
