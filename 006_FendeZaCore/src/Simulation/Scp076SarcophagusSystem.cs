@@ -73,9 +73,12 @@ public static class Scp076SarcophagusSystem
     /// <summary>Daily integrity decay and maintenance tick (call at day boundary).</summary>
     public static void Update(GameWorld world, int deltaMinutes)
     {
-        // Decay and maintenance run only at day boundaries, so this method does nothing on other
-        // ticks.
-        if (world.GameMinute % MinutesPerDay != 0L) return;
+        // Decay runs only at day boundaries; other ticks only advance maintenance.
+        if (world.GameMinute % MinutesPerDay != 0L)
+        {
+            TickMaintenance(world, deltaMinutes);
+            return;
+        }
 
         foreach (var room in world.GetAllRooms())
         {
@@ -117,8 +120,7 @@ public static class Scp076SarcophagusSystem
             }
         }
 
-        // Maintenance also runs only at day boundaries, so it adds only one tick's deltaMinutes
-        // per day, not the whole day.
+        // Maintenance also advances on the day-boundary tick itself.
         TickMaintenance(world, deltaMinutes);
     }
 
