@@ -39,7 +39,8 @@ public static class Scp106CorrosionTrailSystem
             X = cx,
             Y = cy,
             Intensity = intensity,
-            CreatedAtMinute = world.GameMinute
+            CreatedAtMinute = world.GameMinute,
+            NeutralizeQueued = existing?.NeutralizeQueued == true
         };
     }
 
@@ -163,9 +164,9 @@ public static class Scp106CorrosionTrailSystem
             if (engineers <= 0)
                 continue;
 
-            // Integer division: ticks shorter than 30 minutes make no progress. Example: a
-            // 60-minute tick removes 2 intensity.
-            kv.Value.Intensity -= deltaMinutes / 30;
+            // One intensity per 30 minutes, counted against the game clock so short ticks carry
+            // over. Example: a 60-minute tick removes 2 intensity.
+            kv.Value.Intensity -= (int)(world.GameMinute / 30 - (world.GameMinute - deltaMinutes) / 30);
             if (kv.Value.Intensity <= 0)
             {
                 world.Logistics.MedicalSupplies -= NeutralizeMedicalCost;
