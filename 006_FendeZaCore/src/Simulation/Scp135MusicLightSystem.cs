@@ -72,7 +72,7 @@ public static class Scp135MusicLightSystem
 
         // Past 7 consecutive Stimulate days, a compliant room gets the debuff anyway; a
         // non-compliant one already has it from above.
-        if (world.Scp135.StimulateDaysWithoutRotation > 7 && IsCompliant(world, room))
+        if (world.Scp135.StimulateDaysWithoutRotation > 7 && IsCompliant(world, room) && !world.Scp135.ZoneDebuffActive)
         {
             ActivateZoneDebuff(world, room);
         }
