@@ -19,10 +19,10 @@ public static class Scp217ClockworkSystem
         if (world.GameMinute % 1440 == 0)
             TickDailySpread(world, rng);
 
-        if (world.Scp217.ZoneBreachActive && world.GameMinute % 60 == 0)
+        if (world.Scp217.ZoneBreachActive)
             TickZoneBreach(world, deltaMinutes);
 
-        if (world.Scp217.PurifyProgress > 0 && world.GameMinute % 60 == 0)
+        if (world.Scp217.PurifyProgress > 0)
             TickPurify(world, deltaMinutes);
     }
 
