@@ -136,10 +136,12 @@ public static class Scp220GasLampSystem
                 continue;
 
             var floor = (SiteFloor)cell.Floor;
-            // Unlike seeding, neighbours are not checked for corridor, so gas reaches any grid
-            // cell.
+            var map = world.Site.GetMap(floor);
+            // As with seeding, neighbours are checked for corridor, so gas stays along corridors.
             foreach (var (nx, ny) in Neighbors4(cell.X, cell.Y))
             {
+                if (!map.IsCorridorAt(nx, ny))
+                    continue;
                 var nk = TopologyHelper.BuildPollutionCellKey(floor, nx, ny);
                 if (world.GasLeakCells.ContainsKey(nk))
                     continue;
