@@ -107,10 +107,8 @@ public static class Scp457FireSpreadSystem
             if (!world.BurningCorridorCells.TryGetValue(key, out var cell))
                 continue;
 
-            // Fully ignited cells no longer gain progress or spread, so only growing cells push
-            // the fire outward.
-            if (cell.Progress >= IgniteThreshold)
-                continue;
+            // Only fully ignited cells push the fire outward; growing cells just gain progress.
+            var wasIgnited = cell.Progress >= IgniteThreshold;
 
             // The code splits the key as floor:x:y, and this depends on that format from
             // BuildPollutionCellKey.
@@ -120,9 +118,14 @@ public static class Scp457FireSpreadSystem
             var y = int.Parse(parts[2]);
             var sourceRoom = world.FindStructure(cell.SourceRoomId);
             var mult = GetSpreadRateMultiplier(world, sourceRoom);
-            // With a multiplier of 1 and 3 minutes the gain is 2 per tick. The int cast truncates,
-            // so a 0.45 multiplier over 1 minute adds 0 and the cell stalls.
-            cell.Progress = Math.Min(IgniteThreshold, cell.Progress + (int)(SpreadProgressPerTick * mult * deltaMinutes / 3f));
+            // With a multiplier of 1 and 3 minutes the gain is 2 per tick. Whole steps are taken
+            // against game time, so fractional growth carries across ticks at low multipliers.
+            var rate = SpreadProgressPerTick * (double)mult / 3.0;
+            var gained = (int)(Math.Floor(rate * world.GameMinute) -
+                               Math.Floor(rate * (world.GameMinute - deltaMinutes)));
+            cell.Progress = Math.Min(IgniteThreshold, cell.Progress + gained);
+            if (cell.Progress < IgniteThreshold)
+                continue;
 
             foreach (var (nx, ny) in Neighbors4(x, y))
             {
@@ -140,8 +143,8 @@ public static class Scp457FireSpreadSystem
                 if (IsBlockedByCompositeFirebreak(world, floor, x, y, nx, ny))
                     continue;
 
-                // A child cell starts at a third of its parent's progress with a floor of 5. A
-                // parent at 30 gives 10.
+                // A child cell starts at a third of its parent's progress with a floor of 5, so a
+                // fully ignited parent gives 33.
                 var childProgress = Math.Max(5, cell.Progress / 3);
                 pending.Add((nk, new FireCellState
                 {
@@ -150,10 +153,9 @@ public static class Scp457FireSpreadSystem
                 }));
             }
 
-            // This approximates the tick where the cell first reached the threshold, so the alert
+            // This is the tick where the cell first reached the threshold, so the alert
             // fires about once per cell. The per-key dedup id and the 30 s cooldown limit repeats.
-            if (cell.Progress >= IgniteThreshold
-                && cell.Progress - SpreadProgressPerTick < IgniteThreshold)
+            if (!wasIgnited)
             {
                 CassieAlertHelper.Broadcast(
                     world,
