@@ -97,9 +97,9 @@ public static class Scp500AllocationSystem
 
     public static void UpdateMonthlyAudit(GameWorld world)
     {
-        // The audit runs only on day 1, once, and only while SCP-500 is contained. Since GameDay
-        // is 1 only once, it is in effect a single audit.
-        if (world.GameDay != 1 || world.GameDay == world.Logistics.Scp500LastAuditDay)
+        // The audit runs on the first day of each 30-day month, once per such day, and only while
+        // SCP-500 is contained.
+        if ((world.GameDay - 1) % 30 != 0 || world.GameDay == world.Logistics.Scp500LastAuditDay)
             return;
         if (!Is500Contained(world))
             return;
