@@ -42,9 +42,9 @@ public static class Scp513CowbellSystem
 
             foreach (var p in personnel)
             {
-                // Stress uses Random.Shared, not the rng passed in, so this draw does not follow
+                // Stress uses the rng passed in, so this draw follows
                 // the simulation's seed.
-                var stress = (Random.Shared.Next(2, 6) * sonicPerception);
+                var stress = (rng.Next(2, 6) * sonicPerception);
                 p.MentalState = Math.Max(0, p.MentalState - stress);
                 if (p.MentalState < 35 && rng.NextDouble() < 0.08 * sonicPerception)
                     TraumaChainSystem.ApplyTrauma(world, p, "scp-513", TraumaSeverity.Acute);
