@@ -152,11 +152,13 @@ public static class Scp610FleshSpreadSystem
             var cy = int.Parse(parts[2]);
             var source = world.FindStructure(state.SourceRoomId);
             var spreadMult = GetSpreadRateMultiplier(world, source);
-            // Progress grows by deltaMinutes / 3 scaled by the multiplier and truncated to int,
-            // capped at 100; e.g. 0.5 × 0.9 × 5 / 3 = 0.75 gives 0, so slowed cells can stall on
-            // short ticks.
-            state.Progress = Math.Min(InfectionThreshold,
-                state.Progress + (int)(SpreadProgressPerTick * spreadMult * deltaMinutes / 3f));
+            // Progress grows by deltaMinutes / 3 scaled by the multiplier, capped at 100; the whole
+            // steps are taken against game time so fractional growth carries across short ticks.
+            var progressBefore = state.Progress;
+            var rate = SpreadProgressPerTick * (double)spreadMult / 3.0;
+            var gained = (int)(Math.Floor(rate * world.GameMinute) -
+                               Math.Floor(rate * (world.GameMinute - deltaMinutes)));
+            state.Progress = Math.Min(InfectionThreshold, state.Progress + gained);
 
             foreach (var (nx, ny) in Neighbors4(cx, cy))
             {
@@ -182,7 +184,7 @@ public static class Scp610FleshSpreadSystem
 
             // Meant as a one-shot alert as the cell crosses 60; the dedupe key includes the cell
             // key so each cell alerts separately.
-            if (state.Progress >= 60 && state.Progress - SpreadProgressPerTick < 60)
+            if (state.Progress >= 60 && progressBefore < 60)
             {
                 CassieAlertHelper.Broadcast(world, "BIO-610-02", CassiePriority.Warning,
                     "SCP-610 flesh zone spreading to adjacent corridor sector.", $"bio:610:02:{key}", 30);
