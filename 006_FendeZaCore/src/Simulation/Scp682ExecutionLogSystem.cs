@@ -116,8 +116,7 @@ public static class Scp682ExecutionLogSystem
         }
 
         // LastCalendarClosedDay stops a second close on the same day.
-        if (world.Scp682Adaptive.WindowOpen &&
-            world.GameDay > world.Scp682Adaptive.WindowOpenUntilDay &&
+        if (world.GameDay > world.Scp682Adaptive.WindowOpenUntilDay &&
             world.Scp682Adaptive.LastCalendarClosedDay != world.GameDay)
         {
             CloseExecutionWindow(world);
