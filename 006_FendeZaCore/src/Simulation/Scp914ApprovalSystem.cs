@@ -30,7 +30,7 @@ public static class Scp914ApprovalSystem
         long renewWindowStart = nextOutput - SignatureWindowMinutes;
         if (world.GameMinute >= renewWindowStart && world.GameMinute < nextOutput)
         {
-            if (!approval.EthicsSigned || !approval.ResearchSigned)
+            if (!IsFullyApproved(world))
             {
                 // Reminders are spaced by more than 720 minutes, so at most two or three mails go
                 // out per window.
