@@ -130,7 +130,7 @@ public static class ScpCombatSystem
         // Medics are never chosen, and ties in distance go to the first in Personnel order. When
         // no one is in range, the target is cleared.
         var target = world.Personnel
-            .Where(p => p.Floor == entity.Floor && p.Type != PersonnelType.Medic)
+            .Where(p => p.Floor == entity.Floor && p.Type != PersonnelType.Medic && p.Health > 0f && !p.Evacuated)
             .Where(p => Distance(entity.PosX, entity.PosY, p.PosX, p.PosY) <= huntRange)
             .Where(p => !IsHiddenByAcousticDampening(world, scp, entity.Floor, p))
             .OrderBy(p => Distance(entity.PosX, entity.PosY, p.PosX, p.PosY))
@@ -164,9 +164,9 @@ public static class ScpCombatSystem
         StaffMember victim,
         float guardsNearby)
     {
-        // Guards reduce damage to 55–95% of full, and more guards means more damage. For example,
-        // 1 guard gives 0.65, and 4 or more gives 0.95. With no guards the multiplier is 1.
-        var damageMultiplier = guardsNearby > 0f ? Math.Clamp(0.55f + guardsNearby * 0.1f, 0.55f, 0.95f) : 1f;
+        // Guards reduce damage to 55–95% of full, and more guards means less damage. For example,
+        // 1 guard gives 0.85, and 4 or more gives 0.55. With no guards the multiplier is 1.
+        var damageMultiplier = guardsNearby > 0f ? Math.Clamp(0.95f - guardsNearby * 0.1f, 0.55f, 0.95f) : 1f;
 
         if (scp.MovementKind == ScpMovementKind.ObservationTeleport)
         {
@@ -211,14 +211,15 @@ public static class ScpCombatSystem
         // For example, threat 5 with no guards gives 50 damage at Critical, the highest level.
         var damage = (scp.ThreatLevel * 8f + 10f) * damageMultiplier;
         var injury = scp.ThreatLevel >= 4 ? InjuryLevel.Critical : InjuryLevel.Serious;
-        // Corrosive contact uses a fixed Serious injury and registers no casualty even if the
-        // victim dies.
+        // Corrosive contact uses a fixed Serious injury and registers a casualty if the victim
+        // dies.
         if (scp.BehaviorFlags.HasFlag(ScpBehaviorFlags.CorrosiveHazard))
         {
             var corrosiveDamage = (scp.ThreatLevel * 8f + 10f) * damageMultiplier;
             PersonnelVitalsSystem.ApplyDamage(world, victim, corrosiveDamage, InjuryLevel.Serious, scp.Name);
             TraumaChainSystem.ApplyTrauma(world, victim, scp.Id, TraumaSeverity.Acute);
             world.AddEvent("异常接触", $"{victim.Name} 遭 {scp.Name} 腐蚀接触。", GameEventSeverity.Warning);
+            RegisterCasualtyIfDead(world, victim, scp.Id);
             return;
         }
 
