@@ -131,14 +131,14 @@ public static class SectorFallenSystem
         string sectorKey = SectorHelper.BuildSectorKey(world, victim.Floor, victim.PosX, victim.PosY);
         if (!world.FallenSectors.TryGetValue(sectorKey, out FallenSectorState? state))
         {
-            // Placeholder entry for a sector's first casualty; BroadcastSent is false, so
-            // IsSectorFallen already reports it as fallen because its deadline is long.MaxValue.
+            // Placeholder entry for a sector's first casualty; BroadcastSent is false and its
+            // deadline is zero, so IsSectorFallen does not report it as fallen.
             world.FallenSectors[sectorKey] = new FallenSectorState
             {
                 SectorKey = sectorKey,
                 FallenSinceMinute = 0,
                 CasualtyCount = 0,
-                PurgeDueMinute = long.MaxValue,
+                PurgeDueMinute = 0,
             };
             state = world.FallenSectors[sectorKey];
         }
@@ -220,9 +220,8 @@ public static class SectorFallenSystem
                 && p.Floor == floor
                 && SectorHelper.Distance(p.PosX, p.PosY, center.X, center.Y) < EngineerProximity);
 
-            // With an engineer within range of the zone centroid, the entry is removed once the
-            // deadline falls within this tick's step.
-            if (engineersPresent > 0 && world.GameMinute + deltaMinutes >= state.PurgeDueMinute)
+            // With an engineer within range of the zone centroid, the entry is removed.
+            if (engineersPresent > 0)
             {
                 world.FallenSectors.Remove(kv.Key);
             }
