@@ -51,7 +51,7 @@ public static class SurfaceDisguiseSystem
         long lastDecay = world.GameMinute - MinutesPerDay;
         // Decay applies at most once per day, even if this is called more than once on the same
         // boundary minute.
-        if (world.LastSatelliteDecayMinute < lastDecay)
+        if (world.LastSatelliteDecayMinute <= lastDecay)
         {
             float decay = DecayPerDay * GocSatelliteScanSystem.GetDecayMultiplier(world);
             world.SatelliteAttention = Math.Max(0f, world.SatelliteAttention - decay);
