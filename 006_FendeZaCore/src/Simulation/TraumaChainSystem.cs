@@ -179,18 +179,17 @@ public static class TraumaChainSystem
             p.Type == PersonnelType.Medic && p.Floor == person.Floor &&
             !p.OnMandatoryLeave && Distance(p.PosX, p.PosY, person.PosX, person.PosY) < 180f);
         // A medic within 180 units on the same floor, with supplies in stock, gives 25 progress
-        // per full day. For example, a 60-minute tick gives (int)(25*60/1440) = 1. Fractions are
-        // truncated on each tick.
+        // per full day. Fractions carry over between ticks, measured against the game clock.
         if (medicNearby && world.Logistics.MedicalSupplies > 0)
         {
             LogisticsSystem.TryConsumeMedicalSupplies(world, LogisticsSystem.MedicalConsumptionPerTick);
             person.TraumaTreatmentProgress = Math.Min(100,
-                person.TraumaTreatmentProgress + (int)(25f * deltaMinutes / MinutesPerDay));
+                person.TraumaTreatmentProgress + DailyGain(world, 25, deltaMinutes));
         }
         else if (hasMedical)
         {
             person.TraumaTreatmentProgress = Math.Min(100,
-                person.TraumaTreatmentProgress + (int)(10f * deltaMinutes / MinutesPerDay));
+                person.TraumaTreatmentProgress + DailyGain(world, 10, deltaMinutes));
         }
 
         if (person.TraumaTreatmentProgress < 100)
@@ -266,6 +265,13 @@ public static class TraumaChainSystem
             EthicsSystem.OpenTraumaNeglectCase(world, person.Name, key);
             AuditSystem.AdjustRating(world, -3, "创伤处置延误");
         }
+    }
+
+    private static int DailyGain(GameWorld world, int perDay, int deltaMinutes)
+    {
+        long end = world.GameMinute;
+        long start = end - deltaMinutes;
+        return (int)(end * perDay / MinutesPerDay - start * perDay / MinutesPerDay);
     }
 
     private static float Distance(float ax, float ay, float bx, float by)
