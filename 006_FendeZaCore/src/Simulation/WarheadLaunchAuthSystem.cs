@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Security.Cryptography;
 using FendeZa.Core.Cassie;
 using FendeZa.Core.Events;
 using FendeZa.Core.Goc;
@@ -88,7 +89,7 @@ public static class WarheadLaunchAuthSystem
         }
 
         auth.DirectorConfirmed = true;
-        // Both codes come from the same world values read at the same minute.
+        // Each code is drawn independently from a cryptographic random source.
         auth.O5CodeAlpha = GenerateCode(world);
         auth.O5CodeBravo = GenerateCode(world);
         auth.CodesExpiresAtMinute = world.GameMinute + AuthWindowMinutes;
@@ -321,9 +322,8 @@ public static class WarheadLaunchAuthSystem
     private static string GenerateCode(GameWorld world)
     {
         // The result is always in 100000..999999, so six digits, matching ExtractSixDigitCode.
-        // Example: minute 10, rating 50, 3 staff gives 79190 + 49850 + 303 = 129343, then +100000
-        // = 229343.
-        var seed = (world.GameMinute * 7919 + world.SiteAuditRating * 997 + world.Personnel.Count * 101) % 900_000 + 100_000;
+        // Each call draws a fresh value that does not depend on game state.
+        var seed = RandomNumberGenerator.GetInt32(100_000, 1_000_000);
         return seed.ToString();
     }
 }
