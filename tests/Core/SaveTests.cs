@@ -80,4 +80,34 @@ public class SaveTests
         CiSupplyPoisonSystem.Update(loaded, 1);
         Assert.Equal(food, loaded.FoodRations);
     }
+
+    [Fact]
+    public void Save_OfALegacyWonGame_LoadsPlayingWithTheMilestone()
+    {
+        var world = new GameWorld();
+        world.Bootstrap();
+        world.StartNewGame();
+        world.Outcome = GameOutcome.Won;
+        var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "slot1.json");
+        SaveManager.Save(world, path);
+        var json = SaveFileWriter.ReadGameSave(path).Replace($"\"version\": {new GameSave().Version},", "\"version\": 84,");
+
+        var loaded = new GameWorld();
+        loaded.Bootstrap();
+        SaveManager.LoadFromJson(loaded, json);
+        Assert.Equal(GameOutcome.Playing, loaded.Outcome);
+        Assert.Contains(NarrativeMilestone.StandardOperationsComplete, loaded.NarrativeCampaign.AchievedMilestones);
+    }
+
+    [Fact]
+    public void NarrativeTimeline_Unreadable_IsNotSavedOverByANewEntry()
+    {
+        var root = Directory.CreateTempSubdirectory().FullName;
+        var path = NarrativeTimelineStore.GetTimelinePath(root);
+        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        File.WriteAllText(path, "{ \"entries\": [");
+
+        NarrativeTimelineStore.AppendEntry(root, new NarrativeTimelineEntry { Summary = "x" });
+        Assert.Equal("{ \"entries\": [", File.ReadAllText(path));
+    }
 }

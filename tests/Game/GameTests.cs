@@ -128,6 +128,10 @@ public class GameTests
         Assert.True(build.TryDemolish(world, 45, 23, out var refund));
         Assert.True(refund > 0);
         Assert.Null(world.Map.GetStructureAt(45, 23));
+
+        // The start site already has its only C.A.S.S.I.E 中枢, and the preview names that rule.
+        build.SelectBuild("room.system.cassie", isCorridor: false);
+        Assert.Equal("全站仅可建造 1 个C.A.S.S.I.E 中枢。", build.GetPreview(world, 44, 22)!.ErrorMessage);
     }
 
     [Fact]
@@ -229,6 +233,34 @@ public class GameTests
 
         // 返回 sits 20 in from the panel's left, 16 + 28 up from its bottom.
         Assert.Equal(MainMenuAction.Back, Click(menu, new Point(460, 108 + 540 - 30)));
+    }
+
+    [Fact]
+    public void ImportExportPanel_ClickOnTheImportButtonsLowerPart_ImportsAndDoesNotExport()
+    {
+        var root = NewTempRoot();
+        var world = new GameWorld();
+        world.Bootstrap();
+        world.StartNewGame();
+        SaveManager.Save(world, SavePaths.Manual(root));
+        var menu = new MainMenuScreen();
+        menu.ConfigureSettings(root, GameSettings.CreateDefault(), () => { });
+        menu.RefreshSlots(root);
+        Click(menu, MainMenuMainLayout.Compute(ScreenWidth, ScreenHeight, true, true).Footer.ImportExport.Center);
+
+        // 从 Import/ 导入 is drawn 96 to 136 below the top (220) of the centred 480 x 280 panel.
+        Click(menu, new Point(640, 220 + 134));
+        Assert.True(Directory.Exists(SaveImportExportHelper.GetImportDirectory(root)));
+        Assert.False(Directory.Exists(SaveImportExportHelper.GetExportDirectory(root)));
+    }
+
+    [Fact]
+    public void MobileLayout_ExpandedSheetOnAShortScreen_FitsAboveTheNav()
+    {
+        // 250 high leaves 186 above the 64 nav; its 85% (158) is less than the 180 minimum.
+        var layout = FendeZa.UI.Mobile.MobileScreenLayout.Compute(800, 250, true, 0.5f, true);
+        Assert.Equal(layout.BottomNav.Top, layout.BottomSheet.Bottom);
+        Assert.Equal((int)(layout.BottomNav.Top * 0.85f), layout.BottomSheet.Height);
     }
 
     [Fact]

@@ -81,4 +81,21 @@ public class ModSdkTests
         loader.UnloadAll(world);
         Assert.Equal(IncomeBreakdownSystem.GetBreakdown(world).WeeklyGrant * 1.1m, patched);
     }
+
+    [Fact]
+    public void TwoModFoldersWithTheSameId_AreBlockedWithoutStoppingTheLoad()
+    {
+        var root = Directory.CreateTempSubdirectory().FullName;
+        foreach (var folder in new[] { "dup.a", "dup.b" })
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(root, "Mods", folder)).FullName, "mod.json"),
+                """{ "id": "example.dup", "name": "Dup", "version": "1.0.0", "declarativeOnly": true }""");
+        var loader = new ModLoader(root);
+        loader.Discover();
+        var world = NewWorld();
+
+        loader.LoadEnabledMods(world);
+        Assert.Empty(loader.LoadedMods);
+        Assert.Contains(world.EventLog, e => e.Title == "模组冲突");
+        Assert.Equal("example.dup", Assert.Single(loader.GetResolvedLoadOrder()).Id);
+    }
 }
