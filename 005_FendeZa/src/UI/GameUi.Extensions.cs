@@ -10,7 +10,7 @@ using FendeZa.Core.Simulation;
 namespace FendeZa.UI;
 
 /// <summary>
-/// v9.36-10：O5 挑战邮件（缩编 / 降级 / 违约）可操作按钮 — 拜访简报侧栏。
+/// O5 挑战邮件（缩编 / 降级 / 违约）可操作按钮 — 拜访简报侧栏。
 /// </summary>
 public sealed partial class GameUi
 {
@@ -52,7 +52,7 @@ public sealed partial class GameUi
         // stat cards.
         y += rowH + UiScale.S(16);
 
-        // v9.42-39：破产重组简报按钮
+        // 破产重组简报按钮
         _reorgAcceptRect = Rectangle.Empty;
         _reorgDeclineRect = Rectangle.Empty;
         _downgradeAcceptRect = Rectangle.Empty;
@@ -86,7 +86,7 @@ public sealed partial class GameUi
             y += bh + UiScale.S(8);
         }
 
-        // v9.43-40：维度降级简报按钮（续命）
+        // 维度降级简报按钮（续命）
         if (MissionDowngradeSystem.CanAccept(world) || MissionDowngradeSystem.CanDecline(world))
         {
             int dh = UiScale.S(72);
@@ -167,7 +167,7 @@ public sealed partial class GameUi
         _briefingSiteStatusEndY = y;
     }
 
-    /// <summary>v9.48-44：简报页可滚动内容区（状态、事件列表、按钮）。</summary>
+    /// <summary>简报页可滚动内容区（状态、事件列表、按钮）。</summary>
     private void DrawBriefingFull(SpriteBatch sb, FontSet fonts, Rectangle body, GameWorld world)
     {
         // Site status is drawn first with its own local y, which it stores when it finishes.

@@ -2,7 +2,7 @@ using System;
 
 namespace FendeZa.Core.Research;
 
-/// <summary>v9.10.3 失控回收 reverse-engineering research nodes.</summary>
+/// <summary>失控回收 reverse-engineering research nodes.</summary>
 public static class BuiltinReverseResearchNodes
 {
     /// <summary>

@@ -6,7 +6,7 @@ using FendeZa.Core.Simulation;
 namespace FendeZa.Core.Save;
 
 /// <summary>
-/// v0.3：可序列化的世界状态（研究、结构、人员、邮件等）。
+/// 可序列化的世界状态（研究、结构、人员、邮件等）。
 /// </summary>
 public sealed class GameSave
 {
@@ -15,10 +15,10 @@ public sealed class GameSave
     /// </summary>
     public DifficultyProfileSave? Difficulty { get; set; }
     public int DailyChallengeBreachCount { get; set; }
-    /// <summary>v0.3：用户可见的存档显示名。</summary>
+    /// <summary>用户可见的存档显示名。</summary>
     public string? SaveLabel { get; set; }
 
-    /// <summary>v0.3：保存时间（UTC）。</summary>
+    /// <summary>保存时间（UTC）。</summary>
     public DateTime SavedAtUtc { get; set; }
 
     /// <summary>
@@ -83,17 +83,17 @@ public sealed class GameSave
     public int FoodRations { get; set; }
     public int MedicalSupplies { get; set; }
 
-    /// <summary>v0.29：建材库存。</summary>
+    /// <summary>建材库存。</summary>
     public int BuildingMaterials { get; set; }
     public int HazardousWasteStockpile { get; set; }
 
-    /// <summary>v0.3：补给车路线阶段。</summary>
+    /// <summary>补给车路线阶段。</summary>
     public string ConvoyPhase { get; set; } = "Idle";
 
-    /// <summary>v0.3：Delayed 阶段的解除时间戳；-1 表示非 Delayed。</summary>
+    /// <summary>Delayed 阶段的解除时间戳；-1 表示非 Delayed。</summary>
     public long ConvoyDelayedUntilMinute { get; set; } = -1;
 
-    /// <summary>v0.3：下一趟补给车的预载食物/医疗装料指令。</summary>
+    /// <summary>下一趟补给车的预载食物/医疗装料指令。</summary>
     public int ConvoyPendingFood { get; set; } = 40;
     /// <summary>
     /// Together with ConvoyPendingFood (40), this sets the load the next convoy will carry on a
@@ -113,7 +113,7 @@ public sealed class GameSave
     /// 医疗优先级开关：true → 医疗优先保留给安保。
     public bool MedicalPrioritySecurity { get; set; } = true;
 
-    /// v0.10：D 级人员骚乱压力。
+    /// D 级人员骚乱压力。
     public float DClassUnrestPressure { get; set; }
     /// <summary>
     /// The "Last...Day" and "...Day" fields set to -1 use it as "never happened"; a day counter of
@@ -126,15 +126,15 @@ public sealed class GameSave
     /// </summary>
     public long LastAirdropMinute { get; set; } = -1;
 
-    /// v0.10：上次变质事件的游戏日。
+    /// 上次变质事件的游戏日。
     public int LastSpoilageEventDay { get; set; } = -1;
 
-    /// v0.10：食物 / 医疗变质的累加器。
+    /// 食物 / 医疗变质的累加器。
     public float FoodSpoilageAccumulator { get; set; }
     public float MedicalSpoilageAccumulator { get; set; }
 
     public decimal HiddenBlackMarketDebt { get; set; }
-    /// v0.9.2：黑市累计成交次数。
+    /// 黑市累计成交次数。
     public int BlackMarketPurchases { get; set; }
 
     public float MtfSupplyDiscount { get; set; }
@@ -172,10 +172,10 @@ public sealed class GameSave
     /// </summary>
     public long LastBlackMarketMinute { get; set; } = -1;
 
-    /// v0.13：SCP-914 主输出最近一次退出的游戏分钟；-1 表示尚无输出。
+    /// SCP-914 主输出最近一次退出的游戏分钟；-1 表示尚无输出。
     public long LastScp914OutputMinute { get; set; } = -1;
 
-    /// v0.13：MTF 弹药库存（与 Supplies / 食物 / 水独立）。
+    /// MTF 弹药库存（与 Supplies / 食物 / 水独立）。
     public int MtfAmmunitionStock { get; set; } = 80;
 
     /// <summary>
@@ -327,7 +327,7 @@ public sealed class GameSave
     public int EventTickCounter { get; set; }
     public bool EthicsMailSent { get; set; }
 
-    /// v0.23 扩展：伦理委员会批准的 D 级人员上限，默认 12。
+    /// 伦理委员会批准的 D 级人员上限，默认 12。
     public int EthicsApprovedDClassCap { get; set; } = 12;
 
     public int EthicsCensureLevel { get; set; }
@@ -454,7 +454,7 @@ public sealed class GameSave
 
     public List<Scp035HostSave> Scp035Hosts { get; set; } = new();
 
-    /// v0.8：SCP-3199 卵群。
+    /// SCP-3199 卵群。
     public List<Scp3199EggSave> Scp3199Eggs { get; set; } = new();
 
     public List<Scp066PlaybackSave> Scp066Playback { get; set; } = new();
@@ -462,18 +462,18 @@ public sealed class GameSave
     public long LastMultiBreachCoordMinute { get; set; } = -1;
 
 
-    /// v0.7：永久失守扇区。
+    /// 永久失守扇区。
     public List<FallenSectorSave> FallenSectors { get; set; } = new();
 
-    /// v0.14：Breach 事件归档（结构化记录）。
+    /// Breach 事件归档（结构化记录）。
     public List<BreachIncidentRecordSave> BreachIncidentArchive { get; set; } = new();
 
-    /// v0.11：用户自定义预警规则。
+    /// 用户自定义预警规则。
     public List<AlertRuleSave> AlertRules { get; set; } = new();
     public int LastThreatRadarBroadcastDay { get; set; } = -1;
-    /// v0.13：Finance 瀑布最近一次广播的游戏日；-1 表示尚未广播。
+    /// Finance 瀑布最近一次广播的游戏日；-1 表示尚未广播。
     public int LastFinanceWaterfallBroadcastDay { get; set; } = -1;
-    /// v0.13：MapView 书签最近一次广播的游戏日。
+    /// MapView 书签最近一次广播的游戏日。
     public int LastMapBookmarkBroadcastDay { get; set; } = -1;
     public List<MonthlySettlementRecordSave> SettlementHistory { get; set; } = new();
 
@@ -512,54 +512,54 @@ public sealed class GameSave
     public Dictionary<string, int> EventScriptLastDay { get; set; } = new(StringComparer.Ordinal);
 
     /// <summary>
-    /// v0.17：SCP 再收容适应状态。
+    /// SCP 再收容适应状态。
     /// </summary>
     public List<ScpRecontainAdaptiveSave> ScpRecontainAdaptive { get; set; } = new();
 
     /// <summary>
-    /// v0.24 扩展：当前生效的隔离区。旧档缺省空列表。
+    /// 当前生效的隔离区。旧档缺省空列表。
     /// </summary>
     public List<IsolationZoneSave> ActiveIsolationZones { get; set; } = new();
 
     /// <summary>
-    /// v0.17：伦理审批通过的研究 ID。
+    /// 伦理审批通过的研究 ID。
     /// </summary>
     public List<string> EthicsApprovedResearchIds { get; set; } = new();
 
     /// <summary>
-    /// v0.17：回收的 SCP 样本 ID。
+    /// 回收的 SCP 样本 ID。
     /// </summary>
     public List<string> RecoveredBreachSamples { get; set; } = new();
 
     /// <summary>
-    /// v0.17：研究事故冷却到期时间（游戏分钟）。
+    /// 研究事故冷却到期时间（游戏分钟）。
     /// key = 研究 id，value = 冷却结束分钟。
     /// </summary>
     public Dictionary<string, long> ResearchAccidentCooldownUntil { get; set; } = new();
 
     /// <summary>
-    /// v0.17：失败样本库计数。
+    /// 失败样本库计数。
     /// </summary>
     public Dictionary<string, int> FailedSampleLibrary { get; set; } = new();
 
     /// <summary>
-    /// v0.17：各 SCP 的反向收容突破概率倍率。
+    /// 各 SCP 的反向收容突破概率倍率。
     /// </summary>
     public Dictionary<string, float> ScpReverseBreachRateMultiplier { get; set; } = new();
 
     /// <summary>
-    /// v0.17：研究的伦理阻行截止时间。
+    /// 研究的伦理阻行截止时间。
     /// key = 研究 id，value = 游戏分钟。
     /// </summary>
     public Dictionary<string, long> ResearchEthicsDeniedUntil { get; set; } = new();
 
     /// <summary>
-    /// v0.24 扩展：腐蚀痕迹格子。
+    /// 腐蚀痕迹格子。
     /// </summary>
     public List<CorrosionTrailCellSave> CorrosionTrailCells { get; set; } = new();
 
     /// <summary>
-    /// v0.24 扩展：SCP-178 护目镜库存与容量。
+    /// SCP-178 护目镜库存与容量。
     /// </summary>
     public int Scp178GogglesStock { get; set; } = 8;
     /// <summary>
@@ -568,61 +568,61 @@ public sealed class GameSave
     public int Scp178GogglesCapacity { get; set; } = 16;
 
     /// <summary>
-    /// v0.24 扩展：区域停电优先级顺序。旧档缺省空集。
+    /// 区域停电优先级顺序。旧档缺省空集。
     /// </summary>
     public List<string> PowerShedOrder { get; set; } = new();
 
     /// <summary>
-    /// v0.24 扩展：核设施维护状态。
+    /// 核设施维护状态。
     /// </summary>
     public List<NuclearMaintenanceSave> NuclearMaintenance { get; set; } = new();
 
     /// <summary>
-    /// v0.24 扩展：Keter UPS 状态。旧档缺省空列表。
+    /// Keter UPS 状态。旧档缺省空列表。
     /// </summary>
     public List<KeterUpsSave> KeterUps { get; set; } = new();
 
     /// <summary>
-    /// v0.24 扩展：黑启动阶段；空闲时为 Idle。
+    /// 黑启动阶段；空闲时为 Idle。
     /// </summary>
     public string BlackStartPhase { get; set; } = "Idle";
 
     /// <summary>
-    /// v0.24 扩展：地热效率状态。
+    /// 地热效率状态。
     /// </summary>
     public List<GeothermalEfficiencySave> GeothermalEfficiency { get; set; } = new();
 
     /// <summary>
-    /// v0.24 扩展：继电器禁用状态。
+    /// 继电器禁用状态。
     /// </summary>
     public List<RelayDisabledSave> RelayDisabled { get; set; } = new();
 
     /// <summary>
-    /// v0.24 扩展：各楼层母线的供电来源。
+    /// 各楼层母线的供电来源。
     /// </summary>
     public List<FloorBusSourceSave> FloorBusSource { get; set; } = new();
 
     /// <summary>
-    /// v0.10.0：供电负荷采样历史。
+    /// 供电负荷采样历史。
     /// </summary>
     public List<PowerConsumptionSampleSave> PowerConsumptionHistory { get; set; } = new();
 
     /// <summary>
-    /// v0.11：供电线路段的位置与状态。
+    /// 供电线路段的位置与状态。
     /// </summary>
     public List<PowerlineSegmentSave> PowerlineSegments { get; set; } = new();
 
-    /// <summary>v0.11：预算效率倍率。</summary>
+    /// <summary>预算效率倍率。</summary>
     public float BudgetPerformanceMultiplier { get; set; } = 1f;
 
-    /// <summary>v0.11：Leak 罚金是否已结算（防止同周期重复扣钱）。</summary>
+    /// <summary>Leak 罚金是否已结算（防止同周期重复扣钱）。</summary>
     public Dictionary<string, bool> LeakFinesApplied { get; set; } = new();
 
-    /// <summary>v0.11：Quota 警告邮件节流（一周期一封）。</summary>
+    /// <summary>Quota 警告邮件节流（一周期一封）。</summary>
     public int LastQuotaWarningDay { get; set; } = -1;
 
     /// <summary>
-    /// v0.18：同级评级结果。
+    /// 同级评级结果。
     /// </summary>
     public int PeerRankPercentile { get; set; } = 50;
     /// <summary>
@@ -637,21 +637,21 @@ public sealed class GameSave
     public string PeerRatingSummary { get; set; } = "";
 
     /// <summary>
-    /// v0.18：保险政策与理赔队列状态。
+    /// 保险政策与理赔队列状态。
     /// </summary>
     public string InsurancePolicy { get; set; } = "FoundationPooled";
     public int LastInsurancePolicyChangeDay { get; set; } = -1;
     public int ClaimsBacklogSinceDay { get; set; } = -1;
 
     /// <summary>
-    /// v0.18：突击审计与申诉状态。
+    /// 突击审计与申诉状态。
     /// </summary>
     public int LastSurpriseAuditDay { get; set; } = -1;
     public int AppealWindowUntilDay { get; set; } = -1;
     public int AppealSettlementDay { get; set; } = -1;
 
     /// <summary>
-    /// v0.18：赞助合同与协作状态。
+    /// 赞助合同与协作状态。
     /// </summary>
     public string? ActiveSponsorship { get; set; }
     public int SponsorshipSignedDay { get; set; } = -1;
@@ -668,7 +668,7 @@ public sealed class GameSave
     public int CollaborationCooldownUntilDay { get; set; } = -1;
 
     /// <summary>
-    /// v0.18：月度科研 / 建造预算账本。
+    /// 月度科研 / 建造预算账本。
     /// </summary>
     public decimal MonthResearchSpent { get; set; }
     public decimal MonthConstructionSpent { get; set; }
@@ -687,7 +687,7 @@ public sealed class GameSave
     public int LastWarheadBudgetWarningDay { get; set; } = -1;
 
     /// <summary>
-    /// v0.18：追加成本与 O5 助成金的状态。
+    /// 追加成本与 O5 助成金的状态。
     /// </summary>
     public decimal LastBudgetOverspendPenalty { get; set; }
     public decimal LastLeakFineTotal { get; set; }
@@ -710,7 +710,7 @@ public sealed class GameSave
     public int LastDirectorStyleMailDay { get; set; } = -1;
 
     /// <summary>
-    /// v0.18：MTF 行动的预估成本。
+    /// MTF 行动的预估成本。
     /// </summary>
     public decimal ProjectedMtfDispatchCost { get; set; }
     public decimal ProjectedMtfRecallCost { get; set; }
@@ -721,7 +721,7 @@ public sealed class GameSave
     public decimal ProjectedMtfJointExerciseCost { get; set; }
 
     /// <summary>
-    /// v0.18：Reorganization（重组）状态。
+    /// Reorganization（重组）状态。
     /// </summary>
     public bool ReorganizationActive { get; set; }
     public long ReorganizationUntilMinute { get; set; }

@@ -3,11 +3,11 @@ using FendeZa.Core.Mtf;
 namespace FendeZa.Core.Simulation;
 
 /// <summary>
-/// v3.49: 月度收入拨款的权威计算与分解。
+/// 月度收入拨款的权威计算与分解。
 ///
-/// <para>设计说明（v3.49）：</para>
+/// <para>设计说明：</para>
 /// <list type="bullet">
-///   <item><description>v3.49: income = base pool (50K+0.7K×operation_score) + 收容 bonus + 观察 bonus + 研究 bonus + 物资 bonus，受审计和审查修正。</description></item>
+///   <item><description>income = base pool (50K+0.7K×operation_score) + 收容 bonus + 观察 bonus + 研究 bonus + 物资 bonus，受审计和审查修正。</description></item>
 /// </list>
 ///
 /// <para>关键参数（数学设计）：</para>
@@ -28,13 +28,13 @@ public readonly record struct IncomeBreakdown(
     decimal SupplyBonus,                 // 物资加成
     decimal Penalty,                      // 月度收入下调
     int AuditRating,                     // 审计档位
-    decimal AuditMultiplier,             // v3.47 审计倍率
-    decimal ReviewMultiplier,            // v3.23 审查倍率
+    decimal AuditMultiplier,             // 审计倍率
+    decimal ReviewMultiplier,            // 审查倍率
     bool UnderReview,                    // 是否处于审查期
     decimal WeeklyGrant,                 // 周发放额
     decimal MonthlyGrant,                // 月度发放额（月末）
     decimal ProjectedMonthlyTotal,       // 月度收入总量
-    int OperationScore,                  // v3.48 0-100
+    int OperationScore,                  // 0-100
     bool IncomeCapped,                   // 是否撞上上限
     int EstimatedResearchMonthly)        // 预估研究产出/月
 {
@@ -139,7 +139,7 @@ public static class IncomeBreakdownSystem
 
         var auditMult = AuditSystem.GetIncomeMultiplier(world.SiteAuditRating);
 
-        // (4) v3.23: 按审查减成
+        // (4) 按审查减成
         var reviewMult = AuditSystem.GetReviewIncomeMultiplier(world);
         var underReview = AuditSystem.IsUnderFoundationReview(world);
 
@@ -158,7 +158,7 @@ public static class IncomeBreakdownSystem
         // (9) 第 43 章：姊妹机构拆借受介入容忍修正拨款的帮助。
         var sisterGrantMult = (decimal)FendeZa.Core.MarshallCarter.McdTradeSystem.GetSisterSiteGrantMultiplier(world);
 
-        // (10) v3.75: combined multiplier with audit/review/peer/reorg/mtf/sister_grant/difficulty；预算倍率仅作用于月末部分
+        // (10) combined multiplier with audit/review/peer/reorg/mtf/sister_grant/difficulty；预算倍率仅作用于月末部分
         var combinedMult = auditMult * reviewMult * peerMult * reorgMult * mtfAuditMult * sisterGrantMult * (decimal)DifficultyModifierSystem.GetFinanceIncomeMultiplier(world);
         // The weekly grant skips the budget multiplier, supplies, penalty and merge bonus; only
         // the month-end grant carries them.
@@ -169,7 +169,7 @@ public static class IncomeBreakdownSystem
             monthlySub * combinedMult * budgetMult + supplyBonus - penalty
             + FendeZa.Core.RegionalNetwork.SiteMergeSystem.GetMergeIncomeBonus(world));
 
-        // (11) v3.49: 月度上限 100 万
+        // (11) 月度上限 100 万
         var rawTotal = weeklyGrant * 4m + monthlyGrant;
         // The rawTotal > 0 guard keeps the division safe; with the cap positive it is already
         // implied by capped.
