@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Builds the launcher (007_FendeZa) and the updater (002_Updater, placed beside the launcher as an
+# Builds the launcher (FendeZa.Desktop) and the updater (FendeZa.Updater, placed beside the launcher as an
 # installed game has it) and starts the game on Linux: links a CJK font with Latin
 # letters and digits (Debian's fonts-arphic-gbsn00lp; the game loads one font only) where
 # FontHelper looks, lays out the voices for the SherpaOnnx stand-in, points the game at a site
@@ -8,11 +8,11 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 config=${CONFIGURATION:-Debug}
-out="007_FendeZa/bin/$config/net10.0"
+out="FendeZa.Desktop/bin/$config/net10.0"
 
-dotnet build 007_FendeZa/FendeZaLauncher.csproj -c "$config" -nologo -v q
-dotnet build 002_Updater/Updater.csproj -c "$config" -nologo -v q
-cp "002_Updater/bin/$config/net48/Updater不要点我.exe"{,.config} "$out/"
+dotnet build FendeZa.Desktop/FendeZaLauncher.csproj -c "$config" -nologo -v q
+dotnet build FendeZa.Updater/Updater.csproj -c "$config" -nologo -v q
+cp "FendeZa.Updater/bin/$config/net48/Updater不要点我.exe"{,.config} "$out/"
 mkdir -p "$out/assets/fonts"
 ln -sfn /usr/share/fonts/truetype/arphic-gbsn00lp/gbsn00lp.ttf "$out/assets/fonts/simhei.ttf"
 stubs/SherpaOnnx/make-voices.sh "$out"
