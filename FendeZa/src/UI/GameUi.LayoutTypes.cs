@@ -21,7 +21,7 @@ public sealed partial class GameUi
     /// Collects a coloured line for later drawing; null or empty text is dropped, so callers can
     /// pass optional strings without checking them first.
     /// </summary>
-    static void AddTextLine(string? text, Color color, ref _TextListBuilder builder)
+    static void AddTextLine(string? text, Color color, ref TextListBuilder builder)
     {
         if (string.IsNullOrEmpty(text))
         {
@@ -64,7 +64,7 @@ public sealed partial class GameUi
     /// <summary>
     /// The list AddTextLine appends its coloured lines to.
     /// </summary>
-    private struct _TextListBuilder
+    private struct TextListBuilder
     {
         public List<(string Text, Color Color)> list;
     }
