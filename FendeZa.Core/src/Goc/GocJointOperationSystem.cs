@@ -31,7 +31,7 @@ public static class GocJointOperationSystem
             joint.Engaged = true;
             // The stage freeze lasts 360 minutes after arrival, e.g. arrival at minute 1000
             // freezes escalation until minute 1360.
-            joint.StageFreezeUntilMinute = world.GameMinute + (long)(6 * 60);
+            joint.StageFreezeUntilMinute = world.GameMinute + 6 * 60;
             Announce(world, "GOC-JNT-02", "GOC PHYSICS QRF element engaging breach target.");
         }
 

@@ -127,7 +127,7 @@ public static class CassieLockdownFatigueSystem
         }
 
         // 每日自然衰减
-        var daysCrossed = (long)world.GameMinute / 1440 - ((long)world.GameMinute - deltaMinutes) / 1440;
+        var daysCrossed = world.GameMinute / 1440 - (world.GameMinute - deltaMinutes) / 1440;
         for (long d = 0; d < daysCrossed; d++)
         {
             ApplyDailyDecay(world);

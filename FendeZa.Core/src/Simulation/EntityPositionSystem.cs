@@ -731,7 +731,7 @@ public static class EntityPositionSystem
             speed *= FloorNavigator.GetMovementSpeedMultiplier(world, route);
             // Pace and sway give each person a steady offset from their seed. Sway ranges from 2.4
             // to 4.36 across the 8 low seed values.
-            var pace = (float)world.GameMinute * 0.42f + SeedFrom(person.Id) * 0.0013f;
+            var pace = world.GameMinute * 0.42f + SeedFrom(person.Id) * 0.0013f;
             var sway = urgent ? 0f : 2.4f + (SeedFrom(person.Id) & 7) * 0.28f;
             var floor = person.Floor;
             var x = person.PosX;

@@ -97,10 +97,10 @@ public static class IncomeBreakdownSystem
         var observed = ObservationResearchHelper.CountActiveObservationRooms(world);
         var researchOutput = ResearchIncomeEstimator.EstimateMonthlyOutput(world);
 
-        var containmentBonus = Math.Min((decimal)contained * ContainmentBonusPerRoom, ContainmentBonusCap);
-        var observationBonus = Math.Min((decimal)observed * ObservationBonusPerRoom, ObservationBonusCap);
+        var containmentBonus = Math.Min(contained * ContainmentBonusPerRoom, ContainmentBonusCap);
+        var observationBonus = Math.Min(observed * ObservationBonusPerRoom, ObservationBonusCap);
         // Research points are prorated per hundred, not floored, so 150 points yield 120.
-        var researchBonus = Math.Min((decimal)researchOutput / 100m * ResearchBonusPerHundredPoints, ResearchBonusCap);
+        var researchBonus = Math.Min(researchOutput / 100m * ResearchBonusPerHundredPoints, ResearchBonusCap);
 
         return basePool + containmentBonus + observationBonus + researchBonus;
     }
@@ -120,7 +120,7 @@ public static class IncomeBreakdownSystem
         var basePoolMonthly = GetRawMonthlySubtotal(world);
         // Supplies convert at 100 per 20 units, so 1,000 supplies give 5,000, which is exactly the
         // cap.
-        var supplyBonus = Math.Min((decimal)world.Supplies / 20m * 100m, SupplyBonusCap);
+        var supplyBonus = Math.Min(world.Supplies / 20m * 100m, SupplyBonusCap);
         var penalty = world.MonthlyIncomePenalty;
 
         var weeklySub = basePoolMonthly * WeeklyShareRatio;
@@ -132,10 +132,10 @@ public static class IncomeBreakdownSystem
         var contained = world.GetAllRooms().Count(r =>
             !string.IsNullOrEmpty(r.AssignedScpId));
         var observed = ObservationResearchHelper.CountActiveObservationRooms(world);
-        var containmentBonus = Math.Min((decimal)contained * ContainmentBonusPerRoom, ContainmentBonusCap);
-        var observationBonus = Math.Min((decimal)observed * ObservationBonusPerRoom, ObservationBonusCap);
+        var containmentBonus = Math.Min(contained * ContainmentBonusPerRoom, ContainmentBonusCap);
+        var observationBonus = Math.Min(observed * ObservationBonusPerRoom, ObservationBonusCap);
         var researchOutput = ResearchIncomeEstimator.EstimateMonthlyOutput(world);
-        var researchBonus = Math.Min((decimal)researchOutput / 100m * ResearchBonusPerHundredPoints, ResearchBonusCap);
+        var researchBonus = Math.Min(researchOutput / 100m * ResearchBonusPerHundredPoints, ResearchBonusCap);
 
         var auditMult = AuditSystem.GetIncomeMultiplier(world.SiteAuditRating);
 

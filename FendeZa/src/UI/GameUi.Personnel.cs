@@ -54,7 +54,7 @@ public sealed partial class GameUi
             if (!IsVisible(body, card)) continue;
             // Candidate text turns green only when the quota allows this type and the hire cost
             // fits the current balance; both values are cast to decimal before comparing.
-            bool canHire = StaffQuotaSystem.CanHire(world, cand.Type) && (decimal)cand.HireCost <= (decimal)world.Balance;
+            bool canHire = StaffQuotaSystem.CanHire(world, cand.Type) && cand.HireCost <= world.Balance;
             _ui.DrawCard(sb, card, _hit.Hover(card), false);
             (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, cand.Name, new Vector2(card.X + 6, card.Y + 4), UiTheme.TextPrimary);
             (fonts.Tiny ?? fonts.Primary)?.DrawText(sb, TypeLabel(cand.Type), new Vector2(card.X + 6, card.Y + UiScale.S(18)), UiTheme.TextMuted);

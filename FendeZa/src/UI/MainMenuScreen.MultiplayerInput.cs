@@ -552,7 +552,7 @@ namespace FendeZa.UI
                     modListHash: modHash,
                     asSpectator: asSpectator,
                     requestedRole: string.Equals(server.GameModeId, "coop", StringComparison.OrdinalIgnoreCase)
-                        ? (Platform.Multiplayer.Coop.CoopRole?)_mpSelectedRole
+                        ? _mpSelectedRole
                         : null);
 
                 if (ok)
