@@ -431,13 +431,12 @@ public static class RealityRiftCrisisSystem
             return $"现实裂缝 · {n} 格 · 待封补 · 剩余 {remain}h";
         }
 
-        var label = world.RealityRift.Choice switch
+        return world.RealityRift.Choice switch
         {
             RealityRiftChoice.ResearchSeal => $"现实裂缝 · 科研封补中 · {n} 格",
             RealityRiftChoice.EngineerEmergency => $"现实裂缝 · 工程师抢修 · {n} 格",
             _ => $"现实裂缝 · {n} 格"
         };
-        return label;
     }
 
     /// <summary>

@@ -21,7 +21,7 @@ public static class HudLayoutRegistry
     {
         // Copies topBar.Regions into a new list, so adding the screen regions never changes the
         // top bar's own list.
-        var regions = new List<LayoutRegion>(topBar.Regions)
+        return new List<LayoutRegion>(topBar.Regions)
         {
             new LayoutRegion("desktop.map", screen.MapViewport, LayoutRegionKind.Panel, true),
             new LayoutRegion("desktop.leftTop", screen.LeftTopPanel, LayoutRegionKind.Panel, true),
@@ -33,7 +33,6 @@ public static class HudLayoutRegistry
             new LayoutRegion("desktop.handle.rt", screen.RightTopHandle, LayoutRegionKind.Chrome, false),
             new LayoutRegion("desktop.handle.rb", screen.RightBottomHandle, LayoutRegionKind.Chrome, false),
         };
-        return regions;
     }
 
     public static IReadOnlyList<LayoutRegion> CollectMobile(MobileScreenLayout layout)

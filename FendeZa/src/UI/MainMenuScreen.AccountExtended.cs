@@ -547,8 +547,7 @@ namespace FendeZa.UI
 
             // The return value reports hover only. Whether a value changed comes back through the
             // out parameter.
-            var hovered = _hit.Hover(row.LeftBtn) || _hit.Hover(row.RightBtn) || _hit.Hover(row.ValueRect);
-            return hovered;
+            return _hit.Hover(row.LeftBtn) || _hit.Hover(row.RightBtn) || _hit.Hover(row.ValueRect);
         }
 
         private void CycleSetting(int rowIndex, int delta)
