@@ -137,11 +137,13 @@ public sealed class ModLoader
         UnloadAll(world);
         var state = LoadState();
         var enabled = DiscoveredMods.Where(m => IsEnabled(m, state)).ToList();
+        // The conflict check sees every copy of an id; the load order takes the first of each.
+        var distinct = enabled.DistinctBy(m => m.Id, StringComparer.Ordinal).ToList();
         // Mods with no stored LoadOrder get 0.
-        var loadOrders = enabled.GroupBy(m => m.Id, StringComparer.Ordinal).ToDictionary(g => g.Key, g => state.Mods.FirstOrDefault(s => s.Id == g.Key)?.LoadOrder ?? 0, StringComparer.Ordinal);
+        var loadOrders = distinct.ToDictionary(m => m.Id, m => state.Mods.FirstOrDefault(s => s.Id == m.Id)?.LoadOrder ?? 0, StringComparer.Ordinal);
         LastConflictReport = ModConflictChecker.Check(enabled, _contentIndices);
 
-        var ordered = ModLoadOrderResolver.Resolve(enabled.DistinctBy(m => m.Id, StringComparer.Ordinal).ToList(), loadOrders, LastConflictReport);
+        var ordered = ModLoadOrderResolver.Resolve(distinct, loadOrders, LastConflictReport);
         // The tracker gets the same report used for blocking, so registrations made during OnLoad
         // see the current conflicts.
         _tracker.ActiveReport = LastConflictReport;
@@ -200,10 +202,10 @@ public sealed class ModLoader
     public IReadOnlyList<ModManifest> GetResolvedLoadOrder()
     {
         var state = LoadState();
-        var enabled = DiscoveredMods.Where(m => IsEnabled(m, state)).ToList();
-        var loadOrders = enabled.GroupBy(m => m.Id, StringComparer.Ordinal).ToDictionary(g => g.Key, g => state.Mods.FirstOrDefault(s => s.Id == g.Key)?.LoadOrder ?? 0, StringComparer.Ordinal);
+        var enabled = DiscoveredMods.Where(m => IsEnabled(m, state)).DistinctBy(m => m.Id, StringComparer.Ordinal).ToList();
+        var loadOrders = enabled.ToDictionary(m => m.Id, m => state.Mods.FirstOrDefault(s => s.Id == m.Id)?.LoadOrder ?? 0, StringComparer.Ordinal);
         var preview = new ModConflictReport();
-        return ModLoadOrderResolver.Resolve(enabled.DistinctBy(m => m.Id, StringComparer.Ordinal).ToList(), loadOrders, preview);
+        return ModLoadOrderResolver.Resolve(enabled, loadOrders, preview);
     }
 
     private LoadedMod LoadMod(ModManifest manifest, GameWorld world, string uiLocale)
