@@ -47,7 +47,6 @@ public sealed class RenderPipeline : IRenderScissorScope, IDisposable
     private readonly Texture2D _pixel;
     private bool _mapPassActive;
     private bool _uiPassActive;
-    private Matrix _lightTransform = Matrix.Identity;
 
     private readonly RenderQueue _mapQueue = new();
     private readonly RenderQueue _uiQueue = new();
@@ -165,8 +164,7 @@ public sealed class RenderPipeline : IRenderScissorScope, IDisposable
         // to black in the fallback composite.
         _device.Clear(Color.Black);
 
-        _lightTransform = mapTransform;
-        BeginLightPass();
+        BeginLightPass(mapTransform);
         _lighting.Draw(_spriteBatch, ctx.World, ctx.VisualSettings,
             ctx.World.Map.CellSize);
         EndLightPass();
@@ -288,11 +286,11 @@ public sealed class RenderPipeline : IRenderScissorScope, IDisposable
         _mapPassActive = false;
     }
 
-    private void BeginLightPass()
+    private void BeginLightPass(Matrix transform)
     {
         _spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive,
             samplerState: SamplerState.LinearClamp,
-            transformMatrix: _lightTransform);
+            transformMatrix: transform);
     }
 
     private void EndLightPass()
