@@ -63,8 +63,7 @@ public sealed class GameSettingsSyncService
         if (!ok || record?.SettingsJson == null || record.UpdatedAtUtc == null)
             return false;
 
-        if (!DateTime.TryParse(record.UpdatedAtUtc, CultureInfo.InvariantCulture,
-                DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out var remoteUpdated))
+        if (!TryParseServerUtc(record.UpdatedAtUtc, out var remoteUpdated))
             return false;
         // With no recorded local change (MinValue), any parseable remote timestamp wins.
         if (remoteUpdated <= _localSettingsUpdatedUtc)
@@ -100,8 +99,7 @@ public sealed class GameSettingsSyncService
         var (ok, record, conflict) = _client.PutAsync(json, updatedAt).GetAwaiter().GetResult();
         if (conflict && record?.SettingsJson != null)
         {
-            if (record.UpdatedAtUtc != null && DateTime.TryParse(record.UpdatedAtUtc, CultureInfo.InvariantCulture,
-                    DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out var remote))
+            if (record.UpdatedAtUtc != null && TryParseServerUtc(record.UpdatedAtUtc, out var remote))
             {
                 // On a conflict the remote copy is adopted only if it is newer; otherwise both
                 // sides are left unchanged.
@@ -119,8 +117,7 @@ public sealed class GameSettingsSyncService
 
         if (!ok || record?.UpdatedAtUtc == null)
             return false;
-        if (DateTime.TryParse(record.UpdatedAtUtc, CultureInfo.InvariantCulture,
-                DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out var remoteUtc))
+        if (TryParseServerUtc(record.UpdatedAtUtc, out var remoteUtc))
         {
             // Take the server's stamp so the next pull sees no newer copy and does not re-apply
             // our own push.
@@ -130,6 +127,11 @@ public sealed class GameSettingsSyncService
 
         return true;
     }
+
+    /// <summary>The server's stamps are UTC; one without a zone is read as UTC, not local time.</summary>
+    private static bool TryParseServerUtc(string? text, out DateTime utc) =>
+        DateTime.TryParse(text, CultureInfo.InvariantCulture,
+            DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out utc);
 
     private static string LocalUpdatedPath(string gameRoot)
         => Path.Combine(gameRoot, "meta", "settings_sync_updated.txt");
