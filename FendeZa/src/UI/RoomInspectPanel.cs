@@ -74,7 +74,7 @@ public sealed class RoomInspectPanel
 
     public void UpdateDocked(UiHitTest hit, GameWorld world, int scrollY)
     {
-        UpdateActionButtons(hit, world, scrollY);
+        UpdateActionButtons(hit, world);
     }
 
     /// <summary>
@@ -166,7 +166,7 @@ public sealed class RoomInspectPanel
     /// flags recorded by the previous Draw. A button only becomes clickable one frame after it is
     /// first drawn.
     /// </summary>
-    private void UpdateActionButtons(UiHitTest hit, GameWorld world, int scrollY = 0)
+    private void UpdateActionButtons(UiHitTest hit, GameWorld world)
     {
         if (_selectedRoomId is not { } roomId) return;
 
@@ -174,8 +174,7 @@ public sealed class RoomInspectPanel
         var topoInspected = world.FindStructure(roomId);
         if (_hasTopologyButton && topoInspected is not null)
         {
-            var btnR = new Rectangle(_topologyBtnRect.X, _topologyBtnRect.Y, _topologyBtnRect.Width, _topologyBtnRect.Height);
-            if (hit.Click(btnR))
+            if (hit.Click(_topologyBtnRect))
             {
                 switch (_topologyBtnAction)
                 {
@@ -213,8 +212,7 @@ public sealed class RoomInspectPanel
         // 中层站点扩建
         if (_hasSiteExpandButton)
         {
-            var br = new Rectangle(_siteExpandBtnRect.X, _siteExpandBtnRect.Y, _siteExpandBtnRect.Width, _siteExpandBtnRect.Height);
-            if (hit.Click(br))
+            if (hit.Click(_siteExpandBtnRect))
             {
                 if (SiteExpansionSystem.TryStartExpansion(world))
                     _setStatus?.Invoke("中层站点扩建已开始。");
@@ -232,8 +230,7 @@ public sealed class RoomInspectPanel
         var inspectedUp = world.FindStructure(roomId);
         if (_hasUpgradeButton && inspectedUp is not null)
         {
-            var br = new Rectangle(_upgradeBtnRect.X, _upgradeBtnRect.Y, _upgradeBtnRect.Width, _upgradeBtnRect.Height);
-            if (hit.Click(br))
+            if (hit.Click(_upgradeBtnRect))
             {
                 if (UpgradeSystem.TryStartUpgrade(world, roomId))
                     _setStatus?.Invoke("设施扩建升级已开始。");
@@ -250,8 +247,7 @@ public sealed class RoomInspectPanel
         var inspectedNuke = world.FindStructure(roomId);
         if (_hasNuclearScheduleButton && inspectedNuke is not null)
         {
-            var br = new Rectangle(_nuclearScheduleBtnRect.X, _nuclearScheduleBtnRect.Y, _nuclearScheduleBtnRect.Width, _nuclearScheduleBtnRect.Height);
-            if (hit.Click(br))
+            if (hit.Click(_nuclearScheduleBtnRect))
             {
                 // A message from the maintenance system takes priority. The fixed strings are used
                 // only when it returns none.
@@ -265,8 +261,7 @@ public sealed class RoomInspectPanel
         var inspectedWh = world.FindStructure(roomId);
         if (_hasWarheadScheduleButton && inspectedWh is not null)
         {
-            var br = new Rectangle(_warheadScheduleBtnRect.X, _warheadScheduleBtnRect.Y, _warheadScheduleBtnRect.Width, _warheadScheduleBtnRect.Height);
-            if (hit.Click(br))
+            if (hit.Click(_warheadScheduleBtnRect))
             {
                 if (WarheadSiloMaintenanceSystem.TryScheduleMaintenance(world, roomId, out var msg))
                     _setStatus?.Invoke(msg ?? "弹头检修已排程。");
@@ -278,8 +273,7 @@ public sealed class RoomInspectPanel
         var inspectedRelocate = world.FindStructure(roomId);
         if (_hasRelocateButton && inspectedRelocate is not null)
         {
-            var br = new Rectangle(_relocateBtnRect.X, _relocateBtnRect.Y, _relocateBtnRect.Width, _relocateBtnRect.Height);
-            if (hit.Click(br))
+            if (hit.Click(_relocateBtnRect))
             {
                 var (ok, reason) = ContainmentSystem.TryRelocateToTemporary(world, roomId);
                 if (ok) _setStatus?.Invoke("已发起 SCP 押送至临时收容间。");
@@ -290,8 +284,7 @@ public sealed class RoomInspectPanel
         var inspectedTempReloc = world.FindStructure(roomId);
         if (_hasTempRelocateButton && inspectedTempReloc is not null)
         {
-            var br = new Rectangle(_tempRelocateBtnRect.X, _tempRelocateBtnRect.Y, _tempRelocateBtnRect.Width, _tempRelocateBtnRect.Height);
-            if (hit.Click(br))
+            if (hit.Click(_tempRelocateBtnRect))
             {
                 var (ok, reason) = ContainmentSystem.TryRelocateFromTempToDedicated(world, roomId);
                 if (ok) _setStatus?.Invoke("已发起 SCP 押送至专用收容间。");
@@ -309,8 +302,6 @@ public sealed class RoomInspectPanel
 
         bool isGate = roomDef.Tags.HasFlag(RoomTags.Gate);
         bool isCheckpoint = roomDef.Tags.HasFlag(RoomTags.Checkpoint);
-        var open = new Rectangle(_openBtnRect.X, _openBtnRect.Y, _openBtnRect.Width, _openBtnRect.Height);
-        var close = new Rectangle(_closeBtnRect.X, _closeBtnRect.Y, _closeBtnRect.Width, _closeBtnRect.Height);
 
         // The kind recorded at draw time must still match the room's current tags. If the
         // definition no longer has the Gate or Checkpoint tag, the click is ignored rather than
@@ -318,14 +309,14 @@ public sealed class RoomInspectPanel
         if (_doorButtonsAreCheckpoint)
         {
             if (!isCheckpoint) return;
-            if (hit.Click(open)) CheckpointDoorSystem.ManualOpen(world, roomId);
-            if (hit.Click(close)) CheckpointDoorSystem.ManualClose(roomId);
+            if (hit.Click(_openBtnRect)) CheckpointDoorSystem.ManualOpen(world, roomId);
+            if (hit.Click(_closeBtnRect)) CheckpointDoorSystem.ManualClose(roomId);
         }
         else
         {
             if (!isGate) return;
-            if (hit.Click(open)) GateDoorSystem.ManualOpen(world, roomId);
-            if (hit.Click(close)) GateDoorSystem.ManualClose(roomId);
+            if (hit.Click(_openBtnRect)) GateDoorSystem.ManualOpen(world, roomId);
+            if (hit.Click(_closeBtnRect)) GateDoorSystem.ManualClose(roomId);
         }
     }
 
