@@ -158,11 +158,8 @@ public static class CassieProtocolScriptSystem
         if (!HasRulesForCategory(world, ProtocolActionCategory.Lockdown))
             return;
 
-        // All three lockdown actions stay marked handled for the rest of the tick, since this path
-        // decides; ExecuteBeforeResponses already marked them before the rules ran.
-        _lockdownHandled.Add(CassieProtocolActionType.Lockdown);
-        _lockdownHandled.Add(CassieProtocolActionType.ReleaseLockdown);
-        _lockdownHandled.Add(CassieProtocolActionType.SuggestOnly);
+        // ExecuteBeforeResponses has already marked the three lockdown actions handled for this
+        // tick, under the same condition, so the rules leave the lockdown to this path.
 
         var shouldLockdown = world.CassieProtocol.Rules
             .Where(r => r.Enabled && r.Action is CassieProtocolActionType.Lockdown or CassieProtocolActionType.SuggestOnly)
