@@ -156,16 +156,16 @@ public static class ContainmentSystem
         if (!string.IsNullOrEmpty(room.AssignedScpId))
             return (false, "收容单元已被占用。");
 
-        // Other rooms holding this SCP are cleared before the dedicated-room check, so a rejection
-        // below still leaves the SCP unassigned elsewhere.
-        ClearScpFromOtherRooms(world, scpId, roomId);
-
         if (!IsTemporaryContainment(def) && !string.IsNullOrEmpty(def.AllowedScpId) &&
             def.AllowedScpId != scpId)
         {
             var allowedName = world.ScpRegistry.Get(def.AllowedScpId)?.Name ?? def.AllowedScpId;
             return (false, $"该单元专用于 {allowedName}。");
         }
+
+        // Other rooms holding this SCP are cleared only once the dedicated-room check has passed,
+        // so a rejection leaves the SCP where it was.
+        ClearScpFromOtherRooms(world, scpId, roomId);
 
         // An unassigned zone never counts as a mismatch; a mismatch sends a mail but does not
         // block the assignment.
