@@ -794,16 +794,18 @@ public static class MissionSystem
             .All(t => world.UnlockedTechs.Contains(t.Id));
 
         // This block runs on every tick while its conditions hold. Whether the milestone and
-        // achievement calls fire more than once is up to TryGrant and Notify.
+        // achievement calls fire more than once is up to TryGrant and Notify; the event is logged
+        // only on the tick that grants the milestone.
         if (containedRooms >= 3 && allResearch && _daysSinceLastBreach >= MaintainBalanceStreakDays)
         {
-            NarrativeMilestoneSystem.TryGrant(world, NarrativeMilestone.StandardOperationsComplete);
+            bool granted = NarrativeMilestoneSystem.TryGrant(world, NarrativeMilestone.StandardOperationsComplete);
             SteamAchievementTracker.Notify(world, AchievementEventKind.Victory);
             if (_daysSinceLastBreach >= 90)
                 SteamAchievementTracker.Notify(world, AchievementEventKind.IronDiscipline);
 
-            world.AddEvent("运营里程碑",
-                NarrativeCatalog.GetVictoryEventMessage(world.SiteAuditRating, world.RenewalContractComplete));
+            if (granted)
+                world.AddEvent("运营里程碑",
+                    NarrativeCatalog.GetVictoryEventMessage(world.SiteAuditRating, world.RenewalContractComplete));
         }
     }
 
