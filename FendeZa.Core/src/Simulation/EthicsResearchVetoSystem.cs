@@ -33,13 +33,10 @@ public static class EthicsResearchVetoSystem
             if (!IsHighRiskTech(world, techId))
                 continue;
 
-            if (!ShouldPassiveVeto(world))
-                continue;
-
             var bonus = EthicsCommitteeSchismSystem.GetPassiveVetoChanceBonus(world);
-            // With no schism bonus every eligible tech passes; a positive bonus turns this into a
-            // roll with that chance.
-            if (bonus > 0f && Random.Shared.NextDouble() >= bonus)
+            // Under the passive conditions every eligible tech is vetoed; otherwise a schism bonus
+            // still vetoes with that chance, and with no bonus none is.
+            if (!ShouldPassiveVeto(world) && Random.Shared.NextDouble() >= bonus)
                 continue;
 
             if (EthicsSystem.HasPendingResearchVeto(world, techId))
