@@ -164,13 +164,13 @@ public static class CiBombThreatSystem
         if (!CiHelper.IsStaffInRoom(world, engineer, bomb.TargetRoomId) || guardsHere < 1)
             return;
 
-        var rate = 8f;
+        var rate = 20f;
         if (engineer.Type == PersonnelType.Engineer &&
             engineer.ScientistRank == ScientistRank.Senior)
-            rate = 8f;
+            rate = 25f;
 
-        // With one guard the rate is 4.8 per hour; unpowered as well, 2.4. Even the full 8 per
-        // hour needs 12.5 hours to reach 100, longer than the 6-hour deadline.
+        // A full team in a powered room needs 5 hours to reach 100 (a senior engineer 4), within
+        // the 6-hour deadline. With one guard the rate is 12 per hour; unpowered as well, 6.
         if (guardsHere < 2)
             rate *= 0.6f;
 
