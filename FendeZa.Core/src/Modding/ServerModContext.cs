@@ -26,9 +26,6 @@ public sealed class ServerModContext : IModContext
         UiLocale = uiLocale;
         Assets = new ModAssetProvider(modDirectory);
         _tracker = tracker;
-        // Clears any report left on the shared tracker; ServerModRuntime.Load sets it before
-        // building contexts, so constructing one there resets it to null.
-        _tracker.ActiveReport = null;
     }
 
     public string ModId { get; }

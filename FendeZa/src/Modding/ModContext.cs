@@ -27,8 +27,6 @@ public sealed class ModContext : IModContext
         UiLocale = uiLocale;
         Assets = new ModAssetProvider(modDirectory);
         _tracker = tracker;
-        // Clears any report left over from a previous context sharing this tracker.
-        _tracker.ActiveReport = null;
     }
 
     public string ModId { get; }
