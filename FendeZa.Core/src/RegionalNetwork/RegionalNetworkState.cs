@@ -21,6 +21,11 @@ public sealed class RegionalNetworkState
     public InboundEventChoice PendingEventChoice { get; set; }
     public int InboundArrivalRiskUntilDay { get; set; } = -1;
     /// <summary>
+    /// The SCP that the arrival risk window applies to; it outlives InboundScpId, which arrival
+    /// clears.
+    /// </summary>
+    public string? InboundArrivalRiskScpId { get; set; }
+    /// <summary>
     /// Stays -1 until the first inbound transfer completes.
     /// </summary>
     public int LastInboundCompletedDay { get; set; } = -1;
@@ -84,6 +89,7 @@ public sealed class RegionalNetworkState
         PendingEventChoiceTaken = false;
         PendingEventChoice = InboundEventChoice.None;
         InboundArrivalRiskUntilDay = -1;
+        InboundArrivalRiskScpId = null;
         LastInboundCompletedDay = -1;
         InboundTransferFailed = false;
 

@@ -188,8 +188,9 @@ public static class SisterSiteInboundTransferSystem
             return 1f;
         }
 
-        // Only the SCP being transferred gets the 1.4x risk; any other ID returns 1.
-        return rn.InboundScpId == scpId ? 1.4f : 1f;
+        // Only the SCP that was in transit when the risk was accepted gets the 1.4x risk; any
+        // other ID returns 1.
+        return rn.InboundArrivalRiskScpId == scpId ? 1.4f : 1f;
     }
 
     private static void TryOfferProposal(GameWorld world, Random rng)
@@ -408,6 +409,7 @@ public static class SisterSiteInboundTransferSystem
                     // Any answer other than stabilising opens a seven-day arrival risk window that
                     // GetInboundArrivalRiskMultiplier reads.
                     rn.InboundArrivalRiskUntilDay = world.GameDay + 7;
+                    rn.InboundArrivalRiskScpId = rn.InboundScpId;
                 }
 
                 break;

@@ -26,6 +26,7 @@ public sealed class RegionalNetworkSave
     /// Day fields defaulting to -1 lie before any valid game day.
     /// </summary>
     public int InboundArrivalRiskUntilDay { get; set; } = -1;
+    public string? InboundArrivalRiskScpId { get; set; }
     public bool InboundTransferFailed { get; set; }
     public bool RegionalMapUnlocked { get; set; }
     public bool Site19MergedFlavor { get; set; }

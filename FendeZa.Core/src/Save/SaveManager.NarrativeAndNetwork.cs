@@ -158,6 +158,7 @@ public static partial class SaveManager
             PendingEventChoiceTaken = s.PendingEventChoiceTaken,
             PendingEventChoice = s.PendingEventChoice.ToString(),
             InboundArrivalRiskUntilDay = s.InboundArrivalRiskUntilDay,
+            InboundArrivalRiskScpId = s.InboundArrivalRiskScpId,
             LastInboundCompletedDay = s.LastInboundCompletedDay,
             InboundTransferFailed = s.InboundTransferFailed,
             RegionalMapUnlocked = s.RegionalMapUnlocked,
@@ -218,6 +219,7 @@ public static partial class SaveManager
         if (Enum.TryParse<RegionalNetwork.InboundEventChoice>(save.PendingEventChoice, out var choice))
             s.PendingEventChoice = choice;
         s.InboundArrivalRiskUntilDay = save.InboundArrivalRiskUntilDay;
+        s.InboundArrivalRiskScpId = save.InboundArrivalRiskScpId;
         s.LastInboundCompletedDay = save.LastInboundCompletedDay;
         s.InboundTransferFailed = save.InboundTransferFailed;
         s.RegionalMapUnlocked = save.RegionalMapUnlocked;
