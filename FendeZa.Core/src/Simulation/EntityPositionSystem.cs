@@ -951,6 +951,7 @@ public static class EntityPositionSystem
             destFloor,
             target.X,
             target.Y);
+        route.TargetFloor = destFloor;
         StaffRoutes[person.Id] = route;
         return !route.IsFailedRoute;
     }
@@ -1149,7 +1150,10 @@ public static class EntityPositionSystem
     private static void RefreshStaffRoute(GameWorld world, StaffMember person)
     {
         var destRoom = person.AssignedRoomId is { } rid ? world.FindStructure(rid) : null;
-        var destFloor = destRoom is not null ? world.GetStructureFloor(destRoom.InstanceId) : person.Floor;
+        // With no room, the floor that the current route was built for is kept.
+        var destFloor = destRoom is not null
+            ? world.GetStructureFloor(destRoom.InstanceId)
+            : (StaffRoutes.TryGetValue(person.Id, out var current) ? current.TargetFloor : null) ?? person.Floor;
         SetStaffTarget(world, person, new Vector2F(person.TargetX, person.TargetY), person.AssignedRoomId, destFloor);
         StaffStuckSeconds[person.Id] = 0f;
     }

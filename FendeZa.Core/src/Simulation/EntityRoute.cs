@@ -27,6 +27,11 @@ public sealed class EntityRoute
     public float TransitionTimer { get; set; }
     public int GatePassageIndex { get; set; }
     public bool IsFailedRoute { get; set; }
+    /// <summary>
+    /// The floor the route was asked to reach, kept even when the route failed and ends on the
+    /// starting floor, so a rebuild heads for the same floor.
+    /// </summary>
+    public SiteFloor? TargetFloor { get; set; }
 
     public static EntityRoute Direct(float x, float y, SiteFloor floor = SiteFloor.Middle) =>
         new() { FinalX = x, FinalY = y, FinalFloor = floor };
