@@ -392,6 +392,13 @@ public sealed class FoundationAccountService
                 error = "非游戏回调协议";
                 return false;
             }
+            // Only the documented auth/callback link may set a session.
+            if (!string.Equals(parsed.Host, "auth", StringComparison.OrdinalIgnoreCase)
+                || !string.Equals(parsed.AbsolutePath, "/callback", StringComparison.Ordinal))
+            {
+                error = "非登录回调";
+                return false;
+            }
             var query = ParseQuery(parsed.Query);
             var token = query.GetValueOrDefault("token");
             var expiresAt = query.GetValueOrDefault("expiresAt");
