@@ -17,6 +17,11 @@ namespace FendeZa.Audio;
 public sealed class CassieVoiceService : IDisposable
 {
     private OfflineTts? _tts;
+    /// <summary>
+    /// Held while the worker synthesizes and while the synthesizer is replaced or disposed, so it
+    /// is never freed under a running Generate call.
+    /// </summary>
+    private readonly object _ttsLock = new();
     private Thread? _worker;
     private volatile bool _running;
     /// <summary>
@@ -76,13 +81,14 @@ public sealed class CassieVoiceService : IDisposable
 
     public void ReinitializeLocale(string locale)
     {
-        // The worker thread can still be reading _tts; it is only null-checked before each
-        // Generate call.
-        _tts?.Dispose();
-        _tts = null;
-        _initError = null;
-        ClearQueue();
-        TryInitializeSherpa(locale);
+        lock (_ttsLock)
+        {
+            _tts?.Dispose();
+            _tts = null;
+            _initError = null;
+            ClearQueue();
+            TryInitializeSherpa(locale);
+        }
     }
 
     public void PlayPreview(GameSettings settings)
@@ -135,8 +141,11 @@ public sealed class CassieVoiceService : IDisposable
         // Waits at most 500 ms, so a synthesis still running may outlive Dispose; the thread is a
         // background thread and will not block exit.
         _worker?.Join(500);
-        _tts?.Dispose();
-        _tts = null;
+        lock (_ttsLock)
+        {
+            _tts?.Dispose();
+            _tts = null;
+        }
     }
 
     private void EnsureWorker()
@@ -160,21 +169,24 @@ public sealed class CassieVoiceService : IDisposable
                 continue;
             }
 
-            // Items dequeued while the synthesizer or settings are missing are dropped, not
-            // retried.
-            if (_tts is null || _settings is null)
-                continue;
+            lock (_ttsLock)
+            {
+                // Items dequeued while the synthesizer or settings are missing are dropped, not
+                // retried.
+                if (_tts is null || _settings is null)
+                    continue;
 
-            try
-            {
-                var audio = _tts.Generate(item.Text, 1f, 0);
-                Synthesized?.Invoke(audio.Samples, audio.SampleRate);
-                PlayPcm(audio.Samples, audio.SampleRate, item.Tier);
-                audio.Dispose();
-            }
-            catch (Exception ex)
-            {
-                Console.WriteLine("[CASSIE 语音] 合成失败：" + ex.Message);
+                try
+                {
+                    var audio = _tts.Generate(item.Text, 1f, 0);
+                    Synthesized?.Invoke(audio.Samples, audio.SampleRate);
+                    PlayPcm(audio.Samples, audio.SampleRate, item.Tier);
+                    audio.Dispose();
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine("[CASSIE 语音] 合成失败：" + ex.Message);
+                }
             }
         }
     }
@@ -232,8 +244,9 @@ public sealed class CassieVoiceService : IDisposable
 
     private void PlayTierStinger(CassieVoiceTier tier, GameSettings settings)
     {
-        // The fallback stinger is created for each call and disposed at the end of the method.
-        using var effect = tier switch
+        // The fallback stinger is created for each call and left to the collector, since
+        // disposing it would stop the sound that Play has just started.
+        var effect = tier switch
         {
             CassieVoiceTier.Warning => ProceduralSound.CreateWarningAlert(0.42f),
             CassieVoiceTier.Critical => ProceduralSound.CreateCriticalAlert(0.52f),

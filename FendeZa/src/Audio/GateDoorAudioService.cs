@@ -127,7 +127,8 @@ public sealed class GateDoorAudioService : IDisposable
         // Example: master volume 1, base 0.45 and weight 1 give a volume of 0.45.
         var volume = masterVolume * baseVolume * gateWeight;
 
-        using var effect = kind switch
+        // Not disposed here: that would stop the cue that Play has just started.
+        var effect = kind switch
         {
             GateDoorAudioCueKind.OpenStart => ProceduralSound.CreateGateOpenHeavy(gateWeight),
             _ => ProceduralSound.CreateGateCloseHeavy(gateWeight)
