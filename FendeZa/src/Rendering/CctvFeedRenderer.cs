@@ -138,8 +138,10 @@ public sealed class CctvFeedRenderer
             }
 
             // Anyone 220 world pixels or more from the room center is left off the feed even if
-            // inside the crop.
-            if (Distance(person.PosX, person.PosY, woldPos.X, woldPos.Y) >= 220)
+            // inside the crop, and anyone outside the crop is left off too.
+            if (Distance(person.PosX, person.PosY, woldPos.X, woldPos.Y) >= 220
+                || person.PosX / cell < minX || person.PosX / cell >= maxX
+                || person.PosY / cell < minY || person.PosY / cell >= maxY)
             {
                 continue;
             }
