@@ -499,6 +499,9 @@ public sealed partial class GameUi
                 continue;
 
             var roomRect = new Rectangle(body.X, y, w, UiScale.S(40));
+            // y moves on before the click is handled, so a refused click does not leave the next
+            // row hit-tested at this one's place.
+            y += UiScale.S(44);
             if (IsVisible(body, roomRect) && _hit.Click(roomRect))
             {
                 if (_selectedScpId != null)
@@ -527,8 +530,6 @@ public sealed partial class GameUi
                     }
                 }
             }
-
-            y += UiScale.S(44);
         }
     }
 
