@@ -84,7 +84,7 @@ public sealed partial class GameUi
     /// scroll limit comes from it. Each conditional block here must use the same condition as its
     /// drawing code, or the panel will scroll too far or cut off its bottom.
     /// </summary>
-    private static int GetDesktopBriefingDockHeight(GameWorld world)
+    private int GetDesktopBriefingDockHeight(GameWorld world)
     {
         int height = UiScale.S(4);
         // These are the two rows of stat cards: 58 each, with an 8 gap between the rows and 16
@@ -95,6 +95,19 @@ public sealed partial class GameUi
         if (world.ActiveMission != null)
             height += GetBriefingMissionBlockHeight() + UiScale.S(8);
         height += GetBriefingBreachPanelBlockHeight(world);
+        // The threat radar line, the two personnel lines, and the room-risk and bookmark toggles
+        // with their lists when expanded, as RoomRiskPanel and MapBookmarkPanel draw them.
+        height += UiScale.S(16) + UiScale.S(16) + UiScale.S(18) + UiScale.S(28) + UiScale.S(28);
+        if (_roomRiskPanelExpanded)
+        {
+            int risks = RoomRiskRankingQuery.GetRanked(world, topN: 20).Count;
+            height += UiScale.S(18) + (risks == 0 ? UiScale.S(20) : Math.Min(12, risks) * UiScale.S(34) + UiScale.S(8));
+        }
+        if (_mapBookmarkPanel.IsExpanded && _gameSettings is not null)
+        {
+            int bookmarks = _gameSettings.MapBookmarks.Count;
+            height += UiScale.S(30) + (bookmarks == 0 ? UiScale.S(20) : bookmarks * (UiScale.S(30) + UiScale.S(4)));
+        }
         if (MonitoringWallQuery.IsWallAvailable(world))
             height += UiScale.S(72) + UiScale.S(12);
         height += GetBriefingFacilityProtocolBlockHeight(world);
