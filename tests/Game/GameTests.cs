@@ -279,8 +279,8 @@ public class GameTests
 
         foreach (var character in "alicex\b\tsecret")
             menu.HandleTextInput(character);
-        // 用户名密码登录 sits 180 below the top of the centred 480 x 380 account panel.
-        Click(menu, new Point(640, 370));
+        // 用户名密码登录 sits 180 below the top of the centred 480 x 540 account panel.
+        Click(menu, new Point(640, 90 + 200));
 
         var login = (await site.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(10))).Request;
         Assert.Equal("/api/user/login", login.Url!.AbsolutePath);
@@ -350,7 +350,7 @@ public class GameTests
         Click(menu, MainMenuMainLayout.Compute(ScreenWidth, ScreenHeight, false, true).Footer.Account.Center);
         foreach (var character in "alice\tsecret")
             menu.HandleTextInput(character);
-        Click(menu, new Point(640, 370));
+        Click(menu, new Point(640, 90 + 200));
         await AccountTests.WaitFor(() => new AccountSessionStore(root).Load() != null);
 
         var restarted = new RemoteCloudSaveProvider(new FoundationAccountService(root), root, encryptionEnabled: true);

@@ -125,10 +125,11 @@ public sealed partial class MainMenuScreen
             return MainMenuAction.None;
         }
 
-        // Update and draw both build this same 480×380 scaled panel. Every hit rectangle below is
-        // positioned relative to it and must stay in step with the matching rectangle in
-        // DrawAccountOverlay, or clicks land off the drawn buttons.
-        Rectangle panel = CenterPanel(screenWidth, screenHeight, UiScale.S(480), UiScale.S(380));
+        // Update and draw both build this same 480×540 scaled panel, tall enough for 发送魔法链接 and
+        // up to three OAuth rows above 返回. Every hit rectangle below is positioned relative to it
+        // and must stay in step with the matching rectangle in DrawAccountOverlay, or clicks land
+        // off the drawn buttons.
+        Rectangle panel = CenterPanel(screenWidth, screenHeight, UiScale.S(480), UiScale.S(540));
 
         switch (_accountView)
         {
@@ -207,9 +208,9 @@ public sealed partial class MainMenuScreen
             return MainMenuAction.None;
         }
 
-        int y = panel.Y + UiScale.S(280);
-        // At most three providers get rows, 36 scaled units apart starting at Y+280. At scale 1
-        // they sit at Y+280, Y+316 and Y+352.
+        int y = panel.Y + UiScale.S(380);
+        // At most three providers get rows, 36 scaled units apart starting at Y+380, below
+        // 发送魔法链接. At scale 1 they sit at Y+380, Y+416 and Y+452.
         foreach (OAuthProviderInfo provider in (Account?.OAuthProviders ?? Array.Empty<OAuthProviderInfo>()).Take(3))
         {
             Rectangle row = new(panel.X + UiScale.S(20), y, panel.Width - UiScale.S(40), UiScale.S(32));
@@ -452,7 +453,7 @@ public sealed partial class MainMenuScreen
         _ui.Fill(sb, new Rectangle(0, 0, screenWidth, screenHeight), new Color(0, 0, 0, 140));
         // Same panel size as UpdateAccountOverlay, which does the hit testing; change both
         // together.
-        Rectangle panel = CenterPanel(screenWidth, screenHeight, UiScale.S(480), UiScale.S(380));
+        Rectangle panel = CenterPanel(screenWidth, screenHeight, UiScale.S(480), UiScale.S(540));
         _ui.DrawPanel(sb, panel);
         SpriteFontBase titleFont = fonts.Primary ?? fonts.Small;
         SpriteFontBase bodyFont = fonts.Small ?? fonts.Tiny;
@@ -544,6 +545,13 @@ public sealed partial class MainMenuScreen
                     if (SteamAccountLinker.IsSteamRuntimeAvailable())
                     {
                         _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), panel.Y + UiScale.S(276), panel.Width - UiScale.S(40), UiScale.S(32)), "Steam 登录", false, false);
+                    }
+
+                    int oauthY = panel.Y + UiScale.S(380);
+                    foreach (OAuthProviderInfo provider in (Account?.OAuthProviders ?? Array.Empty<OAuthProviderInfo>()).Take(3))
+                    {
+                        _ui.DrawButton(sb, fonts, new Rectangle(panel.X + UiScale.S(20), oauthY, panel.Width - UiScale.S(40), UiScale.S(32)), provider.Label + " 登录", false, false);
+                        oauthY += UiScale.S(36);
                     }
 
                     bodyFont?.DrawText(sb, "提示：Tab 切换 账号/密码/邮箱 输入框", new Vector2(panel.X + UiScale.S(20), panel.Y + UiScale.S(144)), UiTheme.TextMuted);
