@@ -172,6 +172,22 @@ public class GameTests
     }
 
     /// <summary>
+    /// With SCP-999 moved to the heavy cell, a click on its old, now empty cell is refused, and the
+    /// heavy cell's row below is not hit-tested at the refused row's place.
+    /// </summary>
+    [Fact]
+    public void ContainmentTab_RefusedRoomClick_LeavesTheRowBelowAlone()
+    {
+        var (world, build, ui, body) = ContainmentTabWithScp999Selected();
+        var rooms = world.GetAllRooms().Where(r => world.RoomRegistry.GetRoom(r.DefinitionId)?.Tags.HasFlag(FendeZa.Core.Build.RoomTags.Containment) == true).ToList();
+        (rooms[0].AssignedScpId, rooms[1].AssignedScpId) = (null, "scp-999");
+
+        var roomsTop = body.Y + 40 + 128 + 8 + 18 + 44 + 8 + 18;
+        ClickGameUi(ui, world, build, body.X + 100, roomsTop + 5);
+        Assert.Equal("该 SCP 已收容于其他单元。", ui.StatusMessage);
+    }
+
+    /// <summary>
     /// A roaming breach frees SCP-999's room; 部署临时封锁圈 finds it from the loose entity and deploys
     /// around it with two guards there.
     /// </summary>
@@ -356,6 +372,35 @@ public class GameTests
         var restarted = new RemoteCloudSaveProvider(new FoundationAccountService(root), root, encryptionEnabled: true);
         Assert.True(restarted.TryDownload("0", SavePaths.Manual(root)));
         Assert.Equal(plaintext, SaveFileWriter.ReadGameSave(SavePaths.Manual(root)));
+    }
+
+    /// <summary>
+    /// Signed out, with three OAuth platforms listed, a click on the left part of 发送魔法链接 sends the
+    /// link and leaves the panel open: neither 返回 nor an OAuth row lies under it.
+    /// </summary>
+    [Fact]
+    public async Task AccountPanel_SendLinkClickedOnItsLeftPart_SendsTheLinkAndStaysOpen()
+    {
+        var root = NewTempRoot();
+        using var site = AccountTests.WithSite(root, request => request == "GET /api/game/oauth/providers"
+            ? """{"providers":[{"id":"a","label":"A"},{"id":"b","label":"B"},{"id":"c","label":"C"}]}"""
+            : "{}", out var requests);
+        var config = Path.Combine(root, "meta", "site_config.json");
+        File.WriteAllText(config, File.ReadAllText(config).Replace("}", ", \"gameAuthSecret\": \"secret\"}"));
+        var account = new FoundationAccountService(root);
+        await account.RefreshOAuthProvidersAsync();
+        Assert.Equal(3, account.OAuthProviders.Count);
+        var menu = new MainMenuScreen();
+        menu.ConfigureAccount(account);
+        Click(menu, MainMenuMainLayout.Compute(ScreenWidth, ScreenHeight, false, true).Footer.Account.Center);
+        foreach (var character in "\t\ta@b.c")
+            menu.HandleTextInput(character);
+
+        // 发送魔法链接 spans 340 to 372 below the top (90) of the centred 480 x 540 panel, from 20 in from its left (400).
+        Assert.Equal(MainMenuAction.None, Click(menu, new Point(400 + 30, 90 + 356)));
+        await AccountTests.WaitFor(() => { lock (requests) return requests.Contains("POST /api/game/magic-link/request"); });
+        lock (requests)
+            Assert.Contains("POST /api/game/magic-link/request", requests);
     }
 
     /// <summary>

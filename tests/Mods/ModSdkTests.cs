@@ -98,4 +98,32 @@ public class ModSdkTests
         Assert.Contains(world.EventLog, e => e.Title == "模组冲突");
         Assert.Equal("example.dup", Assert.Single(loader.GetResolvedLoadOrder()).Id);
     }
+
+    /// <summary>
+    /// Two installed copies of the hooks mod under different ids both register SCP-173's behaviour in
+    /// OnLoad: the second is skipped, and the load's conflict report names it.
+    /// </summary>
+    [Fact]
+    public void TwoModsRegisteringOneScpBehavior_TheSecondIsInTheLoadsConflictReport()
+    {
+        var root = Directory.CreateTempSubdirectory().FullName;
+        GamePlatform.Initialize(new MobilePlatformServices(root));
+        var examples = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!Directory.Exists(Path.Combine(examples.FullName, "examples")))
+            examples = examples.Parent!;
+        var manifest = File.ReadAllText(Path.Combine(examples.FullName, "examples", "ExampleHooksMod", "mod.json"));
+        foreach (var id in new[] { "example.hooks", "example.hooks.copy" })
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(root, "Mods", id)).FullName;
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "ExampleHooksMod.dll"), Path.Combine(dir, "ExampleHooksMod.dll"));
+            File.WriteAllText(Path.Combine(dir, "mod.json"), manifest.Replace("\"example.hooks\"", $"\"{id}\""));
+        }
+        var loader = new ModLoader(root);
+        loader.Discover();
+
+        loader.LoadEnabledMods(NewWorld());
+        Assert.Equal(2, loader.LoadedMods.Count);
+        var conflict = Assert.Single(loader.LastConflictReport!.Entries);
+        Assert.Equal((FendeZa.Core.Modding.Declarative.ModContentKind.ScpBehavior, "scp-173"), (conflict.Kind, conflict.ContentId));
+    }
 }

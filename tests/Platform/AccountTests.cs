@@ -22,6 +22,19 @@ public class AccountTests
         Assert.ThrowsAny<CryptographicException>(() => CloudSaveCrypto.Decrypt(envelope, otherUsersKey));
     }
 
+    /// <summary>Only the fendeza://auth/callback link sets a session; another game link carrying a token is refused.</summary>
+    [Fact]
+    public void AuthCallback_OnlyTheCallbackLinkSetsASession()
+    {
+        var account = new FoundationAccountService(Directory.CreateTempSubdirectory().FullName);
+        var expires = Uri.EscapeDataString(DateTime.UtcNow.AddHours(1).ToString("O"));
+
+        Assert.False(account.TryHandleAuthCallbackUri($"fendeza://open/save?token=t&expiresAt={expires}", out _));
+        Assert.False(account.IsLoggedIn);
+        Assert.True(account.TryHandleAuthCallbackUri($"fendeza://auth/callback?token=t&expiresAt={expires}&username=alice", out var error), error);
+        Assert.Equal("alice", account.CurrentSession?.Username);
+    }
+
     [Fact]
     public void SessionStore_KeepsAndClearsSession_DropsExpiredOne()
     {
