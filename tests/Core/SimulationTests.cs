@@ -1,8 +1,10 @@
 using FendeZa.Core.Build;
 using FendeZa.Core.Cassie;
 using FendeZa.Core.ChaosInsurgency;
+using FendeZa.Core.Containment;
 using FendeZa.Core.Mtf;
 using FendeZa.Core.Personnel;
+using FendeZa.Core.RegionalNetwork;
 using FendeZa.Core.SerpentsHand;
 using FendeZa.Core.Simulation;
 using FendeZa.Core.Warhead;
@@ -241,5 +243,149 @@ public class SimulationTests
 
         Assert.False(EvacuationSystem.IsEvacuated(world, evacuee));
         Assert.True(removed.Evacuated);
+    }
+
+    /// <summary>Refusing a dedicated room reserved for another SCP leaves the SCP in its old room.</summary>
+    [Fact]
+    public void AssignScp_ToAnotherScpsDedicatedRoom_IsRefused_AndLeavesItContained()
+    {
+        var (world, _) = NewGame();
+        var oldRoom = world.GetAllRooms().First(r => r.AssignedScpId == "scp-999");
+        var dedicated = new PlacedStructure
+        {
+            DefinitionId = ScpZoneHelper.GetDedicatedRoomId("scp-173"), GridX = 44, GridY = 22, Width = 2, Height = 2,
+        };
+        world.Site.GetMap(SiteFloor.Middle).Place(dedicated);
+
+        Assert.False(ContainmentSystem.TryAssignScp(world, dedicated.InstanceId, "scp-999").Success);
+        Assert.Equal("scp-999", oldRoom.AssignedScpId);
+        Assert.NotEqual(ContainmentStatus.Empty, oldRoom.ContainmentStatus);
+    }
+
+    /// <summary>The 运营里程碑 events come on the granting tick only, not on every tick its conditions keep holding.</summary>
+    [Fact]
+    public void OperationsMilestone_WhileItsConditionsHold_IsLoggedOnlyOnTheGrantingTick()
+    {
+        var (world, _) = NewGame();
+        foreach (var room in world.GetAllRooms().Where(r => string.IsNullOrEmpty(r.AssignedScpId)).Take(3))
+            room.AssignedScpId = "scp-131";
+        foreach (var tech in world.TechRegistry.All.Keys)
+            world.UnlockedTechs.Add(tech);
+        MissionSystem.RestoreState(30, 0);
+
+        int Tick()
+        {
+            world.GameMinute += SimulationEngine.MinutesPerTick;
+            MissionSystem.Update(world, world.Rng, SimulationEngine.MinutesPerTick);
+            return world.EventLog.Count(e => e.Title == "运营里程碑");
+        }
+
+        var granted = Tick();
+        Assert.True(granted > 0);
+        for (var tick = 0; tick < 4; tick++)
+            Assert.Equal(granted, Tick());
+    }
+
+    /// <summary>Under censure, the humanitarian schism bonus does not turn the certain veto into a roll.</summary>
+    [Fact]
+    public void ResearchVeto_UnderCensureWithTheHumanitarianBias_AlwaysOpensACase()
+    {
+        for (var attempt = 0; attempt < 8; attempt++)
+        {
+            var (world, _) = NewGame();
+            world.EthicsCommitteeFactionBias = EthicsCommitteeFactionBias.Humanitarian;
+            world.EthicsCommitteeBiasUntilMinute = long.MaxValue;
+            world.EthicsCensureLevel = 1;
+            var tech = world.TechRegistry.All.Keys.First(id => EthicsResearchVetoSystem.IsHighRiskTech(world, id));
+            world.ActiveResearchProgress[tech] = 0;
+            world.GameMinute = (world.GameMinute / 1440 + 1) * 1440;
+
+            EthicsResearchVetoSystem.Update(world, SimulationEngine.MinutesPerTick);
+
+            Assert.True(EthicsSystem.HasPendingCaseOfType(world, EthicsCaseType.ResearchVeto));
+        }
+    }
+
+    /// <summary>A full defuse team standing in the powered target room defuses within the 6-hour window.</summary>
+    [Fact]
+    public void CiBomb_FullDefuseTeamInThePoweredRoom_DefusesBeforeTheDeadline()
+    {
+        var (world, _) = NewGame();
+        for (var i = 0; i < 64 && world.CiInsurgency.ActiveBomb is null; i++)
+            CiBombThreatSystem.TryTriggerFromRaid(world);
+        var bomb = world.CiInsurgency.ActiveBomb!;
+        Assert.True(CiBombThreatSystem.TryAssignDefuseTeam(world));
+        var room = world.FindStructure(bomb.TargetRoomId)!;
+        room.Powered = true;
+        var floor = world.GetStructureFloor(room.InstanceId);
+        var center = MapEntityHelper.RoomCenter(world.Site.GetMap(floor), room);
+        var team = world.Personnel.Where(p => p.Id == bomb.AssignedEngineerId || bomb.AssignedGuardIds.Contains(p.Id)).ToList();
+
+        for (var tick = 0; tick < 6 * 60 / SimulationEngine.MinutesPerTick && world.CiInsurgency.ActiveBomb is not null; tick++)
+        {
+            foreach (var member in team)
+                (member.Floor, member.PosX, member.PosY) = (floor, center.X, center.Y);
+            world.GameMinute += SimulationEngine.MinutesPerTick;
+            CiBombThreatSystem.Update(world, SimulationEngine.MinutesPerTick);
+        }
+
+        Assert.Null(world.CiInsurgency.ActiveBomb);
+        Assert.Contains(world.EventLog, e => e.Message == "爆炸物已成功拆除。");
+    }
+
+    /// <summary>Accepting the container-anomaly risk gives the SCP 1.4x arrival risk after it has arrived.</summary>
+    [Fact]
+    public void InboundTransfer_ContainerRiskAccepted_ArrivedScpKeepsTheRiskMultiplier()
+    {
+        var (world, _) = NewGame();
+        var rn = world.RegionalNetwork;
+        world.GameMinute = (world.GameMinute / 1440 + 1) * 1440;
+        world.Balance = 1_000_000m;
+        (rn.InboundPhase, rn.InboundScpId, rn.InboundSourceSite, rn.InboundLogisticsCost) =
+            (InboundTransferPhase.ProposalPending, "scp-096", "Site-19", 150_000m);
+        var proposal = new MailMessage { Id = "offer", Subject = "", Body = "", IsSisterSiteInboundProposal = true, SisterSiteInboundScpId = "scp-096" };
+        Assert.True(SisterSiteInboundTransferSystem.TryAcceptProposal(world, proposal));
+
+        // Transit incidents are random, so none is rolled; the ContainerAnomaly one is set up on
+        // the day before arrival.
+        rn.InboundEventsTriggered = 2;
+        void NextDay()
+        {
+            world.GameMinute += 1440;
+            SisterSiteInboundTransferSystem.Update(world, world.Rng);
+        }
+
+        while (world.GameMinute + 1440 < rn.InboundArrivalMinute)
+            NextDay();
+        (rn.InboundPhase, rn.PendingEventKind) = (InboundTransferPhase.EventPending, InboundTransferEventKind.ContainerAnomaly);
+        var incident = new MailMessage { Id = "event", Subject = "", Body = "", IsSisterSiteInboundEvent = true, SisterSiteInboundEventKind = InboundTransferEventKind.ContainerAnomaly };
+        Assert.True(SisterSiteInboundTransferSystem.TryApplyEventChoice(world, incident, InboundEventChoice.ContainerAcceptRisk));
+        NextDay();
+
+        Assert.Null(rn.InboundScpId);
+        Assert.Contains("scp-096", world.PendingScpIds);
+        Assert.Equal(1.4f, SisterSiteInboundTransferSystem.GetInboundArrivalRiskMultiplier(world, "scp-096"));
+    }
+
+    /// <summary>A rebuilt route to a point with no room still heads for the floor it was sent to.</summary>
+    [Fact]
+    public void StaffRoute_RebuiltForAPointOnAnotherFloor_StillReachesThatFloor()
+    {
+        var (world, _) = NewGame();
+        var person = world.Personnel.First(p => p.Floor == SiteFloor.Middle && !p.Evacuated);
+        var gate = CiHelper.FindGateA(world)!;
+        var point = MapEntityHelper.RoomCenter(world.Site.GetMap(SiteFloor.Surface), gate);
+        EntityPositionSystem.SetStaffTargetPublic(world, person, point, null, SiteFloor.Surface);
+        EntityPositionSystem.InvalidateRoutesAfterTopologyChange(world);
+
+        // Door and movement frames of 0.1 s, as FendeZaGame runs them, for up to ten minutes.
+        for (var frame = 0; frame < 10 * 60 * 10 && person.Floor != SiteFloor.Surface; frame++)
+        {
+            GateDoorSystem.Update(world, 0.1f);
+            CheckpointDoorSystem.Update(world, 0.1f);
+            EntityPositionSystem.UpdateMovement(world, 0.1f);
+        }
+
+        Assert.Equal(SiteFloor.Surface, person.Floor);
     }
 }
