@@ -1153,7 +1153,7 @@ public static class EntityPositionSystem
         // With no room, the floor that the current route was built for is kept.
         var destFloor = destRoom is not null
             ? world.GetStructureFloor(destRoom.InstanceId)
-            : (StaffRoutes.TryGetValue(person.Id, out var current) ? current.TargetFloor : null) ?? person.Floor;
+            : StaffRoutes.GetValueOrDefault(person.Id)?.TargetFloor ?? person.Floor;
         SetStaffTarget(world, person, new Vector2F(person.TargetX, person.TargetY), person.AssignedRoomId, destFloor);
         StaffStuckSeconds[person.Id] = 0f;
     }
