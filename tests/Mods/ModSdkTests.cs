@@ -23,17 +23,24 @@ public class ModSdkTests
         return world;
     }
 
-    private static ModLoader LoadExample(GameWorld world, string project, string folder)
+    /// <summary>Copies an example mod's built assembly and its mod.json into root/Mods/folder.</summary>
+    private static string InstallExample(string root, string project, string folder)
     {
-        var root = Directory.CreateTempSubdirectory().FullName;
-        // Like the desktop platform, it loads mods from their entry assembly, not built-in copies.
-        GamePlatform.Initialize(new MobilePlatformServices(root));
         var dir = Directory.CreateDirectory(Path.Combine(root, "Mods", folder)).FullName;
         var examples = new DirectoryInfo(AppContext.BaseDirectory);
         while (!Directory.Exists(Path.Combine(examples.FullName, "examples")))
             examples = examples.Parent!;
         File.Copy(Path.Combine(AppContext.BaseDirectory, project + ".dll"), Path.Combine(dir, project + ".dll"));
         File.Copy(Path.Combine(examples.FullName, "examples", project, "mod.json"), Path.Combine(dir, "mod.json"));
+        return dir;
+    }
+
+    private static ModLoader LoadExample(GameWorld world, string project, string folder)
+    {
+        var root = Directory.CreateTempSubdirectory().FullName;
+        // Like the desktop platform, it loads mods from their entry assembly, not built-in copies.
+        GamePlatform.Initialize(new MobilePlatformServices(root));
+        InstallExample(root, project, folder);
 
         var loader = new ModLoader(root);
         loader.Discover();
@@ -108,16 +115,9 @@ public class ModSdkTests
     {
         var root = Directory.CreateTempSubdirectory().FullName;
         GamePlatform.Initialize(new MobilePlatformServices(root));
-        var examples = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!Directory.Exists(Path.Combine(examples.FullName, "examples")))
-            examples = examples.Parent!;
-        var manifest = File.ReadAllText(Path.Combine(examples.FullName, "examples", "ExampleHooksMod", "mod.json"));
-        foreach (var id in new[] { "example.hooks", "example.hooks.copy" })
-        {
-            var dir = Directory.CreateDirectory(Path.Combine(root, "Mods", id)).FullName;
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "ExampleHooksMod.dll"), Path.Combine(dir, "ExampleHooksMod.dll"));
-            File.WriteAllText(Path.Combine(dir, "mod.json"), manifest.Replace("\"example.hooks\"", $"\"{id}\""));
-        }
+        InstallExample(root, "ExampleHooksMod", "example.hooks");
+        var copy = Path.Combine(InstallExample(root, "ExampleHooksMod", "example.hooks.copy"), "mod.json");
+        File.WriteAllText(copy, File.ReadAllText(copy).Replace("\"example.hooks\"", "\"example.hooks.copy\""));
         var loader = new ModLoader(root);
         loader.Discover();
 
